@@ -1,0 +1,10 @@
+namespace aqua.BusinessLogic.ServerSide.Migration
+{
+	public interface IDatabaseConnectionDataMigrator
+	{
+		/// <summary>
+		/// Single entry point for this migration.
+		/// </summary>
+		void PerformMigration();
+	}
+}

@@ -1,0 +1,24 @@
+using System;
+using NHibernate;
+
+namespace aqua.DataAccess.Filtering.FilterTranslators
+{
+    /// <summary>
+    /// In case DateTime.Today, the ticks of the filter value must be resolved lazily, so that the filter will always be valid for today, even if the 
+    /// period extends over the dates. 
+    /// 
+    /// Application of that mechanism must be done in the filter driver only.
+    /// 
+    /// </summary>
+    public class DateTimeTicksPropertyValueResolver
+    {
+        public DateTimeTicksPropertyValueResolver(){}
+
+        public object GetValue (DateTime? _value)
+        {
+            // A null value stands for "now" and is read at call time, so a filter reused after
+            // midnight compares against the current moment rather than its build time.
+            return _value.HasValue ? _value.Value.Ticks : DateTime.Now.Ticks;
+        }
+    }
+}

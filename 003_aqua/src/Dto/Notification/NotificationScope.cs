@@ -1,0 +1,8 @@
+namespace aqua.Dto.Notification
+{
+    public enum NotificationScope
+    {
+        BaseObject = 1,
+        ProjectPlan = 2,
+    }
+}

@@ -1,0 +1,9 @@
+namespace aqua.External.ProjectConfig.Common
+{
+    public interface IExternalItemField
+    {
+        string Title { get; }
+        string Name { get; }
+        ExternalItemFieldType FieldType { get; }
+    }
+}
