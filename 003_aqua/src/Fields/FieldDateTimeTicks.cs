@@ -4,7 +4,6 @@ using System.Linq;
 using DevExpress.Data;
 using DevExpress.Data.Filtering;
 
-using DlhSoft.ProjectData;
 using System.Xml.Serialization;
 using DevExpress.Data.Filtering.Helpers;
 using aqua.Dto;

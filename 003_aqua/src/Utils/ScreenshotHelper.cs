@@ -3,8 +3,8 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Text.RegularExpressions;
-using aqua.AdditionalSystemWrappers;
 using aqua.Dto.Attachments;
+using aqua.Utils.TextExtraction;
 using Image = System.Drawing.Image;
 
 namespace aqua.Utils

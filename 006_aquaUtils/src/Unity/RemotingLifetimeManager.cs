@@ -1,16 +1,16 @@
 using System;
 using System.Web;
 using System.Runtime.Remoting;
-using Microsoft.Practices.Unity;
+using Unity;
 using log4net;
-using Microsoft.Practices.Unity.Utility;
+using Unity.Lifetime;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Http;
 using System.Runtime.Remoting.Channels.Tcp;
 
 namespace aqua.Utils.Unity
 {
-    public class RemotingLifetimeManager<I> : LifetimeManager
+    public class RemotingLifetimeManager<I> : LifetimeManager, ITypeLifetimeManager
     {
         private string uri;
 
@@ -48,7 +48,7 @@ namespace aqua.Utils.Unity
         /// Returns a new proxy on every resolve; no network call is made until a member of the
         /// proxy is used.
         /// </summary>
-        public override object GetValue()
+        public override object GetValue(ILifetimeContainer container = null)
         {
             return (I)Activator.GetObject(typeof(I), uri);
         }
@@ -56,14 +56,22 @@ namespace aqua.Utils.Unity
         /// <summary>
         /// The value lives on the server, so Unity cannot store or remove it here.
         /// </summary>
-        public override void RemoveValue()
+        public override void RemoveValue(ILifetimeContainer container = null)
         {
             throw new NotSupportedException();
         }
 
-        public override void SetValue(object newValue)
+        public override void SetValue(object newValue, ILifetimeContainer container = null)
         {
             throw new NotSupportedException();
+        }
+
+        /// <summary>
+        /// Unity asks for a fresh manager per registration; it points at the same URI.
+        /// </summary>
+        protected override LifetimeManager OnCreateLifetimeManager()
+        {
+            return new RemotingLifetimeManager<I>(uri);
         }
 
         #endregion

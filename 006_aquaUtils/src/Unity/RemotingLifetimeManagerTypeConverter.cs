@@ -1,8 +1,8 @@
 using System;
 using System.ComponentModel;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Globalization;
-using Microsoft.Practices.Unity.Utility;
+using Unity.Lifetime;
 
 namespace aqua.Utils.Unity
 {

@@ -1,5 +1,5 @@
 using System;
-using Microsoft.Practices.Unity;
+using Unity;
 using aqua.Utils.Unity.ContainerAccessor;
 
 namespace aqua.Utils.Unity

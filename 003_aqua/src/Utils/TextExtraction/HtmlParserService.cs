@@ -9,7 +9,7 @@ using AngleSharp.Html.Dom;
 using AngleSharp.Html.Parser;
 using aqua.Dto;
 using aqua.Dto.Attachments;
-using Ganss.Xss;
+using Ganss.XSS;
 
 namespace aqua.Utils.TextExtraction
 {

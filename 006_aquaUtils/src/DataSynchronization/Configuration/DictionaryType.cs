@@ -7,6 +7,7 @@ namespace aqua.Utils.DataSynchronization.Configuration
     {
         Default,
         Version,
-        ImplicitMapping
+        ImplicitMapping,
+        Custom
     }
 }

@@ -1,4 +1,4 @@
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Web;
 
 namespace aqua.Utils.Unity.ContainerAccessor

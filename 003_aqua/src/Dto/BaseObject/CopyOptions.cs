@@ -1,0 +1,11 @@
+using System;
+
+namespace aqua.Dto.BaseObject
+{
+    [Serializable]
+    public enum CopyOptions
+    {
+        SkipCopyLockedItems,
+        PreserveTagsReference,
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace aqua.Dto.Dashboard
+{
+    [Serializable]
+    public class ChartData
+    {
+
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace aqua.Dto.Dashboard
+{
+    [Serializable]
+    public enum EmptyChartDataReason
+    {
+        Unknown,
+        InvalidChartDefinition,
+        InvalidFilter,
+        NoAccess,
+        ItemsDeleted,
+    }
+}

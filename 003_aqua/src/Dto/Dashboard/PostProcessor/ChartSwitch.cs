@@ -1,0 +1,11 @@
+using System;
+
+namespace aqua.Dto.Dashboard.PostProcessor
+{
+    [Serializable]
+    public enum ChartSwitch
+    {
+        XAxisScale,
+        GroupByScale,
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace aqua.Dto.Dashboard.PostProcessor
+{
+    [Serializable]
+    public enum GroupableType
+    {
+        Simple,
+        DateTime,
+        Component,
+        User,
+    }
+}

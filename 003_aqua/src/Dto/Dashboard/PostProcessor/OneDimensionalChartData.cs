@@ -1,0 +1,11 @@
+using System;
+using System.Collections.Generic;
+
+namespace aqua.Dto.Dashboard.PostProcessor
+{
+    [Serializable]
+    public class OneDimensionalChartData : ChartData
+    {
+        public virtual IList<OneDimensionalDataElement> Data { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+using System.Collections.Generic;
+
+namespace aqua.Dto.Dashboard.PostProcessor
+{
+    [Serializable]
+    public class TwoDimensionalChartData : ChartData
+    {
+        public virtual IList<TwoDimensionalDataElement> Data { get; set; }
+    }
+}

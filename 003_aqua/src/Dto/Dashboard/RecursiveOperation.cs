@@ -1,0 +1,11 @@
+using System;
+
+namespace aqua.Dto.Dashboard
+{
+    [Serializable]
+    public enum RecursiveOperation
+    {
+        NotRecursively,
+        Recursively,
+    }
+}

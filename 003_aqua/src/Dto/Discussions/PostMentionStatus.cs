@@ -1,0 +1,11 @@
+using System;
+
+namespace aqua.Dto.Discussions
+{
+    [Serializable]
+    public enum PostMentionStatus
+    {
+        CREATED,
+        READ,
+    }
+}

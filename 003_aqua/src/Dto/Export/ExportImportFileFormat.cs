@@ -1,0 +1,12 @@
+using System;
+
+namespace aqua.Dto.Export
+{
+    [Serializable]
+    public enum ExportImportFileFormat
+    {
+        Xls,
+        Xlsx,
+        Csv,
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace aqua.Dto.Label
+{
+    [Serializable]
+    public enum AutomatedExecutionResumeType
+    {
+        Manually,
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace aqua.Dto.Management.CustomerManagement
+{
+    [Serializable]
+    public class CustomerStatisticsEntry
+    {
+
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace aqua.Dto.Polling
+{
+    [Serializable]
+    public enum PollingResponseStatus
+    {
+        Ok,
+        RetryDelayed,
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace aqua.Dto.ProcessEngine.AgentServer
+{
+    [Serializable]
+    public enum AgentServerSimpleStatus
+    {
+        NotSet,
+        Idle,
+        Busy,
+        Active,
+    }
+}

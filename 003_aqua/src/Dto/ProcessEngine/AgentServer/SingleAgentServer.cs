@@ -1,0 +1,24 @@
+using System;
+using System.Collections.Generic;
+
+namespace aqua.Dto.ProcessEngine.AgentServer
+{
+    [Serializable]
+    public class SingleAgentServer : AgentServerBase
+    {
+        /// <summary>The job type the agent reported in its first keep-alive.</summary>
+        public virtual AquaAgentJobTypes SupportedType { get; set; }
+        /// <summary>Current status from the keep-alives (not stored).</summary>
+        public virtual AgentServerStatus Status { get; set; }
+
+        public override IList<AquaAgentJobTypes> GetSupportedTypes()
+        {
+            var result = new List<AquaAgentJobTypes> { SupportedType };
+            if (SupportedType == AquaAgentJobTypes.JMeter)
+            {
+                result.Add(AquaAgentJobTypes.LoadTest);
+            }
+            return result;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace aqua.Dto.ProcessEngine.Database
+{
+    [Serializable]
+    public class DatabaseProcessElementExecution : ProcessElementExecution
+    {
+
+    }
+}

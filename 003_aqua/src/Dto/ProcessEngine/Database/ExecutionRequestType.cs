@@ -1,0 +1,11 @@
+using System;
+
+namespace aqua.Dto.ProcessEngine.Database
+{
+    [Serializable]
+    public enum ExecutionRequestType
+    {
+        Execute,
+        Abort,
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace aqua.Dto.ProcessEngine.QTP
+{
+    [Serializable]
+    public class QTPProcessElementExecution : ProcessElementExecution
+    {
+
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace aqua.Dto.ProcessEngine.Ranorex
+{
+    [Serializable]
+    public enum RanorexFileType
+    {
+        SourceCode,
+        EmbeddedResource,
+        IncludedInProject,
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace aqua.Dto.ProcessEngine.Shell
+{
+    [Serializable]
+    public class ShellProcessElementExecution : ProcessElementExecution
+    {
+
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace aqua.Dto.ProcessEngine.SoapUI
+{
+    [Serializable]
+    public class SoapUIProcessElementExecution : ProcessElementExecution
+    {
+
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace aqua.Dto.ProcessEngine.UFT
+{
+    [Serializable]
+    public class UFTProcessElementExecution : ProcessElementExecution
+    {
+
+    }
+}

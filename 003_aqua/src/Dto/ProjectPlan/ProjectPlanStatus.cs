@@ -1,0 +1,12 @@
+using System;
+
+namespace aqua.Dto.ProjectPlan
+{
+    [Serializable]
+    public enum ProjectPlanStatus
+    {
+        ACTIVE,
+        Published,
+        Archived,
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace aqua.Dto.Reports
+{
+    [Serializable]
+    public class DefectReportAllowedOptions : BaseObjectReportAllowedOptions
+    {
+
+    }
+}

@@ -1,0 +1,56 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using aqua.Utils;
+
+namespace aqua.Dto.Utils
+{
+    public static class ImportExportExtensions
+    {
+        /// <summary>The worksheet name of an item type in an export/import file (the item type name in the culture).</summary>
+        public static string GetWorksheetName(ObjectType _objectType, CultureInfo _culture)
+        {
+            return UtilStrings.ResourceManager.GetString("Global" + _objectType, _culture) ?? _objectType.ToString();
+        }
+
+        /// <summary>
+        /// The rich text an export wrote for a field of the item with the import key:
+        /// entry "{path}.{field}.rtf" (or .html). Null if the archive has no such entry.
+        /// </summary>
+        public static string ReadRtfFromZip(Dictionary<string, List<ZipArchiveEntry>> _archivesByFormattedId, ObjectType _objectType, string _importKey, string _fieldName)
+        {
+            return ReadEntry(_archivesByFormattedId, _importKey, "." + _fieldName);
+        }
+
+        /// <summary>
+        /// The rich text of a field of a sub item (test step, enclosure, ...): entry
+        /// "{path}.{subItemType}.{index+1:d3}.{field}.rtf" (or .html), _subItemIndex counting from 0.
+        /// </summary>
+        public static string ReadRtfFromZip(Dictionary<string, List<ZipArchiveEntry>> _archivesByFormattedId, ObjectType _objectType, string _importKey, string _subItemType, int _subItemIndex, string _fieldName)
+        {
+            return ReadEntry(_archivesByFormattedId, _importKey, string.Format(".{0}.{1:d3}.{2}", _subItemType, _subItemIndex + 1, _fieldName));
+        }
+
+        private static string ReadEntry(Dictionary<string, List<ZipArchiveEntry>> _archivesByFormattedId, string _importKey, string _suffix)
+        {
+            List<ZipArchiveEntry> entries;
+            if (_archivesByFormattedId == null || _importKey == null || !_archivesByFormattedId.TryGetValue(_importKey, out entries))
+            {
+                return null;
+            }
+            var entry = entries.FirstOrDefault(e => e.FullName.EndsWith(_suffix + ".rtf", StringComparison.OrdinalIgnoreCase)
+                || e.FullName.EndsWith(_suffix + ".html", StringComparison.OrdinalIgnoreCase));
+            if (entry == null)
+            {
+                return null;
+            }
+            using (var reader = new StreamReader(entry.Open()))
+            {
+                return reader.ReadToEnd();
+            }
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace aqua.Interfaces
+{
+    /// <summary>
+    /// Remoting interface of the server's AttachmentManager (exposed at "AttachmentManager.soap").
+    /// </summary>
+    public interface IAttachmentManager
+    {
+    }
+}

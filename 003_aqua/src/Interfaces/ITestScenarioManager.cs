@@ -1,0 +1,9 @@
+namespace aqua.Interfaces
+{
+    /// <summary>
+    /// Remoting interface of the server's TestScenarioManager (exposed at "TestScenarioManager.soap").
+    /// </summary>
+    public interface ITestScenarioManager
+    {
+    }
+}
