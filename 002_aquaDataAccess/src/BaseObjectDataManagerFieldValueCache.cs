@@ -115,7 +115,7 @@ namespace aqua.DataAccess
         {
             // With no customer-id in the call context, 0 is compared, so a cache created for
             // customer 0 passes the check then.
-            int currentCustomerIdInContext = CustomerDatabaseManager.CustomerIdInCallContext.HasValue ? CustomerDatabaseManager.CustomerIdInCallContext.Value : 0;
+            int currentCustomerIdInContext = CustomerDatabaseManager.CustomerIdInCallContextNoCheck.HasValue ? CustomerDatabaseManager.CustomerIdInCallContextNoCheck.Value : 0;
 
             // A mismatch is only logged as an error; the calling method carries on either way.
             if (currentCustomerIdInContext != _CustomerId)

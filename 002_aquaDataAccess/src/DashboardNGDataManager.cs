@@ -20,12 +20,12 @@ namespace aqua.DataAccess {
         /// </summary>
         /// <param name="dashboardId"></param>
         /// <returns></returns>
-        public static DashboardNG GetDashboardById ( int dashboardId ) {
+        public static aqua.Dto.DashboardNG.DashboardNG GetDashboardById ( int dashboardId ) {
             // Returns null when no dashboard has this id; NHibernate throws if the query yields
             // more than one row.
             return NHibernateHelper
                 .GetCurrentSession ()
-                .QueryOver<DashboardNG> ()
+                .QueryOver<aqua.Dto.DashboardNG.DashboardNG> ()
                 .Where ( dash => dash.Id == dashboardId )
                 .SingleOrDefault ();
         }
@@ -50,12 +50,12 @@ namespace aqua.DataAccess {
         /// </summary>
         /// <param name="userId"></param>
         /// <returns></returns>
-        public static IList<DashboardNG> GetOwnDashboards ( int userId ) {
+        public static IList<aqua.Dto.DashboardNG.DashboardNG> GetOwnDashboards ( int userId ) {
             // Filters on the owner's id through the Owner reference; returns an empty list, never
             // null, when the user owns no dashboards.
             return NHibernateHelper
                 .GetCurrentSession ()
-                .QueryOver<DashboardNG> ()
+                .QueryOver<aqua.Dto.DashboardNG.DashboardNG> ()
                 .Where ( dash => dash.Owner.Id == userId )
                 .List ();
         }
@@ -155,7 +155,7 @@ namespace aqua.DataAccess {
         /// </summary>
         /// <param name="projectIds"></param>
         /// <returns></returns>
-        public static IList<DashboardNG> GetDashboardsSharedInProjects ( IList<int> projectIds ) {
+        public static IList<aqua.Dto.DashboardNG.DashboardNG> GetDashboardsSharedInProjects ( IList<int> projectIds ) {
             // Both queries below run on this one session.
             ISession session = NHibernateHelper.GetCurrentSession ();
 
@@ -176,7 +176,7 @@ namespace aqua.DataAccess {
             // Query all DashboardNGs with the Id being in the list of DashboardNGIds from above
             return InClauseHelper.RetrieveWithInClause ( dashboardIds, ( IList<int> partialIds ) =>
                 session
-                .QueryOver<DashboardNG> ()
+                .QueryOver<aqua.Dto.DashboardNG.DashboardNG> ()
                 .AndRestrictionOn ( d => d.Id ).IsInG ( partialIds )
                     .List () );
         }
@@ -185,7 +185,7 @@ namespace aqua.DataAccess {
         /// Retrieves all dashboards shared with all projects; this applies if a user specifies "All projects" in the dashboard settings.
         /// </summary>
         /// <returns></returns>
-        public static IList<DashboardNG> GetDashboardsSharedGlobally () {
+        public static IList<aqua.Dto.DashboardNG.DashboardNG> GetDashboardsSharedGlobally () {
             // A share link with a null ProjectId stands for sharing with all projects.
             ISession session = NHibernateHelper.GetCurrentSession ();
 
@@ -201,7 +201,7 @@ namespace aqua.DataAccess {
             return InClauseHelper.RetrieveWithInClause (
                 dashboardIds,
                 ( IList<int> partialIds )
-                => session.QueryOver<DashboardNG> ()
+                => session.QueryOver<aqua.Dto.DashboardNG.DashboardNG> ()
                     .AndRestrictionOn ( d => d.Id ).IsInG ( partialIds )
                         .List () );
         }

@@ -18,6 +18,15 @@ namespace aqua.DataAccess
         private static log4net.ILog _Log = log4net.LogManager.GetLogger(typeof(DependencyDataManager));
 
         /// <summary>
+        /// The first level dependency relationships of the object, without collecting the ids of
+        /// the dependent objects.
+        /// </summary>
+        public static List<Dependency> GetFirstLevelDependencyInfoByObject(int _objectId)
+        {
+            return GetFirstLevelDependencyInfoByObject(_objectId, null);
+        }
+
+        /// <summary>
         /// Gets the first level direct Dependency relationships (parent/child) for a specified Resource, Action or Document.
         /// </summary>
         /// <param name="_objectId">The aqua object id to search existing dependencies for.</param>

@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using aqua.Dto.Common;
 using aqua.Dto.Notification;
 using aqua.Dto.Tree;
 using NHibernate.Criterion;
 using NHibernate;
-using aquaLib;
 using aqua.Dto;
 using aqua.DataAccess.Caching;
 using aqua.Cache.Folders;

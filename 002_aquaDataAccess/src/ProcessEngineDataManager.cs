@@ -31,6 +31,12 @@ namespace aqua.DataAccess
             _nHibernateHelper = nHibernateHelper;
         }
 
+        /// <summary>Fills the online status of the agent from the agent status manager.</summary>
+        public static void FetchStatusForAgent(AgentServerBase _agent)
+        {
+            AgentStatusManager.Instance.FetchStatusForAgent(_agent);
+        }
+
         public static AgentServerBase GetAgentServerByName(string agentName, int projectId)
         {
             ISession session = NHibernateHelper.GetCurrentSession();

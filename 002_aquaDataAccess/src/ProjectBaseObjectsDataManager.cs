@@ -1,19 +1,13 @@
-using aqua.Common;
 using aqua.DataAccess.DataFetch;
 using aqua.DataAccess.Filtering;
-using aqua.DataAccess.Structures;
 using aqua.DataAccess.Util;
 using aqua.Dto;
 using aqua.Dto.Agile;
-using aqua.Dto.Audit;
 using aqua.Dto.Customization;
 using aqua.Dto.FolderCaching;
 using aqua.Dto.ProcessEngine;
 using aqua.Dto.Requirements;
-using aqua.Dto.Structures;
 using aqua.Dto.TestCases;
-using aqua.Dto.TestPlan;
-using aqua.Dto.TestRun;
 using aqua.Dto.TestScenarios;
 using log4net;
 using Newtonsoft.Json;
@@ -57,8 +51,8 @@ namespace aqua.DataAccess
         {
             GetQueryForObjectType(typeof(Defect), out _DefectsCommonQuery, out _DefectDbResultPropertyMapping);
             GetQueryForObjectType(typeof(Requirement), out _RequirementsCommonQuery, out _RequirementDbResultPropertyMapping);
-            GetQueryForObjectType(typeof(TestCases.TestCase), out _TestCasesCommonQuery, out _TestCaseDbResultPropertyMapping);
-            GetQueryForObjectType(typeof(TestScenarios.TestScenario), out _TestScenariosCommonQuery, out _TestScenarioDbResultPropertyMapping);
+            GetQueryForObjectType(typeof(Dto.TestCases.TestCase), out _TestCasesCommonQuery, out _TestCaseDbResultPropertyMapping);
+            GetQueryForObjectType(typeof(Dto.TestScenarios.TestScenario), out _TestScenariosCommonQuery, out _TestScenarioDbResultPropertyMapping);
             GetQueryForObjectType(typeof(Script), out _ScriptsCommonQuery, out _ScriptsDbResultPropertyMapping);
         }
 
@@ -186,11 +180,11 @@ namespace aqua.DataAccess
                     break;
                 case ObjectType.TestCase:
                     projectFolderBaseObject = GetProjectFolderTestCases(_customFields, _projectId, _projectFolderId, _recursive, false, _includeArchived, _fetchText, _criteria, QuerySortLimitInfo.None)
-                        .ConvertAll<aquaBaseObject>(delegate(TestCases.TestCase elem) { return elem; });
+                        .ConvertAll<aquaBaseObject>(delegate(Dto.TestCases.TestCase elem) { return elem; });
                     break;
                 case ObjectType.TestScenarioDefinition:
                     projectFolderBaseObject = GetProjectFolderTestScenarios(_customFields, _projectId, _projectFolderId, _recursive, false, _includeArchived, _criteria, QuerySortLimitInfo.None)
-                        .ConvertAll<aquaBaseObject>(delegate(TestScenarios.TestScenario elem) { return elem; });
+                        .ConvertAll<aquaBaseObject>(delegate(Dto.TestScenarios.TestScenario elem) { return elem; });
                     break;
                 case ObjectType.Script:
                     projectFolderBaseObject = GetProjectFolderScripts(_customFields, _projectId, _projectFolderId, _recursive, false, _includeArchived, _criteria, QuerySortLimitInfo.None)
@@ -347,7 +341,7 @@ namespace aqua.DataAccess
                 // Each sort field becomes aquaObject.Name ASC or DESC; case-insensitive sorting
                 // wraps the field in upper(). Example: Name, descending, case-insensitive gives
                 // upper(aquaObject.Name) DESC.
-                IEnumerable<string> sorts = _sorting.OrderByFields.ToList().ConvertAll(f => String.Format(f.CaseInsensitiveSorting ? "upper({0}.{1}) {2}" : "{0}.{1} {2}", "aquaObject", GetSafeSortFieldName(f.Name), (f.Sorting == DataAccess.Filtering.QuerySortColumnInfo.SortOrder.Asc) ? "ASC" : "DESC"));
+                IEnumerable<string> sorts = _sorting.OrderByFields.ToList().ConvertAll(f => String.Format(f.CaseInsensitiveSorting ? "upper({0}.{1}) {2}" : "{0}.{1} {2}", "aquaObject", GetSafeSortFieldName(f.Name), (f.Sorting == DataAccess.Filtering.QuerySortColumnInfo.SortMode.Ascending) ? "ASC" : "DESC"));
                 queryBuilder.AppendFormat(" order by {0}", String.Join(",", sorts.ToArray()));
             }
             else

@@ -7,12 +7,10 @@ using NHibernate;
 using NHibernate.Criterion;
 
 using aqua.Dto;
-using aqua.Dto.Project;
 using aqua.Dto.Tree;
 using aqua.Dto.Relations;
 using aqua.Dto.ProjectPlan;
 using aqua.Dto.ProjectPlan.Synchronization;
-using aqua.Dto.TestManagement;
 using aqua.Exceptions;
 using aqua.Utils;
 using aqua.DataAccess.Util;
@@ -158,7 +156,7 @@ namespace aqua.DataAccess
                 .UniqueResult<ProjectPlan>();
             if (null == projectPlan)
             {
-                throw new ObjectNotFoundException();
+                throw new aqua.Exceptions.ObjectNotFoundException();
             }
             return projectPlan;
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using aquaLib;
 using NHibernate;
 using NHibernate.Linq;
 using aqua.Dto.Relations;

@@ -13,6 +13,12 @@ namespace aqua.DataAccess
 		{
 		}
 
+        /// <summary>The script without initializing its process element collections.</summary>
+        public static Script GetScriptById(int _id)
+        {
+            return GetScriptById(_id, false, false);
+        }
+
         /// <summary>
         /// Returns null for an unknown id. _duringExecution is read only when the lazy collections
         /// are initialized.

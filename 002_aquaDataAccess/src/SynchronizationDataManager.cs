@@ -61,6 +61,20 @@ namespace aqua.DataAccess
             return NHibernateHelper.GetCurrentSession().CreateCriteria<FailedSynchronizationItem>().Add(Restrictions.Eq("SynchronizationModuleName", _name)).Add(Restrictions.Eq("ObjectId", _id)).Add(Restrictions.Eq("Direction", _direction)).List<FailedSynchronizationItem>();
         }
 
+        /// <summary>
+        /// The failed items of the object and direction that are still active, i.e. marked for
+        /// retry or forced merge.
+        /// </summary>
+        public static IList<FailedSynchronizationItem> GetActiveFailedSynchronizationItemsForObject(string _name, string _id, FailedSynchronizationDirection _direction)
+        {
+            return NHibernateHelper.GetCurrentSession().CreateCriteria<FailedSynchronizationItem>()
+                .Add(Restrictions.Eq("SynchronizationModuleName", _name))
+                .Add(Restrictions.Eq("ObjectId", _id))
+                .Add(Restrictions.Eq("Direction", _direction))
+                .Add(Restrictions.Or(Restrictions.Eq("Retry", true), Restrictions.Eq("ForceMerge", true)))
+                .List<FailedSynchronizationItem>();
+        }
+
         public static bool ExistFailedSynchronizationItemForSyncPair(string _moduleName, string _localId, string _remoteId)
         {
             // Matching either the local or the remote id finds a failure recorded from either side

@@ -905,7 +905,7 @@ namespace aqua.DataAccess
 
       _testCase.HasVariables = _testCase.TestDataList.Any(td =>
       {
-        var nullableTd = td;
+        TestDataInfo nullableTd = td;
         // A reference holds only an Id, so the stored data is read to see whether it has value
         // sets. A missing row throws.
         if (td is TestDataEntityReference)
@@ -1000,6 +1000,14 @@ namespace aqua.DataAccess
         td.BeforeSave(_currentUser);
         session.SaveOrUpdate(td);
       });
+    }
+
+    /// <summary>
+    /// Sets the owner of the internal test data after a save; no orphaned test data is deleted.
+    /// </summary>
+    public static void UpdateTestCaseTestDataAfterSaveIfNecessary(TestCase _testCase, int? copiedFromTestCaseId)
+    {
+      UpdateTestCaseTestDataAfterSaveIfNecessary(_testCase, copiedFromTestCaseId, null);
     }
 
     public static void UpdateTestCaseTestDataAfterSaveIfNecessary(TestCase _testCase, int? copiedFromTestCaseId, IList<int> orphanedTestDataIds)

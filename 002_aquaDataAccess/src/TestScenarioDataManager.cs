@@ -19,7 +19,6 @@ using NHibernate;
 using NHibernate.Criterion;
 using NHibernate.SqlCommand;
 using NHibernate.Transform;
-using IInterceptor=aqua.DataAccess.NHibernateSupport.IInterceptor;
 #endregion
 
 namespace aqua.DataAccess
@@ -1079,6 +1078,32 @@ namespace aqua.DataAccess
             {
                 _testJobExecutionCustomFieldDataManager.SaveCustomFields(testJob);                
             }
+        }
+
+        /// <summary>The test scenario, or null.</summary>
+        public static TestScenario GetTestScenarioById(int _testScenarioId)
+        {
+            return NHibernateHelper.GetCurrentSession().Get<TestScenario>(_testScenarioId);
+        }
+
+        /// <summary>The test job execution without its process element collections.</summary>
+        public static TestJobExecution GetTestJobExecutionById(int _testJobExecutionId, bool _fetchEagerly)
+        {
+            return GetTestJobExecutionById(_testJobExecutionId, _fetchEagerly, false);
+        }
+
+        /// <summary>
+        /// True if an execution of the test scenario execution is still under way (running,
+        /// paused or being canceled), so a sequential run must not start the next one.
+        /// </summary>
+        public static bool AnyRunningExecutionsInTSE(int _testScenarioExecutionId)
+        {
+            long count = NHibernateHelper.GetCurrentSession()
+                .CreateQuery("select count(tje.Id) from TestJobExecutionHeader tje where tje.TestScenarioExecution.Id = :tseId and tje.Status in (:statuses)")
+                .SetInt32("tseId", _testScenarioExecutionId)
+                .SetParameterList("statuses", new[] { TestJobExecutionStatus.Running, TestJobExecutionStatus.RunPaused, TestJobExecutionStatus.MustBeCanceled })
+                .UniqueResult<long>();
+            return count > 0;
         }
 
         private static readonly ILog _Log = LogManager.GetLogger(typeof(TestScenarioDataManager));

@@ -64,6 +64,12 @@ namespace aqua.DataAccess
         /// With _complete false a plain Get is used; with _complete true the Picture association is
         /// fetched in the same query. Both return null when no row matches the id.
         /// </summary>
+        /// <summary>The user with the plain user data (not complete).</summary>
+        public static User GetUserInfo(int _userId)
+        {
+            return GetUserInfo(_userId, false);
+        }
+
         public static User GetUserInfo(int _userId, bool _complete)
         {
             ISession session = NHibernateHelper.GetCurrentSession();

@@ -78,7 +78,7 @@ namespace aqua.DataAccess.BlobStorage
                     : default;
 
                 // Load data and convert to byte[].
-                return blobClient.DownloadContent(conditions: null, progressHandler: null, range: range).Value.Content.ToArray();
+                return blobClient.DownloadContent(conditions: null, progressHandler: null, range: range, cancellationToken: default).Value.Content.ToArray();
             }
             catch (RequestFailedException ex)
             {

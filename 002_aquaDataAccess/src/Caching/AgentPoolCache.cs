@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using aqua.DataAccess.Util;
 using aqua.Dto.ProcessEngine.AgentServer;
-using aqua.Helpers;
 using Microsoft.Extensions.DependencyInjection;
-using aqua.DataAccess.ProcessEngine;
 using aqua.DI;
 using aqua.Exceptions;
 using log4net;

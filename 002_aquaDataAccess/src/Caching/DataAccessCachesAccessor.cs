@@ -1,5 +1,3 @@
-using aqua.DataAccess.Caching.Interface;
-
 namespace aqua.DataAccess.Caching
 {
     /// <summary>

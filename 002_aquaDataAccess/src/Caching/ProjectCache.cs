@@ -120,6 +120,12 @@ namespace aqua.DataAccess.Caching
             return subTemplatesTree;
         }
 
+        /// <summary>The project template of the project without its sub templates (cached).</summary>
+        public ProjectTemplate GetBareProjectTemplateByProject(int _projectId)
+        {
+            return ProjectTemplateEagerCache.Instance.GetBareProjectTemplateByProjectId(_projectId);
+        }
+
         public ProjectTemplate GetDefaultBareProjectTemplate()
         {
             // The default template is loaded once and never refreshed. It is not locked, so

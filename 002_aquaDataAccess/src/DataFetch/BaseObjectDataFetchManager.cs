@@ -27,7 +27,6 @@ using aqua.DataAccess.Filtering.FilterTranslators;
 using aqua.DI;
 using aqua.Services.Lookup;
 using System.Diagnostics;
-using aqua.DataAccess.Providers;
 using aqua.Fields.Filter;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -133,7 +132,7 @@ namespace aqua.DataAccess.DataFetch
 				}
 			}
 
-			string selClause; IList<BaseObjectPropertyMapping> propMapping;
+			string selClause; List<BaseObjectPropertyMapping> propMapping;
 			ProjectBaseObjectsDataManager.GetQueryForObjectType(_ObjectTypeAsType, out selClause, out propMapping);
 			_RegularFieldsSelectClause = selClause;
 			_RegularFieldsProperyMapping = propMapping;

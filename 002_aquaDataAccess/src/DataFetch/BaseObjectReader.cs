@@ -10,7 +10,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using aqua.Exceptions;
-using aqua.Extensions;
 using aqua.Utils;
 using aqua.Utils.Touples;
 using NHibernate.Criterion;

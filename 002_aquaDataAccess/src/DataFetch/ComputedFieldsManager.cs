@@ -1,8 +1,6 @@
 using aqua.DataFetch;
 using aqua.Dto;
 using aqua.Dto.Requirements;
-using aqua.Dto.Users;
-using aqua.Parsers;
 using Newtonsoft.Json;
 using NHibernate;
 using NHibernate.Linq;

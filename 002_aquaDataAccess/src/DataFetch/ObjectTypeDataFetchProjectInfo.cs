@@ -2,7 +2,6 @@ using System;
 using aqua.Dto;
 using aqua.Dto.RightsManagement;
 using NHibernate;
-using aqua.Logic;
 using aqua.DataFetch;
 using aqua.DataAccess.Filtering;
 using aqua.Utils.Touples;

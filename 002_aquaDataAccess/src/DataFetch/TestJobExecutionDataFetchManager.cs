@@ -7,7 +7,6 @@ using aqua.Dto.TestScenarios;
 using aqua.Dto.RightsManagement;
 using NHibernate;
 using NHibernate.Linq;
-using aqua.Logic;
 using aqua.DataFetch;
 using aqua.DataAccess.Filtering;
 using aqua.Glossary;

@@ -4,7 +4,6 @@ using aqua.Dto;
 using aqua.Dto.Interfaces;
 using aqua.Dto.RightsManagement;
 using aqua.Dto.TestScenarios;
-using aqua.Parsers;
 using aqua.Utils;
 using System.Collections.Generic;
 using System.Linq;

@@ -112,7 +112,7 @@ namespace aqua.DataAccess.NHibernateSupport
 			}
 			switch (dbType)
 			{
-				case DBType.MsSql:
+				case DBType.MSSQL:
 					var odbcConnectionStringBuilder = new DbConnectionStringBuilder { ConnectionString = mainConnectionString };
 
 					// SQL Server appends the suffix to Initial Catalog with an underscore, e.g.

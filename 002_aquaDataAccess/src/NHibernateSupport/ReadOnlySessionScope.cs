@@ -11,7 +11,7 @@ namespace aqua.DataAccess.NHibernateSupport
     /// Wraps one read-only session and its transaction. Only one scope may be open per call
     /// context, and it must be disposed to free that slot.
     /// </summary>
-    public sealed class ReadOnlySessionScope : ISessionScope
+    public sealed class ReadOnlySessionScope : IReadOnlySessionScope
     {
         private static readonly ILog _log = LogManager.GetLogger(typeof(ReadOnlySessionScope));
 

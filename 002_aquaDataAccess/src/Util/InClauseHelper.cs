@@ -4,11 +4,9 @@ using System.Linq;
 using NHibernate;
 using NHibernate.Criterion;
 using aqua.Dto;
-using aqua.Dto.MetaData;
 using aqua.Dto.Workflow;
 using aqua.DataAccess;
 using NHibernate.Criterion.Lambda;
-using aqua.Dto.Search;
 using aqua.Utils;
 using System.Linq.Expressions;
 
@@ -16,7 +14,7 @@ namespace aqua.DataAccess.Util
 {
 	public static class InClauseHelper
 	{
-		public static IList<TResult> RetrieveWithInClause<TParameter, TResult>(IList<TParameter> parameters, Func<IList<TParameter>, IList<TResult>> partialResultsRetriever)
+		public static IList<TResult> RetrieveWithInClause<TParameter, TResult>(this IList<TParameter> parameters, Func<IList<TParameter>, IList<TResult>> partialResultsRetriever)
 		{
 			// Null is handed to the retriever unchanged, so how null is treated depends on that
 			// query.

@@ -47,6 +47,21 @@ namespace aqua.DataAccess.Util
 		}
 
 		/// <summary>
+		/// Static entry point that resolves the iterator from the service provider and runs the
+		/// action for every customer database; with _includeDefaultDatabase it runs on the
+		/// default database first.
+		/// </summary>
+		public static void ExecuteForAllCustomerDatabases(bool _includeDefaultDatabase, Action _action)
+		{
+			var iterator = ServiceLocator.ServiceProvider.GetRequiredService<IMultiCustomerDatabaseIterator>();
+			if (_includeDefaultDatabase)
+			{
+				iterator.ExecuteForDefaultCustomerDatabase(_action);
+			}
+			iterator.ExecuteForAllCustomerDatabases(_action);
+		}
+
+		/// <summary>
 		/// Static entry point that resolves the iterator from the service provider.
 		/// </summary>
 		public static void ExecuteForGivenCustomerDatabase(int _customerId, Action _action)

@@ -11,18 +11,11 @@ using aqua.DashboardNG.Widget;
 using aqua.DataAccess.Caching;
 using aqua.DataAccess.DataFetch;
 using aqua.DataAccess.Databases;
-using aqua.DataAccess.DataManager;
-using aqua.DataAccess.Filter;
-using aqua.DataAccess.Filter.Expression;
-using aqua.DataAccess.Filter.Transformator;
-using aqua.DataAccess.RightsManagement;
 using aqua.DI;
 using aqua.Dto;
 using aqua.Dto.Dashboard;
 using aqua.Exceptions;
 using aqua.Fields;
-using aqua.Helpers;
-using aqua.Objects;
 using NHibernate.Linq;
 
 

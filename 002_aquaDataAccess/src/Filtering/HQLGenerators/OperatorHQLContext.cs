@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using NHibernate;
 
 namespace aqua.DataAccess.Filtering.HQLGenerators
 {
@@ -217,6 +218,35 @@ namespace aqua.DataAccess.Filtering.HQLGenerators
             return IsAquaElementProperty(_operandName, AquaElementPropertyType.CONTAINER_ID)
                 || IsAquaElementProperty(_operandName, AquaElementPropertyType.STORAGE_ID)
                 || IsAquaElementProperty(_operandName, AquaElementPropertyType.USER_ID);
+        }
+
+        /// <summary>
+        /// Binds the value of every parameter key handed out by GetParameterKey: arrays as
+        /// parameter lists (the IN / NOT IN form), natural sorting wrappers as their text,
+        /// anything else by its type.
+        /// </summary>
+        public void SetParameters(IQuery _query)
+        {
+            foreach (KeyValuePair<OperandValue, String> parameter in _ParameterKeys)
+            {
+                object value = parameter.Key.Value;
+                if (value is NaturalSortingStringWrapper)
+                {
+                    value = ((NaturalSortingStringWrapper)value).Value;
+                }
+                if (value is Array && !(value is byte[]))
+                {
+                    _query.SetParameterList(parameter.Value, ((Array)value).Cast<object>().ToList());
+                }
+                else if (value == null)
+                {
+                    _query.SetParameter(parameter.Value, null, NHibernate.NHibernateUtil.String);
+                }
+                else
+                {
+                    _query.SetParameter(parameter.Value, value);
+                }
+            }
         }
 
         /// <summary>

@@ -1,7 +1,6 @@
 using log4net;
 using NHibernate;
 using NHibernate.AdoNet;
-using NHibernate.AdoNet.Coordination;
 using NHibernate.Engine;
 using System.Data.Common;
 using System.Diagnostics;

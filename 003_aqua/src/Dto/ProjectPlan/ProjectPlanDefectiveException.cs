@@ -12,7 +12,26 @@ namespace aqua.Dto.ProjectPlan
 
         public ProjectPlanDefectiveException(string message, Exception innerException) : base(message, innerException) { }
 
-        protected ProjectPlanDefectiveException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+        public ProjectPlanDefectiveException(string message, int projectPlanId) : base(message)
+        {
+            ProjectPlanId = projectPlanId;
+        }
+
+        protected ProjectPlanDefectiveException(SerializationInfo info, StreamingContext context) : base(info, context)
+        {
+            ProjectPlanId = info.GetInt32(nameof(ProjectPlanId));
+        }
+
+        /// <summary>
+        /// The project plan that became invalid.
+        /// </summary>
+        public int ProjectPlanId { get; private set; }
+
+        public override void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            base.GetObjectData(info, context);
+            info.AddValue(nameof(ProjectPlanId), ProjectPlanId);
+        }
 
     }
 }
