@@ -12,9 +12,7 @@ using aqua.DataAccess.DataFetch;
 using aqua.Interfaces;
 using aqua.Remoting;
 using aqua.Dto.UserView;
-using aqua.Dto.RightsManagement.Exceptions;
 using aqua.BusinessLogic.ServerSide.Objects;
-using aqua.BusinessLogic.ServerSide.ServerDataFetch.DataFetchManager_AlertMessage;
 
 namespace aqua.BusinessLogic {
 	/// <summary>

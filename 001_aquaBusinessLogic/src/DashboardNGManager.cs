@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using aqua.BusinessLogic.ServerSide;
-using aqua.DashboardNG.Transfer;
 using aqua.DataAccess.NHibernateSupport;
 using aqua.Dto.DashboardNG;
 using aqua.Dto.RightsManagement;

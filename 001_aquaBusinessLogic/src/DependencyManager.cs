@@ -5,7 +5,6 @@ using System.Linq;
 using aqua.BusinessLogic.ServerSide;
 using aqua.BusinessLogic.ServerSide.Objects;
 using aqua.BusinessLogic.ServerSide.Util;
-using aqua.BusinessLogic.ServerSide.Util.RightsResultProcessors;
 using aqua.DataAccess;
 using aqua.DataAccess.NHibernateSupport;
 using aqua.Dto;
@@ -16,7 +15,6 @@ using aqua.Dto.RightsManagement;
 using aqua.Exceptions;
 using aqua.Interfaces;
 using aqua.Remoting;
-using aqua.Sync.aquaSyncInterface;
 using aqua.Utils;
 
 using Polly;

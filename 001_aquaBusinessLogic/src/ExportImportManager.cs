@@ -8,7 +8,6 @@ using aqua.DataAccess;
 using aqua.Dto.Import;
 using log4net;
 using aqua.BusinessLogic.ServerSide;
-using aqua.BusinessLogic.ServerSide.Functions;
 using aqua.Exceptions;
 using aqua.BusinessLogic.ServerSide.Util;
 using aqua.DataAccess.NHibernateSupport;

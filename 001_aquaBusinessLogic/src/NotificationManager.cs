@@ -9,9 +9,7 @@ using aqua.Dto.RightsManagement;
 using aqua.Remoting;
 using aqua.Dto.History;
 using aqua.DataAccess.NHibernateSupport;
-using aqua.Dto.LogContent;
 using aqua.DataAccess;
-using aqua.DataAccess.Criteria;
 using aqua.Utils;
 using aqua.BusinessLogic.ServerSide;
 

@@ -1,15 +1,10 @@
 using System;
 using aqua.Dto.Log;
 using aqua.Exceptions;
-using aqua.Dto.Status;
 using aqua.Dto.RightsManagement;
 using aqua.Dto.History;
-using aqua.Dto.Task;
 using aqua.Remoting;
-using aqua.DataAccess.Criteria;
 using aqua.DataAccess.NHibernateSupport;
-using aqua.Dto.Translation;
-using aqua.Dto.LogContent;
 using aqua.DataAccess;
 using aqua.BusinessLogic.ServerSide;
 

@@ -8,7 +8,6 @@ using aqua.Dto.History;
 using aqua.Dto.ProjectPlan;
 using aqua.Dto.ProjectPlan.Analysis.Collector;
 using aqua.Dto.ProjectPlan.Analysis.Evaluator;
-using aqua.Dto.ProjectPlan.Transport;
 using aqua.Dto.RightsManagement;
 using aqua.DataAccess.NHibernateSupport;
 using aqua.Exceptions;

@@ -16,6 +16,7 @@ using System;
 using System.Collections.Generic;
 using aqua.Utils;
 using NHibernate;
+using ObjectNotFoundException = aqua.Exceptions.ObjectNotFoundException;
 
 namespace aqua.BusinessLogic
 {

@@ -7,7 +7,6 @@ using aqua.Dto;
 using aqua.Dto.Reports;
 using aqua.Dto.Reports.Store;
 using aqua.Dto.Reports.Plugins;
-using aqua.Dto.StructuredData;
 using aqua.Exceptions;
 using aqua.Dto.Utils;
 using aqua.Interfaces;
@@ -22,6 +21,7 @@ using aqua.Dto.RightsManagement;
 using DI = aqua.DI.ServiceLocator;
 using IServerReportManager = aqua.BusinessLogic.ServerSide.IServerReportManager;
 using ServerReportManager = aqua.BusinessLogic.ServerSide.ServerReportManager;
+using ObjectNotFoundException = aqua.Exceptions.ObjectNotFoundException;
 
 namespace aqua.BusinessLogic
 {
@@ -44,8 +44,8 @@ namespace aqua.BusinessLogic
 		/// Klasicky konstruktor.
 		/// </summary>
 		public ReportManager()
-			: this(DI.ServiceProvider.GetRequiredService<IReportDataManager>(),
-				   DI.ServiceProvider.GetRequiredService<IServerReportManager>())
+			: this(aqua.DI.ServiceLocator.ServiceProvider.GetRequiredService<IReportDataManager>(),
+				   aqua.DI.ServiceLocator.ServiceProvider.GetRequiredService<IServerReportManager>())
 		{
 		}
 

@@ -1,5 +1,4 @@
 using DevExpress.Spreadsheet;
-using DevExpress.XtraLayout;
 using log4net.Repository.Hierarchy;
 using Microsoft.Extensions.DependencyInjection;
 using NHibernate;
@@ -8,36 +7,26 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using aqua.BusinessLogic.ServerSide;
-using aqua.BusinessLogic.ServerSide.ExtendedVersionCheck;
 using aqua.BusinessLogic.ServerSide.Objects;
 using aqua.BusinessLogic.ServerSide.Util;
 using aqua.DataAccess;
 using aqua.DataAccess.DataFetch;
-using aqua.DataAccess.Helpers;
 using aqua.DataAccess.NHibernateSupport;
 using aqua.Dto;
 using aqua.Dto.AttributeManagement;
 using aqua.Dto.BaseObject;
 using aqua.Dto.Requirements;
 using aqua.Dto.RightsManagement;
-using aqua.DTO.Util.Helpers;
 using aqua.Dto.Util;
 using aqua.Exceptions;
-using aqua.Exceptions.Reordering;
 using aqua.Interfaces;
 using aqua.Remoting;
 using aqua.Utils;
 using aqua.Utils.Touples;
-using aqua.Exceptions.Security;
 using aqua.DI;
-using aqua.Exceptions.ExtendedVersions;
 using System.Runtime.InteropServices.WindowsRuntime;
-using aqua.BusinessLogic.Synchr.Services;
-using aqua.Utils.Statics.Platform;
 using FlexCel.Core;
-using Quartz.Collection;
 using aqua.Dto.Security;
-using aqua.Dto.RightsManagement.ObjectsWithRights;
 
 namespace aqua.BusinessLogic
 {

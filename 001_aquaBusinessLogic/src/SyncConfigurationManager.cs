@@ -20,6 +20,7 @@ using NHibernate;
 using NHibernate.Criterion;
 using NHibernate.SqlCommand;
 using NHibernate.Transform;
+using ObjectNotFoundException = aqua.Exceptions.ObjectNotFoundException;
 
 namespace aqua.BusinessLogic
 {

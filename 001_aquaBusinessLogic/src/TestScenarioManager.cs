@@ -443,7 +443,7 @@ namespace aqua.BusinessLogic
             {
                 using(var writeScope = new ReadWriteSessionScope()) {
 
-                    ServerTestScenarioManager.ResumeAutomatedExecutionOfTestScenario(_testScenarioExecutionId);
+                    ServerTestScenarioManager.ResumeAutomatedExecutionOfTestScenario(_testScenarioExecutionId, null);
 
                     writeScope.Commit();
                 }

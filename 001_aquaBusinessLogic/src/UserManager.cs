@@ -28,7 +28,6 @@ using aqua.BusinessLogic.ServerSide.Objects.Security;
 using aqua.BusinessLogic.ServerSide;
 using aqua.Utils;
 using aqua.Utils.Validators;
-using aqua.Extensions;
 using aqua.DataFetch;
 using aqua.DataAccess.Caching;
 using aqua.DataAccess.Databases;
@@ -943,6 +942,29 @@ namespace aqua.BusinessLogic
             }
             
             throw new PermissionException(permissionCheckResult);
+        }
+
+        /// <summary>
+        /// The last activity stored for each user of the customer (latest LastTouch of the user's
+        /// session rows), marked Inactive; live sessions come from the licence assignment cache.
+        /// </summary>
+        private static IEnumerable<UserLastActivityInfo> GetUserLastActivityInfos(ISessionScope _sessionScope, int _customerId)
+        {
+            var data = _sessionScope.Session.CreateCriteria<UserSession>()
+                .Add(Restrictions.Eq(nameof(UserSession.CustomerId), _customerId))
+                .SetProjection(
+                    Projections.ProjectionList()
+                        .Add(Projections.Max(nameof(UserSession.LastTouch)))
+                        .Add(Projections.GroupProperty(nameof(UserSession.UserId))))
+                .List<object[]>();
+            return data.Select(res => new UserLastActivityInfo
+            {
+                UserId = int.Parse(res[1].ToString()),
+                LastActivity = (DateTime)res[0],
+                LicenseUsage = null,
+                ClientId = null,
+                State = UserSessionState.Inactive
+            }).ToList();
         }
 
         public (IList<UserLastActivityInfoWithUser> Items, int TotalCount, int PageSize) FetchUsersLastActivityInfo(string filter, IList<DataFetchSortInfo> sort, int startAt, int maxResults)

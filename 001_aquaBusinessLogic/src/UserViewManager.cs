@@ -7,13 +7,10 @@ using aqua.DataAccess.NHibernateSupport;
 using aqua.DataAccess.SignalR;
 using aqua.Dto;
 using aqua.Dto.Customization;
-using aqua.Dto.Linking;
 using aqua.Dto.UserView;
 using aqua.Exceptions;
-using aqua.Filtering;
 using aqua.Interfaces;
 using aqua.Remoting;
-using aqua.Services.Monitor;
 using aqua.SignalR.BackEnd;
 
 namespace aqua.BusinessLogic

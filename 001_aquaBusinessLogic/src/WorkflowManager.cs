@@ -3,7 +3,6 @@ using System.Linq;
 using aqua.BusinessLogic.ServerSide;
 using aqua.DataAccess;
 using aqua.DataAccess.Caching;
-using aqua.DataAccess.Init;
 using aqua.DataAccess.NHibernateSupport;
 using aqua.DataAccess.SignalR;
 using aqua.Dto;
@@ -13,7 +12,6 @@ using aqua.Dto.Tree;
 using aqua.Dto.Workflow;
 using aqua.Exceptions;
 using aqua.Interfaces;
-using aqua.Services.Monitor;
 using aqua.SignalR.BackEnd;
 
 namespace aqua.BusinessLogic

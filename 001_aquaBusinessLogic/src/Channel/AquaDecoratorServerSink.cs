@@ -13,7 +13,6 @@ using aqua.Utils;
 using log4net;
 using aqua.Exceptions;
 using aqua.Logger;
-using aqua.Util;
 using aqua.DataAccess.SignalR;
 using Newtonsoft.Json;
 using aqua.Remoting;

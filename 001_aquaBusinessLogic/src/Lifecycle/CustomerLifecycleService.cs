@@ -68,7 +68,7 @@ namespace aqua.BusinessLogic.Lifecycle
             _sessionProvider = sessionProvider;
         }
 
-        public void Initialize(Dto.Customer customer)
+        public void Initialize(aqua.Dto.RightsManagement.Customer customer)
         {
             _log.InfoFormat("Going to initialize customer {0} (ID: {1})...", customer.Name, customer.Id);
             
@@ -154,7 +154,7 @@ namespace aqua.BusinessLogic.Lifecycle
         /// Only sessions and agent entries are dropped here. The customer stays in the cache and
         /// its jobs keep running.
         /// </summary>
-        public void Disable(Dto.Customer customer)
+        public void Disable(aqua.Dto.RightsManagement.Customer customer)
         {
             _log.InfoFormat("Going to disable customer {0} (ID: {1})...", customer.Name, customer.Id);
 
@@ -171,7 +171,7 @@ namespace aqua.BusinessLogic.Lifecycle
         /// Sessions, jobs and syncs are stopped before the customer leaves the cache and the
         /// licence manager.
         /// </summary>
-        public void Remove(Dto.Customer customer)
+        public void Remove(aqua.Dto.RightsManagement.Customer customer)
         {
             _log.InfoFormat("Going to remove customer {0} (ID: {1})...", customer.Name, customer.Id);
 
@@ -200,7 +200,7 @@ namespace aqua.BusinessLogic.Lifecycle
             _databaseIterator.ExecuteForDefaultCustomerDatabase(() =>
             {
                 var scope = _sessionScopeProvider.CreateReadWriteSessionScope();
-                _rightsManagementDataManager.UpdateCustomerStatus(customerId, Dto.CustomerStatus.Failed);
+                _rightsManagementDataManager.UpdateCustomerStatus(customerId, aqua.Dto.RightsManagement.CustomerStatus.Failed);
                 scope.Commit();
             });
         }
@@ -209,7 +209,7 @@ namespace aqua.BusinessLogic.Lifecycle
         /// Shared by Disable and Remove. Drops security sessions, agent licence assignments and
         /// agent-code entries for one customer.
         /// </summary>
-        private void RemoveAllSessions(Dto.Customer customer)
+        private void RemoveAllSessions(aqua.Dto.RightsManagement.Customer customer)
         {
             _securityManager.RemoveSessionsByCustomer(customer.Id);
             _agentLicenseAssignmentCache.ResetCacheForCustomer(customer.Id);

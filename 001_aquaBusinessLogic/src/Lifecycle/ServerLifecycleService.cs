@@ -98,7 +98,7 @@ namespace aqua.BusinessLogic.Lifecycle
             // In single-tenant mode the exception is rethrown, Parallel.ForEach surfaces it as an
             // AggregateException, and the scheduler below is never started.
             Parallel.ForEach(customers, new ParallelOptions { MaxDegreeOfParallelism = _degreeOfParallelism },
-                (Dto.Customer customer) =>
+                (aqua.Dto.RightsManagement.Customer customer) =>
                 {
                     if (!customer.CustomerStatus.IsLoaded())
                     {

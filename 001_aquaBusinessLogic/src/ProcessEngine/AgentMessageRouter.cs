@@ -1,10 +1,6 @@
 using aqua.DataAccess;
 using aqua.DataAccess.Caching;
-using aqua.DataAccess.Caching.CacheSets;
-using aqua.DataAccess.Exceptions;
-using aqua.DataAccess.ProcessEngine;
 using aqua.Dto;
-using aqua.Dto.AgentConfigurations;
 using aqua.Dto.ProcessEngine;
 using aqua.Dto.ProcessEngine.AgentServer;
 using aqua.Utils;

@@ -29,6 +29,7 @@ using aqua.DataAccess.NHibernateSupport.CommitCommands;
 using aqua.DataAccess.Util;
 using Microsoft.Extensions.DependencyInjection;
 using ReadOnlySessionScope = aqua.DataAccess.NHibernateSupport.ReadOnlySessionScope;
+using ObjectNotFoundException = aqua.Exceptions.ObjectNotFoundException;
 
 namespace aqua.BusinessLogic.ProcessEngine
 {

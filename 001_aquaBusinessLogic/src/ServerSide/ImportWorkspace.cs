@@ -7,11 +7,9 @@ using aqua.Dto.Import;
 using System.Globalization;
 using aqua.Fields;
 using System.Collections.Generic;
-using aqua.Dto.ExtensionInterface;
 using aqua.DI;
 using System.IO.Compression;
 using System.Linq;
-using aqua.Dto.Enum;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace aqua.BusinessLogic.ServerSide
@@ -80,7 +78,7 @@ namespace aqua.BusinessLogic.ServerSide
 			if (!visibleFieldsCache.TryGetValue(objectType, out visibleFields))
 			{
 				var referenceFieldSet = new ReferenceFieldSet(ProjectTemplate);
-				visibleFields = ProjectTemplateHelper.GetVisibleFields(ProjectTemplate.GetBaseObjectTemplateByType(objectType), referenceFieldSet, objectType);
+				visibleFields = Util.ProjectTemplateHelper.GetVisibleFields(ProjectTemplate.GetBaseObjectTemplateByType(objectType), referenceFieldSet, objectType);
 				visibleFieldsCache.Add(objectType, visibleFields);
 			}
 

@@ -7,7 +7,6 @@ using aqua.BusinessLogic.ServerSide.Util;
 using aqua.Exceptions;
 using aqua.Utils;
 using log4net;
-using aqua.Caching;
 using aqua.DataAccess;
 using aqua.DataAccess.Caching;
 using aqua.Dto;

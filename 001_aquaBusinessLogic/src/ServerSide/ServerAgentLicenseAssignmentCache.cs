@@ -1,8 +1,6 @@
 using aqua.BusinessLogic.ServerSide.Objects.Licensing;
 using aqua.Dto;
 using aqua.Exceptions;
-using aqua.Exceptions.FileParsing;
-using aqua.TypeSafeEnum;
 using log4net;
 using System;
 using System.Collections.Concurrent;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO.Abstractions;
 using System.Linq;
-using aqua.BusinessLogic.TemporaryUploads;
 using aqua.DataAccess;
 using aqua.Dto;
 using aqua.Dto.Attachments;
@@ -13,6 +12,7 @@ using aqua.Utils.Attachments;
 using NHibernate;
 using TemporaryUpload = aqua.Dto.TemporaryUploads.TemporaryUpload;
 using DocumentRepositoryItem = aqua.Dto.Attachments.DocumentRepositoryItem;
+using ObjectNotFoundException = aqua.Exceptions.ObjectNotFoundException;
 
 namespace aqua.BusinessLogic.ServerSide
 {

@@ -16,8 +16,8 @@ using aqua.Utils.AuthenticationModules;
 using log4net;
 using log4net.Util;
 using Microsoft.Extensions.DependencyInjection;
-using AquaLicenseAssignment = aqua.BusinessLogic.ServerSide.Objects.Security.AquaLicenseAssignment;
-using SecurityManager = aqua.BusinessLogic.ServerSide.Objects.Security.SecurityManager;
+using AquaLicenseAssignment = aqua.BusinessLogic.ServerSide.AquaLicenseAssignment;
+using SecurityManager = aqua.BusinessLogic.ServerSide.SecurityManager;
 using aqua.Auth.SAML;
 using aqua.DI;
 

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Linq;
 using aqua.Dto.Interfaces;
 using aqua.Dto;
-using aqua.Dto.ExternalSchemeTypes;
 using aqua.Dto.Utils;
 using aqua.Exceptions;
 using aqua.DataAccess.NHibernateSupport;
@@ -18,7 +17,6 @@ using aqua.BusinessLogic.ServerSide.Util;
 using aqua.CrossProject;
 using aqua.CrossProject.Converter;
 using aqua.DataAccess;
-using aqua.DataAccess.BaseObject;
 using aqua.DataAccess.Caching;
 using aqua.DataAccess.DataFetch;
 using aqua.Dto.Attachments;
@@ -148,7 +146,7 @@ namespace aqua.BusinessLogic.ServerSide
                 }
                 else if(o.ObjectType == ObjectType.Script)
                 {
-                    foundObjects.Add(_serverScriptManager.GetScriptById(o.Id, null, out success, _currentUserId));
+                    foundObjects.Add(_serverScriptManager.GetScriptById(o.Id, null, out success, _currentUserId, true));
                 }
 
                 // Clearing the session after each object detaches everything loaded so far, so
@@ -339,7 +337,7 @@ namespace aqua.BusinessLogic.ServerSide
                 // prepare data for adjusting the target project if duplicate names are to be resolved
                 targetProjectContent = ProjectDataManager.GetProjectFolderContent(
                     BaseObjectDataFetchManagerAccessor.PrepareDataFetchProjectInfo(_targetProjectId, _targetProjectFolderId, false),
-                    ObjectTypeHelper.AllVisibleObjectTypes, false
+                    Util.ObjectTypeHelper.AllVisibleObjectTypes, false
                 );
             }
 

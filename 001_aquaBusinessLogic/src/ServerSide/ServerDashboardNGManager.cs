@@ -1,4 +1,3 @@
-using aqua.DashboardNG.Transfer;
 using aqua.DashboardNG.Widget.Data;
 using aqua.DashboardNG.Widget.Model;
 using aqua.DataAccess;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using aqua.BusinessLogic.ServerSide.Objects;
 using aqua.BusinessLogic.ServerSide.Util;
-using aqua.BusinessLogic.ServerSide.Util.RTFParser;
 using aqua.DataAccess;
 using aqua.DataAccess.Caching;
 using aqua.DI;
@@ -13,11 +12,9 @@ using aqua.Dto.History;
 using aqua.Dto.Log;
 using aqua.Dto.RightsManagement;
 using aqua.Dto.Tree;
-using aqua.Dto.Util.RTFParser;
 using aqua.Exceptions;
 using log4net;
 using NHibernate;
-using Attachment = aqua.Dto.Attachment;
 
 namespace aqua.BusinessLogic.ServerSide
 {

@@ -5,7 +5,6 @@ using System.Configuration;
 using System.Reflection;
 using aqua.DataAccess.Util;
 using aqua.Dto;
-using aqua.Util;
 
 namespace aqua.BusinessLogic.ServerSide
 {

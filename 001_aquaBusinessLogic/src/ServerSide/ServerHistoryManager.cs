@@ -32,7 +32,6 @@ using aqua.Dto.TestCases;
 using aqua.Dto.TestData;
 using aqua.Dto.TestScenarios;
 using aqua.Fields;
-using aqua.Translations;
 using aqua.Utils;
 using Microsoft.Extensions.DependencyInjection;
 using NHibernate.Collection.Generic;

@@ -7,7 +7,6 @@ using log4net;
 using aqua.Dto;
 using aqua.Dto.Label;
 using aqua.DataAccess;
-using aqua.Reviews.Extensions;
 using aqua.Utils;
 
 /// <summary>

@@ -10,7 +10,6 @@ using aqua.Dto.Notification;
 using aqua.Dto.ProjectPlan;
 using aqua.Dto.Sync;
 using aqua.Utils;
-using aquaLib;
 using log4net;
 using NHibernate;
 using System;

@@ -225,7 +225,7 @@ namespace aqua.BusinessLogic.ServerSide
                 }
             }
 
-            IProcessBuildingBlockRunner processRunner = new ProcessElementRunnerFactory().CreateRunner(_pee.ProcessingElement.ParentBuildingBlock);
+            IProcessBuildingBlockRunner processRunner = (IProcessBuildingBlockRunner)new ProcessElementRunnerFactory().CreateRunner(_pee.ProcessingElement.ParentBuildingBlock);
             processRunner.Finished(_pee.ProcessingElement, _pee.TestStepExecution);
         }
 

@@ -7,7 +7,6 @@ using System.Runtime.InteropServices;
 using System.Security;
 using System.Web;
 using FlexCel.Core;
-using FlexCel.Report;
 
 using DevExpress.Data.Filtering;
 
@@ -19,18 +18,11 @@ using NHibernate.Util;
 using Polly;
 
 using aqua.DataAccess;
-using aqua.DataAccess.ConfigCache;
-using aqua.DataAccess.FlexCelReports;
 using aqua.DataAccess.SignalR;
-using aqua.DataAccess.UserObjectsV2;
 using aqua.DataAccess.Caching;
 using aqua.DataAccess.NHibernateSupport;
-using aqua.DataAccess.NHibernateSupport.Sharding;
 using aqua.DataAccess.NHibernateSupport.CommitCommands;
-using aqua.DataAccess.Services;
 using aqua.DataAccess.DataFetch;
-using aqua.DataAccess.DataFetch.Criteria;
-using aqua.DataAccess.DataFetch.ObjectInformation;
 
 using aqua.Utils;
 using aqua.Logger;
@@ -39,43 +31,28 @@ using aqua.BusinessLogic;
 using aqua.Dto;
 using aqua.Dto.FolderCaching;
 using aqua.Dto.Tree;
-using aqua.Dto.FilterSort;
-using aqua.Dto.DashboardGallery;
 using aqua.Dto.Log;
-using aqua.Dto.Repository.SearchSortFilter;
 using aqua.Dto.ProjectPlan;
-using aqua.Dto.MultiObjectContainer;
 
 using aqua.Dto.Resources.Meeting;
-using aqua.Dto.Resources.Meeting.MeetingManagement;
 
-using aqua.Dto.Report;
-using aqua.Dto.Analysis;
-using aqua.Dto.Analysis.Cockpit;
-using aqua.Dto.Search;
 
 using aqua.Dto.Customization;
-using aqua.Dto.ProjectBudget;
 using aqua.Dto.ProjectPermissions;
-using aqua.Dto.Ragnarok;
 using aqua.Dto.Interfaces;
 
 using aqua.Dto.ConfigCache;
 using aqua.Dto.ConfigCache.Wrapper;
-using aqua.Dto.ConfigCache.LongStringDataInfo;
-using aqua.Dto.ConfigCache.WorkflowTree;
+using static aqua.Dto.ConfigCache.LongStringDataInfo;
 using aqua.Dto.UserObjects;
 using aqua.Dto.RightsManagement;
 using aqua.Dto.Resources;
 
 using aqua.SignalR.BackEnd;
 
-using aqua.Metadata;
 
 using aqua.Exceptions;
-using aqua.ExceptionHandling;
 
-using aqua.Resources.Events;
 
 using aqua.DI;
 using aqua.Services.FolderTree;

@@ -10,7 +10,6 @@ using aqua.BusinessLogic.ServerSide.Util;
 using aqua.DataAccess;
 using aqua.DI;
 using aqua.DataAccess.Caching;
-using aqua.DataAccess.CodeContracts;
 using aqua.DataAccess.NHibernateSupport;
 using aqua.Dto;
 using aqua.Dto.Agile;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using aqua.BusinessLogic.ServerSide.Objects;
-using aqua.BusinessLogic.ServerSide.Objects.Diagrams;
 using aqua.BusinessLogic.ServerSide.Objects.Licensing;
 using aqua.BusinessLogic.ServerSide.Objects.Security;
 using aqua.DataAccess;

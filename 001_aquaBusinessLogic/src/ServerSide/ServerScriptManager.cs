@@ -3,10 +3,8 @@ using aqua.DataAccess;
 using aqua.Dto;
 using aqua.Dto.Agile;
 using aqua.Dto.History;
-using aqua.Dto.History.Simple;
 using aqua.Dto.Log;
 using aqua.Dto.ProcessEngine;
-using aqua.Dto.ProcessEngine.Process;
 using aqua.Dto.Relations;
 using aqua.Dto.Tree;
 using NHibernate;
@@ -210,7 +208,7 @@ namespace aqua.BusinessLogic.ServerSide
         {
             Script s = NHibernateHelper.GetCurrentSession().Get<Script>(_scriptId);
 
-            Project project = Caching.ProjectCache.Instance.GetProjectById(s.ProjectId, ProjectContainers.None);
+            Project project = aqua.DataAccess.Caching.ProjectCache.Instance.GetProjectById(s.ProjectId, ProjectContainers.None);
 
             // Logged first, while the script and project name are still available.
             ServerOperationLogManager.SaveOperationLog(OperationLog.PrepareLogAdminProjectItemDelete(

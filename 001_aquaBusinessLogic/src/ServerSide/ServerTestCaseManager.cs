@@ -30,6 +30,7 @@ using NHibernate;
 using NHibernate.Collection;
 using NHibernate.Linq;
 using NHibernate.Transform;
+using aqua.LazyLoadSupport;
 
 namespace aqua.BusinessLogic.ServerSide
 {

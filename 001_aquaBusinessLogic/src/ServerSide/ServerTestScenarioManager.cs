@@ -292,7 +292,7 @@ namespace aqua.BusinessLogic.ServerSide
 
                 ServerDependencyManager.RecalculateDependenciesForObject(testScenario);
 
-                ServerNotificationManager.NotifyBaseObjectDeleted(testScenario, _editorId);
+                ServerNotificationManager.NotifyBaseObjectDeleted(testScenario, _editorId, false);
                 ServerSimpleHistoryManager.SaveItemSimpleHistory(null, testScenario);
 
                 // STORYBOOK-3026: also remove schedules from the TS so the it doesn't continue to create TSEs while in the recycle bin

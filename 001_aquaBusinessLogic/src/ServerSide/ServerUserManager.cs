@@ -594,7 +594,7 @@ namespace aqua.BusinessLogic.ServerSide
             string _generatedPassword,
             NotificationType notificationType)
         {
-            var notification = new Notification();
+            var notification = new aqua.Dto.Notification.Notification();
             notification.Body = ReplaceSpecialVariablesNotificationGeneratedPassword(_bodyTemplate, _user, _generatedPassword);
             notification.Subject = ReplaceSpecialVariablesNotificationGeneratedPassword(_subjectTemplate, _user, _generatedPassword);
             notification.Recipient = _user;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using aqua.DataAccess;
-using aqua.Dto.Administration;
 using aqua.Dto.ProcessEngine.Database;
 using aqua.Dto.ProcessEngine;
 using aqua.Dto.TestScenarios;

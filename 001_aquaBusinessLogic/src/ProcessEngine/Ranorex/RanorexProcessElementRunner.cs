@@ -3,7 +3,6 @@ using System.Linq;
 
 using aqua.DataAccess;
 using aqua.Dto.TestScenarios;
-using aqua.Dto.Administration;
 using aqua.Dto.ProcessEngine;
 
 namespace aqua.BusinessLogic.ProcessEngine.Ranorex

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using aqua.BusinessLogic.Util;
 using aqua.CrossProject;
 using aqua.DataAccess;
 using aqua.DI;
@@ -11,7 +10,6 @@ using aqua.DataAccess.NHibernateSupport;
 using aqua.Dto;
 using aqua.Dto.Log;
 using aqua.BusinessLogic.ServerSide.Objects;
-using aqua.BusinessLogic.ServerSide.ServerManager;
 using aqua.BusinessLogic.ServerSide.Util;
 using log4net;
 using Microsoft.Extensions.DependencyInjection;
@@ -193,7 +191,7 @@ namespace aqua.BusinessLogic.ServerSide.LongRunningTask
 
                     // False when the source folder still holds items. The task then ends as
                     // CompletedWithIssues rather than Failed.
-                    isSrcFolderDeleted = ServerProjectManager.DeleteProjectFolder(_SrcFolderId, srcSrcProject.CustomerId);
+                    isSrcFolderDeleted = ServerProjectManager.DeleteProjectFolder(_SrcFolderId, srcSrcProject.CustomerId, null, true);
 
                     ss.Commit();
                 }                

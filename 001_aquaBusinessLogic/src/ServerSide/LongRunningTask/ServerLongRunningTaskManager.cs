@@ -22,7 +22,7 @@ namespace aqua.BusinessLogic.ServerSide.LongRunningTask
         private static readonly log4net.ILog _Log = log4net.LogManager.GetLogger(typeof(ProjectManager));
 
         #region Facade Methods
-        LongRunningTaskInfo IServerLongRunningTaskManager.Execute(aqua.LongRunningTask.LongRunningTask task)
+        LongRunningTaskInfo IServerLongRunningTaskManager.Execute(LongRunningTask task)
         {
             return Execute(task);
         }
@@ -31,7 +31,7 @@ namespace aqua.BusinessLogic.ServerSide.LongRunningTask
         /// To execute a long running task
         /// </summary>
         /// <param name="_task">The long running task to execute</param>
-        public static LongRunningTaskInfo Execute(aqua.LongRunningTask.LongRunningTask _task)
+        public static LongRunningTaskInfo Execute(LongRunningTask _task)
         {
             LongRunningTaskInfo result;
 
@@ -118,7 +118,7 @@ namespace aqua.BusinessLogic.ServerSide.LongRunningTask
         #endregion
 
         #region Private Fields
-        private static IDictionary<string, aqua.LongRunningTask.LongRunningTask> _Tasks = new Dictionary<string, aqua.LongRunningTask.LongRunningTask>();
+        private static IDictionary<string, LongRunningTask> _Tasks = new Dictionary<string, LongRunningTask>();
         private static readonly long _TaskInfoKeepTimeMinutes = 12 /*h*/ * 60;
         #endregion
 
@@ -130,9 +130,9 @@ namespace aqua.BusinessLogic.ServerSide.LongRunningTask
         private class LongRunningTaskRunner
         {
             private readonly int _CustomerId;
-            private readonly aqua.LongRunningTask.LongRunningTask _Task;
+            private readonly LongRunningTask _Task;
 
-            public LongRunningTaskRunner(aqua.LongRunningTask.LongRunningTask _task)
+            public LongRunningTaskRunner(LongRunningTask _task)
             {
                 _Task = _task;
                 // Read on the thread calling Execute, before the worker starts, so the task runs

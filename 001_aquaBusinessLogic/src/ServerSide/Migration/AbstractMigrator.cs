@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using aqua.Dto;
-using aqua.DataAccess.NHibernate;
 using aqua.DataAccess.NHibernateSupport;
 
 using log4net;

@@ -12,7 +12,6 @@ using aqua.Dto.RightsManagement;
 using aqua.Utils;
 using aqua.BusinessLogic.ServerSide.Notification.Builder;
 using log4net;
-using aqua.Dto.Template;
 
 namespace aqua.BusinessLogic.ServerSide.Notification
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 
-using aqua.BusinessLogic.ServerSide.Projects;
 using aqua.DataAccess.Caching;
 using aqua.DI;
 using aqua.Dto.Customization;

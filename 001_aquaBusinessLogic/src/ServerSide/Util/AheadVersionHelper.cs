@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using aqua.Utils;
 using aqua.Dto;
-using aqua.Util;
 
 
 namespace aqua.BusinessLogic.ServerSide.Util

@@ -1,13 +1,10 @@
 using System.Linq;
 using aqua.Dto.Relations;
-using aqua.Dto.Span;
 using NHibernate;
 
 using aqua.Dto;
 using aqua.Dto.Requirements;
-using aqua.Dto.Enum;
 using aqua.Dto.Interfaces;
-using aqua.Dto.Spans;
 
 namespace aqua.BusinessLogic.ServerSide.Util
 {

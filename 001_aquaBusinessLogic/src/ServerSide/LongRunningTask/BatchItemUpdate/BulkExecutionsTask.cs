@@ -1,6 +1,7 @@
 using System;
 using aqua.BusinessLogic.ServerSide.LongRunningTask.BatchItemUpdate.Worker;
 using aqua.DI;
+using aqua.Dto;
 using aqua.Dto.BaseObject;
 using aqua.Dto.Interfaces;
 using aqua.LongRunningTask;

@@ -7,7 +7,6 @@ using aqua.Dto.BaseObject;
 using aqua.Dto.Interfaces;
 using aqua.Fields.Update;
 using aqua.LongRunningTask;
-using aqua.RestClient;
 
 using Microsoft.Extensions.DependencyInjection;
 

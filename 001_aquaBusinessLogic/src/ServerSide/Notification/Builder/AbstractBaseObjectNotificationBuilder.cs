@@ -4,21 +4,14 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
-using aqua.BusinessLogic.ServerSide.CustomPlugin;
 using aqua.BusinessLogic.ServerSide.Notification.Builder;
 using aqua.Dto;
 using aqua.Dto.Notification;
 using aqua.Utils;
 using aqua.DataAccess;
 using System.Web;
-using FlexCel.Render;
-using FlexCel.Report;
 using FlexCel.Core;
-using aqua.Dto.Enum;
 using log4net;
-using aqua.Dto.CustomPlugin;
-using aqua.BusinessLogic.BaseClasses;
-using aqua.Dto.Template;
 using System.Security.Policy;
 
 namespace aqua.BusinessLogic.ServerSide.Notification.Builder

@@ -7,7 +7,6 @@ using aqua.DI;
 using aqua.Dto;
 using aqua.Dto.Customization;
 using aqua.Dto.RightsManagement;
-using aqua.Dto.Users;
 using aqua.Services.FolderTree;
 using aqua.Utils;
 using Microsoft.Extensions.DependencyInjection;

@@ -5,7 +5,6 @@ using aqua.Dto.History.Elements;
 using aqua.Dto.Notification;
 using aqua.Dto.ProjectPlan;
 using aqua.Fields;
-using aqua.BusinessLogic.ServerSide.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Linq;

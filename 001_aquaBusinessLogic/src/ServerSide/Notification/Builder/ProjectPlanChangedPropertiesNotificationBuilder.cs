@@ -1,13 +1,9 @@
 using System.Text;
 using aqua.Dto.ProjectPlan;
 using aqua.Dto.Notification;
-using aqua.Services.Session;
 using aqua.Interfaces;
-using aqua.Timer;
 using aqua.Dto;
 using aqua.Fields;
-using aqua.BusinessLogic.ServerSide.Helpers;
-using aqua.BusinessLogic.ServerSide.Globalization;
 
 using aqua.Dto.History.Elements;
 using aqua.Dto.History;

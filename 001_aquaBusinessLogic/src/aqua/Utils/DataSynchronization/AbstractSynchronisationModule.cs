@@ -8,7 +8,6 @@ using aqua.Dto;
 using aqua.Dto.Utils;
 using aqua.Dto.Tree;
 using aqua.Dto.Notification;
-using aqua.Utils.ExceptionManagement;
 using aqua.BusinessLogic.ServerSide;
 using aqua.BusinessLogic.DataSynchronization;
 using log4net;

@@ -1,0 +1,7 @@
+namespace aqua.BusinessLogic.ServerSide.Migration.Variables
+{
+    public interface ITestJobExecutionTemplateMigrator
+    {
+        void MigrateTestJobExecutionTemplate();
+    }
+}

@@ -1,0 +1,12 @@
+namespace aqua.BusinessLogic.ServerSide.Test
+{
+  /// <summary>
+  /// Test hooks (only with EnableTesting).
+  /// </summary>
+  public interface ITestService
+  {
+    void Reinitialize();
+
+    void InitializeDataAccess();
+  }
+}

@@ -1,0 +1,10 @@
+namespace aqua.BusinessLogic.StartUp
+{
+    /// <summary>
+    /// Loads per-customer module data at customer start.
+    /// </summary>
+    public interface IModuleInitializationService
+    {
+        void InitializeItemNameSubstitution();
+    }
+}
