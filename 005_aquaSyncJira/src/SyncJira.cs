@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Security;
 using System.Text;
 using Microsoft.Extensions.DependencyInjection;
 using aqua.BusinessLogic.ServerSide;

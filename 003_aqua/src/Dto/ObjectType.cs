@@ -34,5 +34,6 @@ namespace aqua.Dto
         Execution = 23,
         Planning = 24,
         DataFile = 25,
+        Issue = 26,
     }
 }

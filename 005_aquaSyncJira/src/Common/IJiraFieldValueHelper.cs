@@ -3,19 +3,14 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.Remoting.Messaging;
 using aqua.BusinessLogic.ServerSide.Objects;
-using aqua.BusinessLogic.SyncException;
-using aqua.BusinessLogic.SyncJira.Rest;
 using aqua.Dto;
 using aqua.Dto.Attachments;
 using aqua.Dto.Customization;
 using aqua.Dto.Discussions;
-using aqua.Dto.Events;
-using aqua.Dto.Tasks;
 using aqua.SyncJira.Configuration;
 using aqua.SyncJira.Dto;
 using aqua.SyncJira.Dto.SyncDataXml;
 using aqua.SyncJira.Rest;
-using aqua.SyncJira.Rest.Dto;
 using aqua.Utils;
 
 namespace aqua.SyncJira.Common

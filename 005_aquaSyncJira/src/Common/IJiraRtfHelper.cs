@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using aqua.BusinessLogic.ServerSide.Objects;
-using aqua.BusinessLogic.SyncJira.Rest;
 using aqua.Dto.Attachments;
 using aqua.Dto.Customization;
 using aqua.SyncJira.Dto;

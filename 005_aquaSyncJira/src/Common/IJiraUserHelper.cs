@@ -1,13 +1,8 @@
 using System.Collections.Generic;
 using System.Net.Sockets;
-using aqua.BusinessLogic.ServerSide.Connector;
-using aqua.BusinessLogic.SyncJira.Rest;
-using aqua.BusinessLogic.SyncJira.Rest.Dto.Attachments;
 using aqua.Dto;
 using aqua.Dto.Attachments;
 using aqua.Dto.Customization;
-using aqua.Dto.Customization.Properties;
-using aqua.Dto.Tasks;
 using aqua.SyncJira.Dto;
 using aqua.SyncJira.Dto.SyncDataXml;
 using aqua.SyncJira.Rest;

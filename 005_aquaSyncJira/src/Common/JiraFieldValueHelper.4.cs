@@ -2,40 +2,24 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using aqua.BasicDataTypes;
-using aqua.BusinessLogic.Aquaportal.Settings;
 using aqua.BusinessLogic.ServerSide;
 using aqua.DataAccess;
-using aqua.DataAccess.AquaClientInterface;
 using aqua.Dto;
 using aqua.Dto.Attachments;
 using aqua.Dto.Discussions;
-using aqua.Dto.HelperClasses;
-using aqua.Dto.HelperClasses.Attachments;
-using aqua.Dto.Json;
-using aqua.Dto.MongoClasses;
 using aqua.Dto.Sync;
-using aqua.DTO.MongoClasses;
-using aqua.Helpers;
 using aqua.Interfaces;
 using aqua.Logging;
-using aqua.Repository;
 using aqua.SyncJira.Common.Exceptions;
 using aqua.SyncJira.Configuration;
 using aqua.SyncJira.Dto;
 using aqua.SyncJira.Dto.SyncDataXml;
 using aqua.Utils;
-using aqua.IDTO;
-using aqua.BusinessLogic.Aquaportal.Jira;
-using aqua.Jira;
 using System.Data;
 using aqua.SyncJira.Rest;
 using Microsoft.Extensions.DependencyInjection;
 using aqua.DI;
 using log4net;
-using aqua.Utils.Logging;
-using aqua.DataAccess.Contracts;
-using aqua.SyncJira.Rest.Dto;
 
 namespace aqua.SyncJira.Common
 {
@@ -367,7 +351,7 @@ namespace aqua.SyncJira.Common
                 // Tracks the newest DateModified across all posts, deleted ones included, and
                 // saves it as NewestKnownPost.
                 if (post.DateModified > _newestKnownPost)
-                    _newestKnownPost = post.DateModified;
+                    _newestKnownPost = (DateTime)post.DateModified;
 
                 // Deleted posts never get a comment, and linked posts are skipped so no duplicates
                 // are created.

@@ -183,7 +183,7 @@ namespace aqua.SyncJira.Common
                     // text, ignoring images. The first match is paired with the enclosure, and
                     // each comment can be paired only once.
                     JiraComment jiraComment = jiraComments.Values.Where(comment => !foundComments.Contains(comment.id)).FirstOrDefault(
-                        c => JiraRtfHelper.IsCommentMarkupEqualIgnoreImages(aquaEnclosure.PlainText, _JiraRtfHelper.ExtractBodyFromJiraComment(c.body)));
+                        c => JiraRtfHelper.IsCommentMarkupEqualIgnoreImages(aquaEnclosure.PlainText, JiraRtfHelper.ExtractBodyFromJiraComment(c.body)));
                     if (jiraComment != null)
                     {
                         _Log.DebugFormat("Jira comment {0} and aqua enclosure {1} only differ in embedded images. Mapping them and updating aqua enclosure",

@@ -2,7 +2,6 @@ using aqua.BusinessLogic.ServerSide;
 using aqua.Dto;
 using aqua.Dto.Discussions;
 using aqua.DataAccess;
-using aqua.Logic;
 using aqua.SyncJira.Common.Exceptions;
 using aqua.SyncJira.Dto;
 using aqua.SyncJira.Dto.SyncDataXml;

@@ -9,7 +9,6 @@ using aqua.Dto.Agile;
 using aqua.Dto.Attachments;
 using aqua.Dto.Customization;
 using aqua.Dto.Discussions;
-using aqua.Dto.dsDefectEnclosures;
 using aqua.DI;
 using aqua.SyncJira.Common.Exceptions;
 using aqua.SyncJira.Configuration;

@@ -1,12 +1,9 @@
 using aqua.Dto.Attachments;
 using aqua.Dto.Discussions;
-using aqua.Dto.Enums;
 using aqua.Utils;
 using aqua.SyncJira.Dto;
-using aqua.Dto.Constants;
 using aqua.Dto;
 using AngleSharp.Dom;
-using aqua.Dto.dsDefectEnclosures;
 
 namespace aqua.SyncJira.Common
 {

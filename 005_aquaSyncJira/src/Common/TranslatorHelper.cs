@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using aqua.SyncInterface;
 using aqua.SyncJira.Dto;
 using System.Collections;
 using aqua.Dto;
@@ -12,7 +11,6 @@ using aqua.SyncJira.Rest;
 using aqua.Utils;
 using aqua.SyncJira.Common.Exceptions;
 using aqua.Dto.Attachments;
-using aqua.Dto.BaseObjects;
 
 namespace aqua.SyncJira.Common
 {
@@ -282,7 +280,7 @@ namespace aqua.SyncJira.Common
         /// <summary>
         /// The internal sync item data
         /// </summary>
-        public Dto.SyncDataXml.SyncItemData SyncItemData { get { if (_SyncItemData == null) _SyncItemData = SyncJira.Dto.SyncDataXml.SyncItemData.FromXml(_SyncItem.SyncDataXml); return _SyncItemData; } }
+        public Dto.SyncDataXml.SyncItemData SyncItemData { get { if (_SyncItemData == null) _SyncItemData = aqua.SyncJira.Dto.SyncDataXml.SyncItemData.FromXml(_SyncItem.SyncDataXml); return _SyncItemData; } }
 
         /// <summary>
         /// The last error Mesaage
@@ -293,7 +291,7 @@ namespace aqua.SyncJira.Common
         private aqua.Dto.Sync.SyncItem _SyncItem;
 
         // The internal data of the SyncDataXml field
-        private SyncJira.Dto.SyncDataXml.SyncItemData _SyncItemData;
+        private aqua.SyncJira.Dto.SyncDataXml.SyncItemData _SyncItemData;
 
         #endregion
 

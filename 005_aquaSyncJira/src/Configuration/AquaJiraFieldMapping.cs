@@ -1,8 +1,5 @@
 using aqua.Dto.Attachments;
 using aqua.Dto.Customization;
-using aqua.Dto.Messaging;
-using aqua.Dto.Tasks;
-using aqua.Extensibility.Creation;
 using aqua.SyncJira.Dto;
 using aqua.SyncJira.Dto.Private;
 using aqua.SyncJira.Dto.SyncDataXml;
@@ -62,6 +59,10 @@ namespace aqua.SyncJira.Common
         FailedAutoMergeNoRetry,
         ForceMerge,
         ForceMergeFailed,
+        /// <summary>
+        /// A forced merge that failed; the same stored value as <see cref="ForceMergeFailed"/>.
+        /// </summary>
+        FailedManualMergeNoRetry = ForceMergeFailed,
         /// <summary>
         /// Kept apart from the other values at 100 so more states can be added before it without
         /// renumbering.

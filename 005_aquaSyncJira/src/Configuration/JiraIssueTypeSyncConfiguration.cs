@@ -95,7 +95,7 @@ namespace aqua.SyncJira.Configuration
             // values replace them.
             this.JiraIssueTypeId = new long?(1L);
             this.JiraIssueTypeName = "Bug";
-            this.aquaObjectType = Dto.ObjectType.Issue;
+            this.aquaObjectType = aqua.Dto.ObjectType.Issue;
             // Lists start empty so that configurations without these arrays in the XML can still
             // be enumerated.
             this.FieldMappings = new List<JiraFieldMapping>();

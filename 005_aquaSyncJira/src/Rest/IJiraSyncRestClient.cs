@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using aqua.SyncJira.Dto;
 using aqua.SyncJira.Dto.Private;
-using aqua.SyncJira.Rest.Dto;
 
 namespace aqua.SyncJira.Rest
 {

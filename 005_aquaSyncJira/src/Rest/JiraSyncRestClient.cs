@@ -202,7 +202,7 @@ namespace aqua.SyncJira.Rest
                 this.Authentication.AddAuthentication(_RestClient);
                 if (this.Authentication.AllowProxy)
                 {
-                    WebProxyInfo       proxy = new WebProxyInfo(_ProxyUrl, _ProxyUsername, _ProxyPassword, _ProxyPassword);
+                    WebProxyInfo       proxy = new WebProxyInfo(_ProxyUrl, _ProxyUsername, _ProxyPassword, _ProxyUserDomain);
                     _RestClient.Proxy = proxy;
                     _Log.DebugFormat("Proxy configuration for connection to Jira: {0}", proxy.GetInfo());
                 }
@@ -576,7 +576,7 @@ namespace aqua.SyncJira.Rest
                     var webClient = new WebClient();
                     if (this.Authentication.AllowProxy)
                     {
-                        webClient.Proxy = new WebProxyInfo(_ProxyUrl, _ProxyUsername, _ProxyPassword, _ProxyPassword);
+                        webClient.Proxy = new WebProxyInfo(_ProxyUrl, _ProxyUsername, _ProxyPassword, _ProxyUserDomain);
                     }
                     this.Authentication.AddAuthentication(webClient);
                     return webClient.DownloadData(_contentUrl);
