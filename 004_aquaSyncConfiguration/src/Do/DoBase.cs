@@ -1,4 +1,3 @@
-using aquaLib;
 using System.ComponentModel;
 
 namespace aquaSyncConfiguration.Do {

@@ -2,8 +2,6 @@ using System;
 using aqua;
 using aqua.Dto;
 using aqua.Dto.Sync;
-using aqua.Logic;
-using aquaClientUtils;
 using aquaSyncConfiguration.Do.Jira;
 using aquaSyncConfiguration.ManagerClasses;
 

@@ -768,17 +768,17 @@ namespace aquaSyncConfiguration.Common.Jira
         {
             if (_jiraMapping.JiraFieldReadOnly && !_aquaField.ReadOnly)
             {
-                return JiraFieldSyncDirection.ONE_WAY_AQUA_TO_JIRA;
+                return JiraFieldSyncDirection.ToJiraOnly;
             }
             if (!_jiraMapping.JiraFieldReadOnly && _aquaField.ReadOnly)
             {
-                return JiraFieldSyncDirection.ONE_WAY_JIRA_TO_AQUA;
+                return JiraFieldSyncDirection.ToAquaOnly;
             }
             if (_jiraMapping.FieldCategory != _aquaField.FieldCategory)
             {
-                return JiraFieldSyncDirection.ONE_WAY_JIRA_TO_AQUA;
+                return JiraFieldSyncDirection.ToAquaOnly;
             }
-            return JiraFieldSyncDirection.BOTH_WAY;
+            return JiraFieldSyncDirection.Bidirectional;
         }
 
         /// <summary>

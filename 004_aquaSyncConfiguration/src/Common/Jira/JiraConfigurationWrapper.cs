@@ -347,7 +347,7 @@ namespace aquaSyncConfiguration.Common.Jira
                 statusMap.JiraItemFieldName = "Status";
                 statusMap.DictionaryItemMappings = _PrepareJiraDictionaryMappings("Status", false);
                 statusMap.AquaItemFieldProperty = "Status";
-                statusMap.FieldSyncDirection = aqua.SyncJira.Configuration.JiraFieldSyncDirection.AquaToJiraOnly;
+                statusMap.FieldSyncDirection = aqua.SyncJira.Configuration.JiraFieldSyncDirection.ToJiraOnly;
                 statusMap.JiraItemFieldId = "status";
                 jiraSyncCfg.JiraIssueTypeSyncConfiguration.FieldMappings.Add(statusMap);
             }

@@ -17,7 +17,7 @@ using aquaSyncConfiguration.Data.ProjectTree;
 using aquaSyncConfiguration.Do;
 using aquaSyncConfiguration.Do.Jira;
 using aquaSyncConfiguration.ManagerClasses;
-using aquaSyncConfiguration.ManagerClasses.InterfaceManager;
+using static aquaSyncConfiguration.ManagerClasses.InterfaceManager;
 using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Controls;
 using DevExpress.XtraWizard;
@@ -740,8 +740,8 @@ namespace aquaSyncConfiguration.Common.WizardControllers
                         // Dictionary types AutomapColor and AutomapName both turn on Automap; only
                         // AutomapColor also turns on Autocreate. _PrepareJiraDictionaryMappings
                         // maps these flags back to the same two types.
-                        editDictionaryMapping.Automap = (jiraFieldMapping.DictionaryItemMappings.JiraDictionaryType == JiraDictionaryType.AutomapColor || jiraFieldMapping.DictionaryItemMappings.JiraDictionaryType == JiraDictionaryType.AutomapName);
-                        editDictionaryMapping.Autocreate = (jiraFieldMapping.DictionaryItemMappings.JiraDictionaryType == JiraDictionaryType.AutomapColor);
+                        editDictionaryMapping.Automap = (jiraFieldMapping.DictionaryItemMappings.JiraDictionaryType == JiraDictionaryType.AutoMapAndCreateNewValues || jiraFieldMapping.DictionaryItemMappings.JiraDictionaryType == JiraDictionaryType.AutoMapNewValues);
+                        editDictionaryMapping.Autocreate = (jiraFieldMapping.DictionaryItemMappings.JiraDictionaryType == JiraDictionaryType.AutoMapAndCreateNewValues);
 
                         // The Automap and Autocreate flags are read before this null check. A
                         // mapping whose DictionaryItemMappings is null throws on the line above
@@ -1358,7 +1358,7 @@ namespace aquaSyncConfiguration.Common.WizardControllers
                 jiraFieldMappingForStatus.JiraItemFieldName = "Status";  // does not matter for rest
                 jiraFieldMappingForStatus.DictionaryItemMappings = _PrepareJiraDictionaryMappings("Status", false, false);
                 jiraFieldMappingForStatus.AquaItemFieldProperty = "Status";
-                jiraFieldMappingForStatus.FieldSyncDirection = JiraFieldSyncDirection.FromJiraToAqua;
+                jiraFieldMappingForStatus.FieldSyncDirection = JiraFieldSyncDirection.ToAquaOnly;
                 jiraFieldMappingForStatus.JiraItemFieldId = "status";
                 jiraSyncConfiguration.JiraIssueTypeSyncConfiguration.FieldMappings.Add(jiraFieldMappingForStatus);
             }
@@ -1387,29 +1387,29 @@ namespace aquaSyncConfiguration.Common.WizardControllers
                     // version mappings carry no element list.
                     if (IsSoap && (dictEdit.JiraDictionary.DictionaryType == DoJiraDictionary.DictionaryTypeEnum.Version))
                     {
-                        retVal.JiraDictionaryType = JiraDictionaryType.ConstantVersion;
+                        retVal.JiraDictionaryType = JiraDictionaryType.Version;
                         return retVal;
                     }
 
                     if (IsSoap && dictEdit.ImplicitMapping)
                     {
-                        retVal.JiraDictionaryType = JiraDictionaryType.ConstantString;
+                        retVal.JiraDictionaryType = JiraDictionaryType.ImplicitMapping;
                         return retVal;
                     }
 
-                    retVal.JiraDictionaryType = JiraDictionaryType.Explicit;
+                    retVal.JiraDictionaryType = JiraDictionaryType.Default;
                     if (IsRest)
                     {
                         // Automap without Autocreate becomes AutomapName, and with Autocreate
                         // becomes AutomapColor. Autocreate without Automap stays Explicit.
                         if (dictEdit.Automap && !dictEdit.Autocreate)
                         {
-                            retVal.JiraDictionaryType = JiraDictionaryType.AutomapName;
+                            retVal.JiraDictionaryType = JiraDictionaryType.AutoMapNewValues;
                         }
 
                         if (dictEdit.Automap && dictEdit.Autocreate)
                         {
-                            retVal.JiraDictionaryType = JiraDictionaryType.AutomapColor;
+                            retVal.JiraDictionaryType = JiraDictionaryType.AutoMapAndCreateNewValues;
                         }
                     }
 

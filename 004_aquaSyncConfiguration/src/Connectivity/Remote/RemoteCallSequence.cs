@@ -243,7 +243,7 @@ namespace aquaSyncConfiguration.Connectivity.Remote
                     call.Execute(() => _action(call));
                     // Cancelled means the user asked to abort, even if the action then ended
                     // normally.
-                    return call.AbortRequested ? CallExecutionStatus.Cancelled : CallExecutionStatus.Complete;
+                    return call.AbortRequested ? CallExecutionStatus.Aborted : CallExecutionStatus.Success;
                 }
             }
             catch(RemoteCallFailedException upperEx)

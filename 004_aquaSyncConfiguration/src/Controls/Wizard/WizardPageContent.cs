@@ -50,5 +50,21 @@ namespace aquaSyncConfiguration.Controls.Wizard {
         [Browsable(true)]
         public string PageText { get; set; }
 
+        /// <summary>
+        /// Hands the page its configuration and controller; the controller calls it once when it
+        /// builds the pages.
+        /// </summary>
+        public virtual void Initialize(DoSyncModuleConfiguration _doSyncModuleConfiguration, IWizardController _wizardController) {
+            _WizardController = _wizardController;
+            _DoSyncModuleConfiguration = _doSyncModuleConfiguration;
+            _SpecificConfiguration = _doSyncModuleConfiguration.SpecificConfiguration;
+        }
+
+        /// <summary>
+        /// Called each time the wizard switches to this page, so it can refresh what it shows.
+        /// </summary>
+        public virtual void InitializeOnSwitch() {
+        }
+
     }
 }

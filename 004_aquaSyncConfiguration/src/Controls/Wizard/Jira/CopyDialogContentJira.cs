@@ -11,7 +11,7 @@ namespace aquaSyncConfiguration.Controls.Wizard.Jira
     using aquaSyncConfiguration.Do.Jira;
     using aquaSyncConfiguration.Forms;
     using aquaSyncConfiguration.ManagerClasses;
-    using aquaSyncConfiguration.ManagerClasses.InterfaceManager;
+    using static aquaSyncConfiguration.ManagerClasses.InterfaceManager;
     using DevExpress.XtraEditors;
     using DevExpress.XtraEditors.Controls;
     using DevExpress.XtraEditors.Repository;

@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using aquaLib;
 using aquaSyncConfiguration.Common.Jira;
 using aquaSyncConfiguration.Common.WizardControllers;
 using aquaSyncConfiguration.Do.Jira;

@@ -191,7 +191,7 @@ namespace aquaSyncConfiguration.Controls.Wizard.Jira
                         }
 
                         // for unique ID / parent / jira link, require a text or unmapped field
-                        if (_MappingAquaFieldHolder.FieldCategory == JiraFieldCategory.LongText ||
+                        if (_MappingAquaFieldHolder.FieldCategory == JiraFieldCategory.Text ||
                             _MappingAquaFieldHolder.FieldCategory == JiraFieldCategory.Unmapped)
                         {
                             // One item instance is added to the ID, version, parent and link

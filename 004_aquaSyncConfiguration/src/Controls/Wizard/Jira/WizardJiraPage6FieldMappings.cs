@@ -106,9 +106,9 @@ namespace aquaSyncConfiguration.Controls.Wizard.Jira
       // The Jira-to-aqua direction is offered only for REST. SOAP rows can pick only bidirectional
       // or aqua-to-Jira.
       if (_JiraWizardController.IsRest)
-        _RepositoryItemDirection.Items.Add(new ImageComboBoxItem() { Value = JiraFieldSyncDirection.JiraToAqua, Description = "To aqua →" });
+        _RepositoryItemDirection.Items.Add(new ImageComboBoxItem() { Value = JiraFieldSyncDirection.ToAquaOnly, Description = "To aqua →" });
 
-      _RepositoryItemDirection.Items.Add(new ImageComboBoxItem() { Value = JiraFieldSyncDirection.AquaToJira, Description = "← To Jira" });
+      _RepositoryItemDirection.Items.Add(new ImageComboBoxItem() { Value = JiraFieldSyncDirection.ToJiraOnly, Description = "← To Jira" });
 
       _SmallImages.AddImage(IconHelper.GetInstance().GetIcon(IconHelper.IconType.CircleExclamation, System.Drawing.Color.Black, 8, 16));
       _SmallImages.AddImage(IconHelper.GetInstance().GetIcon(IconHelper.IconType.Lock, System.Drawing.Color.Black, 8, 16));
@@ -181,7 +181,7 @@ namespace aquaSyncConfiguration.Controls.Wizard.Jira
                       // AquaToJira. A pair where both sides are read-only is never restored.
                       if (
                         !_doJiraFieldMapping.JiraFieldReadOnly && !_fieldHolder.ReadOnly ||
-                        (_doJiraFieldMapping.JiraFieldReadOnly && !_fieldHolder.ReadOnly && _fieldMapping.FieldSyncDirection == JiraFieldSyncDirection.JiraToAqua || !_doJiraFieldMapping.JiraFieldReadOnly && _fieldHolder.ReadOnly && _fieldMapping.FieldSyncDirection == JiraFieldSyncDirection.AquaToJira))
+                        (_doJiraFieldMapping.JiraFieldReadOnly && !_fieldHolder.ReadOnly && _fieldMapping.FieldSyncDirection == JiraFieldSyncDirection.ToAquaOnly || !_doJiraFieldMapping.JiraFieldReadOnly && _fieldHolder.ReadOnly && _fieldMapping.FieldSyncDirection == JiraFieldSyncDirection.ToJiraOnly))
                       {
                         _doJiraFieldMapping.AquaItemField = _fieldHolder;
                         _doJiraFieldMapping.FieldSyncDirection = _fieldMapping.FieldSyncDirection;
@@ -213,7 +213,7 @@ namespace aquaSyncConfiguration.Controls.Wizard.Jira
                     {
                       if (
                         !_doJiraFieldMapping.JiraFieldReadOnly && !_fieldHolder.ReadOnly ||
-                        (_doJiraFieldMapping.JiraFieldReadOnly && !_fieldHolder.ReadOnly && _fieldMapping.FieldSyncDirection == JiraFieldSyncDirection.JiraToAqua || !_doJiraFieldMapping.JiraFieldReadOnly && _fieldHolder.ReadOnly && _fieldMapping.FieldSyncDirection == JiraFieldSyncDirection.AquaToJira))
+                        (_doJiraFieldMapping.JiraFieldReadOnly && !_fieldHolder.ReadOnly && _fieldMapping.FieldSyncDirection == JiraFieldSyncDirection.ToAquaOnly || !_doJiraFieldMapping.JiraFieldReadOnly && _fieldHolder.ReadOnly && _fieldMapping.FieldSyncDirection == JiraFieldSyncDirection.ToJiraOnly))
                       {
                         _doJiraFieldMapping.AquaItemField = _fieldHolder;
                         _doJiraFieldMapping.FieldSyncDirection = _fieldMapping.FieldSyncDirection;
@@ -235,7 +235,7 @@ namespace aquaSyncConfiguration.Controls.Wizard.Jira
                     {
                       if (
                         !_doJiraFieldMapping.JiraFieldReadOnly && !_fieldHolder.ReadOnly ||
-                        (_doJiraFieldMapping.JiraFieldReadOnly && !_fieldHolder.ReadOnly && _fieldMapping.FieldSyncDirection == JiraFieldSyncDirection.JiraToAqua || !_doJiraFieldMapping.JiraFieldReadOnly && _fieldHolder.ReadOnly && _fieldMapping.FieldSyncDirection == JiraFieldSyncDirection.AquaToJira))
+                        (_doJiraFieldMapping.JiraFieldReadOnly && !_fieldHolder.ReadOnly && _fieldMapping.FieldSyncDirection == JiraFieldSyncDirection.ToAquaOnly || !_doJiraFieldMapping.JiraFieldReadOnly && _fieldHolder.ReadOnly && _fieldMapping.FieldSyncDirection == JiraFieldSyncDirection.ToJiraOnly))
                       {
                         _doJiraFieldMapping.AquaItemField = _fieldHolder;
                         _doJiraFieldMapping.FieldSyncDirection = _fieldMapping.FieldSyncDirection;
@@ -393,7 +393,7 @@ namespace aquaSyncConfiguration.Controls.Wizard.Jira
 
         return true;
       }
-      else if (_mapping.FieldSyncDirection == JiraFieldSyncDirection.AquaToJira && _mapping.FieldCategory == default(JiraFieldCategory))
+      else if (_mapping.FieldSyncDirection == JiraFieldSyncDirection.ToJiraOnly && _mapping.FieldCategory == default(JiraFieldCategory))
       {
         if (_aquaField.FieldCategory == JiraFieldCategory.DateTime || _aquaField.FieldCategory == JiraFieldCategory.Decimal ||
           _aquaField.FieldCategory == JiraFieldCategory.User || (_aquaField.AquaFieldProperty == "Id"))
@@ -506,8 +506,8 @@ namespace aquaSyncConfiguration.Controls.Wizard.Jira
         // Bidirectional needs both sides writable. JiraToAqua needs the aqua side writable.
         // AquaToJira needs the Jira side writable.
         if (_mapping.FieldSyncDirection == JiraFieldSyncDirection.Bidirectional && (_mapping.JiraFieldReadOnly || _mapping.AquaItemField.ReadOnly) ||
-          _mapping.FieldSyncDirection == JiraFieldSyncDirection.JiraToAqua && _mapping.AquaItemField.ReadOnly ||
-          _mapping.FieldSyncDirection == JiraFieldSyncDirection.AquaToJira && _mapping.JiraFieldReadOnly)
+          _mapping.FieldSyncDirection == JiraFieldSyncDirection.ToAquaOnly && _mapping.AquaItemField.ReadOnly ||
+          _mapping.FieldSyncDirection == JiraFieldSyncDirection.ToJiraOnly && _mapping.JiraFieldReadOnly)
         {
           _mapping.CorrectMappingDirection = false;
         }

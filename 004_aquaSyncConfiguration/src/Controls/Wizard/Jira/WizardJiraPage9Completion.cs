@@ -10,7 +10,7 @@ using aquaSyncConfiguration.Common.WizardControllers;
 using aquaSyncConfiguration.Connectivity.Remote;
 using aquaSyncConfiguration.Do;
 using aquaSyncConfiguration.Do.Jira;
-using aquaSyncConfiguration.ManagerClasses.InterfaceManager;
+using aquaSyncConfiguration.ManagerClasses;
 using aquaSyncConfiguration.Properties;
 using DevExpress.XtraEditors.Controls;
 using DevExpress.XtraEditors;
@@ -109,7 +109,7 @@ namespace aquaSyncConfiguration.Controls.Wizard.Jira
 			_ComboBoxSyncItems.Properties.Items.Add(new ImageComboBoxItem
 			{
 				Description = SyncConfGlobalStrings.SyncItemsOnlyAqua,
-				Value = JiraSyncType.OnlyAqua
+				Value = JiraSyncType.OnlyCreatedInAqua
 			});
 			// OnlyJira is offered only for REST setups.
 			if (_JiraWizardController.IsRest)
@@ -117,14 +117,14 @@ namespace aquaSyncConfiguration.Controls.Wizard.Jira
 				_ComboBoxSyncItems.Properties.Items.Add(new ImageComboBoxItem
 				{
 					Description = SyncConfGlobalStrings.SyncItemsOnlyJira,
-					Value = JiraSyncType.OnlyJira
+					Value = JiraSyncType.OnlyCreatedInJira
 				});
 			}
 
 			_ComboBoxSyncItems.Properties.Items.Add(new ImageComboBoxItem
 			{
 				Description = SyncConfGlobalStrings.SyncItemsBoth,
-				Value = JiraSyncType.Both
+				Value = JiraSyncType.Full
 			});
 
 			if (!string.IsNullOrWhiteSpace(_DoJiraConfiguration.DoJiraIssueTypeSyncConfiguration.ConditionFieldInAquaEdit))
@@ -166,7 +166,7 @@ namespace aquaSyncConfiguration.Controls.Wizard.Jira
 			{
 				// Applies the same rule as _ComboBoxSyncItems_EditValueChanging and replaces any
 				// sync type chosen earlier while an aqua condition field is set.
-				_DoJiraConfiguration.JiraSyncType = JiraSyncType.OnlyAqua;
+				_DoJiraConfiguration.JiraSyncType = JiraSyncType.OnlyCreatedInAqua;
 			}
 
 			_ValidateConfiguration();
@@ -213,7 +213,7 @@ namespace aquaSyncConfiguration.Controls.Wizard.Jira
 
 		private void _ComboBoxSyncItems_EditValueChanging(object sender, ChangingEventArgs e)
 		{
-			if (!string.IsNullOrWhiteSpace(_DoJiraConfiguration.DoJiraIssueTypeSyncConfiguration.ConditionFieldInAquaEdit) && (JiraSyncType)e.NewValue != JiraSyncType.OnlyAqua)
+			if (!string.IsNullOrWhiteSpace(_DoJiraConfiguration.DoJiraIssueTypeSyncConfiguration.ConditionFieldInAquaEdit) && (JiraSyncType)e.NewValue != JiraSyncType.OnlyCreatedInAqua)
 			{
 				// Rejects every sync type except OnlyAqua while an aqua condition field is set.
 				e.Cancel = true;
@@ -224,7 +224,7 @@ namespace aquaSyncConfiguration.Controls.Wizard.Jira
 		{
 			if (!string.IsNullOrWhiteSpace(_DoJiraConfiguration.DoJiraIssueTypeSyncConfiguration.ConditionFieldInAquaEdit))
 			{
-				if ((JiraSyncType)((ImageComboBoxItem)e.Item).Value != JiraSyncType.OnlyAqua)
+				if ((JiraSyncType)((ImageComboBoxItem)e.Item).Value != JiraSyncType.OnlyCreatedInAqua)
 				{
 					// Only greys the item; _ComboBoxSyncItems_EditValueChanging is what blocks
 					// selecting it.
