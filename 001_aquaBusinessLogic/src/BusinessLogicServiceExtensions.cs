@@ -10,6 +10,7 @@ using aqua.BusinessLogic.ServerSide.Burndown;
 using aqua.BusinessLogic.ServerSide.Licensing;
 using aqua.BusinessLogic.ServerSide.Logging;
 using aqua.BusinessLogic.ServerSide.LongRunningTask;
+using aqua.BusinessLogic.ServerSide.LongRunningTask.Import;
 using aqua.BusinessLogic.ServerSide.Migration;
 using aqua.BusinessLogic.ServerSide.Migration.ExecutionsRTF;
 using aqua.BusinessLogic.ServerSide.Migration.Permissions;
@@ -23,12 +24,16 @@ using aqua.BusinessLogic.ServerSide.Test;
 using aqua.BusinessLogic.ServerSide.Util;
 using aqua.BusinessLogic.StartUp;
 using aqua.DashboardNG.Widget;
+using aqua.DataAccess.Reports;
 using aqua.Dto.Security;
 using aqua.Interfaces;
 using aqua.Logging;
 using aqua.Services;
 using aqua.Services.FolderTree;
 using aqua.Services.Lookup;
+using aqua.Utils;
+using aqua.Utils.Attachments;
+using aqua.Utils.TextExtraction;
 using Microsoft.Extensions.DependencyInjection;
 using Quartz;
 using Quartz.Impl;
@@ -56,6 +61,7 @@ namespace aqua.BusinessLogic
             services.AddLogging();
 
             AddConfiguration(services);
+            AddSharedHelpers(services);
             AddLicensing(services);
             AddServerSide(services);
             AddStartUp(services);
@@ -79,6 +85,18 @@ namespace aqua.BusinessLogic
             services.AddSingleton<IDateTimeService, DateTimeService>();
         }
 
+        /// <summary>
+        /// Helpers of the shared assemblies (aqua, aquaUtils) that the server resolves.
+        /// </summary>
+        private static void AddSharedHelpers(IServiceCollection services)
+        {
+            services.AddSingleton<IScreenshotHelper, ScreenshotHelper>();
+            services.AddSingleton<IHtmlParserService, HtmlParserService>();
+            services.AddSingleton<IHtmlUtil, HtmlUtil>();
+            services.AddSingleton<IRtfHelper, RtfHelper>();
+            services.AddSingleton<IAttachmentHeaderHelper, AttachmentHeaderHelper>();
+        }
+
         private static void AddLicensing(IServiceCollection services)
         {
             services.AddSingleton<ILicenseHelper, LicenseHelper>();
@@ -86,6 +104,7 @@ namespace aqua.BusinessLogic
             services.AddSingleton<IServerLicenseManager, ServerLicenseManager>();
             services.AddSingleton<IServerAgentLicenseAssignmentCache>(_ => ServerAgentLicenseAssignmentCache.Instance);
             services.AddSingleton<IServerCustomerHelper, ServerCustomerHelper>();
+            services.AddSingleton<IServerAquaLicenseAssignmentCache>(_ => ServerAquaLicenseAssignmentCache.Instance);
         }
 
         private static void AddServerSide(IServiceCollection services)
@@ -109,6 +128,29 @@ namespace aqua.BusinessLogic
             services.AddSingleton<IAgentMessageRouter, AgentMessageRouter>();
             services.AddSingleton<IGenericLockingManager<TestJobExecutionLock>, TestJobExecutionLockingManager>();
             services.AddSingleton<INotifierFactory, EmailNotifierFactory>();
+            services.AddSingleton<ISecurityManager, SecurityManager>();
+            services.AddSingleton<IServerAuthorizationManager, ServerAuthorizationManager>();
+            services.AddSingleton<IServerRightsManager, ServerRightsManager>();
+            services.AddSingleton<IServerUserManager, ServerUserManager>();
+            services.AddSingleton<IServerNotificationManager, ServerNotificationManager>();
+            services.AddSingleton<IServerReportManager, ServerReportManager>();
+            services.AddSingleton<IReportDataManager, ReportDataManager>();
+            services.AddSingleton<IServerDependencyManager, ServerDependencyManager>();
+            services.AddSingleton<IServerSideCachesAccessor, ServerSideCachesAccessor>();
+            services.AddTransient<IServerPollingCache>(_ => ServerPollingCache.Instance);
+            services.AddSingleton<IServerDefectManager, ServerDefectManager>();
+            services.AddSingleton<IServerScriptManager, ServerScriptManager>();
+            services.AddSingleton<IServerDiscussionManager, ServerDiscussionManager>();
+            services.AddSingleton<IServerHistoryManager, ServerHistoryManager>();
+            services.AddTransient<IServerImportManager, ServerImportManager>();
+            services.AddSingleton<IServerLongRunningTaskManager, ServerLongRunningTaskManager>();
+            services.AddSingleton<IServerBaseObjectManager, ServerBaseObjectManager>();
+            services.AddSingleton<IServerRequirementManager, ServerRequirementManager>();
+            services.AddSingleton<IServerTestCaseManager, ServerTestCaseManager>();
+            services.AddSingleton<IServerTestScenarioManager, ServerTestScenarioManager>();
+            services.AddSingleton<IServerProcessEngineManager, ServerProcessEngineManager>();
+            services.AddSingleton<IServerExportManager, ServerExportManager>();
+            services.AddSingleton<IServerExportManagerNG, ServerExportManagerNG>();
             // One instance per customer database: each resolve returns the current customer's.
             services.AddTransient<IServerLockingPollingCache>(_ => ServerLockingPollingCache.Instance);
             services.AddTransient<IServerSyncManager>(_ => ServerSyncManager.Instance);
@@ -128,12 +170,15 @@ namespace aqua.BusinessLogic
             services.AddSingleton<IDatabaseInitializationService, DatabaseInitializationService>();
             services.AddSingleton<ICustomerLifecycleService, CustomerLifecycleService>();
             services.AddSingleton<ITestService, TestService>();
+            services.AddSingleton<IModuleInitializationService, ModuleInitializationService>();
+            services.AddSingleton<IServerLifecycleService, ServerLifecycleService>();
         }
 
         private static void AddJobs(IServiceCollection services)
         {
             // Quartz builds its schedulers through this factory; their jobs come from the container.
             services.AddSingleton<ISchedulerFactory>(sp => new ServiceProviderSchedulerFactory(new StdSchedulerFactory(), new ServiceProviderJobFactory(sp)));
+            services.AddSingleton<IJobManagementService, JobManagementService>();
 
             services.AddTransient<AutoLoginTokenMaintenanceJob>();
             services.AddTransient<BaseObjectLockMaintenanceJob>();
@@ -145,9 +190,13 @@ namespace aqua.BusinessLogic
             services.AddTransient<JMeterAgentPoolJob>();
             services.AddTransient<LicenseFilesMaintenanceJob>();
             services.AddTransient<LicensesMaintenanceJob>();
+            services.AddTransient<NotificationRoutingJob>();
             services.AddTransient<NotificationSendingJob>();
             services.AddTransient<ProjectPlanLockMaintenanceJob>();
+            services.AddTransient<ProjectPlanSynchronizationJob>();
             services.AddTransient<ReportDefinitionLockMaintenanceJob>();
+            services.AddTransient<ReportPluginsMaintenanceJob>();
+            services.AddTransient<AgentMessageQueueJob>();
             services.AddTransient<SingleSignOnContextCacheMaintenanceJob>();
             services.AddTransient<SyncModulesMaintenanceJob>();
             services.AddTransient<TemporaryUploadCleanupJob>();

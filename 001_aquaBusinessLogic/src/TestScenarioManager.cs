@@ -728,7 +728,7 @@ namespace aqua.BusinessLogic
                     if (tje == null)
                         return null;
                     else
-                        return TestScenarioDataManager.GetProcessElementExecutions(tje);
+                        return TestScenarioDataManager.GetProcessElementExecutions(tje, true);
                 }
             }
 

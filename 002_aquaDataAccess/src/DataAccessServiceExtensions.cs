@@ -52,6 +52,7 @@ namespace aqua.DataAccess {
             services.AddSingleton<ITestJobExecutionCustomFieldDataManager, TestJobExecutionCustomFieldDataManager>();
             services.AddSingleton<IProjectBaseObjectsDataManager, ProjectBaseObjectsDataManager>();
             services.AddSingleton<IRelationDataManager, RelationDataManager>();
+            services.AddSingleton<IProjectDataManager, ProjectDataManager>();
 
 
             // Runs on first resolve rather than at registration, so a bad configuration only fails

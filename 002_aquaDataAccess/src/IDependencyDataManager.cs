@@ -14,7 +14,7 @@ namespace aqua.DataAccess
     /// </summary>
     public interface IDependencyDataManager
     {
-        IList<Dependency> GetFirstLevelDependencyInfoByObject(int objectId, List<int> dependentObjectIds);
+        IList<Dependency> GetFirstLevelDependencyInfoByObject(int objectId, List<int> dependentObjectIds = null);
         IDictionary<int, int> GetDependenciesCountsForObjects(IList<int> _sourceObjectIds, ObjectType _type);
     }
 }

@@ -28,7 +28,7 @@ namespace aqua.DataAccess
     {
         TestScenario GetTestScenarioByIdSpeedOptimizedPartiallyFilled(int _testScenarioId, ExtendedVersion _clientElementVersion, out TestScenarioDeprecationInfo _clientElementDeprecationInfo, int _userId);
         TestJobExecution GetTestJobExecutionById(int _testJobExecutionId, bool _fetchEagerly, bool _fetchProcessElementsLazyCollections, bool _acquireDbLock);
-        TestScenarioExecution GetTestScenarioExecutionByGuid(string _guid);
+        TestScenarioExecution GetTestScenarioExecutionByGuid(Guid _guid);
         void TestJobExecutionModified(TestJobExecution _tje);
         IList<TestJobExecutionFinalizedInfo> GetTestJobExecutionFinalizedInfoByTestJobExecutionIds(IList<int> _tjeIds);
         void SaveTestJobCustomFields(TestScenario testScenario);

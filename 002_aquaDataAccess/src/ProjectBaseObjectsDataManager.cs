@@ -93,7 +93,7 @@ namespace aqua.DataAccess
         /// Fetch baseObjectData from aquaThinBase and DerivedTable. We give the check methods as parameter for performance improvements. We dont want to load Project info, or its Label id/layout when we just are saving them
         /// can trigger the whole save process for each project it finds. Here we can avoid loading these basic infos.
         /// </summary>
-        public static List<aquaBaseObject> GetProjectFolderContentBaseDataForDifferentProjects(List<int> _ids, ObjectType _objectType, CheckFetchMethod _checkFetch, DevExpress.Data.Filtering.CriteriaOperator _filter, bool _fetchText, bool _includeArchived, out IList<int> _missing) 
+        public static List<aquaBaseObject> GetProjectFolderContentBaseDataForDifferentProjects(List<int> _ids, ObjectType _objectType, CheckFetchMethod _IsOKtoFetch, DevExpress.Data.Filtering.CriteriaOperator _filter, bool _fetchText, bool _includeArchived, out IList<int> _missing) 
         {      
             Dictionary<int, List<int>> _ProjectIdsToFetch = new Dictionary<int, List<int>>();
             List<EssentialBaseObjectInformation> list = GetEssentialBaseObjectInformation(_ids);
@@ -105,7 +105,7 @@ namespace aqua.DataAccess
             foreach (EssentialBaseObjectInformation essantialInfo in list)
             {
                 // A null check delegate means every found object is fetched.
-                if (_checkFetch == null || _checkFetch(essantialInfo)) //do we need to do something?
+                if (_IsOKtoFetch == null || _IsOKtoFetch(essantialInfo)) //do we need to do something?
                 {                   
                     if (!_ProjectIdsToFetch.ContainsKey(essantialInfo.ProjectId)) //insert projectid if this is the first time the project id is used
                     {

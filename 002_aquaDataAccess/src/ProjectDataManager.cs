@@ -26,7 +26,7 @@ namespace aqua.DataAccess
     /// current session scope (or the session given); values are passed as query parameters.
     /// Folders at the top of a project have the parent folder id 0.
     /// </summary>
-    public static class ProjectDataManager
+    public class ProjectDataManager : IProjectDataManager
     {
         private static readonly ILog log = LogManager.GetLogger(typeof(ProjectDataManager));
 
@@ -471,20 +471,20 @@ namespace aqua.DataAccess
         /// <summary>
         /// Copies the folders below the source folder (0 = the whole project) into the target
         /// folder of the target project, keeping names and nesting, and returns the target folder
-        /// id of each source folder, the source folder included. With _isCopyingBetweenProjects
+        /// id of each source folder, the source folder included. With isCopyingBetweenProjects
         /// (or "create the target folder") a source folder other than 0 is itself copied as a new
         /// folder below the target folder; otherwise its content goes directly into the target
         /// folder. Each new folder is announced to the folder tree cache, which raises the tree
         /// version of the target project.
         /// </summary>
-        public static IDictionary<int, int> CopyTreeStructure(int _customerId, int _srcProjectId, int _srcFolderId, int _dstProjectId, int _dstFolderId, bool _isCopyingBetweenProjects)
+        public static IDictionary<int, int> CopyTreeStructure(int _customerId, int _srcProjectId, int _srcFolderId, int _dstProjectId, int _dstFolderId, bool isCopyingBetweenProjects)
         {
             ISession session = NHibernateHelper.GetCurrentSession();
             var childrenByParent = GetProjectFoldersByProjectIdNaturalSorted(_srcProjectId).ToLookup(f => f.ParentProjectFolderId);
             var mapping = new Dictionary<int, int>();
 
             int rootTargetId = _dstFolderId;
-            if (_srcFolderId != 0 && _isCopyingBetweenProjects)
+            if (_srcFolderId != 0 && isCopyingBetweenProjects)
             {
                 ProjectFolder source = GetProjectFolder(_srcFolderId);
                 if (source == null)
@@ -591,7 +591,7 @@ namespace aqua.DataAccess
         }
 
         /// <summary>The names of the custom fields of the object type by custom property (e.g. "CustomText01" to "Risk").</summary>
-        public static IDictionary<string, string> GetCustomPropertyToNameMapping(int _projectId, ObjectType _objectType)
+        public static Dictionary<string, string> GetCustomPropertyToNameMapping(int _projectId, ObjectType _objectType)
         {
             var result = new Dictionary<string, string>();
             foreach (CustomField field in GetCustomFields(_objectType, _projectId))
@@ -731,6 +731,16 @@ namespace aqua.DataAccess
                 .CreateQuery("from ItemNameDict d order by d.Id")
                 .List<ItemNameDict>()
                 .ToList();
+        }
+
+        List<ItemNameDict> IProjectDataManager.GetAllItemNameDicts()
+        {
+            return GetAllItemNameDicts();
+        }
+
+        IList<CustomField> IProjectDataManager.GetCustomFields(ObjectType _objectType, int _projectId)
+        {
+            return GetCustomFields(_objectType, _projectId);
         }
 
         #endregion

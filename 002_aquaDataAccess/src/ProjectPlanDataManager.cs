@@ -34,7 +34,7 @@ namespace aqua.DataAccess
         /// applies no status filter. Recursive with folder 0 returns plans in every folder of the
         /// project.
         /// </summary>
-        public static IList<ProjectPlan> GetProjectPlansInFolder(int _projectId, int _projectFolderId, bool _recursive, ProjectPlanStatus[] _allowedPPlanStatuses)
+        public static IList<ProjectPlan> GetProjectPlansInFolder(int _projectId, int _projectFolderId, bool _recursive, ProjectPlanStatus[] _allowedPPlanStatuses = null)
         {
             ISession session = NHibernateHelper.GetCurrentSession();
             ICriteria criteria = session.CreateCriteria(typeof(ProjectPlan))
@@ -280,7 +280,7 @@ namespace aqua.DataAccess
         /// Plan statuses filter the joined ProjectPlan criteria, not the activity. The plan is
         /// initialized so callers can read it after the session closes.
         /// </summary>
-        public static IList<ProjectPlanActivity> GetRelevantProjectPlanActivitiesForUser(int _userId, ProjectPlanStatus[] _allowedPPlanStatuses)
+        public static IList<ProjectPlanActivity> GetRelevantProjectPlanActivitiesForUser(int _userId, params ProjectPlanStatus[] _allowedPPlanStatuses)
         {
             ICriteria criteria = NHibernateHelper.GetCurrentSession().CreateCriteria(typeof(ProjectPlanActivity))
                 .Add(Restrictions.Eq("Resource.Id", _userId))

@@ -547,7 +547,7 @@ namespace aqua.DataAccess
                    .List<TestScenarioExecution>();
         }
 
-        public static TestScenarioExecution GetTestScenarioExecutionByGuid(string _guid)
+        public static TestScenarioExecution GetTestScenarioExecutionByGuid(Guid _guid)
         {
             return NHibernateHelper.GetCurrentSession()
                    .CreateCriteria<TestScenarioExecution>()
@@ -555,7 +555,7 @@ namespace aqua.DataAccess
                    .UniqueResult<TestScenarioExecution>();
         }
 
-        TestScenarioExecution ITestScenarioDataManager.GetTestScenarioExecutionByGuid(string _guid)
+        TestScenarioExecution ITestScenarioDataManager.GetTestScenarioExecutionByGuid(Guid _guid)
         {
             return TestScenarioDataManager.GetTestScenarioExecutionByGuid(_guid);
         }
@@ -1086,10 +1086,19 @@ namespace aqua.DataAccess
             return NHibernateHelper.GetCurrentSession().Get<TestScenario>(_testScenarioId);
         }
 
-        /// <summary>The test job execution without its process element collections.</summary>
-        public static TestJobExecution GetTestJobExecutionById(int _testJobExecutionId, bool _fetchEagerly)
+        /// <summary>
+        /// The test job execution (lazy, without its process element collections), or null. With
+        /// _assureLastVersion it is re-read from the database, so an instance the session already
+        /// held carries the values last stored.
+        /// </summary>
+        public static TestJobExecution GetTestJobExecutionById(int _testJobExecutionId, bool _assureLastVersion)
         {
-            return GetTestJobExecutionById(_testJobExecutionId, _fetchEagerly, false);
+            TestJobExecution tje = GetTestJobExecutionById(_testJobExecutionId, false, false);
+            if (tje != null && _assureLastVersion)
+            {
+                NHibernateHelper.GetCurrentSession().Refresh(tje);
+            }
+            return tje;
         }
 
         /// <summary>

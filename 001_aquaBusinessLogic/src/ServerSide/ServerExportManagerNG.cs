@@ -67,7 +67,7 @@ namespace aqua.BusinessLogic.ServerSide
             // Runs in reverse of the sheet order. The TestScenario branch adds its jobs' test case
             // ids to the TestCase options, which only takes effect if the TestCase branch runs
             // after it.
-            foreach (ObjectType objectType in ImportHelper.ImportableObjectTypes.Reverse())
+            foreach (ObjectType objectType in ImportHelper.ImportableObjectTypes.AsEnumerable().Reverse())
             {
 
                 var otOptions = _options.ImportExportObjectTypeOptions.FirstOrDefault(a => a.ObjectType == objectType);

@@ -616,7 +616,7 @@ namespace aqua.BusinessLogic.ServerSide
             #region TestData
             if (!(_new.TestDataList is IPersistentCollection && !((IPersistentCollection) _new.TestDataList).WasInitialized))
             {
-                var afterTestDataSet = new TestDataSet {TestDataList = _new.TestDataList.ToList(), Lightweight = false, TestCaseId = _new.Id};
+                var afterTestDataSet = new TestDataSet {TestDataList = _new.TestDataList.ToList<TestDataInfo>(), Lightweight = false, TestCaseId = _new.Id};
                 if (!_oldTestDataSet.EqualsForHistory(afterTestDataSet))
                 {
                     // Test data changes are recorded only as a marker. Before and after values are

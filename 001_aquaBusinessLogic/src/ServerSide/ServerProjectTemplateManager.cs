@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using aqua.BusinessLogic.ServerSide.Util;
 using aqua.DataAccess;
+using aqua.DataAccess.Caching;
 using aqua.DataAccess.NHibernateSupport;
 using aqua.DataAccess.NHibernateSupport.CommitCommands;
 using aqua.DI;
@@ -13,6 +14,7 @@ using aqua.Dto.Customization;
 using aqua.Dto.Customization.ExternalCustomString;
 using aqua.Dto.Tree;
 using aqua.Dto.Workflow;
+using aqua.ProjectDiff;
 using aqua.Transfer.ProjectConfig;
 using log4net;
 using Microsoft.Extensions.DependencyInjection;
@@ -66,6 +68,29 @@ namespace aqua.BusinessLogic.ServerSide
 
             GetNHibernateHelper().RegisterAfterCommitCommand(new ReloadProjectTemplateAfterCommitCommand(saved.Id));
             _Log.InfoFormat("Project template {0} saved ({1} projects use it)", saved.Id, projectsUsingTemplate.Length);
+        }
+
+        /// <summary>
+        /// Creates and saves the template of a project that is being created from a project
+        /// configuration (ServerProjectManager.CreateProject). The template starts as a copy of the
+        /// default template, owned by the project, as a new project without a template gets in
+        /// ServerProjectManager.SaveProject; ProjectConfigTransfer carries nothing else that the
+        /// server reads. Runs in the caller's session; the caller attaches the template to the
+        /// project.
+        /// </summary>
+        public static ProjectTemplate CreateProjectTemplate(int _customerId, int _projectId, ProjectConfigTransfer _projectConfig, ProjectConfigImportSettings _settings)
+        {
+            // The lazy NotificationTemplates collection is loaded first so the copy includes it.
+            NHibernateUtil.Initialize(ProjectCache.Instance.GetDefaultBareProjectTemplate().NotificationTemplates);
+            ProjectTemplate projectTemplate = ProjectCache.Instance.GetDefaultBareProjectTemplate().GetTransientCopy(ConfigCacheDataManager.GetLongStringData);
+            projectTemplate.Id = 0;
+            projectTemplate.IsDefault = false;
+            projectTemplate.OwnerProjectId = _projectId;
+
+            ProjectTemplate saved = ProjectDataManager.SaveProjectTemplate(projectTemplate, new int[0]);
+            saved.AfterLoad();
+            _Log.InfoFormat("Project template {0} created for project {1} of customer {2}", saved.Id, _projectId, _customerId);
+            return saved;
         }
 
         #endregion

@@ -515,7 +515,7 @@ namespace aqua.BusinessLogic.ServerSide
 
                 // The new parent must not be one of the item's own descendants, which would create
                 // a cycle.
-                int[] allSubRequirementsIds = RequirementDataManager.GetAllSubrequirementsIds(requirementId);
+                int[] allSubRequirementsIds = RequirementDataManager.GetAllSubrequirementsIds(requirementId).ToArray();
                 foreach (int subRequirementId in allSubRequirementsIds)
                 {
                     if (_parentRequirementId == subRequirementId)

@@ -14,10 +14,10 @@ namespace aqua.DataAccess.NHibernateSupport
 	{
 		private readonly Action _BeforeCompletion;
 		private readonly Action<bool> _AfterCompletion;
-		public GenericActionSynchronization(Action _beforeCompletion, Action<bool> _afterCompletion)
+		public GenericActionSynchronization(Action action, Action<bool> onCompletion)
 		{
-			_BeforeCompletion = _beforeCompletion;
-			_AfterCompletion = _afterCompletion;
+			_BeforeCompletion = action;
+			_AfterCompletion = onCompletion;
 		}
 
 		public void ExecuteAfterTransactionCompletion(bool success)

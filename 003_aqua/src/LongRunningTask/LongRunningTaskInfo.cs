@@ -79,14 +79,14 @@ namespace aqua.LongRunningTask
         /// <summary>
         /// Ends the task with its result.
         /// </summary>
-        public void SetFinalStatus(LongRunningTaskStatus _Status, int _TasksCompleted, int _TasksTotal, int _TasksFailed,
+        public void SetFinalStatus(LongRunningTaskStatus _Status, int tasksCompleted, int tasksTotal, int _TasksFailed,
             string _MessageId = null, Exception _Exception = null)
         {
             lock (_lock)
             {
                 Status = _Status;
-                TasksCompleted = _TasksCompleted;
-                TasksTotal = _TasksTotal;
+                TasksCompleted = tasksCompleted;
+                TasksTotal = tasksTotal;
                 TasksFailed = _TasksFailed;
                 MessageId = _MessageId;
                 ExceptionMessage = _Exception?.Message;

@@ -42,6 +42,14 @@ namespace aqua.Utils
             return Guid.NewGuid().ToString("N");
         }
 
+        /// <summary>
+        /// The bytes as lower-case hex, two digits per byte (with leading zero, unlike the legacy checksum).
+        /// </summary>
+        public static string ToHexCorrect(this byte[] _data)
+        {
+            return ToHex(_data ?? new byte[0], "x2");
+        }
+
         private static byte[] ComputeMD5(byte[] _data)
         {
             using (MD5 md5 = MD5.Create())

@@ -42,7 +42,17 @@ namespace aqua.Utils
                     AddedElements.Add(element);
             }
             RemovedElements = oldList.Where(e => { object key = _identity(e); return key == null || !newIdentities.Contains(key); }).ToList();
+
+            // The elements in both lists, in the old order, against the same elements in the new order.
+            List<object> commonInOldOrder = oldList.Select(e => _identity(e)).Where(k => k != null && newIdentities.Contains(k)).Distinct().ToList();
+            List<object> commonInNewOrder = ModifiedElements.Select(p => _identity(p.Value)).Distinct().ToList();
+            AnyRearrangedElements = !commonInOldOrder.SequenceEqual(commonInNewOrder);
         }
+
+        /// <summary>
+        /// True if the elements in both lists stand in another order in the new list than in the old one.
+        /// </summary>
+        public bool AnyRearrangedElements { get; private set; }
 
         /// <summary>
         /// Elements only in the new list.

@@ -16,7 +16,7 @@ namespace aqua.Utils
         /// <summary>
         /// "12; 34" -> [12, 34]. Empty parts are skipped; null or empty text gives an empty list.
         /// </summary>
-        public static List<int> ParseMultiValues(string _value)
+        public static List<int> ParseMultiValues(this string _value)
         {
             if (string.IsNullOrEmpty(_value))
                 return new List<int>();
@@ -30,7 +30,7 @@ namespace aqua.Utils
         /// <summary>
         /// [12, 34] -> "12; 34".
         /// </summary>
-        public static string FormatMultiValues<T>(IEnumerable<T> _values)
+        public static string FormatMultiValues<T>(this IEnumerable<T> _values)
         {
             return string.Join(SEPARATOR, _values.Select(v => Convert.ToString(v, CultureInfo.InvariantCulture)));
         }

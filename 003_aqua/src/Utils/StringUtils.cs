@@ -48,7 +48,7 @@ namespace aqua.Utils
         /// <summary>
         /// Puts the prefix in front of every line of the text.
         /// </summary>
-        public static string PrependLines(string _text, string _prefix)
+        public static string PrependLines(this string _text, string _prefix)
         {
             if (_text == null)
                 return null;

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Text.RegularExpressions;
 using aqua.Dto;
+using aqua.Dto.History.Elements;
 
 namespace aqua.Utils
 {
@@ -28,7 +29,7 @@ namespace aqua.Utils
         /// <summary>
         /// The display name of a value that may be an enum value (otherwise its text).
         /// </summary>
-        public static string GetNameByEnum(object _value, CultureInfo _culture = null)
+        public static string GetNameByEnum(this object _value, CultureInfo _culture = null)
         {
             Enum enumValue = _value as Enum;
             if (enumValue != null)
@@ -50,6 +51,32 @@ namespace aqua.Utils
                 return text;
             string name = GetName((Enum)_type, culture);
             return _reverse ? name + " (reverse)" : name;
+        }
+
+        /// <summary>
+        /// The format text of a history list change for the notification mails: {0} takes the changed values;
+        /// for the filter and option changes {0} takes the attribute title and {1} the values.
+        /// Taken from UtilStrings ("HistoryListValuesChangedType_Value"), otherwise made from the value's name.
+        /// </summary>
+        public static string GetName(this HistoryListValuesChangedType _type, CultureInfo _culture)
+        {
+            string text = UtilStrings.ResourceManager.GetString("HistoryListValuesChangedType_" + _type, _culture ?? CultureInfo.CurrentUICulture);
+            if (text != null)
+                return text;
+            if (_type == HistoryListValuesChangedType.FilterChanged || _type == HistoryListValuesChangedType.CreateTestCaseOptionValueChanged
+                || _type == HistoryListValuesChangedType.CreateTestCasesFilterChanged)
+                return MakeName(_type.ToString()) + " ({0}): {1}";
+            return MakeName(_type.ToString()) + ": {0}";
+        }
+
+        /// <summary>
+        /// The format text that heads the changes of an inner element (test step, test job, ...): {0} takes the element's name.
+        /// Taken from UtilStrings ("HistoryInnerElementType_Value"), otherwise made from the value's name.
+        /// </summary>
+        public static string GetName(this HistoryInnerElementType _type, CultureInfo _culture)
+        {
+            string text = UtilStrings.ResourceManager.GetString("HistoryInnerElementType_" + _type, _culture ?? CultureInfo.CurrentUICulture);
+            return text ?? MakeName(_type.ToString()) + ": {0}";
         }
 
         private static string MakeName(string _valueName)

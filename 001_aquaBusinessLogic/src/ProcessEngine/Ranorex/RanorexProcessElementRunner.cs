@@ -132,7 +132,7 @@ namespace aqua.BusinessLogic.ProcessEngine.Ranorex
 					aqua.Dto.ProcessEngine.Script uScript = aqua.DataAccess.ScriptDataManager.GetScriptById(d.ItemB.Id, true, true);
 					// The building block must be a SimpleProcessBuildingBlock. Otherwise the cast
 					// yields null and this line throws.
-					_rt.AddUtility((uScript.ProcessBuildingBlock as aqua.Dto.ProcessEngine.SimpleProcessBuildingBlock).ProcessElement, true);
+					_rt.AddUtility((uScript.ProcessBuildingBlock as aqua.Dto.ProcessEngine.SimpleProcessBuildingBlock).ProcessElement as aqua.Dto.ProcessEngine.Ranorex.RanorexProcessElement, true);
 
 					AddUtilityScripts(_rt, uScript);
 				}

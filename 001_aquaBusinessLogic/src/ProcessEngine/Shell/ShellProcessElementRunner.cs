@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using aqua.Dto.ProcessEngine;
 using aqua.Dto;
 using aqua.DataAccess;
@@ -57,7 +58,7 @@ namespace aqua.BusinessLogic.ProcessEngine.Shell
             if (!string.IsNullOrEmpty(_ProcessElement.Profile))
             {
                 //type parameter not needed - it has only to be queried once and all profiles are stored within this one version
-                List<aqua.Dto.ConfigCache.ConfigData> configData = ConfigCacheDataManager.GetConfigData(ProjectDataManager.GetCustomerIdForProject(_tje.ProjectId), null, null, aqua.Dto.ConfigCache.ConfigDataKeys.KEY_COMMON_AUTOMATIONPROFILES);
+                List<aqua.Dto.ConfigCache.ConfigData> configData = ConfigCacheDataManager.GetConfigData(ProjectDataManager.GetCustomerIdForProject(_tje.ProjectId), null, null, aqua.Dto.ConfigCache.ConfigDataKeys.KEY_COMMON_AUTOMATIONPROFILES).ToList();
                 // Every stored profile is deserialized and checked. If several match the key, the
                 // last one wins.
                 foreach (var item in configData)

@@ -86,7 +86,7 @@ namespace aqua.BusinessLogic.ServerSide.LongRunningTask
 
                         // Resumed after each scheduled case within the same transaction, so
                         // scheduling and resume commit or roll back together.
-                        _serverTestScenarioManager.ResumeAutomatedExecutionOfTestScenario(_Request.TestScenarioExecutionId, AutomatedExecutionResumeType.Manually);
+                        _serverTestScenarioManager.ResumeAutomatedExecutionOfTestScenario(_Request.TestScenarioExecutionId, null);
 
                         ss.Commit();
                     }

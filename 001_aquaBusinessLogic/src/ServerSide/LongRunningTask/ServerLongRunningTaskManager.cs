@@ -19,7 +19,7 @@ namespace aqua.BusinessLogic.ServerSide.LongRunningTask
     /// </summary>
     public class ServerLongRunningTaskManager : IServerLongRunningTaskManager
     {
-        private static readonly log4net.ILog _Log = log4net.LogManager.GetLogger(typeof(ProjectManager));
+        private static readonly log4net.ILog _Log = log4net.LogManager.GetLogger(typeof(ServerLongRunningTaskManager));
 
         #region Facade Methods
         LongRunningTaskInfo IServerLongRunningTaskManager.Execute(LongRunningTask task)

@@ -1,6 +1,7 @@
 using System.Linq;
 using aqua.Dto.Relations;
 using NHibernate;
+using NHibernate.Linq;
 
 using aqua.Dto;
 using aqua.Dto.Requirements;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using aqua.Dto.Tree;
+using aqua.Dto.TreeHistory;
 using aqua.Transfer.ProjectConfig;
 using aqua.Utils;
 
@@ -46,6 +47,21 @@ namespace aqua.Cache.Folders
         #endregion
 
         public int ProjectId { get; private set; }
+
+        /// <summary>
+        /// A snapshot of the tree's folders as project tree content.
+        /// </summary>
+        public static implicit operator ProjectTreeContent(CachedProjectTree _tree)
+        {
+            if (_tree == null)
+            {
+                return null;
+            }
+            lock (_tree._lock)
+            {
+                return new ProjectTreeContent(_tree.ProjectId, _tree._foldersById.Values.ToList());
+            }
+        }
 
         #region Queries
 

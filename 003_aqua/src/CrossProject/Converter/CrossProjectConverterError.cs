@@ -15,8 +15,22 @@ namespace aqua.CrossProject.Converter
             TargetField = _targetField;
         }
 
+        /// <summary>
+        /// An error with the exception that stands for it (the server rethrows it to stop a move or copy).
+        /// </summary>
+        public CrossProjectConverterError(string _sourceField, string _targetField, Exception _innerException)
+            : this(_sourceField, _targetField)
+        {
+            InnerException = _innerException;
+        }
+
         public string SourceField { get; private set; }
 
         public string TargetField { get; private set; }
+
+        /// <summary>
+        /// The exception that stands for the error, or null.
+        /// </summary>
+        public Exception InnerException { get; private set; }
     }
 }

@@ -7,6 +7,6 @@ namespace aqua.Dto.BaseObject
     public class ReorderBaseObjectsResponse
     {
         /// <summary>Item id -> its new custom order.</summary>
-        public virtual IDictionary<int, int> UpdatedCustomOrder { get; set; } = new Dictionary<int, int>();
+        public virtual IDictionary<int, long> UpdatedCustomOrder { get; set; } = new Dictionary<int, long>();
     }
 }

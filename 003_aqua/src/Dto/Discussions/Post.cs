@@ -18,7 +18,7 @@ namespace aqua.Dto.Discussions
         public virtual User Creator { get; set; }
         public virtual User LastEditor { get; set; }
         public virtual DateTime DateCreated { get; set; }
-        public virtual DateTime? DateModified { get; set; }
+        public virtual DateTime DateModified { get; set; }
         public virtual bool Deleted { get; set; }
     }
 }

@@ -15,7 +15,7 @@ namespace aqua.Dto.Import
             get { return ErrorList == null || ErrorList.Count == 0; }
         }
 
-        public virtual void AddNewErrorToReport(ImportErrorType _type, int _row, int _column, string _workSheetName, string _value, string _fieldName, string _importKey)
+        public virtual void AddNewErrorToReport(ImportErrorType _type, int _row, int _column, string _workSheetName, string _value = null, string _fieldName = null, string _importKey = null)
         {
             ErrorList.Add(new ImportError
             {

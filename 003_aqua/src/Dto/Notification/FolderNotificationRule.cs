@@ -19,7 +19,7 @@ namespace aqua.Dto.Notification
 
         public virtual FolderNotificationScope Scope { get; set; }
 
-        public virtual int CreatedByUserId { get; set; }
+        public virtual int? CreatedByUserId { get; set; }
 
         /// <summary>
         /// Ids of the statuses the rule is limited to, as CSV; null for all.

@@ -17,6 +17,11 @@ namespace aqua.Dto.RightsManagement
         /// <summary>Loading the customer failed: not loaded.</summary>
         Failed = 4,
     }
+}
+
+namespace aqua.Utils
+{
+    using aqua.Dto.RightsManagement;
 
     /// <summary>
     /// What a <see cref="CustomerStatus"/> means for the server.

@@ -24,7 +24,7 @@ namespace aqua.Dto.Security
         {
         }
 
-        public LogicalCallContextData(int? _customerId, int? _userId, string _sessionId, long _lastAction)
+        public LogicalCallContextData(int _customerId, int _userId, string _sessionId, long _lastAction)
         {
             CustomerId = _customerId;
             UserId = _userId;
@@ -32,9 +32,9 @@ namespace aqua.Dto.Security
             LastAction = _lastAction;
         }
 
-        public virtual int? CustomerId { get; set; }
+        public virtual int CustomerId { get; set; }
 
-        public virtual int? UserId { get; set; }
+        public virtual int UserId { get; set; }
 
         public virtual string SessionId { get; set; }
 

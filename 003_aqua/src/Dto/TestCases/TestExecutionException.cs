@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 namespace aqua.Dto.TestCases
@@ -16,9 +17,9 @@ namespace aqua.Dto.TestCases
         public TestExecutionExceptionType Type { get; private set; }
 
         /// <summary>
-        /// True if the request concerned several executions.
+        /// Ids of the executions the request concerned.
         /// </summary>
-        public bool ManyExecutions { get; private set; }
+        public List<int> TestJobExecutionIds { get; private set; }
 
         public TestExecutionException()
         {
@@ -34,25 +35,25 @@ namespace aqua.Dto.TestCases
         {
         }
 
-        public TestExecutionException(TestExecutionExceptionType _type, bool _manyExecutions, string _message)
+        public TestExecutionException(TestExecutionExceptionType _type, List<int> _testJobExecutionIds, string _message)
             : base(_message)
         {
             Type = _type;
-            ManyExecutions = _manyExecutions;
+            TestJobExecutionIds = _testJobExecutionIds;
         }
 
         protected TestExecutionException(SerializationInfo _info, StreamingContext _context)
             : base(_info, _context)
         {
             Type = (TestExecutionExceptionType)_info.GetInt32("Type");
-            ManyExecutions = _info.GetBoolean("ManyExecutions");
+            TestJobExecutionIds = (List<int>)_info.GetValue("TestJobExecutionIds", typeof(List<int>));
         }
 
         public override void GetObjectData(SerializationInfo _info, StreamingContext _context)
         {
             base.GetObjectData(_info, _context);
             _info.AddValue("Type", (int)Type);
-            _info.AddValue("ManyExecutions", ManyExecutions);
+            _info.AddValue("TestJobExecutionIds", TestJobExecutionIds, typeof(List<int>));
         }
     }
 }

@@ -11,7 +11,7 @@ namespace aqua.Dto.Utils
     public static class ImportExportExtensions
     {
         /// <summary>The worksheet name of an item type in an export/import file (the item type name in the culture).</summary>
-        public static string GetWorksheetName(ObjectType _objectType, CultureInfo _culture)
+        public static string GetWorksheetName(this ObjectType _objectType, CultureInfo _culture)
         {
             return UtilStrings.ResourceManager.GetString("Global" + _objectType, _culture) ?? _objectType.ToString();
         }
@@ -32,6 +32,32 @@ namespace aqua.Dto.Utils
         public static string ReadRtfFromZip(Dictionary<string, List<ZipArchiveEntry>> _archivesByFormattedId, ObjectType _objectType, string _importKey, string _subItemType, int _subItemIndex, string _fieldName)
         {
             return ReadEntry(_archivesByFormattedId, _importKey, string.Format(".{0}.{1:d3}.{2}", _subItemType, _subItemIndex + 1, _fieldName));
+        }
+
+        /// <summary>
+        /// The whole (uncompressed) content of an archive entry.
+        /// </summary>
+        public static byte[] GetArchiveContent(this ZipArchiveEntry _entry)
+        {
+            using (Stream stream = _entry.Open())
+            using (var content = new MemoryStream())
+            {
+                stream.CopyTo(content);
+                return content.ToArray();
+            }
+        }
+
+        /// <summary>
+        /// The text an export writes into a cell for a property value: null stays null, line breaks
+        /// become the "\n" breaks used inside a cell (no "\r").
+        /// </summary>
+        public static string ToExcelString(this object _value)
+        {
+            if (_value == null)
+            {
+                return null;
+            }
+            return Convert.ToString(_value, CultureInfo.CurrentCulture).Replace("\r", "");
         }
 
         private static string ReadEntry(Dictionary<string, List<ZipArchiveEntry>> _archivesByFormattedId, string _importKey, string _suffix)

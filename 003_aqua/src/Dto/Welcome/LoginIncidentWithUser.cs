@@ -11,7 +11,7 @@ namespace aqua.Dto.Welcome
     {
         public virtual int Id { get; set; }
 
-        public virtual int CustomerId { get; set; }
+        public virtual int? CustomerId { get; set; }
 
         public virtual User User { get; set; }
 

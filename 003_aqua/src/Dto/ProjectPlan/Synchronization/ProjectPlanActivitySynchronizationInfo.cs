@@ -11,14 +11,14 @@ namespace aqua.Dto.ProjectPlan.Synchronization
         /// <summary>Field value id of the item status last taken over.</summary>
         public virtual int? ItemStatus { get; set; }
 
-        /// <summary>Takes over the linked item's changed name and status, as far as the activity follows them.</summary>
-        public virtual void SynchronizeOnItemChange(int _itemStatus, string _itemFullName, ProjectPlanActivity _activity)
+        /// <summary>Takes over the linked item's changed name and status (null: unchanged), as far as the activity follows them.</summary>
+        public virtual void SynchronizeOnItemChange(int? _itemStatus, string _itemFullName, ProjectPlanActivity _activity)
         {
             if (SynchronizeName && _itemFullName != null)
             {
                 _activity.Name = _itemFullName;
             }
-            if (SynchronizeStatus)
+            if (SynchronizeStatus && _itemStatus.HasValue)
             {
                 ItemStatus = _itemStatus;
             }
