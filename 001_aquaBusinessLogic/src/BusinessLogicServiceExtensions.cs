@@ -66,15 +66,7 @@ namespace aqua.BusinessLogic
             AddServerSide(services);
             AddStartUp(services);
             AddJobs(services);
-
-            // Services whose classes wait for shared types; see BusinessLogicServiceExtensions.Pending.cs.
-            AddPendingServices(services);
         }
-
-        /// <summary>
-        /// Implemented in BusinessLogicServiceExtensions.Pending.cs once that file is in the build.
-        /// </summary>
-        static partial void AddPendingServices(IServiceCollection services);
 
         private static void AddConfiguration(IServiceCollection services)
         {
@@ -151,6 +143,7 @@ namespace aqua.BusinessLogic
             services.AddSingleton<IServerProcessEngineManager, ServerProcessEngineManager>();
             services.AddSingleton<IServerExportManager, ServerExportManager>();
             services.AddSingleton<IServerExportManagerNG, ServerExportManagerNG>();
+            services.AddSingleton<IServerCopyJobManager, ServerCopyJobManager>();
             // One instance per customer database: each resolve returns the current customer's.
             services.AddTransient<IServerLockingPollingCache>(_ => ServerLockingPollingCache.Instance);
             services.AddTransient<IServerSyncManager>(_ => ServerSyncManager.Instance);

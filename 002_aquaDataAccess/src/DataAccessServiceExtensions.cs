@@ -29,6 +29,10 @@ namespace aqua.DataAccess {
             // reuses the existing Instance and Singleton objects rather than building new ones.
             services.AddSingleton<IAgentCustomerIdCache> ( _ => AgentCustomerIdCache.Instance );
             services.AddSingleton<ICustomerCache> ( _ => CustomerCache.Singleton );
+            services.AddSingleton<IAgentStatusManager> ( _ => AgentStatusManager.Instance );
+            services.AddSingleton<IEagerCachesInitializer, EagerCachesInitializer> ();
+            // One cache per database: resolved anew so that the current database's instance is handed out.
+            services.AddTransient<IProjectCache> ( _ => ProjectCache.Instance );
             services.AddSingleton<IDataAccessCachesAccessor, DataAccessCachesAccessor> ();
             services.AddSingleton<IAgileDataManager, AgileDataManager> ();
             services.AddSingleton<IBaseObjectDataFetchManagerAccessor, BaseObjectDataFetchManagerAccessor> ();
