@@ -109,7 +109,9 @@ namespace aqua.BusinessLogic
             services.AddSingleton<IFolderTreeService, ServerSideFolderTreeService>();
             services.AddSingleton<ILookupService, ServerSideLookupService>();
             services.AddSingleton<ILoggingContextHelper, ServerSideLoggingContextHelper>();
-            services.AddSingleton<IServerRtfScreenShotHelper, ServerRtfScreenShotHelper>();
+            services.AddSingleton<ServerRtfScreenShotHelper>();
+            services.AddSingleton<IServerRtfScreenShotHelper>(provider => provider.GetRequiredService<ServerRtfScreenShotHelper>());
+            services.AddSingleton<aqua.Utils.Attachments.IRtfScreenShotsHelper>(provider => provider.GetRequiredService<ServerRtfScreenShotHelper>());
             services.AddSingleton<IServerAttachmentManager, ServerAttachmentManager>();
             services.AddSingleton<IServerInfoCenterManager, ServerInfoCenterManager>();
             services.AddSingleton<IServerLabelManager, ServerLabelManager>();

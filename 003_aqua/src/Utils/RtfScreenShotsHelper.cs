@@ -43,7 +43,10 @@ namespace aqua.Utils
             "(?:" + LOCAL_REFERENCE + "|" + STORED_REFERENCE + ")*" + LOCAL_REFERENCE + "(?:" + LOCAL_REFERENCE + "|" + STORED_REFERENCE + ")*",
             RegexOptions.Compiled);
 
-        private static readonly Regex _StoredReferenceRegex = new Regex(STORED_REFERENCE, RegexOptions.Compiled);
+        /// <summary>
+        /// A reference to a stored screenshot; its id is in the group "exid".
+        /// </summary>
+        public static readonly Regex AQUA_RTF_SCREENSHOTREGEX = new Regex(STORED_REFERENCE, RegexOptions.Compiled);
 
         /// <summary>
         /// An embedded picture that is a copy of a stored screenshot: a picture group carrying
@@ -187,7 +190,7 @@ namespace aqua.Utils
             if (!StringUtils.IsTextRtf(_richText))
                 return new HtmlParserService(new ScreenshotHelper()).FillScreenshots(_richText, _screenShotInfos, _getScreenShot);
 
-            return _StoredReferenceRegex.Replace(_richText, m =>
+            return AQUA_RTF_SCREENSHOTREGEX.Replace(_richText, m =>
             {
                 int id = int.Parse(m.Groups["exid"].Value);
                 ScreenShotInfo info = _screenShotInfos?.FirstOrDefault(s => s.Id == id);

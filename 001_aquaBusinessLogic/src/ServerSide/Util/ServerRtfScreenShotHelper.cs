@@ -11,7 +11,7 @@ using System.Text.RegularExpressions;
 
 namespace aqua.BusinessLogic.ServerSide.Util
 {
-  public class ServerRtfScreenShotHelper : IServerRtfScreenShotHelper
+  public class ServerRtfScreenShotHelper : IServerRtfScreenShotHelper, aqua.Utils.Attachments.IRtfScreenShotsHelper
   {
     /// <summary>
     /// Rewrites local screenshot references in Description and the five custom text fields. A
@@ -99,6 +99,24 @@ namespace aqua.BusinessLogic.ServerSide.Util
       return sb.ToString();
     }
 
+
+    /// <summary>
+    /// Ids of the stored screenshots that the text references: the {\*\aquascreenshot ID}
+    /// references of RTF, otherwise the saved images of the HTML.
+    /// </summary>
+    public IEnumerable<int> ExtractRequiredScreenShotIds(string _richText)
+    {
+      if (string.IsNullOrWhiteSpace(_richText))
+      {
+        return Enumerable.Empty<int>();
+      }
+      if (!_richText.IsTextRtf())
+      {
+        return _htmlParserService.ExtractRequiredScreenshotIds(_richText);
+      }
+      return RtfScreenShotsHelper.AQUA_RTF_SCREENSHOTREGEX.Matches(_richText).Cast<Match>()
+        .Select(m => int.Parse(m.Groups[RtfScreenShotsHelper.AQUA_RFT_LOCALSCREENSHOTREGEX_EXIDGROUPNAME].Value));
+    }
 
     /// <summary>
     /// The HTML parser is required and checked at construction.

@@ -17,5 +17,10 @@ namespace aqua.Utils.TextExtraction
         /// Replaces the local screenshot ids in the img tags of the HTML by the ids of the stored screenshots.
         /// </summary>
         string ReplaceLocalScreenshotIds(string html, IList<ScreenShotInfo> screenshotInfos);
+
+        /// <summary>
+        /// Ids of the saved screenshots that the HTML shows.
+        /// </summary>
+        IList<int> ExtractRequiredScreenshotIds(string html);
     }
 }
