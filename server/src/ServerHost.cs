@@ -50,6 +50,8 @@ namespace aqua.Server
             _ServiceProvider = services.BuildServiceProvider();
             aqua.DI.ServiceLocator.SetServiceProvider(_ServiceProvider);
 
+            // The server's file folders (licences, logs, updates, file repository) under LocalServerBaseDir.
+            _ServiceProvider.GetRequiredService<aqua.BusinessLogic.ServerSide.Util.IServerDirectoryHelper>().EnsureDirectoriesExist();
             _LifecycleService = _ServiceProvider.GetRequiredService<IServerLifecycleService>();
             _LifecycleService.StartServer();
 

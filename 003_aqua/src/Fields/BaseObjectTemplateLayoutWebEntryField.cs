@@ -13,5 +13,10 @@ namespace aqua.Fields
         /// <see cref="ReferenceField.PropertyName"/> of the shown field.
         /// </summary>
         public string PropertyName { get; set; }
+
+        /// <summary>
+        /// Title of the field shown in the layout.
+        /// </summary>
+        public string Title { get; set; }
     }
 }
