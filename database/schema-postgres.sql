@@ -952,6 +952,7 @@ create table ScheduledJob (
     Id serial,
     Schedule_Id int4,
     TestScenario_Id int4,
+    ValidFrom timestamp,
     primary key (Id)
     );
 

@@ -13,5 +13,10 @@ namespace aqua.Dto.TestScenarios
         public virtual int Id { get; set; }
 
         public virtual TestScenario TestScenario { get; set; }
+
+        /// <summary>
+        /// When the job becomes due; null for at once.
+        /// </summary>
+        public virtual DateTime? ValidFrom { get; set; }
     }
 }
