@@ -1,4 +1,5 @@
 using System;
+using FlexCel.XlsAdapter;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -139,22 +140,19 @@ namespace aqua.Dto.Utils
         /// <summary>
         /// Reads the active sheet of the file into _values (row number -> cell values, from the header
         /// row on) and returns the text of the id column header; null if no row has an id column.
-        /// The file is an XLS file object (FlexCel XlsFile); it is read through its RowCount,
-        /// ColCount and GetCellValue(row, col) members, 1-based.
+        /// Rows and columns are 1-based.
         /// </summary>
-        public static string ReadCellValuesFindKeyColumn(object _xlsFile, Dictionary<int, List<object>> _values)
+        public static string ReadCellValuesFindKeyColumn(XlsFile _xlsFile, Dictionary<int, List<object>> _values)
         {
-            Type type = _xlsFile.GetType();
-            int rowCount = (int)type.GetProperty("RowCount").GetValue(_xlsFile);
-            int colCount = (int)type.GetProperty("ColCount").GetValue(_xlsFile);
-            MethodInfo getCellValue = type.GetMethod("GetCellValue", new[] { typeof(int), typeof(int) });
+            int rowCount = _xlsFile.RowCount;
+            int colCount = _xlsFile.ColCount;
             string keyColumn = null;
             for (int row = 1; row <= rowCount; row++)
             {
                 var cells = new List<object>();
                 for (int col = 1; col <= colCount; col++)
                 {
-                    cells.Add(getCellValue.Invoke(_xlsFile, new object[] { row, col }));
+                    cells.Add(_xlsFile.GetCellValue(row, col));
                 }
                 if (keyColumn == null)
                 {
