@@ -308,9 +308,10 @@ namespace aqua.BusinessLogic
                         objectIdsMapForLoading[objectType],
                         ProjectDataManager.GetCustomFields(objectType, _arguments.ProjectId),
                         _arguments.ProjectId,
-                        folderId: 0,
-                        includeReferences: true,
-                        verifyObjectOrder: firstIteration
+                        // folder 0, recursive and with archived items: the whole project
+                        0,
+                        true,
+                        firstIteration
                     );
 
                     NotificationDataManager.FetchNotificationInfo(objects, operationRights.UserId);

@@ -348,7 +348,7 @@ namespace aqua.BusinessLogic
                     var all = ConfigCacheDataManager.GetProjectOptions(session.CustomerId);
                     HashSet<int> projectIdsSet = new HashSet<int>(_projectIds);
 
-                    return ConfigCacheDataManager.GetProjectOptions(session.CustomerId).Where(po => projectIdsSet.Contains(po.ProjectId)).ToList();
+                    return ConfigCacheDataManager.GetProjectOptions(session.CustomerId).Where(po => projectIdsSet.Contains(po.ProjectId.Value)).ToList();
                 }                
             }
         }

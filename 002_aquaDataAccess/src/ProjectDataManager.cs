@@ -420,15 +420,13 @@ namespace aqua.DataAccess
         #region paths, folders and assignments
 
         /// <summary>
-        /// Resolves "Project/Folder/Subfolder": the project id and the folder id (0 for the
-        /// project itself); -1 for the parts that do not exist.
+        /// Resolves "Project/Folder/Subfolder": the folder id (0 for the project itself) and the
+        /// id of its parent folder; -1 for a folder that does not exist, and for its parent unless
+        /// only the last part of the path is missing.
         /// </summary>
-        public static void GetProjectFolderByPath(string _path, ref int _projectId, ref int _folderId)
+        public static void GetProjectFolderByPath(string _path, out int _parentFolderId, out int _folderId)
         {
-            int parentFolderId;
-            int folderId;
-            _projectId = ResolveFolderPath(_path, out parentFolderId, out folderId);
-            _folderId = folderId;
+            ResolveFolderPath(_path, out _parentFolderId, out _folderId);
         }
 
         private static int ResolveFolderPath(string _path, out int _parentFolderId, out int _folderId)

@@ -15,6 +15,7 @@ using aqua.Interfaces;
 using aqua.Remoting;
 using log4net;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using RemotingCompression;
 
 namespace aqua.Server
@@ -45,6 +46,8 @@ namespace aqua.Server
             _Log.Info("Starting the server");
 
             var services = new ServiceCollection();
+            // What the services log through Microsoft.Extensions.Logging goes to log4net as well.
+            services.AddLogging(builder => builder.AddLog4Net(new Log4NetProviderOptions { ExternalConfigurationSetup = true }));
             services.AddDataAccess();
             services.AddBusinessLogic();
             _ServiceProvider = services.BuildServiceProvider();

@@ -66,10 +66,11 @@ namespace RemotingCompression
             return packed;
         }
 
+        /// <summary>Decompresses and closes the packed stream (which frees a client's HTTP connection).</summary>
         internal static MemoryStream Decompress(Stream packed)
         {
             MemoryStream plain = new MemoryStream();
-            using (GZipStream zip = new GZipStream(packed, CompressionMode.Decompress, true))
+            using (GZipStream zip = new GZipStream(packed, CompressionMode.Decompress, false))
             {
                 zip.CopyTo(plain);
             }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Configuration;
 using System.Reflection;
+using aqua.BusinessLogic.ServerSide.Objects.Security;
 using aqua.DataAccess.Util;
 using aqua.Dto;
 
@@ -162,7 +163,8 @@ namespace aqua.BusinessLogic.ServerSide
                 CompatibleAgentsFromVersion = _CompatibleAgentsFromVersion,
                 CompatibleDesktopFromVersion = _CompatibleDesktopFromVersion,
                 SoftDbVersionCheck = _SoftDbVersionCheck,
-                AllowInternalUserAuthentication = _AllowInternalUserAuthentication
+                AllowInternalUserAuthentication = _AllowInternalUserAuthentication,
+                CredentialPublicKey = aquaCrypto.GetPublicKeyXml()
             };
         }
 

@@ -93,6 +93,29 @@ namespace aqua.BusinessLogic.ServerSide
             return saved;
         }
 
+        /// <summary>
+        /// Imports a project configuration into an existing project (ProjectManager.ImportProjectConfig,
+        /// after its permission check). As for CreateProjectTemplate, ProjectConfigTransfer and
+        /// ProjectConfigImportSettings carry nothing that the server reads, so there is nothing to
+        /// take over: the project is checked and the call is refused rather than reported as done.
+        /// </summary>
+        public static void ImportProjectConfig(int _projectId, ProjectConfigTransfer _projectConfig, ProjectConfigImportSettings _settings)
+        {
+            if (_projectConfig == null)
+            {
+                throw new ArgumentNullException(nameof(_projectConfig));
+            }
+            using (new ReadOnlySessionScope())
+            {
+                if (ProjectDataManager.GetProjectById(_projectId) == null)
+                {
+                    throw new aqua.Exceptions.ObjectNotFoundException("Project " + _projectId + " does not exist.");
+                }
+            }
+            _Log.WarnFormat("Import of a project configuration into project {0} refused: the configuration carries no content the server reads", _projectId);
+            throw new NotSupportedException("Importing a project configuration into an existing project is not supported: the configuration carries no content the server reads.");
+        }
+
         #endregion
 
         #region Sub templates

@@ -152,16 +152,12 @@ namespace aqua.DataAccess.DataFetch
                     Key = grp.Key,
                     Value = new TestScenarioExecutionStatistics
                     {
-                      NotRun = grp.Count(tje => tje.Status == TestRunStatus.NotRun),
-                      Incomplete = grp.Count(tje => tje.Status == TestRunStatus.Incomplete),
-                      Failed = grp.Count(tje => tje.Status == TestRunStatus.Failed),
-                      Pass = grp.Count(tje => tje.Status == TestRunStatus.Pass),
-                      Blocked = grp.Count(tje => tje.Status == TestRunStatus.Blocked),
-                      Queued = grp.Count(tje => tje.Status == TestRunStatus.Queued),
-                      InProgress = grp.Count(tje => tje.Status == TestRunStatus.InProgress),
-                      Aborted = grp.Count(tje => tje.Status == TestRunStatus.Aborted),
-                      Waiting = grp.Count(tje => tje.Status == TestRunStatus.Waiting),
-                      NotApplicable = grp.Count(tje => tje.Status == TestRunStatus.NotApplicable)
+                      // The counts are by status name: TestJobExecutionStatus has NotRun, Failed and
+                      // Passed, but no Incomplete, Blocked, Queued, InProgress, Aborted, Waiting or
+                      // NotApplicable state, so those counts stay 0.
+                      NotRun = grp.Count(tje => tje.Status == TestJobExecutionStatus.NotRun),
+                      Failed = grp.Count(tje => tje.Status == TestJobExecutionStatus.Failed),
+                      Pass = grp.Count(tje => tje.Status == TestJobExecutionStatus.Passed)
                     }
                   };
       return query.ToDictionary(k => k.Key, v => v.Value);

@@ -3,36 +3,36 @@ using System;
 namespace aqua.Dto
 {
     /// <summary>
-    /// Kind of an item property, as given by its PropertyAttribute. The code spells some kinds in
-    /// several ways (e.g. User, user, USER); <see cref="AquaElementPropertyTypeExtensions.Is"/>
-    /// treats those spellings as one kind.
+    /// Kind of an item property, as given by its PropertyAttribute. The code names some kinds in
+    /// several ways (e.g. User, user, USER; the Jira sync reads rich text as wikiText and dropdown
+    /// values as priority); those names are aliases of one value.
     /// </summary>
     [Serializable]
     public enum AquaElementPropertyType
     {
         None = 0,
         User = 1,
-        user = 2,
-        USER = 3,
+        user = User,
+        USER = User,
         MultiUser = 4,
         MultiUserSet = 5,
         UserMultiList = 6,
         Text = 7,
         TextPlain = 8,
         LongText = 9,
-        longText = 10,
+        longText = LongText,
         shortText = 11,
         MemoBox = 12,
-        wikiText = 13,
+        wikiText = Text,
         BBCodeText = 14,
         Integer = 15,
-        number = 16,
+        number = Integer,
         Decimal = 17,
-        decimalNumber = 18,
+        decimalNumber = Decimal,
         DateTime = 19,
-        dateTime = 20,
+        dateTime = DateTime,
         Sprint = 21,
-        sprint = 22,
+        sprint = Sprint,
         SprintId = 23,
         Requirement = 24,
         RequirementId = 25,
@@ -43,7 +43,7 @@ namespace aqua.Dto
         StringViewMultiList = 30,
         ListWithMultiEntriesSelection = 31,
         Rating = 32,
-        priority = 33,
+        priority = DropDown,
         name = 34,
         file = 35,
         Parameters = 36,

@@ -64,5 +64,11 @@ namespace aqua.Dto
         public virtual string CompatibleDesktopFromVersion { get; set; }
 
         public virtual string ServerIdentity { get; set; }
+
+        /// <summary>
+        /// The server's public RSA key (key XML) that clients encrypt credentials with
+        /// (<see cref="Security.EncryptionContainer.UseServerKey"/>).
+        /// </summary>
+        public virtual string CredentialPublicKey { get; set; }
     }
 }

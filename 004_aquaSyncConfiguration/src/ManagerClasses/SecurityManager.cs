@@ -57,6 +57,7 @@ namespace aquaSyncConfiguration.ManagerClasses
 
             try
             {
+                EncryptionContainer.UseServerKey(InterfaceManager.UserManager.GetServerDescriptor().CredentialPublicKey);
                 LoginContainer login = new LoginContainer(_userName, _password);
                 var user = InterfaceManager.UserManager.Login(login.EncryptedUsername(), login.EncryptedValue(), true, "admin").User;
 

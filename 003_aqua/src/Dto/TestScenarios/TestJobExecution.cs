@@ -22,11 +22,6 @@ namespace aqua.Dto.TestScenarios
 
         public virtual TestJobExecutionType TestJobExecutionType { get; set; }
 
-        /// <summary>
-        /// Copy of the test case as it was when this execution ran, if the test case changed since.
-        /// </summary>
-        public virtual TestCase HistoryTestCase { get; set; }
-
         public virtual IList<TestStepExecution> ExecutedTestSteps { get; set; } = new List<TestStepExecution>();
 
         public virtual User LastEditor { get; set; }

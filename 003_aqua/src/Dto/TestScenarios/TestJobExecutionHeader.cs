@@ -25,6 +25,11 @@ namespace aqua.Dto.TestScenarios
 
         public virtual TestCase TestCase { get; set; }
 
+        /// <summary>
+        /// Copy of the test case as it was when this execution ran, if the test case changed since.
+        /// </summary>
+        public virtual TestCase HistoryTestCase { get; set; }
+
         public virtual TestScenario TestScenario { get; set; }
 
         public virtual TestScenarioExecution TestScenarioExecution { get; set; }

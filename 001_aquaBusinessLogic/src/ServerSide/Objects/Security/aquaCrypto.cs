@@ -4,6 +4,7 @@ namespace aqua.BusinessLogic.ServerSide.Objects.Security
   using System.IO;
   using System.Security.Cryptography;
   using System.Text;
+  using aqua.Dto.Security;
   using log4net;
 
   /// <summary>
@@ -11,8 +12,7 @@ namespace aqua.BusinessLogic.ServerSide.Objects.Security
   /// <para>Transport: clients encrypt user names and passwords with the server's public RSA key
   /// (<see cref="encryptPublic"/>); the server decrypts them with its private key
   /// (<see cref="decryptPublic"/>). The same pair protects the session info handed to clients.
-  /// A value is encrypted hybrid: a fresh AES-256 key and IV, wrapped with RSA-OAEP, followed by
-  /// the AES-CBC cipher text, so values of any length fit.</para>
+  /// A value is encrypted hybrid (<see cref="EncryptionContainer.Encrypt"/>).</para>
   /// <para>Plain credentials are laid out as the client builds them: the time in ticks (8 bytes,
   /// little endian), a 2-byte prefix and the text as UTF-16 (see
   /// <see cref="aqua.Dto.Security.EncryptionContainer"/>).</para>
@@ -91,40 +91,9 @@ namespace aqua.BusinessLogic.ServerSide.Objects.Security
     /// </summary>
     public static byte[] encryptPublic(byte[] _plain)
     {
-      if (_plain == null)
-        throw new ArgumentNullException("_plain");
-
-      using (var aes = Aes.Create())
+      lock (_KeyLock)
       {
-        aes.KeySize = AES_KEY_SIZE * 8;
-        aes.Mode = CipherMode.CBC;
-        aes.Padding = PaddingMode.PKCS7;
-        aes.GenerateKey();
-        aes.GenerateIV();
-
-        byte[] keyAndIv = new byte[AES_KEY_SIZE + AES_IV_SIZE];
-        Array.Copy(aes.Key, 0, keyAndIv, 0, AES_KEY_SIZE);
-        Array.Copy(aes.IV, 0, keyAndIv, AES_KEY_SIZE, AES_IV_SIZE);
-
-        byte[] wrappedKey;
-        lock (_KeyLock)
-        {
-          wrappedKey = Rsa.Encrypt(keyAndIv, true);
-        }
-
-        byte[] cipher;
-        using (var encryptor = aes.CreateEncryptor())
-        {
-          cipher = encryptor.TransformFinalBlock(_plain, 0, _plain.Length);
-        }
-
-        using (var ms = new MemoryStream())
-        {
-          ms.Write(getBytesFromInt(wrappedKey.Length), 0, 4);
-          ms.Write(wrappedKey, 0, wrappedKey.Length);
-          ms.Write(cipher, 0, cipher.Length);
-          return ms.ToArray();
-        }
+        return EncryptionContainer.Encrypt(Rsa, _plain);
       }
     }
 
