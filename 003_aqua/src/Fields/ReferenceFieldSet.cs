@@ -24,9 +24,9 @@ namespace aqua.Fields
         public const string BaseObjectPropertyOwner = "Owner";
 
         /// <summary>
-        /// Status of a test job execution (data object property).
+        /// Status of a test job execution (data object property), named as on base objects.
         /// </summary>
-        public const string DoPropertyStatusValue = "StatusValue";
+        public const string DoPropertyStatusValue = "Status";
 
         /// <summary>
         /// Tested version of a test job execution (data object property).
