@@ -16,7 +16,6 @@ namespace aqua
         private static readonly Regex _PlaceholderRegex = new Regex(@"\[[A-Za-z_][A-Za-z0-9_]*\]", RegexOptions.Compiled);
 
         private static ItemNameSubstitution _Current = new ItemNameSubstitution(new List<ItemNameDict>());
-        private static Dictionary<int, ItemNameSubstitution> _ByCustomer = new Dictionary<int, ItemNameSubstitution>();
 
         private readonly Dictionary<string, string> _substitutions = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
@@ -65,21 +64,11 @@ namespace aqua
             {
                 byCustomer[entry.Key] = new ItemNameSubstitution(entry.Value);
             }
-            _ByCustomer = byCustomer;
             ItemNameSubstitution first;
             if (byCustomer.TryGetValue(0, out first) || (first = byCustomer.Values.FirstOrDefault()) != null)
             {
                 _Current = first;
             }
-        }
-
-        /// <summary>
-        /// The substitution of a customer database, or <see cref="Current"/> if it has none of its own.
-        /// </summary>
-        public static ItemNameSubstitution ForCustomer(int customerId)
-        {
-            ItemNameSubstitution result;
-            return _ByCustomer.TryGetValue(customerId, out result) ? result : _Current;
         }
 
         #endregion

@@ -18,14 +18,6 @@ namespace aqua.BusinessLogic.ServerSide
         [ThreadStatic]
         private static IUserRightsInCustomer _CurrentUserRights;
 
-        /// <summary>
-        /// The rights set by the innermost ThreadStaticUserWrapper of this thread, or null.
-        /// </summary>
-        public static IUserRightsInCustomer CurrentUserRights
-        {
-            get { return _CurrentUserRights; }
-        }
-
         public User GetUserById(int _userId)
         {
             return UserDataManager.GetUserInfo(_userId, false);

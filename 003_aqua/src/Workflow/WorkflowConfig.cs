@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
@@ -33,18 +32,6 @@ namespace aqua.Workflow
             using (var reader = new StringReader(_definition))
             {
                 return (WorkflowConfig)_Serializer.Deserialize(reader) ?? new WorkflowConfig();
-            }
-        }
-
-        /// <summary>
-        /// The text a workflow definition stores for this config.
-        /// </summary>
-        public string ToDefinition()
-        {
-            using (var writer = new StringWriter(CultureInfo.InvariantCulture))
-            {
-                _Serializer.Serialize(writer, this);
-                return writer.ToString();
             }
         }
 

@@ -28,10 +28,5 @@ namespace aqua.Dto.DashboardNG
             }
             return JsonConvert.DeserializeObject<DashboardNGWidgetModel>(Model, ModelSerializerSettings);
         }
-
-        public virtual void SetModel(DashboardNGWidgetModel _model)
-        {
-            Model = _model == null ? null : JsonConvert.SerializeObject(_model, ModelSerializerSettings);
-        }
     }
 }

@@ -4,11 +4,10 @@ using System.Xml.Serialization;
 
 namespace aqua.Dto.ProcessEngine.Database
 {
+    /// <summary>How an agent connects to a database for a database process element.</summary>
     [Serializable]
     public class DatabaseConnectionData : IDatabaseConnectionData
     {
-        /// <summary>How an agent connects to a database for a database process element.</summary>
-        public virtual string ProviderName { get; set; }
         public virtual string ConnectionString { get; set; }
         public virtual string UserName { get; set; }
         public virtual string Password { get; set; }

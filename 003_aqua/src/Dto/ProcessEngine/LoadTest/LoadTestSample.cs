@@ -12,7 +12,5 @@ namespace aqua.Dto.ProcessEngine.LoadTest
         public virtual string Label { get; set; }
         public virtual DateTime TimeStamp { get; set; }
         public virtual int Count { get; set; }
-        public virtual int ErrorCount { get; set; }
-        public virtual double AverageResponseTime { get; set; }
     }
 }
