@@ -33,14 +33,6 @@ namespace aqua.Utils
             ObjectType.Requirement, ObjectType.TestCase, ObjectType.TestScenario, ObjectType.Defect, ObjectType.Script
         };
 
-        /// <summary>
-        /// The item kinds shown in the project tree.
-        /// </summary>
-        public static ObjectType[] AllVisibleObjectTypes
-        {
-            get { return (ObjectType[])_RegularObjectTypes.Clone(); }
-        }
-
         public static ObjectType[] GetRegularObjectTypes()
         {
             return (ObjectType[])_RegularObjectTypes.Clone();
