@@ -109,6 +109,7 @@ namespace aqua.BusinessLogic
             services.AddSingleton<IFolderTreeService, ServerSideFolderTreeService>();
             services.AddSingleton<ILookupService, ServerSideLookupService>();
             services.AddSingleton<ILoggingContextHelper, ServerSideLoggingContextHelper>();
+            services.AddSingleton<aqua.Services.DistributedCache.ISignalRService, ServerSideSignalRService>();
             services.AddSingleton<aqua.Customization.IProjectTemplateLayoutHelper, aqua.Customization.ProjectTemplateLayoutHelper>();
             services.AddSingleton<ServerRtfScreenShotHelper>();
             services.AddSingleton<IServerRtfScreenShotHelper>(provider => provider.GetRequiredService<ServerRtfScreenShotHelper>());

@@ -33,7 +33,7 @@ namespace RemotingCompression
         {
             requestStream = PrepareRequest(requestHeaders, requestStream);
             _next.ProcessMessage(msg, requestHeaders, requestStream, out responseHeaders, out responseStream);
-            responseStream = CompressionHelper.DecompressIfMarked(responseStream, responseHeaders);
+            responseStream = ReadResponse(responseStream, responseHeaders);
         }
 
         public void AsyncProcessRequest(IClientChannelSinkStack sinkStack, IMessage msg, ITransportHeaders headers, Stream stream)
@@ -45,7 +45,7 @@ namespace RemotingCompression
 
         public void AsyncProcessResponse(IClientResponseChannelSinkStack sinkStack, object state, ITransportHeaders headers, Stream stream)
         {
-            stream = CompressionHelper.DecompressIfMarked(stream, headers);
+            stream = ReadResponse(stream, headers);
             sinkStack.AsyncProcessResponse(headers, stream);
         }
 
@@ -55,6 +55,23 @@ namespace RemotingCompression
         public Stream GetRequestStream(IMessage msg, ITransportHeaders headers)
         {
             return null;
+        }
+
+        /// <summary>
+        /// Decompresses a marked response, copies any other; either way the transport's stream is
+        /// closed, which frees the HTTP connection (the formatter never closes it).
+        /// </summary>
+        private static Stream ReadResponse(Stream stream, ITransportHeaders headers)
+        {
+            Stream plain = CompressionHelper.DecompressIfMarked(stream, headers);
+            if (stream == null || plain != stream)
+            {
+                return plain;
+            }
+            using (stream)
+            {
+                return CompressionHelper.Buffer(stream);
+            }
         }
 
         private Stream PrepareRequest(ITransportHeaders headers, Stream stream)

@@ -9,6 +9,7 @@ using aqua;
 using aqua.Dto;
 using aqua.Dto.Security;
 using aqua.Interfaces;
+using aqua.Remoting;
 
 using RemotingCompression;
 
@@ -112,7 +113,7 @@ namespace aquaSyncConfiguration.ManagerClasses
             props["compressionThreshold"] = "1024";
 
             BinaryClientFormatterSinkProvider clientFormatterProvider = new BinaryClientFormatterSinkProvider();
-            clientFormatterProvider.Next = new CompressionClientChannelSinkProvider(props, null);
+            clientFormatterProvider.Next = new SessionHeaderClientChannelSinkProvider { Next = new CompressionClientChannelSinkProvider(props, null) };
             return clientFormatterProvider;
         }
 
