@@ -894,13 +894,27 @@ create table ProjectTemplate (
     Version int4,
     OwnerProjectId int4,
     IsDefault boolean,
-    RequirementTemplate bytea,
-    TestCaseTemplate bytea,
-    TestScenarioTemplate bytea,
-    DefectTemplate bytea,
-    ScriptTemplate bytea,
+    RequirementTemplate_Id int4,
+    TestCaseTemplate_Id int4,
+    TestScenarioTemplate_Id int4,
+    DefectTemplate_Id int4,
+    ScriptTemplate_Id int4,
     TestJobExecutionTemplate_Id int4,
     ItemVersionFieldValueSet bytea,
+    primary key (Id)
+    );
+
+-- The customization of one item type of a project template.
+create table BaseObjectTemplate (
+    Id serial,
+    ObjectTypeId int4,
+    StatusFieldValueSet bytea,
+    ItemVersionFieldValueSet bytea,
+    FieldValueSets bytea,
+    CustomFields bytea,
+    FieldTitles bytea,
+    LayoutXmlData bytea,
+    LayoutWebJSON text,
     primary key (Id)
     );
 
@@ -944,6 +958,7 @@ create table Role (
     IsDefault boolean,
     AvailableInProject boolean,
     AvailableInCustomer boolean,
+    Permissions text,
     PermVersion text,
     primary key (Id)
     );

@@ -9,3 +9,28 @@ insert into AquaVersion (AquaVersion) values ('0.0.0.0');
 -- status (CustomerStatus.Active = 0).
 insert into Customer (Name, Account, DatabaseSuffix, UseExternalAttachmentStorage, CustomerStatus, IsTemporarilyDisabled)
     values ('Default', 'default', null, false, 0, false);
+
+-- The roles the code names by id: 1 the customer administrator (CustomerRoleId.Administrator),
+-- 2 the role new customer users get (GetDefaultCustomerUserRole), 3 the role the creator of a
+-- project gets in it (GetDefaultProjectAdministratorRole, unless DefaultProjectAdministratorRoleId
+-- names another). Permissions as Permissions.ToString writes them: the numbers of the Permission
+-- enum. The administrators hold every permission (a check also needs the licence profile to cover
+-- it); the customer user holds none at customer level.
+insert into Role (Id, Name, CustomerId, IsDefault, AvailableInProject, AvailableInCustomer, Permissions, PermVersion) values
+    (1, 'Administrator', null, true, false, true, '1,2,3,4,10,11,12,13,14,15,16,17,30,31,32,33,34,35,36,37,38,39,40,41,42,43,44,45,46,47,48,49,50,51,52,53,60,61,62,63,64,65,100,101,102,103,104,105,106,107,108,109,110,120,121,122,123,124,125,126,127,128,129,130,131,140,141,142,143,144,145,146,147,148,149,150,160,161,162,163,164,165,166,167,168,169,170,171,180,181,182,183,184,185,186,187,188,189,200', '1.0'),
+    (2, 'User', null, true, false, true, '', '1.0'),
+    (3, 'Project Administrator', null, true, true, false, '1,2,3,4,10,11,12,13,14,15,16,17,30,31,32,33,34,35,36,37,38,39,40,41,42,43,44,45,46,47,48,49,50,51,52,53,60,61,62,63,64,65,100,101,102,103,104,105,106,107,108,109,110,120,121,122,123,124,125,126,127,128,129,130,131,140,141,142,143,144,145,146,147,148,149,150,160,161,162,163,164,165,166,167,168,169,170,171,180,181,182,183,184,185,186,187,188,189,200', '1.0');
+select setval(pg_get_serial_sequence('role', 'id'), 3);
+
+-- The default project template (IsDefault), which a new project gets a copy of: one item type
+-- template each for requirements, test cases, test scenarios, defects and scripts (ObjectTypeId
+-- as in ObjectType), with no value sets or custom fields and an empty web layout, and the test
+-- job execution template (as TestJobExecutionTemplateMigrator names the one it adds).
+insert into BaseObjectTemplate (Id, ObjectTypeId, LayoutWebJSON) values
+    (1, 3, '[]'), (2, 1, '[]'), (3, 4, '[]'), (4, 2, '[]'), (5, 5, '[]');
+select setval(pg_get_serial_sequence('baseobjecttemplate', 'id'), 5);
+insert into TestJobExecutionTemplate (Id, Name) values (1, 'TestJobExecution');
+select setval(pg_get_serial_sequence('testjobexecutiontemplate', 'id'), 1);
+insert into ProjectTemplate (Id, Version, OwnerProjectId, IsDefault, RequirementTemplate_Id, TestCaseTemplate_Id, TestScenarioTemplate_Id, DefectTemplate_Id, ScriptTemplate_Id, TestJobExecutionTemplate_Id)
+    values (1, 1, 0, true, 1, 2, 3, 4, 5, 1);
+select setval(pg_get_serial_sequence('projecttemplate', 'id'), 1);

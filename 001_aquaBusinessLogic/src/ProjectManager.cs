@@ -252,7 +252,7 @@ namespace aqua.BusinessLogic
                             if (bot.GetType().Name != nameof(TestJobExecutionTemplate))
                             {
                                 // we need to keep the test job exec template untouched for jenkins integration load test results xml.
-                                bot.LayoutWebJSON = "{}";
+                                bot.LayoutWebJSON = "[]";
                             }
                         });
                     }

@@ -273,6 +273,7 @@ namespace aqua.BusinessLogic.ServerSide
 					// The project Id only exists after SaveOrUpdate, so the owner link is set
 					// afterwards and written on commit.
 					_project.ProjectTemplate.OwnerProjectId = _project.Id;
+					s.RegisterAfterCommitCommand(new ReloadProjectTemplateAfterCommitCommand(_project.ProjectTemplate.Id));
 				}
 
 				s.RegisterAfterCommitCommand(new ReloadProjectSubTemplatesAfterCommitCommand(_project.Id));

@@ -41,7 +41,7 @@ namespace aqua.Customization
         }
 
         /// <summary>
-        /// The entries of the layout; a layout that is empty or no list (a new template's "{}") has none.
+        /// The entries of the layout; a layout that is empty or no list has none.
         /// </summary>
         private static List<BaseObjectTemplateLayoutWebEntry> ReadLayout(BaseObjectTemplate _boTemplate)
         {

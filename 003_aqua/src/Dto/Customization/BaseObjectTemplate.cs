@@ -26,7 +26,12 @@ namespace aqua.Dto.Customization
         /// </summary>
         public virtual List<FieldValueSet> FieldValueSets { get; set; } = new List<FieldValueSet>();
 
-        public virtual List<CustomField> CustomFields { get; set; } = new List<CustomField>();
+        private List<CustomField> _CustomFields = new List<CustomField>();
+
+        /// <summary>
+        /// The custom fields of the item type; empty, not null, for a template stored without any.
+        /// </summary>
+        public virtual List<CustomField> CustomFields { get { return _CustomFields; } set { _CustomFields = value ?? new List<CustomField>(); } }
 
         /// <summary>
         /// Titles of the fields by item property name, where they differ from the default.

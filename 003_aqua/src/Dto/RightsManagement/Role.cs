@@ -34,6 +34,11 @@ namespace aqua.Dto.RightsManagement
         public virtual Permissions Permissions { get; set; } = new Permissions();
 
         /// <summary>
+        /// <see cref="Permissions"/> in its stored form (<see cref="Permissions.ToString"/>/<see cref="Permissions.Parse"/>).
+        /// </summary>
+        public virtual string PermissionsString { get { return Permissions?.ToString(); } set { Permissions = Permissions.Parse(value); } }
+
+        /// <summary>
         /// Version of the permission scheme the permissions were written with.
         /// </summary>
         public virtual string PermVersion { get; set; } = ReferencePermissionSet.CURRENT_PERMISSION_SCHEME_VERSION;
