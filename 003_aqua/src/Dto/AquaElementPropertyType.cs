@@ -5,7 +5,8 @@ namespace aqua.Dto
     /// <summary>
     /// Kind of an item property, as given by its PropertyAttribute. The code names some kinds in
     /// several ways (e.g. User, user, USER; the Jira sync reads rich text as wikiText and dropdown
-    /// values as priority); those names are aliases of one value.
+    /// values as priority; the data fetch selects a sprint reference as SprintId); those names are
+    /// aliases of one value.
     /// </summary>
     [Serializable]
     public enum AquaElementPropertyType
@@ -33,7 +34,7 @@ namespace aqua.Dto
         dateTime = DateTime,
         Sprint = 21,
         sprint = Sprint,
-        SprintId = 23,
+        SprintId = Sprint,
         Requirement = 24,
         RequirementId = 25,
         DropDown = 26,

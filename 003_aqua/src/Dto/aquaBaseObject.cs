@@ -60,6 +60,7 @@ namespace aqua.Dto
 
         #endregion
 
+        [Property]
         public virtual bool HasAttachment { get; set; }
 
         public virtual TimeUnit EstimatedTimeSpanTimeUnit { get; set; }

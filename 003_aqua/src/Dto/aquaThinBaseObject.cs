@@ -79,40 +79,52 @@ namespace aqua.Dto
 
         #region Properties
 
+        [Property]
         public virtual int Id { get; set; }
 
+        [Property(PropertyType = AquaElementPropertyType.Text)]
         public virtual string Name { get; set; }
 
+        [Property]
         public virtual ObjectType ObjectType { get; set; }
 
+        [Property]
         public virtual int ProjectId { get; set; }
 
+        [Property]
         public virtual int ProjectFolderId { get; set; }
 
         public virtual bool InRecycleBin { get; set; }
 
+        [Property]
         public virtual bool Archived { get; set; }
 
         /// <summary>
         /// Optimistic-locking version, raised with every save.
         /// </summary>
+        [Property]
         public virtual int Version { get; set; }
 
         /// <summary>
         /// Raised whenever the item or something that belongs to it changes.
         /// </summary>
+        [Property]
         public virtual int OperationNumber { get; set; }
 
+        [Property]
         public virtual int SubOperationNumber { get; set; }
 
+        [Property]
         public virtual DateTime? LastModifiedDateTime { get; set; }
 
+        [Property]
         public virtual DateTime? DateCreatedDateTime { get; set; }
 
         public virtual long CustomOrder { get; set; }
 
         public virtual Guid Guid { get; set; }
 
+        [Property(PropertyType = AquaElementPropertyType.Sprint)]
         public virtual Sprint Sprint { get; set; }
 
         /// <summary>
@@ -127,8 +139,10 @@ namespace aqua.Dto
         [Property(PropertyType = AquaElementPropertyType.DropDown)]
         public virtual int ItemVersion { get; set; }
 
+        [Property(PropertyType = AquaElementPropertyType.User)]
         public virtual User Owner { get; set; }
 
+        [Property(PropertyType = AquaElementPropertyType.User)]
         public virtual User AssignedTo { get; set; }
 
         public virtual bool HasDependency { get; set; }

@@ -48,7 +48,7 @@ namespace aqua.Fields
         };
 
         /// <summary>
-        /// Item properties the user edits although they carry no PropertyAttribute.
+        /// Item properties the user edits, whatever kind their PropertyAttribute names.
         /// </summary>
         private static readonly HashSet<string> _EditableStandardProperties = new HashSet<string>
         {
@@ -229,7 +229,8 @@ namespace aqua.Fields
                     FieldValueSet valueSet = GetFieldValueSet(_objectType, name);
                     return new FieldDictionaryMultiChoice(name, FilterableType.Filterable, null, searchTab, mapping, reportMapping, doMapping, handleMode, titleMode, valueSet?.UniqueId);
                 }
-                if (_RichTextPropertyTypes.Contains(propertyType))
+                // a rich text names its plain-text twin; the item name is searched as text but stays one line
+                if (_RichTextPropertyTypes.Contains(propertyType) && Attribute.GetCustomAttributes(_property, typeof(PropertyAttribute)).Cast<PropertyAttribute>().Any(a => a.PlainTextProperty != null))
                     return new SubTemplates.FieldText(name, FilterableType.Filterable, name, searchTab, mapping, reportMapping, doMapping, handleMode, titleMode);
                 return new FieldString(name, FilterableType.Filterable, name, searchTab, mapping, reportMapping, doMapping, handleMode, titleMode);
             }

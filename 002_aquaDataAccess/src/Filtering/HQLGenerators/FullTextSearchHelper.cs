@@ -14,8 +14,8 @@ namespace aqua.DataAccess.Filtering.HQLGenerators
     /// </summary>
     public static class FullTextSearchHelper
     {
-        /// <summary>The text properties of every item that the full text search covers.</summary>
-        public static readonly string[] StandardSearchableProperties = { "Name", "PlainTextDescription" };
+        /// <summary>The text properties of every item that the full text search covers (the description is searched in its plain-text twin).</summary>
+        public static readonly string[] StandardSearchableProperties = { "Name", "Description" };
 
         private static readonly Regex FormattedIdPattern = new Regex(@"^([A-Za-z]+)0*(\d{1,9})$", RegexOptions.Compiled);
 
