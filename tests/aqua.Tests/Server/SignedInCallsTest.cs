@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using aqua.BusinessLogic;
 using aqua.Dto;
@@ -31,7 +32,9 @@ namespace aqua.Tests.Server
             var projects = _Server.Service<ProjectManager>("ProjectManager.soap");
             var requirements = _Server.Service<RequirementManager>("RequirementManager.soap");
 
-            foreach (string name in new[] { "Signed in A", "Signed in B" })
+            // Names of their own, as the database outlives a test run.
+            string[] names = { "Signed in A " + Guid.NewGuid(), "Signed in B " + Guid.NewGuid() };
+            foreach (string name in names)
             {
                 int projectId = projects.CreateProject(name, 0, false, false).ProjectId;
                 int folderId = projects.CreateProjectFolder(new ProjectFolder { ProjectId = projectId, Name = "Folder" });
@@ -41,8 +44,7 @@ namespace aqua.Tests.Server
                 Assert.Equal("Requirement of " + name, read.Name);
                 Assert.Equal(projectId, read.ProjectId);
             }
-            Assert.Contains("Signed in A", projects.GetProjectNamesListByCustomer());
-            Assert.Contains("Signed in B", projects.GetProjectNamesListByCustomer());
+            Assert.Empty(names.Except(projects.GetProjectNamesListByCustomer()));
         }
 
         [Fact]
