@@ -620,13 +620,6 @@ create table LabelReference (
     primary key (Id)
     );
 
-create table LabelWithSubLabels (
-    Id serial,
-    ProjectId int4,
-    Name text,
-    primary key (Id)
-    );
-
 create table LongStringData (
     Id serial,
     Data text,

@@ -108,7 +108,7 @@ namespace aqua.BusinessLogic.ServerSide.Objects
         /// <summary>
         /// No project comparison here. Only folder permissions and the item's type decide.
         /// </summary>
-        public PermissionCheckResult AllowViewContent()
+        public override PermissionCheckResult AllowViewContent()
         {
             return this._AllowViewContent(
                 _Permissions,

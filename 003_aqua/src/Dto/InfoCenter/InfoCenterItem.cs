@@ -9,7 +9,7 @@ namespace aqua.Dto.InfoCenter
     {
         public virtual int Id { get; set; }
         public virtual int Version { get; set; }
-        public virtual int ProjectId { get; set; }
+        public virtual int? ProjectId { get; set; }
         public virtual string LangId { get; set; }
         public virtual int Priority { get; set; }
         public virtual string HashCode { get; set; }
