@@ -259,7 +259,7 @@ namespace aqua.DataAccess
             return _session
                 .CreateQuery("select p.ProjectSubTemplates from Project p where p.Id = :projectId")
                 .SetInt32("projectId", _projectId)
-                .UniqueResult<ProjectSubTemplates>();
+                .UniqueResult<ProjectSubTemplates>() ?? new ProjectSubTemplates();
         }
 
         /// <summary>The custom fields that the project's template defines for the object type.</summary>

@@ -74,43 +74,43 @@ namespace aqua.BusinessLogic.ServerSide
 		{
 			// -1 marks a type the caller may not view in any subfolder, which keeps it distinct
 			// from a real count of 0.
-			long numberOfCollAnalyses = -1; //number of CollAnalysis in the given folder
-			long numberOfAnalyses = -1; //number of Analysis in the given folder
-			long numberOfReports = -1; //number of Reports in the given folder
-			long numberOfPlannedActivities = -1; //number of PlannedActivities in the given folder
-			long numberOfMeeting = -1; //number of Meeting in the given folder
+			long numberOfDefects = -1; //number of Defects in the given folder
+			long numberOfRequirements = -1; //number of Requirements in the given folder
+			long numberOfTestCases = -1; //number of TestCases in the given folder
+			long numberOfTestScenarios = -1; //number of TestScenarios in the given folder
+			long numberOfScripts = -1; //number of Scripts in the given folder
 
-			if (_operationRights.AllowViewContentAnySubfolder(_projectId, _projectFolderId, ObjectType.CollAnalysis) == PermissionCheckResult.Allowed)
+			if (_operationRights.AllowViewContentAnySubfolder(_projectId, _projectFolderId, ObjectType.Defect) == PermissionCheckResult.Allowed)
 			{
-				IDataFetchProjectInfo dataFetch = BaseObjectDataFetchManagerAccessor.PrepareDataFetchProjectInfo(ObjectType.CollAnalysis, _projectId, _projectFolderId, _recursive, _operationRights);
-				numberOfCollAnalyses = ProjectDataManager.GetElementCountForProjectFolders(ObjectType.CollAnalysis, dataFetch);
+				IDataFetchProjectInfo dataFetch = BaseObjectDataFetchManagerAccessor.PrepareDataFetchProjectInfo(ObjectType.Defect, _projectId, _projectFolderId, _recursive, _operationRights);
+				numberOfDefects = ProjectDataManager.GetElementCountForProjectFolders(ObjectType.Defect, dataFetch);
 			}
 
-			if (_operationRights.AllowViewContentAnySubfolder(_projectId, _projectFolderId, ObjectType.Analysis) == PermissionCheckResult.Allowed)
+			if (_operationRights.AllowViewContentAnySubfolder(_projectId, _projectFolderId, ObjectType.Requirement) == PermissionCheckResult.Allowed)
 			{
-				IDataFetchProjectInfo dataFetch = BaseObjectDataFetchManagerAccessor.PrepareDataFetchProjectInfo(ObjectType.Analysis, _projectId, _projectFolderId, _recursive, _operationRights);
-				numberOfAnalyses = ProjectDataManager.GetElementCountForProjectFolders(ObjectType.Analysis, dataFetch);
+				IDataFetchProjectInfo dataFetch = BaseObjectDataFetchManagerAccessor.PrepareDataFetchProjectInfo(ObjectType.Requirement, _projectId, _projectFolderId, _recursive, _operationRights);
+				numberOfRequirements = ProjectDataManager.GetElementCountForProjectFolders(ObjectType.Requirement, dataFetch);
 			}
 
-			if (_operationRights.AllowViewContentAnySubfolder(_projectId, _projectFolderId, ObjectType.PPReport) == PermissionCheckResult.Allowed)
+			if (_operationRights.AllowViewContentAnySubfolder(_projectId, _projectFolderId, ObjectType.TestCase) == PermissionCheckResult.Allowed)
 			{
-				IDataFetchProjectInfo dataFetch = BaseObjectDataFetchManagerAccessor.PrepareDataFetchProjectInfo(ObjectType.PPReport, _projectId, _projectFolderId, _recursive, _operationRights);
-				numberOfReports = ProjectDataManager.GetElementCountForProjectFolders(ObjectType.PPReport, dataFetch);
+				IDataFetchProjectInfo dataFetch = BaseObjectDataFetchManagerAccessor.PrepareDataFetchProjectInfo(ObjectType.TestCase, _projectId, _projectFolderId, _recursive, _operationRights);
+				numberOfTestCases = ProjectDataManager.GetElementCountForProjectFolders(ObjectType.TestCase, dataFetch);
 			}
 
-			if (_operationRights.AllowViewContentAnySubfolder(_projectId, _projectFolderId, ObjectType.ProjectPlan) == PermissionCheckResult.Allowed)
+			if (_operationRights.AllowViewContentAnySubfolder(_projectId, _projectFolderId, ObjectType.TestScenario) == PermissionCheckResult.Allowed)
 			{
-				IDataFetchProjectInfo dataFetch = BaseObjectDataFetchManagerAccessor.PrepareDataFetchProjectInfo(ObjectType.ProjectPlan, _projectId, _projectFolderId, _recursive, _operationRights);
-				numberOfPlannedActivities = ProjectDataManager.GetElementCountForProjectFolders(ObjectType.ProjectPlan, dataFetch);
+				IDataFetchProjectInfo dataFetch = BaseObjectDataFetchManagerAccessor.PrepareDataFetchProjectInfo(ObjectType.TestScenario, _projectId, _projectFolderId, _recursive, _operationRights);
+				numberOfTestScenarios = ProjectDataManager.GetElementCountForProjectFolders(ObjectType.TestScenario, dataFetch);
 			}
 
-			if (_operationRights.AllowViewContentAnySubfolder(_projectId, _projectFolderId, ObjectType.Meeting) == PermissionCheckResult.Allowed)
+			if (_operationRights.AllowViewContentAnySubfolder(_projectId, _projectFolderId, ObjectType.Script) == PermissionCheckResult.Allowed)
 			{
-				IDataFetchProjectInfo dataFetch = BaseObjectDataFetchManagerAccessor.PrepareDataFetchProjectInfo(ObjectType.Meeting, _projectId, _projectFolderId, _recursive, _operationRights);
-				numberOfMeeting = ProjectDataManager.GetElementCountForProjectFolders(ObjectType.Meeting, dataFetch);
+				IDataFetchProjectInfo dataFetch = BaseObjectDataFetchManagerAccessor.PrepareDataFetchProjectInfo(ObjectType.Script, _projectId, _projectFolderId, _recursive, _operationRights);
+				numberOfScripts = ProjectDataManager.GetElementCountForProjectFolders(ObjectType.Script, dataFetch);
 			}
 
-			return new ProjectFolderCounts(_projectId, _projectFolderId, _recursive, numberOfCollAnalyses, numberOfAnalyses, numberOfReports, numberOfPlannedActivities, numberOfMeeting);
+			return new ProjectFolderCounts(_projectId, _projectFolderId, _recursive, numberOfDefects, numberOfRequirements, numberOfTestCases, numberOfTestScenarios, numberOfScripts);
 		}
 
 		/// <summary>
@@ -125,13 +125,13 @@ namespace aqua.BusinessLogic.ServerSide
 			// No rights check here. One fetch info is shared by all five counts, so every type is
 			// counted.
 			IDataFetchProjectInfo dataFetch = BaseObjectDataFetchManagerAccessor.PrepareDataFetchProjectInfo(_projectId, _projectFolderId, _recursive);
-			long numberOfCollAnalyses = ProjectDataManager.GetElementCountForProjectFolders(ObjectType.CollAnalysis, dataFetch);
-			long numberOfAnalyses = ProjectDataManager.GetElementCountForProjectFolders(ObjectType.Analysis, dataFetch);
-			long numberOfReports = ProjectDataManager.GetElementCountForProjectFolders(ObjectType.PPReport, dataFetch);
-			long numberOfPlannedActivities = ProjectDataManager.GetElementCountForProjectFolders(ObjectType.ProjectPlan, dataFetch);
-			long numberOfMeeting = ProjectDataManager.GetElementCountForProjectFolders(ObjectType.Meeting, dataFetch);
+			long numberOfDefects = ProjectDataManager.GetElementCountForProjectFolders(ObjectType.Defect, dataFetch);
+			long numberOfRequirements = ProjectDataManager.GetElementCountForProjectFolders(ObjectType.Requirement, dataFetch);
+			long numberOfTestCases = ProjectDataManager.GetElementCountForProjectFolders(ObjectType.TestCase, dataFetch);
+			long numberOfTestScenarios = ProjectDataManager.GetElementCountForProjectFolders(ObjectType.TestScenario, dataFetch);
+			long numberOfScripts = ProjectDataManager.GetElementCountForProjectFolders(ObjectType.Script, dataFetch);
 
-			return new ProjectFolderCounts(_projectId, _projectFolderId, _recursive, numberOfCollAnalyses, numberOfAnalyses, numberOfReports, numberOfPlannedActivities, numberOfMeeting);
+			return new ProjectFolderCounts(_projectId, _projectFolderId, _recursive, numberOfDefects, numberOfRequirements, numberOfTestCases, numberOfTestScenarios, numberOfScripts);
 		}
 
 

@@ -14,7 +14,7 @@ namespace aqua.Utils
     {
         public static IList<FolderNotificationScope> GetAllFolderNotificationScopes()
         {
-            return Enum.GetValues(typeof(FolderNotificationScope)).Cast<FolderNotificationScope>().ToList();
+            return Enum.GetValues(typeof(FolderNotificationScope)).Cast<FolderNotificationScope>().Distinct().ToList();
         }
 
         /// <summary>

@@ -8,7 +8,7 @@ namespace aqua.Dto.Integrations
         public virtual int Id { get; set; }
         public virtual int Version { get; set; }
         public virtual int CustomerId { get; set; }
-        public virtual int ProjectId { get; set; }
+        public virtual int? ProjectId { get; set; }
 
         /// <summary>Turns this object into an unsaved one (Id 0, Version 0).</summary>
         public virtual void MakeTransient()
