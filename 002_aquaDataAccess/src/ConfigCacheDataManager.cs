@@ -397,7 +397,7 @@ namespace aqua.DataAccess {
                 // LocalData fails here.
                 LongStringData _LongStringData = session.Get<LongStringData>(result.ExternalData.Id);
                 _LongStringData.Data = singleConfigDataInfo.ExternalData;
-                result.ExternalData.UniqueHashcode = _LongStringData.UniqueHashcode;
+                result.ExternalData = _LongStringData;
                 session.SaveOrUpdate(_LongStringData);
             }
             result.LastModified = DateTime.Now;

@@ -515,6 +515,7 @@ namespace aqua.BusinessLogic.ServerSide
 
 			//Templates-Flag - so no adding to ProjectTreeVersions 
 			tTemplate = ProjectDataManager.SaveProjectTemplate(tTemplate, new int[0]);
+			ServiceLocator.ServiceProvider.GetRequiredService<INHibernateHelper>().RegisterAfterCommitCommand(new ReloadProjectTemplateAfterCommitCommand(tTemplate.Id));
 
 			var project = ProjectCache.Instance.GetProjectById(_projectId);
 			project.ProjectTemplate = tTemplate;

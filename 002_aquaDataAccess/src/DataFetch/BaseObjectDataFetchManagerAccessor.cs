@@ -301,11 +301,11 @@ namespace aqua.DataAccess.DataFetch
             // Both flags check folder 0 (the project root). The first decides whether the project
             // is looked at at all, so without at least "Self" on some subfolder the project yields
             // null and is skipped.
-            bool hasRightsIndependentOfType = (_objectType == ObjectType.Default) ?
+            bool hasRightsIndependentOfType = (_objectType == ObjectType.Undefined) ?
                 (_userRightsInCustomer.AllowViewContentAnySubfolderAnyType(_projectId, 0) == PermissionCheckResult.Self) :
                 (_userRightsInCustomer.AllowViewContentAnySubfolder(_projectId, 0, _objectType) == PermissionCheckResult.Self) ;
 
-            bool hasRightsIndependentOfType2 = (_objectType == ObjectType.Default) ?
+            bool hasRightsIndependentOfType2 = (_objectType == ObjectType.Undefined) ?
                 (_userRightsInCustomer.AllowViewContentAnyType(_projectId, 0) == PermissionCheckResult.Self) :
                 (_userRightsInCustomer.AllowViewContent(_projectId, 0, _objectType) == PermissionCheckResult.Self);
 
@@ -338,7 +338,7 @@ namespace aqua.DataAccess.DataFetch
                 {
                     // A non-recursive fetch of a subfolder, or of the root when the root itself is
                     // not viewable, needs view rights on exactly that folder.
-                    bool viewAllowed = (_objectType == ObjectType.Default) ?
+                    bool viewAllowed = (_objectType == ObjectType.Undefined) ?
                         (_userRightsInCustomer.AllowViewContentAnyType(_projectId, _folderId) == PermissionCheckResult.Self) :
                         (_userRightsInCustomer.AllowViewContent(_projectId, _folderId, _objectType) == PermissionCheckResult.Self);
 

@@ -58,11 +58,11 @@ namespace aqua.BusinessLogic.ServerSide.Util
 
     private static ObjectType[] _AllVisibleObjectTypes = new ObjectType[]
     {
-      ObjectType.DefectPool,
-      ObjectType.Simulation,
-      ObjectType.CodeReview,
-      ObjectType.Media,
-      ObjectType.Phase
+      ObjectType.Defect,
+      ObjectType.Requirement,
+      ObjectType.TestCase,
+      ObjectType.TestScenario,
+      ObjectType.Script
     };
   }
 }

@@ -405,20 +405,20 @@ namespace aqua.Dto.RightsManagement
 
         /// <summary>
         /// The folders of the project to whose assignments the user owes the right to see items
-        /// of the type.
+        /// of the type (of any type for <see cref="ObjectType.Undefined"/>).
         /// </summary>
         public IList<int> GetFoldersViewContentPermission(int _projectId, ObjectType _objectType)
         {
-            if (!HasItemPermissions(_objectType))
+            if (_objectType != ObjectType.Undefined && !HasItemPermissions(_objectType))
             {
                 return new List<int>();
             }
-            Permission view = ItemPermission(_objectType, UserRightsContainer.Operation.View);
             return ProjectAssignments
                 .Where(a => a.ProjectId == _projectId)
                 .Select(a => a.FolderId)
                 .Distinct()
-                .Where(f => HasPermission(_projectId, f, view))
+                .Where(f => _objectType == ObjectType.Undefined ? AllowViewContentAnyType(_projectId, f) == PermissionCheckResult.Allowed
+                    : HasPermission(_projectId, f, ItemPermission(_objectType, UserRightsContainer.Operation.View)))
                 .ToList();
         }
 
