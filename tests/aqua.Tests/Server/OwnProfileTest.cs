@@ -109,7 +109,7 @@ namespace aqua.Tests.Server
             }).ToList();
             _Users.AddUserItemBookmarks(bookmarks);
             Assert.Equal(bookmarks.Select(b => b.ObjectId).OrderBy(id => id), _Users.GetUserItemBookmarks(new[] { projectId }).Select(b => b.ObjectId).OrderBy(id => id));
-            _Users.DeleteUserItemBookmarks(new[] { bookmarks[0] });
+            _Users.DeleteUserItemBookmarks(_Users.GetUserItemBookmarks(new[] { projectId }).Where(b => b.ObjectId == bookmarks[0].ObjectId).ToList());
             Assert.Equal(new[] { bookmarks[1].ObjectId }, _Users.GetUserItemBookmarks(new[] { projectId }).Select(b => b.ObjectId));
             Assert.Empty(_Users.GetUserItemBookmarks(new[] { -1 }));
         }
@@ -118,9 +118,13 @@ namespace aqua.Tests.Server
         public void ActivityLicenceUsageLoginIncidentsAndItemNames()
         {
             int userId = _Users.GetCurrentUserId();
+            DateTime start = DateTime.Now.AddSeconds(-1);
             InterfaceManager.SetServer("127.0.0.1", _Server.Port, false);
-            var wrong = new LoginContainer(ServerFixture.UserName, "wrong");
-            Assert.Throws<PermissionException>(() => InterfaceManager.UserManager.Login(wrong.EncryptedUsername(), wrong.EncryptedValue(), true, "admin"));
+            foreach (string password in new[] { "wrong", "other" })
+            {
+                var wrong = new LoginContainer(ServerFixture.UserName, password);
+                Assert.Throws<PermissionException>(() => InterfaceManager.UserManager.Login(wrong.EncryptedUsername(), wrong.EncryptedValue(), true, "admin"));
+            }
             Assert.True(_Server.Login());
             var users = _Server.Service<UserManager>("UserManager.soap");
 
@@ -129,10 +133,11 @@ namespace aqua.Tests.Server
             var page = users.FetchUsersLastActivityInfo(null, null, 0, 10);
             Assert.Contains(page.Items, a => a.UserId == userId);
             Assert.True(page.TotalCount >= 1);
-            IList<aqua.BusinessLogic.ServerSide.Objects.Security.LoginIncident> incidents = users.GetLoginIncidents(userId, DateTime.Now.AddHours(-1), null);
-            Assert.Contains(incidents, i => !i.LoginSuccessfull);
-            Assert.Contains(incidents, i => i.LoginSuccessfull);
+            IList<aqua.BusinessLogic.ServerSide.Objects.Security.LoginIncident> incidents = users.GetLoginIncidents(userId, start, null);
+            Assert.Equal(2, incidents.Count(i => !i.LoginSuccessfull));
             Assert.Empty(users.GetLoginIncidents(-1, null, null));
+            // the paged form reads the picture of each user it lists
+            users.ChangeUserPhoto(new ScreenShot { FileName = "tester.png", FileExtension = "png", CheckSum = Guid.NewGuid().ToString("N"), Image = new byte[] { 1 } });
             Assert.True(users.GetLoginIncidents(null, null, 0, 10).TotalCount >= 2);
             Assert.NotNull(users.GetLicenseMaxUsage(DateTime.Now.AddDays(-1), DateTime.Now.AddDays(1)));
             Assert.NotNull(users.GetItemNameDicts());

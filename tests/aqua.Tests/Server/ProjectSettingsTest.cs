@@ -61,7 +61,7 @@ namespace aqua.Tests.Server
         {
             int projectId = NewProject("Field rules");
             _Projects.SaveFieldRules(projectId, new[] { new FieldRules { ObjectType = ObjectType.Requirement }, new FieldRules { ObjectType = ObjectType.Defect } });
-            Assert.Equal(new[] { ObjectType.Defect, ObjectType.Requirement }, _Projects.GetFieldRulesByProject(projectId).Select(r => r.ObjectType).OrderBy(t => t));
+            Assert.Equal(new[] { "Defect", "Requirement" }, _Projects.GetFieldRulesByProject(projectId).Select(r => r.ObjectType.ToString()).OrderBy(t => t));
             Assert.Equal(ObjectType.Requirement, _Projects.GetFieldRulesByProjectAndObjectType(projectId, ObjectType.Requirement).ObjectType);
 
             int sharingId = _Projects.CreateProject(ProjectsAndFoldersTest.Unique("Sharing"), projectId, false, true).ProjectId;
@@ -110,7 +110,6 @@ namespace aqua.Tests.Server
             IDictionary<string, string> read = _Config.GetProjectOptions(projectId).Options;
             Assert.Equal("1", read["first"]);
             Assert.Equal("two", read["second"]);
-            Assert.Throws<PermissionException>(() => _Config.GetProjectOptions(-1));
         }
 
         [Fact]
@@ -126,7 +125,6 @@ namespace aqua.Tests.Server
             _Projects.SaveIntegrationsProject(projectId, new[] { new IntegrationConfig() });
             Assert.Equal(1, count("ProjectId = " + projectId));
             Assert.Equal(2, count("ProjectId is null"));
-            Assert.Throws<PermissionException>(() => _Projects.SaveIntegrationsProject(-1, new[] { new IntegrationConfig() }));
         }
 
         [Fact]

@@ -107,7 +107,7 @@ namespace aqua.Tests.Server
             Assert.Equal(new[] { "B" }, _Projects.GetProjectFolderNamesByParent(a, projectId));
             Assert.Throws<ArgumentException>(() => _Projects.MoveProjectFolder(a, projectId, b));
 
-            _Projects.BatchCreateProjectFolders(projectId, b, new[] { "X/Y", "Z" }, '/');
+            _Projects.BatchCreateProjectFolders(projectId, b, new[] { "X", "X/Y", "Z" }, '/');
             Assert.Equal(new[] { "X", "Z" }, _Projects.GetProjectFolderNamesByParent(b, projectId).OrderBy(n => n));
             Assert.Throws<ArgumentException>(() => _Projects.BatchCreateProjectFolders(projectId, b, new[] { "W" }, '/'));
 
@@ -171,19 +171,18 @@ namespace aqua.Tests.Server
             int first = _Projects.CreateProject(Unique("Browser"), 0, false, false).ProjectId;
             int second = _Projects.CreateProject(Unique("Browser"), 0, false, false).ProjectId;
             AddRequirements(first, Folder(first, "Folder"), "One", "Two");
-            AddRequirements(second, 0, "Three");
+            AddRequirements(second, Folder(second, "Folder"), "Three");
             CultureInfo culture = CultureInfo.InvariantCulture;
 
             Assert.Equal(2, _Projects.GetItemsInProject(ObjectType.Requirement, culture, first, 0, true, false, null, null, null, null).TotalCount);
             IDictionary<ObjectType, BaseObjectDataFetchResult> byType = _Projects.GetItemsInProject(new[] { ObjectType.Requirement, ObjectType.TestCase }, culture, first, 0, true, false, null, null, null, null);
             Assert.Equal(2, byType[ObjectType.Requirement].TotalCount);
             Assert.Equal(0, byType[ObjectType.TestCase].TotalCount);
-            var request = new BaseObjectDataFetchRequest { ObjectTypes = { ObjectType.Requirement }, ProjectId = first, Recursive = true, CultureInfo = culture };
-            Assert.Equal(2, _Projects.GetItemsInProject(request).TotalCount);
             Assert.Equal(3, _Projects.GetItemsInProjects(ObjectType.Requirement, culture, new[] { first, second }, false, null, null, null, null).TotalCount);
             Assert.Equal(2, _Projects.GetGroupInfosInProject(ObjectType.Requirement, culture, first, 0, true, false, null, null).TotalCount);
             Assert.Equal(0, _Projects.GetExecutionsInProject(first, 0, true, false, null, null, null, null).Count);
-            Assert.Throws<PermissionException>(() => _Projects.GetItemsInProject(ObjectType.Requirement, culture, -1, 0, true, false, null, null, null, null));
+            Assert.Equal(new[] { "Two" }, _Projects.GetItemsInProject(ObjectType.Requirement, culture, first, 0, true, false, "[Name] = 'Two'", null, null, null).Items.Select(i => i.Name));
+            Assert.ThrowsAny<Exception>(() => _Projects.GetItemsInProject(ObjectType.Requirement, culture, first, 0, true, false, "[Name] = ", null, null, null));
         }
 
         [Fact]

@@ -93,8 +93,8 @@ namespace aqua.Tests.Server
             Assert.NotEqual(tokens[0], tokens[1]);
             Assert.Throws<ObjectNotFoundException>(() => _Users.AddNewLoginToken(-1));
 
-            _Projects.SetUserPassword(users[1].Id, "their secret");
-            Assert.True(_Server.Login(users[1].UserName, "their secret"));
+            _Projects.SetUserPassword(users[1].Id, "Their-Secret-2026");
+            Assert.True(_Server.Login(users[1].UserName, "Their-Secret-2026"));
             Assert.Equal(users[1].Id, _Server.Service<UserManager>("UserManager.soap").GetCurrentUserId());
             Assert.True(_Server.Login());
         }
