@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.IO;
 using System.Linq;
 using aqua.BusinessLogic;
 using aqua.Dto.Attachments;
@@ -35,7 +36,8 @@ namespace aqua.Tests.Server
         /// <summary>A value the test reads from the database where no service hands it back.</summary>
         internal static object Scalar(string _sql, int _id)
         {
-            using (var connection = new NpgsqlConnection(ConfigurationManager.AppSettings["Database"]))
+            var settings = new ExeConfigurationFileMap { ExeConfigFilename = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "aqua.Tests.dll.config") };
+            using (var connection = new NpgsqlConnection(ConfigurationManager.OpenMappedExeConfiguration(settings, ConfigurationUserLevel.None).AppSettings.Settings["Database"].Value))
             {
                 connection.Open();
                 var command = new NpgsqlCommand(_sql, connection);
