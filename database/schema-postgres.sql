@@ -74,6 +74,8 @@ create table BaseObject (
 create table Defect (
     Id int4 not null,
     HasMindMap boolean,
+    FoundBuild text,
+    ImplementedIn text,
     primary key (Id)
     );
 
@@ -86,6 +88,8 @@ create table Requirement (
     LinkedTestCases text,
     LinkedTestScenarios text,
     UmlDiagrams text,
+    ImplementedIn text,
+    ValidFor text,
     primary key (Id)
     );
 
@@ -103,6 +107,7 @@ create table TestCase (
     ExecutionDefaults_Id int4,
     HasVariables boolean,
     HasMindMap boolean,
+    ValidFor text,
     HistoryParentId int4,
     RequiredAgents text,
     SupportsAutomaticExecution int4,
@@ -1158,6 +1163,12 @@ create table AutomatedTestJobExecution (
     primary key (Id)
     );
 
+create table ManualTestJobExecution (
+    Id int4 not null,
+    ExecutionDuration numeric,
+    primary key (Id)
+    );
+
 create table TestJobExecutionTemplate (
     Id serial,
     Name text,
@@ -1205,6 +1216,7 @@ create table TestStep (
     RequiredAgentsNestedTestCase text,
     ReqPlainTextMigr boolean,
     TestCase_Id int4,
+    IndexInTestCase int4,
     primary key (Id)
     );
 

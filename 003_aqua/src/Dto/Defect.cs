@@ -18,6 +18,10 @@ namespace aqua.Dto
 
         public virtual bool HasMindMap { get; set; }
 
+        public virtual string FoundBuild { get; set; }
+
+        public virtual string ImplementedIn { get; set; }
+
         /// <summary>
         /// The enclosures read from the description; empty if there is no description.
         /// </summary>

@@ -13,6 +13,7 @@ namespace aqua.LongRunningTask
         MoveItemsInProjectByFilter,
         ArchiveItemsByItemList,
         ArchiveItemsByFilter,
+        DeleteItemsByItemList,
         DeleteItemsByFilter,
         UpdateItemsPropertiesByItemList,
         UpdateItemsPropertiesByFilter,

@@ -32,5 +32,9 @@ namespace aqua.Dto.Requirements
         public virtual string LinkedTestScenarios { get; set; }
 
         public virtual string UmlDiagrams { get; set; }
+
+        public virtual string ImplementedIn { get; set; }
+
+        public virtual string ValidFor { get; set; }
     }
 }

@@ -35,6 +35,8 @@ namespace aqua.Dto.TestCases
 
         public virtual bool HasMindMap { get; set; }
 
+        public virtual string ValidFor { get; set; }
+
         /// <summary>
         /// For a copy kept for the executions of an older state: the id of the test case it was
         /// taken from.

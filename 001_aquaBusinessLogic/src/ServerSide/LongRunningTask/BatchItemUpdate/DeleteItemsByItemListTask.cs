@@ -13,7 +13,7 @@ namespace aqua.BusinessLogic.ServerSide.LongRunningTask.BatchItemUpdate
         private IBatchItemUpdateTaskWorker _Worker;
 
         private ItemLoader _ItemLoader;
-        public override LongRunningTaskType TaskType => LongRunningTaskType.ArchiveItemsByItemList;
+        public override LongRunningTaskType TaskType => LongRunningTaskType.DeleteItemsByItemList;
 
         public DeleteItemsByItemListTask(IUserRightsInCustomer initiatorUserRights, BatchOperationByItemListRequest request)
             : base(initiatorUserRights.CustomerId, request.ProjectId, request.ObjectType)
