@@ -152,6 +152,8 @@ namespace aqua.BusinessLogic.ServerSide
                 }
                 allTestCasesInTestScenario.Add(testJob.TestCaseId);
                 testJob.TestScenario = _testScenario;
+                // Read scenarios carry only the test case id (and a stub) of their jobs.
+                testJob.TestCase = session.Load<TestCase>(testJob.TestCaseId);
                 if (testJob.Tester != null)
                 {
                     allTestersInTestScenario.Add(testJob.Tester.Id);

@@ -77,6 +77,15 @@ namespace aqua.Dto.TestCases
 
         #endregion
 
+        /// <summary>
+        /// A copy gets steps of its own, so the steps of this test case stay with it.
+        /// </summary>
+        public override void OnCreatingCopy(User _user)
+        {
+            base.OnCreatingCopy(_user);
+            TestSteps = TestSteps?.Select(step => step.GetTransientCopy()).ToList();
+        }
+
         #region Run status
 
         /// <summary>

@@ -56,6 +56,18 @@ namespace aqua.Dto.TestCases
         public virtual bool ReqPlainTextMigr { get; set; }
 
         /// <summary>
+        /// An unsaved step with the same content, for a copy of its test case; the pictures stay
+        /// with this step.
+        /// </summary>
+        public virtual TestStep GetTransientCopy()
+        {
+            TestStep copy = (TestStep)MemberwiseClone();
+            copy.Id = 0;
+            copy.ScreenShots = new List<ScreenShotInfo>();
+            return copy;
+        }
+
+        /// <summary>
         /// A copy that shows that there is a step but not its content (for users who may not see
         /// the test case it comes from): same id and type, no texts, automation or pictures.
         /// </summary>

@@ -82,6 +82,19 @@ namespace aqua.Dto.TestScenarios
         #endregion
 
         /// <summary>
+        /// An unsaved job with the same content in the given scenario, for a copy of its scenario;
+        /// the labels stay with this job.
+        /// </summary>
+        public virtual TestJob GetTransientCopy(TestScenario _testScenario)
+        {
+            TestJob copy = (TestJob)MemberwiseClone();
+            copy.Id = 0;
+            copy.TestScenario = _testScenario;
+            copy.Labels = new List<LabelReference>();
+            return copy;
+        }
+
+        /// <summary>
         /// Takes over the last-run columns read separately from the job.
         /// </summary>
         public virtual void MergeLastExecutionInfo(TestJobLastExecutionInfo _info)

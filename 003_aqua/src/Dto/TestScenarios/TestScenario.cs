@@ -53,6 +53,16 @@ namespace aqua.Dto.TestScenarios
         #endregion
 
         /// <summary>
+        /// A copy gets jobs of its own and no schedules, so jobs and schedules stay with this scenario.
+        /// </summary>
+        public override void OnCreatingCopy(User _user)
+        {
+            base.OnCreatingCopy(_user);
+            TestJobs = TestJobs?.Select(job => job.GetTransientCopy(this)).ToList();
+            Schedules = new List<TestScenarioSchedule>();
+        }
+
+        /// <summary>
         /// True if one of the jobs has the given id.
         /// </summary>
         public virtual bool ContainsTestJobWithId(int _testJobId)
