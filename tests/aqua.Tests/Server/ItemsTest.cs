@@ -7,6 +7,7 @@ using aqua.Dto.ProcessEngine;
 using aqua.Dto.Requirements;
 using aqua.Dto.TestCases;
 using aqua.Dto.Tree;
+using aqua.Exceptions;
 using Xunit;
 
 namespace aqua.Tests.Server
@@ -74,8 +75,8 @@ namespace aqua.Tests.Server
 
             defects.DeleteDefect(defectIds[1], false);
             scripts.DeleteScript(scriptIds[0], false);
-            Assert.ThrowsAny<Exception>(() => defects.GetDefectById(defectIds[1]));
-            Assert.ThrowsAny<Exception>(() => scripts.GetScriptById(scriptIds[0]));
+            Assert.Throws<ObjectNotFoundException>(() => defects.GetDefectById(defectIds[1]));
+            Assert.Throws<ObjectNotFoundException>(() => scripts.GetScriptById(scriptIds[0]));
         }
 
         [Fact]

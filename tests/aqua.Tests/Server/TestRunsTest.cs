@@ -95,7 +95,7 @@ namespace aqua.Tests.Server
             Assert.Equal("Nightly", read.Schedules.Single().Name);
 
             scenarios.DeleteTestScenario(scenarioId, false);
-            Assert.ThrowsAny<Exception>(() => scenarios.GetTestScenarioById(scenarioId));
+            Assert.Throws<ObjectNotFoundException>(() => scenarios.GetTestScenarioById(scenarioId));
         }
 
         [Fact]
