@@ -265,6 +265,9 @@ create table DashboardChartDefinition (
     Id int4 not null,
     Title text,
     BasedOnGalleryChartDefinition_Id int4,
+    DashboardDefinition_Id int4,
+    ChartColumn int4,
+    ChartRow int4,
     primary key (Id)
     );
 
@@ -447,6 +450,21 @@ create table ExportOptions (
     ShowFreeText boolean,
     FreeText text,
     DataLostDuringExport boolean,
+    EnclosureProperties bytea,
+    TestStepProperties bytea,
+    TestJobsProperties bytea,
+    primary key (Id)
+    );
+
+create table ExportField (
+    Id serial,
+    FieldKind text,
+    ObjectType int4,
+    DisplayName text,
+    Name text,
+    SpecialFieldType int4,
+    ExportOptions_Id int4,
+    FieldIndex int4,
     primary key (Id)
     );
 

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace aqua.Dto.Dashboard
 {
@@ -13,8 +15,46 @@ namespace aqua.Dto.Dashboard
         public virtual int UserId { get; set; }
         public virtual int ChartsColumns { get; set; }
         public virtual int ChartsRows { get; set; }
+        private DashboardChartDefinition[,] _charts;
+        private IList<DashboardChartDefinition> _storedCharts;
+
         /// <summary>Chart per [column, row]; null where the cell is empty.</summary>
-        public virtual DashboardChartDefinition[,] Charts { get; set; }
+        public virtual DashboardChartDefinition[,] Charts
+        {
+            get
+            {
+                if (_charts == null && _storedCharts != null)
+                {
+                    _charts = new DashboardChartDefinition[ChartsColumns, ChartsRows];
+                    foreach (DashboardChartDefinition chart in _storedCharts) _charts[chart.ChartColumn, chart.ChartRow] = chart;
+                }
+                return _charts;
+            }
+            set { _charts = value; _storedCharts = null; }
+        }
+
+        /// <summary>The charts as stored, each with its cell; a new list once Charts no longer holds the same ones.</summary>
+        protected virtual IList<DashboardChartDefinition> StoredCharts
+        {
+            get
+            {
+                if (_charts != null)
+                {
+                    var charts = new List<DashboardChartDefinition>();
+                    for (int column = 0; column < _charts.GetLength(0); column++)
+                    for (int row = 0; row < _charts.GetLength(1); row++)
+                    if (_charts[column, row] != null)
+                    {
+                        _charts[column, row].ChartColumn = column;
+                        _charts[column, row].ChartRow = row;
+                        charts.Add(_charts[column, row]);
+                    }
+                    if (_storedCharts == null || !_storedCharts.SequenceEqual(charts)) _storedCharts = charts;
+                }
+                return _storedCharts;
+            }
+            set { _storedCharts = value; _charts = null; }
+        }
         /// <summary>Computed data per [column, row], filled for the client, not stored.</summary>
         public virtual ChartData[,] ChartData { get; set; }
 

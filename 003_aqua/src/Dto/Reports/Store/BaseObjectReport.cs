@@ -54,9 +54,9 @@ namespace aqua.Dto.Reports.Store
         }
 
         /// <summary>
-        /// Pictures (screenshots) of the items, when requested.
+        /// Pictures (screenshots) of the items, when requested; empty otherwise.
         /// </summary>
-        public virtual IList<ScreenShotInfo> Pictures { get; set; }
+        public virtual IList<ScreenShotInfo> Pictures { get; set; } = new List<ScreenShotInfo>();
 
         /// <summary>
         /// History of the items, when requested.
