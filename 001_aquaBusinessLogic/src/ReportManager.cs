@@ -171,7 +171,7 @@ namespace aqua.BusinessLogic
 					// defaults of a new status.
 					result.LockedForEdit = true;
 					result.LockingUserId = reportDefinitionLock.Owner.Id;
-					result.LockingUserFullName = reportDefinitionLock.Owner.FullName;
+					result.LockingUserFullName = UserDataManager.GetUserInfo(reportDefinitionLock.Owner.Id, false).FullName;
 					result.LockingDate = reportDefinitionLock.StartTime;
 				}
 				return result;
