@@ -36,9 +36,9 @@ namespace aqua.Dto.Import
         public virtual IList<DisplayNameHolder> ImportFieldsTestScenario { get; set; }
         public virtual string TestScenarioImportKey { get; set; }
         /// <summary>Formatted id -> screenshots of the item (from the archive).</summary>
-        public virtual Dictionary<string, IList<ScreenShotInfo>> ScreenShotInfos { get; set; }
+        public virtual Dictionary<string, IList<ScreenShotInfo>> ScreenShotInfos { get; set; } = new Dictionary<string, IList<ScreenShotInfo>>();
         /// <summary>Formatted id -> attachments of the item (from the archive).</summary>
-        public virtual Dictionary<string, IList<HostedFileInfo>> Attachments { get; set; }
+        public virtual Dictionary<string, IList<HostedFileInfo>> Attachments { get; set; } = new Dictionary<string, IList<HostedFileInfo>>();
         public virtual Dictionary<string, string> UmlDiagrams { get; set; }
 
         /// <summary>The column (display) name mapped to the property for the item type; the property name if it is not mapped.</summary>

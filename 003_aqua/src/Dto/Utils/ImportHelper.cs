@@ -139,7 +139,7 @@ namespace aqua.Dto.Utils
 
         /// <summary>
         /// Reads the active sheet of the file into _values (row number -> cell values, from the header
-        /// row on) and returns the text of the id column header; null if no row has an id column.
+        /// row on; empty cells as "") and returns the text of the id column header; null if no row has an id column.
         /// Rows and columns are 1-based.
         /// </summary>
         public static string ReadCellValuesFindKeyColumn(XlsFile _xlsFile, Dictionary<int, List<object>> _values)
@@ -152,7 +152,7 @@ namespace aqua.Dto.Utils
                 var cells = new List<object>();
                 for (int col = 1; col <= colCount; col++)
                 {
-                    cells.Add(_xlsFile.GetCellValue(row, col));
+                    cells.Add(_xlsFile.GetCellValue(row, col) ?? string.Empty);
                 }
                 if (keyColumn == null)
                 {
