@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -84,9 +83,8 @@ namespace aqua.Tests.Server
             var export = (ExportLongRunningTaskInfo)WaitFor(exportImport.CreateExportToFileTask(options));
             Assert.Equal(LongRunningTaskStatus.Finished, export.Status);
 
-            string repository = Path.Combine(ConfigurationManager.AppSettings["LocalServerBaseDir"], ConfigurationManager.AppSettings["ServerIdentity"], "FileRepository", export.FileUrl);
             HSSFWorkbook workbook;
-            using (var archive = new ZipArchive(File.OpenRead(Directory.GetFiles(repository).Single())))
+            using (var archive = new ZipArchive(new MemoryStream(_Server.Service<AttachmentManager>("AttachmentManager.soap").GetFileFromRepository(export.FileUrl).Item2)))
             using (Stream xls = archive.Entries.Single(e => e.Name.EndsWith(".xls")).Open())
             {
                 workbook = new HSSFWorkbook(xls);
