@@ -1504,7 +1504,11 @@ namespace aqua.BusinessLogic
             PermissionCheckResult permissionCheckResult = operationRights.AllowConfigureProject();
             if (permissionCheckResult == PermissionCheckResult.Granted)
             {
-                ServerProjectTemplateManager.SaveProjectTemplate(_projectTemplate, _workflows ?? new List<WorkflowDefinition>());
+                using (ReadWriteSessionScope session = new ReadWriteSessionScope())
+                {
+                    ServerProjectTemplateManager.SaveProjectTemplate(_projectTemplate, _workflows ?? new List<WorkflowDefinition>());
+                    session.Commit();
+                }
             }
             else
             {
@@ -1518,7 +1522,11 @@ namespace aqua.BusinessLogic
             PermissionCheckResult permissionCheckResult = operationRights.AllowConfigureProject();
             if (permissionCheckResult == PermissionCheckResult.Granted)
             {
-                ServerProjectTemplateManager.SaveProjectTemplate(_projectTemplate, null); // if workflows are null, then no changes will be made
+                using (ReadWriteSessionScope session = new ReadWriteSessionScope())
+                {
+                    ServerProjectTemplateManager.SaveProjectTemplate(_projectTemplate, null); // if workflows are null, then no changes will be made
+                    session.Commit();
+                }
             }
             else
             {

@@ -1143,7 +1143,7 @@ namespace aqua.BusinessLogic
                                         FileExtension = user.Picture.FileExtension,
                                         FileName = user.Picture.FileName,
                                         Id = user.Id,
-                                        IsCompressed = user.Picture.IsCompressed
+                                        IsCompressed = (bool?)user.Picture.IsCompressed ?? false
                                     }
                                 }
                             });

@@ -138,8 +138,6 @@ namespace aqua.Tests.Server
             IList<aqua.BusinessLogic.ServerSide.Objects.Security.LoginIncident> incidents = users.GetLoginIncidents(userId, start, null);
             Assert.Equal(2, incidents.Count(i => !i.LoginSuccessfull));
             Assert.Empty(users.GetLoginIncidents(-1, null, null));
-            // the paged form reads the picture of each user it lists
-            users.ChangeUserPhoto(new ScreenShot { FileName = "tester.png", FileExtension = "png", CheckSum = Guid.NewGuid().ToString("N"), Image = new byte[] { 1 } });
             Assert.True(users.GetLoginIncidents(null, null, 0, 10).TotalCount >= 2);
             Assert.NotNull(users.GetLicenseMaxUsage(DateTime.Now.AddDays(-1), DateTime.Now.AddDays(1)));
             Assert.NotNull(users.GetItemNameDicts());

@@ -7,6 +7,7 @@ using aqua.BusinessLogic;
 using aqua.BusinessLogic.ServerSide.Objects.CopyJob;
 using aqua.DataFetch;
 using aqua.Dto;
+using aqua.Dto.Customization;
 using aqua.Dto.FolderCaching;
 using aqua.Dto.Requirements;
 using aqua.Dto.Tree;
@@ -183,6 +184,21 @@ namespace aqua.Tests.Server
             Assert.Equal(0, _Projects.GetExecutionsInProject(first, 0, true, false, null, null, null, null).Count);
             Assert.Equal(new[] { "Two" }, _Projects.GetItemsInProject(ObjectType.Requirement, culture, first, 0, true, false, "[Name] = 'Two'", null, null, null).Items.Select(i => i.Name));
             Assert.ThrowsAny<Exception>(() => _Projects.GetItemsInProject(ObjectType.Requirement, culture, first, 0, true, false, "[Name] = ", null, null, null));
+
+            var request = new BaseObjectDataFetchRequest { ObjectTypes = { ObjectType.Requirement }, ProjectId = first, Recursive = true, FirstResult = 1, MaxResults = 5, CultureInfo = culture };
+            BaseObjectDataFetchResult page = _Projects.GetItemsInProject(request);
+            Assert.Equal(2, page.TotalCount);
+            Assert.Equal(new[] { "Two" }, page.Items.Select(i => i.Name));
+            // the status-filtered form leaves out the items of the statuses hidden in the backlog
+            ProjectTemplate template = _Projects.GetTemplateForEdit(first, 0, 0, out _);
+            template.RequirementTemplate.StatusFieldValueSet = template.TestCaseTemplate.StatusFieldValueSet = template.DefectTemplate.StatusFieldValueSet =
+                new FieldValueSet { PropertyName = "Status", FieldValues = { new FieldValue { Id = 1, Name = "Done", AgileStatusHideInBacklog = true } } };
+            _Projects.SaveProjectTemplateNoWorkflowChanges(template);
+            _Requirements.SaveRequirement(new Requirement { Name = "Done", Status = 1, ProjectId = first, ProjectFolderId = page.Items[0].ProjectFolderId }, true);
+            Assert.Equal(3, _Projects.GetItemsInProject(request).TotalCount);
+            BaseObjectDataFetchResult shown = _Projects.GetItemsInProjectStatusFiltered(request);
+            Assert.Equal(2, shown.TotalCount);
+            Assert.Equal(new[] { "Two" }, shown.Items.Select(i => i.Name));
         }
 
         [Fact]

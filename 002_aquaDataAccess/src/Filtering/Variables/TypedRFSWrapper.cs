@@ -22,10 +22,10 @@ namespace aqua.DataAccess.Filtering.Variables
             get { return _ObjectType; }
         }
 
-        /// <summary>The field with that title, or null.</summary>
+        /// <summary>The field with that title, else the field of that property (as the filter check takes them), or null.</summary>
         public AbstractField GetFieldForTitle(string _title)
         {
-            return _ReferenceFieldSet.GetFieldForTitle(_ObjectType, _title);
+            return _ReferenceFieldSet.GetFieldForTitle(_ObjectType, _title) ?? _ReferenceFieldSet.GetFieldByPropertyName(_title, _ObjectType);
         }
     }
 }
