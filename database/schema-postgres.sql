@@ -696,6 +696,8 @@ create table ObjectNotificationRule (
     Id serial,
     ObjectId int4,
     CreatedByUserId int4,
+    ProjectId int4,
+    Scope int4,
     OwnerUserId int4,
     FilterType int4,
     EventType int4,

@@ -34,3 +34,19 @@ select setval(pg_get_serial_sequence('testjobexecutiontemplate', 'id'), 1);
 insert into ProjectTemplate (Id, Version, OwnerProjectId, IsDefault, RequirementTemplate_Id, TestCaseTemplate_Id, TestScenarioTemplate_Id, DefectTemplate_Id, ScriptTemplate_Id, TestJobExecutionTemplate_Id)
     values (1, 1, 0, true, 1, 2, 3, 4, 5, 1);
 select setval(pg_get_serial_sequence('projecttemplate', 'id'), 1);
+
+-- The notification templates of the default project template, one per event type that a change
+-- notifies (NotificationEventTypes: 1, 2, 4, 8, 16 items; 256 ... 8192 project plans). Subject
+-- tags are written <tag>, body tags &lt;tag&gt; (the body is HTML); CultureName formats times.
+insert into NotificationTemplate (EventType, CultureName, Subject, Body, MaxNameLength, ProjectTemplate_Id) values
+    (1, 'en-GB', '<item_type> <item_id> created: <item_name>', '<p>&lt;item_editor&gt; created &lt;link&gt; in &lt;path&gt;.</p>&lt;description&gt;', 0, 1),
+    (2, 'en-GB', '<item_type> <item_id> deleted: <item_name>', '<p>&lt;item_editor&gt; deleted &lt;item_type&gt; &lt;item_id&gt; &lt;item_name&gt; in &lt;path&gt;.</p>', 0, 1),
+    (4, 'en-GB', '<item_type> <item_id> moved: <item_name>', '<p>&lt;item_editor&gt; moved &lt;link&gt; from &lt;path_before&gt; to &lt;path_after&gt;.</p>', 0, 1),
+    (8, 'en-GB', '<item_type> <item_id> changed: <item_name>', '<p>&lt;item_editor&gt; changed &lt;link&gt; in &lt;path&gt;.</p>&lt;details&gt;', 0, 1),
+    (16, 'en-GB', '<item_type> <item_id> is <status_after>: <item_name>', '<p>&lt;item_editor&gt; changed the status of &lt;link&gt; from &lt;status_before&gt; to &lt;status_after&gt;.</p>', 0, 1),
+    (256, 'en-GB', '<item_type> <item_id> created: <item_name>', '<p>&lt;item_editor&gt; created &lt;link&gt; in &lt;path&gt;.</p>&lt;description&gt;', 0, 1),
+    (512, 'en-GB', '<item_type> <item_id> deleted: <item_name>', '<p>&lt;item_editor&gt; deleted &lt;item_type&gt; &lt;item_id&gt; &lt;item_name&gt; in &lt;path&gt;.</p>', 0, 1),
+    (1024, 'en-GB', '<item_type> <item_id> moved: <item_name>', '<p>&lt;item_editor&gt; moved &lt;link&gt; from &lt;path_before&gt; to &lt;path_after&gt;.</p>', 0, 1),
+    (2048, 'en-GB', '<item_type> <item_id> changed: <item_name>', '<p>&lt;item_editor&gt; changed &lt;link&gt; in &lt;path&gt;.</p>&lt;details&gt;', 0, 1),
+    (4096, 'en-GB', '<item_type> <item_id> is <status_after>: <item_name>', '<p>&lt;item_editor&gt; changed the status of &lt;link&gt; from &lt;status_before&gt; to &lt;status_after&gt;.</p>', 0, 1),
+    (8192, 'en-GB', '<item_type> <item_id> task <task_name> is <status_after>', '<p>&lt;item_editor&gt; changed the status of task &lt;task_name&gt; (&lt;task_role&gt;) of &lt;link&gt; from &lt;status_before&gt; to &lt;status_after&gt;.</p>', 0, 1);

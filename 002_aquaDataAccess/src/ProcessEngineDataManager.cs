@@ -365,6 +365,7 @@ namespace aqua.DataAccess
         {
             AutomatedTestStepExecution atseAlias = null;
             AutomatedTestJobExecution atjeAlias = null;
+            aqua.Dto.TestScenarios.TestScenario tsAlias = null;
             ExecutedStepInfoDb stepInfo = null;
 
             var session = NHibernateHelper.GetCurrentSession();
@@ -375,11 +376,12 @@ namespace aqua.DataAccess
             foreach ((string agentName, int projectId) anwpi in _agentNamesWithProjectIds)
             {
                 disjunction.Add(Restrictions.Where(() => atseAlias.AgentsUsed == anwpi.agentName
-                       && atjeAlias.ProjectId == anwpi.projectId));
+                       && tsAlias.ProjectId == anwpi.projectId));
             }
 
             return session.QueryOver(() => atseAlias)
                           .JoinAlias(() => atseAlias.TestJobExecution, () => atjeAlias)
+                          .JoinAlias(() => atjeAlias.TestScenario, () => tsAlias)
                           .Where(atse => atse.Status == AutomatedTestStepStatus.Running)
                           .Where(disjunction)
                           .OrderBy(atse => atse.Id).Desc

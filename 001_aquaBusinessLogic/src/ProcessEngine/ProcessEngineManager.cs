@@ -219,7 +219,6 @@ namespace aqua.BusinessLogic.ProcessEngine
 							bool isNewAgent = false;
 							if (agent.Id == 0)
 							{
-								AgentStatusManager.Instance.RegisterNewAgent(agent.Code);
 								isNewAgent = true;
 							}
 							if (!isNewAgent)
@@ -258,6 +257,7 @@ namespace aqua.BusinessLogic.ProcessEngine
 							_nHibernateHelper.RegisterAfterCommitCommand(new ServerAgentChangedAfterCommitCommand(agent.Code));
 							if (isNewAgent)
 							{
+								AgentStatusManager.Instance.RegisterNewAgent(agent.Code);
 								ServerOperationLogManager.SaveOperationLog(OperationLog.PrepareLogAdminProjectAutomationAgentCreate(
 															   ServerOperationLogManager.LogUserResolver, perm.CustomerId, projectId, agent.Id, agent.Name, agent is AgentServerPool));
 							}

@@ -23,5 +23,9 @@ namespace aqua.Dto.Notification
         public virtual int ObjectId { get; set; }
 
         public virtual int CreatedByUserId { get; set; }
+
+        public virtual int ProjectId { get; set; }
+
+        public virtual ItemNotificationScope Scope { get; set; }
     }
 }
