@@ -1,0 +1,106 @@
+using System;
+using System.Configuration;
+using System.Globalization;
+using System.Linq;
+using System.Threading;
+using aqua.BusinessLogic;
+using aqua.Dto;
+using aqua.Dto.Reports.Plugins;
+using aqua.Dto.Reports.Store;
+using aqua.Dto.Requirements;
+using aqua.Dto.Tree;
+using Npgsql;
+using Xunit;
+
+namespace aqua.Tests.Server
+{
+    /// <summary>
+    /// The background jobs that the server schedules at its start, each on data the test makes: its effect is seen
+    /// after the job's interval (maintenance jobs: JobManagement__MaintenanceIntervalSeconds of App.config).
+    /// </summary>
+    [Collection("Server")]
+    public class BackgroundJobsTest
+    {
+        private readonly ServerFixture _Server;
+
+        public BackgroundJobsTest(ServerFixture _server)
+        {
+            _Server = _server;
+        }
+
+        /// <summary>Dates the locks' last touch an hour back, as if their editor had left.</summary>
+        private static void Age(string _table, string _idColumn, int[] _ids)
+        {
+            using (var connection = new NpgsqlConnection(ConfigurationManager.AppSettings["Database"]))
+            {
+                connection.Open();
+                var update = new NpgsqlCommand("update " + _table + " set TouchTime = @time where " + _idColumn + " = any(@ids)", connection);
+                update.Parameters.AddWithValue("time", DateTime.Now.AddHours(-1));
+                update.Parameters.AddWithValue("ids", _ids);
+                Assert.Equal(_ids.Length, update.ExecuteNonQuery());
+            }
+        }
+
+        /// <summary>BaseObjectLockMaintenanceJob, ReportDefinitionLockMaintenanceJob: locks untouched for ten minutes go.</summary>
+        [Fact]
+        public void StaleEditLocksAreReleased()
+        {
+            Assert.True(_Server.Login());
+            var projects = _Server.Service<ProjectManager>("ProjectManager.soap");
+            var requirements = _Server.Service<RequirementManager>("RequirementManager.soap");
+            var reports = _Server.Service<ReportManager>("ReportManager.soap");
+            var items = _Server.Service<BaseObjectManager>("BaseObjectManager.soap");
+            int projectId = projects.CreateProject("Locks " + Guid.NewGuid().ToString("N"), 0, false, false).ProjectId;
+            int folderId = projects.CreateProjectFolder(new ProjectFolder { ProjectId = projectId, Name = "Folder" });
+
+            int[] requirementIds = new[] { "A", "B" }.Select(n => requirements.SaveRequirement(new Requirement { Name = "Locked " + n, ProjectId = projectId, ProjectFolderId = folderId }, true)).ToArray();
+            int[] reportIds = new[] { "A", "B" }.Select(n => reports.SaveReportDefinition(new ReportDefinition { Name = "Locked " + n, ProjectId = projectId, Definition = new byte[] { 1 } }, false).Id).ToArray();
+            foreach (int id in requirementIds)
+            {
+                requirements.GetRequirementByIdStartEditMode(id);
+            }
+            foreach (int id in reportIds)
+            {
+                reports.StartReportDefinitionEditMode(id);
+            }
+            Assert.Throws<ArgumentException>(() => reports.StartReportDefinitionEditMode(-1));
+            Assert.All(requirementIds, id => Assert.True(items.GetBaseObjectLockingStatus(id).LockedForEdit));
+            Assert.All(reportIds, id => Assert.True(reports.GetReportDefinitionLockingStatus(id).LockedForEdit));
+
+            Age("ObjectLock", "ObjectId", requirementIds);
+            Age("ReportDefinitionLock", "ReportDefinitionId", reportIds);
+            Thread.Sleep(TimeSpan.FromSeconds(5));
+
+            Assert.All(requirementIds, id => Assert.False(items.GetBaseObjectLockingStatus(id).LockedForEdit));
+            Assert.All(reportIds, id => Assert.False(reports.GetReportDefinitionLockingStatus(id).LockedForEdit));
+        }
+
+        /// <summary>CopyWorkerJob (every 5 s) copies the items of a folder for a copy job the user started.</summary>
+        [Fact]
+        public void FolderCopyJobCopiesTheItems()
+        {
+            Assert.True(_Server.Login());
+            var projects = _Server.Service<ProjectManager>("ProjectManager.soap");
+            var requirements = _Server.Service<RequirementManager>("RequirementManager.soap");
+            int projectId = projects.CreateProject("Copy " + Guid.NewGuid().ToString("N"), 0, false, false).ProjectId;
+            int sourceId = projects.CreateProjectFolder(new ProjectFolder { ProjectId = projectId, Name = "Source" });
+            int targetId = projects.CreateProjectFolder(new ProjectFolder { ProjectId = projectId, Name = "Target" });
+            foreach (string name in new[] { "Copied A", "Copied B" })
+            {
+                requirements.SaveRequirement(new Requirement { Name = name, ProjectId = projectId, ProjectFolderId = sourceId }, true);
+            }
+
+            Assert.Throws<ArgumentException>(() => projects.StartProjectFolderCopyJob(sourceId, projectId, sourceId, projectId, false));
+            int copyJobId = projects.StartProjectFolderCopyJob(sourceId, projectId, targetId, projectId, false);
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while (!projects.GetProjectFolderCopyJobInfo(copyJobId).Finished && watch.Elapsed < TimeSpan.FromSeconds(30))
+            {
+                Thread.Sleep(500);
+            }
+
+            Assert.False(projects.GetProjectFolderCopyJobInfo(copyJobId).Failed);
+            var copies = projects.GetItemsInProject(ObjectType.Requirement, CultureInfo.InvariantCulture, projectId, targetId, true, false, null, null, null, null).Items;
+            Assert.Equal(new[] { "Copied A", "Copied B" }, copies.Select(i => i.Name).OrderBy(n => n).ToArray());
+        }
+    }
+}
