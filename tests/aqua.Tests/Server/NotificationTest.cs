@@ -101,8 +101,8 @@ namespace aqua.Tests.Server
             using (SimpleSmtpServer smtp = StartSmtp())
             {
                 _Notifications.ModifyCCListForBaseObjects(new[] { requirementId }, users.Select(u => u.Id).ToList(), null);
-                Assert.Equal(users.Select(u => u.Id), _Notifications.GetBaseObjectNotificationRules(requirementId).Select(r => r.OwnerUserId).OrderBy(id => id));
-                Assert.Equal(users.Select(u => u.Id), _Notifications.GetBaseObjectNotificationRules(new[] { requirementId }).Select(r => r.OwnerUserId).OrderBy(id => id));
+                Assert.Equal(users.Select(u => u.Id).OrderBy(id => id), _Notifications.GetBaseObjectNotificationRules(requirementId).Select(r => r.OwnerUserId).OrderBy(id => id));
+                Assert.Equal(users.Select(u => u.Id).OrderBy(id => id), _Notifications.GetBaseObjectNotificationRules(new[] { requirementId }).Select(r => r.OwnerUserId).OrderBy(id => id));
                 Assert.ThrowsAny<Exception>(() => _Notifications.ModifyCCListForBaseObjects(new[] { -1 }, users.Select(u => u.Id).ToList(), null));
 
                 IList<SmtpMessage> mails = Received(smtp, 2).Where(m => m.Subject.Contains(name)).ToList();
