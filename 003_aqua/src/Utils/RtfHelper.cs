@@ -3,7 +3,7 @@ using System.Data;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Web;
+using System.Net;
 using aqua.Utils.TextExtraction;
 using DevExpress.XtraRichEdit;
 using log4net;
@@ -106,7 +106,7 @@ namespace aqua.Utils
                 return _text;
             else
                 plain = _text;
-            return HttpUtility.HtmlEncode(plain).Replace("\r\n", "\n").Replace("\n", "<br/>");
+            return WebUtility.HtmlEncode(plain).Replace("\r\n", "\n").Replace("\n", "<br/>");
         }
 
         #endregion

@@ -1,5 +1,4 @@
 using System;
-using System.Configuration;
 using System.Globalization;
 using System.Linq;
 using System.Threading;
@@ -31,7 +30,7 @@ namespace aqua.Tests.Server
         /// <summary>Dates the locks' last touch an hour back, as if their editor had left.</summary>
         private static void Age(string _table, string _idColumn, int[] _ids)
         {
-            using (var connection = new NpgsqlConnection(ConfigurationManager.AppSettings["Database"]))
+            using (var connection = new NpgsqlConnection(NotificationTest.Setting("Database")))
             {
                 connection.Open();
                 var update = new NpgsqlCommand("update " + _table + " set TouchTime = @time where " + _idColumn + " = any(@ids)", connection);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using aqua.BusinessLogic;
@@ -68,9 +69,16 @@ namespace aqua.Tests.Server
             return _smtp.ReceivedEmail.ToList();
         }
 
+        /// <summary>A setting of the tests' config file (System.Web, once used in this AppDomain, hides it from ConfigurationManager.AppSettings under Mono).</summary>
+        internal static string Setting(string _key)
+        {
+            var file = new ExeConfigurationFileMap { ExeConfigFilename = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "aqua.Tests.dll.config") };
+            return ConfigurationManager.OpenMappedExeConfiguration(file, ConfigurationUserLevel.None).AppSettings.Settings[_key].Value;
+        }
+
         private static SimpleSmtpServer StartSmtp()
         {
-            return SimpleSmtpServer.Start(int.Parse(ConfigurationManager.AppSettings["NotificationEmailSmtpPort"]));
+            return SimpleSmtpServer.Start(int.Parse(Setting("NotificationEmailSmtpPort")));
         }
 
         [Fact]
