@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using aqua.Dto.Agile;
 using aqua.Dto.Customization;
+using aqua.Dto.History;
 using aqua.Dto.Interfaces;
 
 namespace aqua.Dto
@@ -83,6 +84,7 @@ namespace aqua.Dto
         public virtual int Id { get; set; }
 
         [Property(PropertyType = AquaElementPropertyType.Text)]
+        [History(IncludeDiff = true)]
         public virtual string Name { get; set; }
 
         [Property]
@@ -131,6 +133,7 @@ namespace aqua.Dto
         /// Id of the status value (a FieldValue of the item type's status value set).
         /// </summary>
         [Property(PropertyType = AquaElementPropertyType.DropDown)]
+        [History(PropertyType = HistoryPropertyType.SingleValueField, IncludeDiff = true)]
         public virtual int Status { get; set; }
 
         /// <summary>

@@ -6,8 +6,11 @@ using aqua.BusinessLogic;
 using aqua.Dto;
 using aqua.Dto.Reports.Plugins;
 using aqua.Dto.Reports.Store;
+using aqua.Dto.ProjectPlan;
+using aqua.Dto.ProjectPlan.Synchronization;
 using aqua.Dto.Requirements;
 using aqua.Dto.Tree;
+using aqua.Exceptions;
 using Npgsql;
 using Xunit;
 
@@ -100,6 +103,44 @@ namespace aqua.Tests.Server
             Assert.False(projects.GetProjectFolderCopyJobInfo(copyJobId).Failed);
             var copies = projects.GetItemsInProject(ObjectType.Requirement, CultureInfo.InvariantCulture, projectId, targetId, true, false, null, null, null, null).Items;
             Assert.Equal(new[] { "Copied A", "Copied B" }, copies.Select(i => i.Name).OrderBy(n => n).ToArray());
+        }
+
+        /// <summary>Waits up to 30 s for a condition a job brings about.</summary>
+        private static bool Eventually(Func<bool> _condition)
+        {
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while (!_condition() && watch.Elapsed < TimeSpan.FromSeconds(30))
+            {
+                Thread.Sleep(500);
+            }
+            return _condition();
+        }
+
+        /// <summary>ProjectPlanSynchronizationJob (every 5 s): renamed items rename the plan activities that follow them.</summary>
+        [Fact]
+        public void PlanActivitiesFollowTheirItemsNames()
+        {
+            Assert.True(_Server.Login());
+            var projects = _Server.Service<ProjectManager>("ProjectManager.soap");
+            var requirements = _Server.Service<RequirementManager>("RequirementManager.soap");
+            var plans = _Server.Service<ProjectPlanManager>("ProjectPlanManager.soap");
+            int projectId = projects.CreateProject("Plan sync " + Guid.NewGuid().ToString("N"), 0, false, false).ProjectId;
+            int folderId = projects.CreateProjectFolder(new ProjectFolder { ProjectId = projectId, Name = "Folder" });
+            Requirement[] items = new[] { "A", "B" }.Select(n => requirements.GetRequirementById(requirements.SaveRequirement(new Requirement { Name = "Item " + n, ProjectId = projectId, ProjectFolderId = folderId }, true))).ToArray();
+            var activities = items.Select((item, i) => new ProjectPlanActivity { Name = item.Name, Sorting = i, BaseObject = item, SynchronizationInfo = new ProjectPlanActivitySynchronizationInfo { SynchronizeName = i == 0 } }).ToList();
+            int planId = plans.SaveProjectPlanWithActivities(new ProjectPlanWithActivities(new ProjectPlan { Name = "Release", Project = projects.GetProjectById(projectId, false), ProjectFolderId = folderId }, activities), true);
+
+            foreach (var item in items)
+            {
+                Requirement edited = requirements.GetRequirementByIdStartEditMode(item.Id);
+                edited.Name += " renamed";
+                requirements.SaveRequirement(edited, true);
+            }
+            Assert.Throws<ObjectNotFoundException>(() => requirements.GetRequirementByIdStartEditMode(-1));
+
+            string followed = aquaThinBaseObject.GetFullName(items[0].Id, ObjectType.Requirement, "Item A renamed");
+            Assert.True(Eventually(() => plans.GetProjectPlanActivities(planId).Any(a => a.Name == followed)));
+            Assert.Contains("Item B", plans.GetProjectPlanActivities(planId).Select(a => a.Name));
         }
     }
 }

@@ -3,11 +3,12 @@ using System;
 namespace aqua.Dto.History
 {
     /// <summary>
-    /// How the history compares and shows a property.
+    /// How the history compares and shows a property (None, the default: its value as it is).
     /// </summary>
     [Serializable]
     public enum HistoryPropertyType
     {
+        None,
         MultiTest,
         Script,
         MultiValuesField,
