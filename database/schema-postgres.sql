@@ -9,7 +9,6 @@ create table AgentServerBase (
     ProjectId int4,
     Name text,
     Code text,
-    SimpleStatus int4,
     primary key (Id)
     );
 

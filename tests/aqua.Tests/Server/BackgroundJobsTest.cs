@@ -1,14 +1,19 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading;
 using aqua.BusinessLogic;
+using aqua.BusinessLogic.ProcessEngine;
 using aqua.Dto;
 using aqua.Dto.Reports.Plugins;
 using aqua.Dto.Reports.Store;
+using aqua.Dto.ProcessEngine.AgentServer;
 using aqua.Dto.ProjectPlan;
 using aqua.Dto.ProjectPlan.Synchronization;
 using aqua.Dto.Requirements;
+using aqua.Dto.TestCases;
+using aqua.Dto.TestScenarios;
 using aqua.Dto.Tree;
 using aqua.Exceptions;
 using Npgsql;
@@ -141,6 +146,42 @@ namespace aqua.Tests.Server
             string followed = aquaThinBaseObject.GetFullName(items[0].Id, ObjectType.Requirement, "Item A renamed");
             Assert.True(Eventually(() => plans.GetProjectPlanActivities(planId).Any(a => a.Name == followed)));
             Assert.Contains("Item B", plans.GetProjectPlanActivities(planId).Select(a => a.Name));
+        }
+
+        /// <summary>
+        /// TestScenarioSchedulingJob (every 5 s, over the minutes since its last run): a schedule due this minute runs
+        /// its scenario if its agent keeps alive; the schedule on an agent that never did is left out.
+        /// </summary>
+        [Fact]
+        public void ScheduledScenarioRunsOnItsOnlineAgent()
+        {
+            Assert.True(_Server.Login());
+            var folder = ItemsTest.NewFolder(_Server);
+            var testCases = _Server.Service<TestCaseManager>("TestCaseManager.soap");
+            var scenarios = _Server.Service<TestScenarioManager>("TestScenarioManager.soap");
+            var engine = _Server.Service<ProcessEngineManager>("ProcessEngineManager.soap");
+            engine.SaveAgentServers(new List<AgentServerBase> { new SingleAgentServer { Name = "Online", ProjectId = folder.Item1 }, new SingleAgentServer { Name = "Offline", ProjectId = folder.Item1 } }, new List<AgentServerBase>());
+            string code = engine.GetAgentServerList(new[] { folder.Item1 }).Single(a => a.Name == "Online").Code;
+            var scenario = new TestScenario { Name = "Nightly", ProjectId = folder.Item1, ProjectFolderId = folder.Item2 };
+            scenario.TestJobs.Add(new TestJob(testCases.GetTestCaseById(testCases.SaveTestCase(new TestCase { Name = "Login", ProjectId = folder.Item1, ProjectFolderId = folder.Item2 }, true), false)));
+            int scenarioId = scenarios.SaveTestScenario(scenario, true);
+            DateTime due = DateTime.Now.AddMinutes(1);
+            foreach (string agent in new[] { "Online", "Offline" })
+            {
+                scenarios.SaveTestScenarioSchedule(new TestScenarioSchedule { Name = "On " + agent, AgentName = agent, StartTime = due }, scenarioId);
+            }
+
+            engine.LoginAsAgent(code);
+            engine.SendKeepAlive(code, new KeepAlive { AgentCode = code, Capability = AquaAgentJobTypes.UnixShell });
+            scenarios = _Server.Service<TestScenarioManager>("TestScenarioManager.soap");
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while (scenarios.GetTestScenarioExecutionsByTestScenario(scenarioId).Count == 0 && watch.Elapsed < TimeSpan.FromSeconds(90))
+            {
+                Thread.Sleep(1000);
+            }
+            Thread.Sleep(TimeSpan.FromSeconds(6));
+
+            Assert.Equal(new[] { "On Online" }, scenarios.GetTestScenarioExecutionsByTestScenario(scenarioId).Select(e => e.ScheduleName));
         }
     }
 }

@@ -14,7 +14,10 @@ namespace aqua.Dto.ProcessEngine.AgentServer
         /// <summary>Access code the agent authenticates with; unique over all agents.</summary>
         public virtual string Code { get; set; }
         /// <summary>Idle/busy state shown in the agent lists, computed from the agent's status.</summary>
-        public virtual AgentServerSimpleStatus SimpleStatus { get; set; }
+        public virtual AgentServerSimpleStatus SimpleStatus
+        {
+            get { return AgentServerSimpleStatus.NotSet; }
+        }
 
         /// <summary>The agent job types the agent (or any agent of the pool) can run.</summary>
         public virtual IList<AquaAgentJobTypes> GetSupportedTypes()

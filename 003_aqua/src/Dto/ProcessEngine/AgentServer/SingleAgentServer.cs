@@ -11,6 +11,12 @@ namespace aqua.Dto.ProcessEngine.AgentServer
         /// <summary>Current status from the keep-alives (not stored).</summary>
         public virtual AgentServerStatus Status { get; set; }
 
+        /// <summary>Idle while the agent's keep-alives come (its status is filled from them), else NotSet.</summary>
+        public override AgentServerSimpleStatus SimpleStatus
+        {
+            get { return Status == null || Status.Status == AgentServerExecutionStatus.UnableToConnect ? AgentServerSimpleStatus.NotSet : AgentServerSimpleStatus.Idle; }
+        }
+
         public override IList<AquaAgentJobTypes> GetSupportedTypes()
         {
             var result = new List<AquaAgentJobTypes> { SupportedType };
