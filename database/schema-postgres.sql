@@ -767,6 +767,89 @@ create table SimpleProcessBuildingBlock (
     primary key (Id)
     );
 
+create table ShellProcessElement (
+    Id int4 not null,
+    ScriptContent text,
+    Profile text,
+    primary key (Id)
+    );
+
+create table UnixShellProcessElement (
+    Id int4 not null,
+    primary key (Id)
+    );
+
+create table PowerShellProcessElement (
+    Id int4 not null,
+    primary key (Id)
+    );
+
+create table JenkinsProcessElement (
+    Id int4 not null,
+    primary key (Id)
+    );
+
+create table QTPProcessElement (
+    Id int4 not null,
+    ScriptName text,
+    LocalSvnPath text,
+    primary key (Id)
+    );
+
+create table UFTProcessElement (
+    Id int4 not null,
+    ScriptName text,
+    LocalSvnPath text,
+    primary key (Id)
+    );
+
+create table JMeterProcessElement (
+    Id int4 not null,
+    JMXFile_Id int4,
+    AggregationPeriod int4,
+    NumberOfInstances int4,
+    primary key (Id)
+    );
+
+create table JMeterDataFile (
+    Id serial,
+    Name text,
+    Data bytea,
+    JMeterProcessElement_Id int4,
+    primary key (Id)
+    );
+
+create table RanorexProcessElement (
+    Id int4 not null,
+    primary key (Id)
+    );
+
+create table RanorexScriptFile (
+    Id serial,
+    FileName text,
+    FileType int4,
+    IsUsedInProject boolean,
+    CompilationOptions bytea,
+    Reference text,
+    Content bytea,
+    RanorexProcessElement_Id int4,
+    primary key (Id)
+    );
+
+create table SoapUIProcessElement (
+    Id int4 not null,
+    primary key (Id)
+    );
+
+create table SoapUIProcessElementFile (
+    Id serial,
+    FileName text,
+    IsMainFile boolean,
+    Content bytea,
+    SoapUIProcessElement_Id int4,
+    primary key (Id)
+    );
+
 create table ProcessElementExecution (
     Id serial,
     Version int4,
@@ -784,6 +867,51 @@ create table LoadTestProcessElementExecution (
     TestStartTime timestamp,
     PartIndex int4,
     PartCount int4,
+    primary key (Id)
+    );
+
+create table DatabaseProcessElementExecution (
+    Id int4 not null,
+    primary key (Id)
+    );
+
+create table ShellProcessElementExecution (
+    Id int4 not null,
+    primary key (Id)
+    );
+
+create table UnixShellProcessElementExecution (
+    Id int4 not null,
+    primary key (Id)
+    );
+
+create table PowerShellProcessElementExecution (
+    Id int4 not null,
+    primary key (Id)
+    );
+
+create table JenkinsProcessElementExecution (
+    Id int4 not null,
+    primary key (Id)
+    );
+
+create table QTPProcessElementExecution (
+    Id int4 not null,
+    primary key (Id)
+    );
+
+create table UFTProcessElementExecution (
+    Id int4 not null,
+    primary key (Id)
+    );
+
+create table RanorexProcessElementExecution (
+    Id int4 not null,
+    primary key (Id)
+    );
+
+create table SoapUIProcessElementExecution (
+    Id int4 not null,
     primary key (Id)
     );
 

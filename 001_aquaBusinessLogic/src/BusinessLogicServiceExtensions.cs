@@ -108,6 +108,7 @@ namespace aqua.BusinessLogic
             services.AddSingleton<IItemNameSubstitutionService, ServerSideItemNameSubstitutionService>();
             services.AddSingleton<IFolderTreeService, ServerSideFolderTreeService>();
             services.AddSingleton<ILookupService, ServerSideLookupService>();
+            services.AddSingleton<ITestDataLookupService, ServerSideTestDataLookupService>();
             services.AddSingleton<ILoggingContextHelper, ServerSideLoggingContextHelper>();
             services.AddSingleton<aqua.Services.DistributedCache.ISignalRService, ServerSideSignalRService>();
             services.AddSingleton<aqua.Customization.IProjectTemplateLayoutHelper, aqua.Customization.ProjectTemplateLayoutHelper>();

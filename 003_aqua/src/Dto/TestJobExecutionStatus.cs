@@ -3,13 +3,14 @@ using System;
 namespace aqua.Dto
 {
     /// <summary>
-    /// State of one execution of a test job. Stored as its number.
+    /// State of one execution of a test job. Stored as its number. A run waiting to be started is
+    /// NotRun, which the automated runs of a scenario call Pending.
     /// </summary>
     [Serializable]
     public enum TestJobExecutionStatus
     {
         NotRun = 0,
-        Pending = 1,
+        Pending = NotRun,
         Running = 2,
         RunPaused = 3,
         MustBeCanceled = 4,

@@ -1,11 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using aqua.BusinessLogic;
 using aqua.BusinessLogic.ProcessEngine;
 using aqua.Dto;
 using aqua.Dto.ProcessEngine;
 using aqua.Dto.ProcessEngine.AgentServer;
+using aqua.Dto.ProcessEngine.Shell;
+using aqua.Dto.TestCases;
+using aqua.Dto.TestScenarios;
 using aqua.Exceptions;
 using Xunit;
 
@@ -50,6 +54,60 @@ namespace aqua.Tests.Server
             var saved = engine.GetAgentServerList(new[] { projectId }).OfType<SingleAgentServer>().OrderBy(a => a.Name).ToList();
             Assert.Equal(capabilities.ToList(), saved.Select(a => a.SupportedType).ToList());
             Assert.All(saved, a => Assert.Null(engine.GetCurrentlyExecutedTaskForAgent(a.Id)));
+        }
+
+        /// <summary>
+        /// An automated run of a scenario whose test case has two shell steps, handed to the agent that the run
+        /// names: the agent polls for each step and reports its result, which AgentMessageQueueJob (every second)
+        /// takes in and moves the run on with; a result sent under another agent's name is refused.
+        /// </summary>
+        [Fact]
+        public void AgentRunsAnAutomatedScenarioAndReportsItsResults()
+        {
+            Assert.True(_Server.Login());
+            var folder = ItemsTest.NewFolder(_Server);
+            var testCases = _Server.Service<TestCaseManager>("TestCaseManager.soap");
+            var scenarios = _Server.Service<TestScenarioManager>("TestScenarioManager.soap");
+            var engine = _Server.Service<ProcessEngineManager>("ProcessEngineManager.soap");
+            engine.SaveAgentServers(new List<AgentServerBase> { new SingleAgentServer { Name = "Shell", ProjectId = folder.Item1 } }, new List<AgentServerBase>());
+            string code = engine.GetAgentServerList(new[] { folder.Item1 }).Single().Code;
+            string[] scripts = { "make", "make install" };
+            var testCase = new TestCase
+            {
+                Name = "Build", ProjectId = folder.Item1, ProjectFolderId = folder.Item2,
+                TestSteps = scripts.Select(script => new TestStep { Name = script, StepType = StepType.Step, ProcessBuildingBlock = new SimpleProcessBuildingBlock { ProcessElement = new UnixShellProcessElement { ScriptContent = script } } }).ToList()
+            };
+            var scenario = new TestScenario { Name = "Nightly build", ProjectId = folder.Item1, ProjectFolderId = folder.Item2 };
+            scenario.TestJobs.Add(new TestJob(testCases.GetTestCaseById(testCases.SaveTestCase(testCase, true), false)));
+            int scenarioId = scenarios.SaveTestScenario(scenario, true);
+            engine.LoginAsAgent(code);
+            engine.SendKeepAlive(code, new KeepAlive { AgentCode = code, Capability = AquaAgentJobTypes.UnixShell });
+
+            int executionId = _Server.Service<TestScenarioManager>("TestScenarioManager.soap").ExecuteTestScenarioById(scenarioId, "Shell", true);
+            engine.LoginAsAgent(code);
+            var results = new[] { ProcessElementExecutionStatus.Success, ProcessElementExecutionStatus.Failed };
+            for (int i = 0; i < scripts.Length; i++)
+            {
+                ProcessElementExecution step = null;
+                var watch = System.Diagnostics.Stopwatch.StartNew();
+                while ((step = (ProcessElementExecution)engine.GetAndDeleteMessagForAgent(code, typeof(UnixShellProcessElementExecution))) == null && watch.Elapsed < TimeSpan.FromSeconds(30))
+                {
+                    Thread.Sleep(500);
+                }
+                Assert.Equal(scripts[i], ((UnixShellProcessElement)step.ProcessingElement).ScriptContent);
+                var update = new ProcessElementStatusUpdate { ProcessElementExecutionId = step.Id, Agent = code, ExecutionStatus = results[i] };
+                Assert.Throws<PermissionException>(() => engine.EnqueuePEStatusUpdateMessageToServerNoResponse("another agent", update));
+                engine.EnqueuePEStatusUpdateMessageToServerNoResponse(code, update);
+            }
+
+            scenarios = _Server.Service<TestScenarioManager>("TestScenarioManager.soap");
+            var run = System.Diagnostics.Stopwatch.StartNew();
+            while (scenarios.GetStatusOfTestScenarioExecution(executionId) != TestJobExecutionStatus.Failed && run.Elapsed < TimeSpan.FromSeconds(30))
+            {
+                Thread.Sleep(500);
+            }
+            var done = scenarios.GetTestJobExecutionsByTestScenarioExecutionId(scenarioId, executionId).Single();
+            Assert.Equal(new List<TestStepExecutionStatus> { TestStepExecutionStatus.Passed, TestStepExecutionStatus.Failed }, scenarios.GetTestJobExecution(done.Id, true, false).ExecutedTestSteps.Select(s => s.Status).ToList());
         }
     }
 }

@@ -22,7 +22,8 @@ namespace aqua.Dto.ProcessEngine
             }
             if (LazyExecution)
             {
-                return TestStep != null && TestStep.ProcessBuildingBlock != null && TestStep.ProcessBuildingBlock.IsFilled();
+                // Made lazy only for a filled block; the step may be an id-only proxy here (the run reloads it).
+                return TestStep != null;
             }
             var simple = BuildingBlock as SimpleProcessBuildingBlock;
             return simple != null ? simple.IsFilled() : BuildingBlock != null;

@@ -107,7 +107,6 @@ namespace aqua.Dto.TestCases
             {
                 case TestJobExecutionStatus.NotRun:
                     return TestCaseRunStatus.NOT_RUN;
-                case TestJobExecutionStatus.Pending:
                 case TestJobExecutionStatus.Running:
                 case TestJobExecutionStatus.RunPaused:
                 case TestJobExecutionStatus.MustBeCanceled:
