@@ -50,3 +50,8 @@ insert into NotificationTemplate (EventType, CultureName, Subject, Body, MaxName
     (2048, 'en-GB', '<item_type> <item_id> changed: <item_name>', '<p>&lt;item_editor&gt; changed &lt;link&gt; in &lt;path&gt;.</p>&lt;details&gt;', 0, 1),
     (4096, 'en-GB', '<item_type> <item_id> is <status_after>: <item_name>', '<p>&lt;item_editor&gt; changed the status of &lt;link&gt; from &lt;status_before&gt; to &lt;status_after&gt;.</p>', 0, 1),
     (8192, 'en-GB', '<item_type> <item_id> task <task_name> is <status_after>', '<p>&lt;item_editor&gt; changed the status of task &lt;task_name&gt; (&lt;task_role&gt;) of &lt;link&gt; from &lt;status_before&gt; to &lt;status_after&gt;.</p>', 0, 1);
+
+-- The Jira synchronization module the server loads (SyncWorker: Type.GetType(TypeDescriptor)); the
+-- client offers its wizard for the name "Jira Rest".
+insert into SyncModuleType (Name, TypeDescriptor, LegacyMode)
+    values ('Jira Rest', 'aqua.SyncJira.SyncJira, aquaSyncJira', false);

@@ -50,6 +50,7 @@ namespace aqua.Server
             services.AddLogging(builder => builder.AddLog4Net(new Log4NetProviderOptions { ExternalConfigurationSetup = true }));
             services.AddDataAccess();
             services.AddBusinessLogic();
+            services.AddSingleton<aqua.SyncJira.Common.IJiraHtmlParserService, aqua.SyncJira.Common.JiraHtmlParserService>();
             _ServiceProvider = services.BuildServiceProvider();
             aqua.DI.ServiceLocator.SetServiceProvider(_ServiceProvider);
 
