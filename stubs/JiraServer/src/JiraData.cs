@@ -11,11 +11,13 @@ namespace JiraServer
     public class JiraError : Exception
     {
         public int Status { get; }
+        public string Text { get; }
         public JObject Errors { get; } = new JObject();
 
         public JiraError(int _status, string _message, string _field = null) : base(_message)
         {
             Status = _status;
+            Text = _message;
             if (_field != null)
             {
                 Errors[_field] = _message;

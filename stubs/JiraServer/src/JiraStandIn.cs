@@ -135,7 +135,7 @@ namespace JiraServer
             }
             catch (JiraError e)
             {
-                reply = Reply.Json(e.Status, new JObject { ["errorMessages"] = new JArray(e.Message == null ? new string[0] : new[] { e.Message }), ["errors"] = e.Errors });
+                reply = Reply.Json(e.Status, new JObject { ["errorMessages"] = new JArray(e.Text == null ? new string[0] : new[] { e.Text }), ["errors"] = e.Errors });
             }
             catch (Exception e)
             {

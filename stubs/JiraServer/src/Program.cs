@@ -17,7 +17,11 @@ namespace JiraServer
             {
                 server.Start();
                 Console.WriteLine("Jira stand-in listening on " + server.BaseUrl + " (Enter stops it)");
-                Console.ReadLine();
+                if (Console.ReadLine() == null)
+                {
+                    // No console to read from (started in the background): run until ended.
+                    System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
+                }
             }
         }
     }

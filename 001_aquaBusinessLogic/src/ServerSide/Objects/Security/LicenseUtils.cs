@@ -11,13 +11,14 @@ namespace aqua.BusinessLogic.ServerSide.Objects.Security
   {
     /// <summary>
     /// Client ids the clients send at login, by client type. The sync configuration tool logs in
-    /// as "admin".
+    /// as "admin", the Jira sync module its sync user as "SyncJiraRest".
     /// </summary>
     private static readonly IDictionary<string, AquaClientType> _ClientTypesById =
       new Dictionary<string, AquaClientType>(StringComparer.OrdinalIgnoreCase)
       {
         { "admin", AquaClientType.SyncConfiguration },
         { "sync", AquaClientType.SyncConfiguration },
+        { "SyncJiraRest", AquaClientType.SyncConfiguration },
         { "desktop", AquaClientType.Desktop },
         { "web", AquaClientType.Web },
         { "agent", AquaClientType.Agent },
