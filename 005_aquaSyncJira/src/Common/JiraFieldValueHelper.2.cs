@@ -453,8 +453,8 @@ namespace aqua.SyncJira.Common
 			_pi.SetValue(_localElement, _aquaJiraValue, null);
 			var attr = _pi.GetCustomAttributes(typeof(aqua.Dto.Customization.PropertyAttribute), false).FirstOrDefault() as aqua.Dto.Customization.PropertyAttribute;
 			// For wiki text the model keeps a plain-text copy in the property named by
-			// PlainTextProperty, so both must be set together.
-			if (attr != null && attr.PropertyType == AquaElementPropertyType.wikiText)
+			// PlainTextProperty, so both must be set together; text without one (Name) is set alone.
+			if (attr != null && attr.PropertyType == AquaElementPropertyType.wikiText && attr.PlainTextProperty != null)
 			{
 				//store plain text as well, according to model
 				string richtext = (string)_aquaJiraValue;
