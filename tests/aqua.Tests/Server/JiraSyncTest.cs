@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -14,9 +15,9 @@ using aqua.Dto.Requirements;
 using aqua.Dto.RightsManagement;
 using aqua.Dto.Sync;
 using aqua.Dto.Tree;
+using aqua.Dto.UserView;
 using aqua.Interfaces;
 using aqua.SyncJira.Configuration;
-using JiraServer;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -30,11 +31,11 @@ namespace aqua.Tests.Server
     [Collection("Server")]
     public class JiraSyncTest : IDisposable
     {
-        private const string SyncUser = "jirasync";
-
         private readonly ServerFixture _Server;
-        private readonly JiraStandIn _Jira;
-        private readonly int _SyncUserId;
+        /// <summary>The Jira stand-in (stubs/JiraServer), a process of its own on a free port.</summary>
+        private readonly Process _Jira;
+        private readonly string _JiraUrl;
+        private readonly string _SyncUser = "jirasync" + Guid.NewGuid().ToString("N").Substring(0, 8);
         private SyncModuleConfiguration _Sync;
 
         public JiraSyncTest(ServerFixture _server)
@@ -44,9 +45,10 @@ namespace aqua.Tests.Server
             free.Start();
             int port = ((IPEndPoint)free.LocalEndpoint).Port;
             free.Stop();
-            _Jira = new JiraStandIn(port);
-            _Jira.Start();
-            _SyncUserId = _Server.Server.AddUser(SyncUser, "sync", (int)CustomerRoleId.Administrator);
+            _JiraUrl = "http://127.0.0.1:" + port + "/";
+            _Jira = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "JiraServer.exe") + "\" " + port)
+                { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
+            _Jira.StandardOutput.ReadLine();
         }
 
         /// <summary>The sync the test made, its worker stopped.</summary>
@@ -54,34 +56,35 @@ namespace aqua.Tests.Server
         {
             if (_Sync != null)
             {
-                _Server.Service<SyncConfigurationManager>("SyncConfigurationManager.soap").SetSyncActive(_Sync.Id, _Sync.Version, false);
+                var syncs = _Server.Service<SyncConfigurationManager>("SyncConfigurationManager.soap");
+                syncs.SetSyncActive(_Sync.Id, syncs.GetSync(_Sync.Id).Version, false);
             }
-            _Jira.Dispose();
+            _Jira.StandardInput.WriteLine();
+            if (!_Jira.WaitForExit(10000))
+            {
+                _Jira.Kill();
+            }
         }
 
         [Fact]
         public void SyncRunMovesItemsBothWays()
         {
             Assert.True(_Server.Login());
-            var projects = _Server.Service<ProjectManager>("ProjectManager.soap");
             var requirements = _Server.Service<RequirementManager>("RequirementManager.soap");
             var discussions = _Server.Service<DiscussionManager>("DiscussionManager.soap");
             var syncs = _Server.Service<SyncConfigurationManager>("SyncConfigurationManager.soap");
 
-            Jira("POST", "rest/api/2/project", new JObject { ["key"] = "SYN", ["name"] = "Synced" });
+            int folderId;
+            int projectId = NewProjects("SYN", out folderId);
             string issueKey = (string)Jira("POST", "rest/api/2/issue", new JObject { ["fields"] = new JObject {
                 ["project"] = new JObject { ["key"] = "SYN" }, ["issuetype"] = new JObject { ["id"] = "3" }, ["summary"] = "Made in Jira" } })["key"];
             Jira("POST", "rest/api/2/issue/" + issueKey + "/comment", new JObject { ["body"] = "Comment in Jira" });
 
-            int projectId = projects.CreateProject("Jira synced " + Guid.NewGuid().ToString("N"), 0, false, false).ProjectId;
-            int folderId = projects.CreateProjectFolder(new ProjectFolder { ProjectId = projectId, Name = "Folder" });
-            projects.SaveUsersAndProjectAssignments(new List<aqua.Dto.UserView.UserWithProfile>(), new List<ProjectUserAssignment> { new ProjectUserAssignment { ProjectId = projectId,
-                User = new User { Id = _SyncUserId, UserName = SyncUser }, Role = projects.GetProjectUserAssignmentsForProject(projectId).First().Role } }, null, null, null);
             int first = requirements.SaveRequirement(new Requirement { Name = "Made in aqua 1", ProjectId = projectId, ProjectFolderId = folderId }, true);
             requirements.SaveRequirement(new Requirement { Name = "Made in aqua 2", ProjectId = projectId, ProjectFolderId = folderId }, true);
             discussions.SavePostBaseObject(first, new Post { Content = "Post in aqua", ContentPlainText = "Post in aqua" });
 
-            SyncModuleConfiguration sync = SaveSync(syncs, projectId, folderId, "SYN", "Synced");
+            SyncModuleConfiguration sync = SaveSync(syncs, projectId, folderId, "SYN", "admin");
 
             Until(() => Jira("GET", "rest/api/2/search?jql=project%3DSYN")["total"].Value<int>() == 3
                 && syncs.GetSyncItems(sync.Id, new[] { 0 }, 10).Count == 3);
@@ -102,14 +105,112 @@ namespace aqua.Tests.Server
                 && requirements.GetRequirementById(pulledId).Name == "Renamed in Jira");
         }
 
-        /// <summary>
-        /// A sync of the aqua folder's requirements with the Jira project's tasks, as the sync user,
-        /// names with summaries, every second.
-        /// </summary>
-        private SyncModuleConfiguration SaveSync(SyncConfigurationManager _syncs, int _projectId, int _folderId, string _jiraKey, string _jiraName)
+        [Fact]
+        public void PausedSyncRestsActivatedResumesDeletedStops()
         {
-            var jira = new JiraSyncConfiguration { AquaUserLogin = SyncUser, JiraServer = _Jira.BaseUrl, JiraProjectKey = _jiraKey, JiraProjectName = _jiraName,
-                JiraLogin = "admin", JiraPassword = "admin" };
+            Assert.True(_Server.Login());
+            var requirements = _Server.Service<RequirementManager>("RequirementManager.soap");
+            var syncs = _Server.Service<SyncConfigurationManager>("SyncConfigurationManager.soap");
+            int folderId;
+            int projectId = NewProjects("PAU", out folderId);
+            Func<int> issues = () => Jira("GET", "rest/api/2/search?jql=project%3DPAU")["total"].Value<int>();
+            Action<string> newRequirement = name => requirements.SaveRequirement(new Requirement { Name = name, ProjectId = projectId, ProjectFolderId = folderId }, true);
+
+            newRequirement("Before the pause");
+            SyncModuleConfiguration sync = SaveSync(syncs, projectId, folderId, "PAU", "admin");
+            Until(() => issues() == 1);
+
+            sync = syncs.SetSyncActive(sync.Id, sync.Version, false);
+            Assert.False(sync.Active);
+            Thread.Sleep(8000);
+            newRequirement("During the pause");
+            Thread.Sleep(5000);
+            Assert.Equal(1, issues());
+
+            sync = syncs.SetSyncActive(sync.Id, sync.Version, true);
+            Until(() => issues() == 2);
+            Assert.Throws<InvalidOperationException>(() => syncs.DeleteSync(sync.Id));
+
+            sync = syncs.SetSyncActive(sync.Id, sync.Version, false);
+            Until(() =>
+            {
+                try
+                {
+                    syncs.DeleteSync(sync.Id);
+                    return true;
+                }
+                catch (InvalidOperationException)
+                {
+                    return false;
+                }
+            });
+            _Sync = null;
+            Assert.DoesNotContain(((ISyncConfigurationManager)syncs).GetVisibleSyncModuleConfigurations(), s => s.Id == sync.Id);
+            newRequirement("After the delete");
+            Thread.Sleep(5000);
+            Assert.Equal(2, issues());
+        }
+
+        [Fact]
+        public void FailuresAreWrittenAndSavingKeepsProjectAndIssueType()
+        {
+            Assert.True(_Server.Login());
+            var requirements = _Server.Service<RequirementManager>("RequirementManager.soap");
+            var syncs = _Server.Service<SyncConfigurationManager>("SyncConfigurationManager.soap");
+            int folderId;
+            int projectId = NewProjects("FIX", out folderId);
+            NewProjects("OTH", out _);
+            requirements.SaveRequirement(new Requirement { Name = "Waits for the right password", ProjectId = projectId, ProjectFolderId = folderId }, true);
+
+            SyncModuleConfiguration sync = SaveSync(syncs, projectId, folderId, "FIX", "wrong");
+            Until(() => syncs.GetLatestSyncHistoryEntries(sync.Id, 5).Any(h => h.LogMessage.Contains("Login to Jira Server failed") && !h.Resolved));
+            Assert.Equal(SyncItemStatus.Error, syncs.GetSync(sync.Id).Status);
+
+            sync = syncs.GetSync(sync.Id);
+            JiraSyncConfiguration jira = JiraSyncConfiguration.FromXml(sync.ConfigurationXml);
+            jira.JiraProjectKey = "OTH";
+            jira.JiraIssueTypeSyncConfiguration.JiraIssueTypeId = 1;
+            sync.ConfigurationXml = jira.ToXml();
+            IList<string> refused = syncs.SaveSync(sync);
+            Assert.Contains("Jira project key can not be changed.", refused);
+            Assert.Contains("Jira issue type ID can not be changed.", refused);
+
+            jira = JiraSyncConfiguration.FromXml(syncs.GetSync(sync.Id).ConfigurationXml);
+            jira.JiraPassword = "admin";
+            sync.ConfigurationXml = jira.ToXml();
+            Assert.Null(syncs.SaveSync(sync));
+            Until(() => Jira("GET", "rest/api/2/search?jql=project%3DFIX")["total"].Value<int>() == 1 && syncs.GetSync(sync.Id).Status == SyncItemStatus.OK);
+            Assert.True(syncs.GetLatestSyncHistoryEntries(sync.Id, 5).All(h => h.Resolved));
+            Assert.Equal(0, Jira("GET", "rest/api/2/search?jql=project%3DOTH")["total"].Value<int>());
+        }
+
+        /// <summary>A Jira project and an aqua project with a folder; the sync user, made at the first call, a member of it.</summary>
+        private int NewProjects(string _jiraKey, out int _folderId)
+        {
+            var projects = _Server.Service<ProjectManager>("ProjectManager.soap");
+            Jira("POST", "rest/api/2/project", new JObject { ["key"] = _jiraKey, ["name"] = "Project " + _jiraKey });
+            int projectId = projects.CreateProject("Jira " + _jiraKey + " " + Guid.NewGuid().ToString("N"), 0, false, false).ProjectId;
+            _folderId = projects.CreateProjectFolder(new ProjectFolder { ProjectId = projectId, Name = "Folder" });
+            var users = _Server.Service<UserManager>("UserManager.soap");
+            if (!users.ExistsUserWithSameUsername(_SyncUser))
+            {
+                projects.SaveUsersAndProjectAssignments(new[] { new UserWithProfile { User = new User { UserName = _SyncUser, Surname = "Sync", UserStatus = UserStatus.Active },
+                    AssignedProfiles = new List<UserAssignedProfile> { new UserAssignedProfile { ProfileCode = HostedServer.ProfileCode, Status = UserStatus.Active } } } },
+                    null, null, null, null, false);
+            }
+            projects.SaveUsersAndProjectAssignments(new List<UserWithProfile>(), new[] { new ProjectUserAssignment(projectId, 0, users.GetUsers().Single(u => u.UserName == _SyncUser),
+                projects.GetProjectUserAssignmentsForProject(projectId).First().Role) }, null, null, null, false);
+            return projectId;
+        }
+
+        /// <summary>
+        /// An active sync of the aqua folder's requirements with the Jira project's tasks, as the
+        /// sync user, names with summaries, every second.
+        /// </summary>
+        private SyncModuleConfiguration SaveSync(SyncConfigurationManager _syncs, int _projectId, int _folderId, string _jiraKey, string _jiraPassword)
+        {
+            var jira = new JiraSyncConfiguration { AquaUserLogin = _SyncUser, JiraServer = _JiraUrl, JiraProjectKey = _jiraKey, JiraProjectName = "Project " + _jiraKey,
+                JiraLogin = "admin", JiraPassword = _jiraPassword };
             jira.JiraIssueTypeSyncConfiguration.aquaObjectType = ObjectType.Requirement;
             jira.JiraIssueTypeSyncConfiguration.JiraIssueTypeId = 3;
             jira.JiraIssueTypeSyncConfiguration.JiraIssueTypeName = "Task";
@@ -130,7 +231,7 @@ namespace aqua.Tests.Server
                 client.Headers["Authorization"] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("admin:admin"));
                 client.Headers["Content-Type"] = "application/json";
                 client.Encoding = Encoding.UTF8;
-                string answer = _body == null ? client.DownloadString(_Jira.BaseUrl + _path) : client.UploadString(_Jira.BaseUrl + _path, _method, _body.ToString());
+                string answer = _body == null ? client.DownloadString(_JiraUrl + _path) : client.UploadString(_JiraUrl + _path, _method, _body.ToString());
                 return answer.Length == 0 ? null : JToken.Parse(answer);
             }
         }
