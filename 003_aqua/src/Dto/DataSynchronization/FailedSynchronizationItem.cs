@@ -21,5 +21,7 @@ namespace aqua.Dto.DataSynchronization
         public virtual string ObjectId { get; set; }
 
         public virtual string SynchronizationModuleName { get; set; }
+
+        public virtual bool ForceMerge { get; set; }
     }
 }

@@ -1,0 +1,206 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using aqua.BusinessLogic;
+using aqua.Dto.DataSynchronization;
+using aqua.Dto.Sync;
+using aqua.Dto.Tree;
+using aqua.Interfaces;
+using aquaSyncConfiguration;
+using aquaSyncConfiguration.Forms;
+using aquaSyncConfiguration.ManagerClasses;
+using DevExpress.XtraBars.Docking2010;
+using DevExpress.XtraEditors;
+using Xunit;
+
+namespace aqua.Tests.Server
+{
+    /// <summary>
+    /// The desktop client's jobs, each through its real forms with the values a user types and
+    /// the buttons a user clicks, against the server the fixture started.
+    /// </summary>
+    [Collection("Server")]
+    public class ClientFormsTest
+    {
+        private readonly ServerFixture _Server;
+
+        public ClientFormsTest(ServerFixture _server)
+        {
+            _Server = _server;
+        }
+
+        private ISyncConfigurationManager Syncs => _Server.Service<ISyncConfigurationManager>("SyncConfigurationManager.soap");
+
+        /// <summary>Syncs of the Jira module type made through the services, each in a project of its own.</summary>
+        private string[] CreateSyncs(params bool[] _active)
+        {
+            var projects = _Server.Service<ProjectManager>("ProjectManager.soap");
+            SyncModuleType jira = Syncs.GetAvaliableModuleTypes().Single(t => t.Name == "Jira Rest");
+            return _active.Select(active =>
+            {
+                string name = "Sync " + Guid.NewGuid();
+                int projectId = projects.CreateProject(name, 0, false, false).ProjectId;
+                int folderId = projects.CreateProjectFolder(new ProjectFolder { ProjectId = projectId, Name = "Synced" });
+                Syncs.SaveSync(new SyncModuleConfiguration { Name = name, SyncModuleType = jira, ProjectId = projectId, FolderId = folderId, Active = active, SyncInterval = 60 });
+                return name;
+            }).ToArray();
+        }
+
+        private SyncModuleConfiguration Sync(string _name)
+        {
+            return Syncs.GetVisibleSyncModuleConfigurations().SingleOrDefault(s => s.Name == _name);
+        }
+
+        private static FormSyncBrowser OpenBrowser(string _name)
+        {
+            var browser = new FormSyncBrowser();
+            browser.Show();
+            ClientUi.WaitFor(() => Rows(browser).Contains(_name));
+            return browser;
+        }
+
+        private static DataGridView Grid(Control _form) => ClientUi.All<DataGridView>(_form).First();
+
+        private static string Cell(Control _form, int _row, string _header)
+        {
+            DataGridView grid = Grid(_form);
+            return Convert.ToString(grid.Rows[_row].Cells[grid.Columns.Cast<DataGridViewColumn>().First(c => c.HeaderText == _header).Index].FormattedValue);
+        }
+
+        /// <summary>The names of the syncs the browser shows.</summary>
+        private static List<string> Rows(Control _form)
+        {
+            return Enumerable.Range(0, Grid(_form).RowCount).Select(row => Cell(_form, row, "Name")).ToList();
+        }
+
+        /// <summary>Clicks the sync's row, then the browser's button.</summary>
+        private static void ClickOnSync(FormSyncBrowser _browser, string _name, string _button)
+        {
+            DataGridView grid = Grid(_browser);
+            grid.CurrentCell = grid.Rows[Rows(_browser).IndexOf(_name)].Cells[0];
+            var button = ClientUi.Field<WindowsUIButton>(_browser, _button);
+            ClientUi.All<Button>(_browser).First(b => b.Tag == button).PerformClick();
+        }
+
+        [Fact]
+        public void LoginFormRefusesAWrongPasswordAndLogsInWithTheRightOne()
+        {
+            ClientUi.Run(() =>
+            {
+                using (var login = new SimpleLogin())
+                {
+                    login.Show();
+                    ClientUi.Field<TextEdit>(login, "_TextEditUser").EditValue = ServerFixture.UserName;
+                    ClientUi.Field<TextEdit>(login, "_TextEditPassword").EditValue = "wrong";
+                    ClientUi.Field<TextEdit>(login, "_TextEditServer").EditValue = "127.0.0.1";
+                    ClientUi.Field<SpinEdit>(login, "_SpinEditPort").EditValue = _Server.Port;
+
+                    var shown = new List<string>();
+                    ClientUi.AnswerMessageBox("OK", shown);
+                    ClientUi.Field<SimpleButton>(login, "_SimpleButtonLogin").PerformClick();
+                    Assert.Single(shown);
+                    Assert.False(login.LoggedIn);
+                    Assert.True(login.Visible);
+
+                    ClientUi.Field<TextEdit>(login, "_TextEditPassword").EditValue = ServerFixture.Password;
+                    ClientUi.Field<SimpleButton>(login, "_SimpleButtonLogin").PerformClick();
+                    Assert.True(login.LoggedIn);
+                    Assert.Equal(DialogResult.OK, login.DialogResult);
+                    Assert.Equal(ServerFixture.UserName, SecurityManager.CurrentUser.UserName);
+                }
+            });
+        }
+
+        [Fact]
+        public void SyncBrowserListsTheVisibleSyncsWithTheirModuleType()
+        {
+            Assert.True(_Server.Login());
+            string[] names = CreateSyncs(true, false);
+            ClientUi.Run(() =>
+            {
+                using (FormSyncBrowser browser = OpenBrowser(names[1]))
+                {
+                    foreach (string name in names)
+                    {
+                        int row = Rows(browser).IndexOf(name);
+                        Assert.Equal("Jira Rest", Cell(browser, row, "Sync Type"));
+                        Assert.EndsWith("Synced", Cell(browser, row, "Local Path"));
+                    }
+                }
+            });
+        }
+
+        [Fact]
+        public void SyncBrowserActivatesAndPausesSyncs()
+        {
+            Assert.True(_Server.Login());
+            string[] names = CreateSyncs(false, true);
+            ClientUi.Run(() =>
+            {
+                using (FormSyncBrowser browser = OpenBrowser(names[1]))
+                {
+                    ClickOnSync(browser, names[0], "_WindowsUIButtonToggleActiveSync");
+                    ClickOnSync(browser, names[1], "_WindowsUIButtonToggleActiveSync");
+                }
+            });
+            Assert.True(Sync(names[0]).Active);
+            Assert.False(Sync(names[1]).Active);
+        }
+
+        [Fact]
+        public void SyncBrowserDeletesAPausedSyncButNotAnActiveOne()
+        {
+            Assert.True(_Server.Login());
+            string[] names = CreateSyncs(false, true);
+            var shown = new List<string>();
+            ClientUi.Run(() =>
+            {
+                using (FormSyncBrowser browser = OpenBrowser(names[1]))
+                {
+                    ClientUi.AnswerMessageBox("OK", shown);
+                    ClickOnSync(browser, names[0], "_WindowsUIButtonDeleteSync");
+                    Assert.DoesNotContain(names[0], Rows(browser));
+
+                    ClientUi.AnswerMessageBox("OK", shown);
+                    ClickOnSync(browser, names[1], "_WindowsUIButtonDeleteSync");
+                    Assert.Contains(names[1], Rows(browser));
+                }
+            });
+            Assert.Equal(2, shown.Count);
+            Assert.Null(Sync(names[0]));
+            Assert.NotNull(Sync(names[1]));
+        }
+
+        [Fact]
+        public void SyncErrorsListTheFailedItemsAndMergeTheCheckedOnesByForce()
+        {
+            Assert.True(_Server.Login());
+            string name = CreateSyncs(false)[0];
+            _Server.Server.AddFailedItems(name, "1", "2", "3");
+            var shown = new List<string>();
+            ClientUi.Run(() =>
+            {
+                using (FormSyncBrowser browser = OpenBrowser(name))
+                {
+                    ClickOnSync(browser, name, "_WindowsUIButtonShowErrors");
+                    using (Form errors = Application.OpenForms.OfType<FormSyncErrors>().Single())
+                    {
+                        ClientUi.WaitFor(() => Grid(errors).RowCount == 3);
+                        ClientUi.AnswerMessageBox("OK", shown);
+                        ClientUi.Button(errors, "Force Merge").PerformClick();
+
+                        DataGridView grid = Grid(errors);
+                        grid.Rows[0].Cells[0].Value = true;
+                        grid.Rows[2].Cells[0].Value = true;
+                        ClientUi.WhenShown(f => f is FormForceMergeLegacy, f => ((Button)f.AcceptButton).PerformClick());
+                        ClientUi.Button(errors, "Force Merge").PerformClick();
+                    }
+                }
+            });
+            Assert.Single(shown);
+            IList<FailedSynchronizationItem> items = Syncs.GetFailedSynchronizationItems(name, 10);
+            Assert.Equal(2, items.Count(i => i.ForceMerge));
+        }
+    }
+}
