@@ -7,7 +7,13 @@ using aqua.Dto.DataSynchronization;
 using aqua.Dto.Sync;
 using aqua.Dto.Tree;
 using aqua.Interfaces;
+using System.Reflection;
+using System.Threading;
+using aqua.Exceptions;
 using aquaSyncConfiguration;
+using aquaSyncConfiguration.Connectivity.Remote;
+using aquaSyncConfiguration.Forms.Exceptions;
+using aquaSyncConfiguration.Forms.Remote;
 using aquaSyncConfiguration.Forms;
 using aquaSyncConfiguration.ManagerClasses;
 using DevExpress.XtraBars.Docking2010;
@@ -184,7 +190,7 @@ namespace aqua.Tests.Server
                 using (FormSyncBrowser browser = OpenBrowser(name))
                 {
                     ClickOnSync(browser, name, "_WindowsUIButtonShowErrors");
-                    using (Form errors = Application.OpenForms.OfType<FormSyncErrors>().Single())
+                    using (Form errors = Application.OpenForms.OfType<FormSyncErrors>().Single(f => f.Text.EndsWith(name)))
                     {
                         ClientUi.WaitFor(() => Grid(errors).RowCount == 3);
                         ClientUi.AnswerMessageBox("OK", shown);
@@ -201,6 +207,76 @@ namespace aqua.Tests.Server
             Assert.Single(shown);
             IList<FailedSynchronizationItem> items = Syncs.GetFailedSynchronizationItems(name, 10);
             Assert.Equal(2, items.Count(i => i.ForceMerge));
+        }
+    
+        [Fact]
+        public void ASlowServerCallShowsTheWaitDialogUntilItIsDone()
+        {
+            Assert.True(_Server.Login());
+            ClientUi.Run(() =>
+            {
+                bool shown = false;
+                ClientUi.WhenShown(f => f is RemoteCallDialog, f => shown = true);
+                IList<SyncModuleType> types = RemoteCall.Execute(() =>
+                {
+                    // A server busy until the user has been shown that it is.
+                    SpinWait.SpinUntil(() => shown, 20000);
+                    return InterfaceManager.SyncConfigurationManager.GetAvaliableModuleTypes();
+                });
+                Assert.True(shown);
+                Assert.Contains(types, t => t.Name == "Jira Rest");
+                Assert.Empty(Application.OpenForms.OfType<RemoteCallDialog>());
+            });
+        }
+
+        /// <summary>
+        /// The program as its user starts it: the login form first, the browser behind it with the
+        /// session kept alive; an error nobody expected (the errors of a sync deleted since the list
+        /// was read) is reported in its dialog, which copies the details; on exit it logs out.
+        /// </summary>
+        [Fact]
+        public void ProgramKeepsTheSessionAliveReportsUnexpectedErrorsAndLogsOutOnExit()
+        {
+            Assert.True(_Server.Login());
+            string name = CreateSyncs(false)[0];
+            DateTime loggedIn = DateTime.MaxValue;
+            string copied = null;
+            ClientUi.Run(() =>
+            {
+                ClientUi.WhenShown(f => f is SimpleLogin, login =>
+                {
+                    ClientUi.Field<TextEdit>(login, "_TextEditUser").EditValue = ServerFixture.UserName;
+                    ClientUi.Field<TextEdit>(login, "_TextEditPassword").EditValue = ServerFixture.Password;
+                    ClientUi.Field<TextEdit>(login, "_TextEditServer").EditValue = "127.0.0.1";
+                    ClientUi.Field<SpinEdit>(login, "_SpinEditPort").EditValue = _Server.Port;
+                    ClientUi.Field<SimpleButton>(login, "_SimpleButtonLogin").PerformClick();
+                    loggedIn = DateTime.Now;
+                });
+                ClientUi.WhenShown(f => f is FormSyncBrowser, f =>
+                {
+                    var browser = (FormSyncBrowser)f;
+                    ClientUi.WaitFor(() => Rows(browser).Contains(name));
+                    Syncs.DeleteSync(Sync(name).Id);
+                    ClientUi.WhenShown(p => p is FormUnexpectedProblem, problem =>
+                    {
+                        ClientUi.Field<CheckEdit>(problem, "_CheckEditCopyToClipboard").Checked = true;
+                        ClientUi.Field<SimpleButton>(problem, "_SimpleButtonOK").PerformClick();
+                        copied = Clipboard.GetText();
+                    });
+                    ClientUi.Input(() => ClickOnSync(browser, name, "_WindowsUIButtonShowErrors"));
+                    ClientUi.WaitFor(() => copied != null);
+                    Assert.Single(ClientUi.TakeErrors());
+                    Application.OpenForms.OfType<FormSyncErrors>().Single(e => e.Text.EndsWith(name)).Close();
+
+                    var users = _Server.Service<UserManager>("UserManager.soap");
+                    ClientUi.WaitFor(() => users.GetAllUsersLastActivityInfo().Single(u => u.UserId == SecurityManager.CurrentUser.Id).LastActivity > loggedIn);
+                    browser.Close();
+                });
+                Type.GetType("aquaSyncConfiguration.Program, aquaSyncConfiguration").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+            });
+            Assert.Contains("Exception", copied);
+            InterfaceManager.SetSession();
+            Assert.Throws<PermissionException>(() => InterfaceManager.UserManager.KeepAlive());
         }
     }
 }

@@ -104,10 +104,26 @@ namespace aqua.Tests.Server
                 {
                     timer.Stop();
                     timer.Dispose();
-                    _answer(form);
+                    Input(() => _answer(form));
                 }
             };
             timer.Start();
+        }
+
+        /// <summary>
+        /// The user's input as the message loop dispatches it: what it throws goes to the
+        /// application's ThreadException handlers (the program's and the recorder above).
+        /// </summary>
+        public static void Input(Action _input)
+        {
+            try
+            {
+                _input();
+            }
+            catch (Exception e)
+            {
+                Application.OnThreadException(e);
+            }
         }
 
         /// <summary>Answers the next message box by clicking the button; its caption goes into _shown.</summary>

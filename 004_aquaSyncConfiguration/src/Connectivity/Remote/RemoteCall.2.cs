@@ -433,8 +433,9 @@ namespace aquaSyncConfiguration.Connectivity.Remote
             get
             {
                 // NUnit runners count as user-interactive on Windows, so they are excluded by
-                // command line to keep tests from blocking on dialogs.
-                return Environment.UserInteractive
+                // command line to keep tests from blocking on dialogs. Mono's UserInteractive is
+                // always false, while its WinForms client is interactive all the same.
+                return (Environment.UserInteractive || Type.GetType("Mono.Runtime") != null)
                     && !Environment.CommandLine.Contains("nunit-x86.exe")
                     && !Environment.CommandLine.Contains("nunit.exe")
                     && !Environment.CommandLine.Contains("nunit-agent.exe");
