@@ -9,6 +9,7 @@ using System.Text;
 using System.Threading;
 using aqua.BusinessLogic;
 using aqua.Dto;
+using aqua.Dto.Customization;
 using aqua.Dto.Discussions;
 using aqua.Dto.Interfaces;
 using aqua.Dto.Requirements;
@@ -66,6 +67,9 @@ namespace aqua.Tests.Server
             }
         }
 
+        /// <summary>Requirement statuses of the test's projects (mapped to Open, In Progress, Resolved).</summary>
+        private const int New = 9101, InProgress = 9102, Done = 9103;
+
         [Fact]
         public void SyncRunMovesItemsBothWays()
         {
@@ -79,30 +83,43 @@ namespace aqua.Tests.Server
             string issueKey = (string)Jira("POST", "rest/api/2/issue", new JObject { ["fields"] = new JObject {
                 ["project"] = new JObject { ["key"] = "SYN" }, ["issuetype"] = new JObject { ["id"] = "3" }, ["summary"] = "Made in Jira" } })["key"];
             Jira("POST", "rest/api/2/issue/" + issueKey + "/comment", new JObject { ["body"] = "Comment in Jira" });
-
-            int first = requirements.SaveRequirement(new Requirement { Name = "Made in aqua 1", ProjectId = projectId, ProjectFolderId = folderId }, true);
-            requirements.SaveRequirement(new Requirement { Name = "Made in aqua 2", ProjectId = projectId, ProjectFolderId = folderId }, true);
+            int first = requirements.SaveRequirement(new Requirement { Name = "Made in aqua 1", Status = InProgress, ProjectId = projectId, ProjectFolderId = folderId }, true);
+            int second = requirements.SaveRequirement(new Requirement { Name = "Made in aqua 2", Status = New, ProjectId = projectId, ProjectFolderId = folderId }, true);
             discussions.SavePostBaseObject(first, new Post { Content = "Post in aqua", ContentPlainText = "Post in aqua" });
 
             SyncModuleConfiguration sync = SaveSync(syncs, projectId, folderId, "SYN", "admin");
 
+            // The first run: both aqua items become Jira tasks (the one in progress moved along the
+            // workflow), the Jira task an aqua item, each with its comments and posts.
             Until(() => Jira("GET", "rest/api/2/search?jql=project%3DSYN")["total"].Value<int>() == 3
                 && syncs.GetSyncItems(sync.Id, new[] { 0 }, 10).Count == 3);
-            JArray issues = (JArray)Jira("GET", "rest/api/2/search?jql=project%3DSYN&fields=summary,comment")["issues"];
+            JArray issues = (JArray)Jira("GET", "rest/api/2/search?jql=project%3DSYN&fields=summary,comment,status")["issues"];
             JToken pushed = issues.Single(i => (string)i["fields"]["summary"] == "Made in aqua 1");
+            Assert.Equal("In Progress", (string)pushed["fields"]["status"]["name"]);
             Assert.Contains("Post in aqua", (string)pushed["fields"]["comment"]["comments"][0]["body"]);
-            Assert.Contains(issues, i => (string)i["fields"]["summary"] == "Made in aqua 2");
-
-            SyncItem pulled = syncs.GetSyncItems(sync.Id, new[] { 0 }, 10).Single(s => s.RemoteKey == issueKey);
-            int pulledId = int.Parse(pulled.LocalId);
-            Assert.Equal("Made in Jira", requirements.GetRequirementById(pulledId).Name);
+            string secondKey = (string)issues.Single(i => (string)i["fields"]["summary"] == "Made in aqua 2")["key"];
+            int pulledId = int.Parse(syncs.GetSyncItems(sync.Id, new[] { 0 }, 10).Single(s => s.RemoteKey == issueKey).LocalId);
+            Requirement pulled = requirements.GetRequirementById(pulledId);
+            Assert.Equal("Made in Jira", pulled.Name);
+            Assert.Equal(New, pulled.Status);
             Assert.Contains(discussions.GetPostsByBaseObjectId(pulledId), p => p.ContentPlainText.Contains("Comment in Jira"));
 
-            // A change on either side reaches the other on a next pass.
+            // A change on either side reaches the other on a next pass: names, statuses, posts.
+            Requirement edited = requirements.GetRequirementByIdStartEditMode(second);
+            edited.Name = "Renamed in aqua";
+            edited.Status = Done;
+            requirements.SaveRequirement(edited, true);
             discussions.SavePostBaseObject(first, new Post { Content = "Later post", ContentPlainText = "Later post" });
             Jira("PUT", "rest/api/2/issue/" + issueKey, new JObject { ["fields"] = new JObject { ["summary"] = "Renamed in Jira" } });
-            Until(() => Jira("GET", "rest/api/2/issue/" + pushed["key"] + "?fields=comment")["fields"]["comment"]["comments"].Any(c => ((string)c["body"]).Contains("Later post"))
-                && requirements.GetRequirementById(pulledId).Name == "Renamed in Jira");
+            Jira("POST", "rest/api/2/issue/" + issueKey + "/transitions", new JObject { ["transition"] = new JObject { ["id"] = "11" } });
+            Until(() =>
+            {
+                JToken secondIssue = Jira("GET", "rest/api/2/issue/" + secondKey + "?fields=summary,status")["fields"];
+                Requirement pulledNow = requirements.GetRequirementById(pulledId);
+                return (string)secondIssue["summary"] == "Renamed in aqua" && (string)secondIssue["status"]["name"] == "Resolved"
+                    && Jira("GET", "rest/api/2/issue/" + pushed["key"] + "?fields=comment")["fields"]["comment"]["comments"].Any(c => ((string)c["body"]).Contains("Later post"))
+                    && pulledNow.Name == "Renamed in Jira" && pulledNow.Status == InProgress;
+            });
         }
 
         [Fact]
@@ -184,13 +201,20 @@ namespace aqua.Tests.Server
             Assert.Equal(0, Jira("GET", "rest/api/2/search?jql=project%3DOTH")["total"].Value<int>());
         }
 
-        /// <summary>A Jira project and an aqua project with a folder; the sync user, made at the first call, a member of it.</summary>
+        /// <summary>
+        /// A Jira project and an aqua project with a folder and requirement statuses; the sync
+        /// user, made at the first call, a member of it.
+        /// </summary>
         private int NewProjects(string _jiraKey, out int _folderId)
         {
             var projects = _Server.Service<ProjectManager>("ProjectManager.soap");
             Jira("POST", "rest/api/2/project", new JObject { ["key"] = _jiraKey, ["name"] = "Project " + _jiraKey });
             int projectId = projects.CreateProject("Jira " + _jiraKey + " " + Guid.NewGuid().ToString("N"), 0, false, false).ProjectId;
             _folderId = projects.CreateProjectFolder(new ProjectFolder { ProjectId = projectId, Name = "Folder" });
+            ProjectTemplate template = projects.GetTemplateForEdit(projectId, 0, 0, out _);
+            template.RequirementTemplate.StatusFieldValueSet = new FieldValueSet { PropertyName = "Status", FieldValues = {
+                new FieldValue { Id = New, Name = "New" }, new FieldValue { Id = InProgress, Name = "In progress", Position = 1 }, new FieldValue { Id = Done, Name = "Done", Position = 2 } } };
+            projects.SaveProjectTemplateNoWorkflowChanges(template);
             var users = _Server.Service<UserManager>("UserManager.soap");
             if (!users.ExistsUserWithSameUsername(_SyncUser))
             {
@@ -205,7 +229,7 @@ namespace aqua.Tests.Server
 
         /// <summary>
         /// An active sync of the aqua folder's requirements with the Jira project's tasks, as the
-        /// sync user, names with summaries, every second.
+        /// sync user, names with summaries and statuses mapped, every second.
         /// </summary>
         private SyncModuleConfiguration SaveSync(SyncConfigurationManager _syncs, int _projectId, int _folderId, string _jiraKey, string _jiraPassword)
         {
@@ -216,6 +240,12 @@ namespace aqua.Tests.Server
             jira.JiraIssueTypeSyncConfiguration.JiraIssueTypeName = "Task";
             jira.JiraIssueTypeSyncConfiguration.FieldMappings.Add(new JiraFieldMapping { AquaItemFieldProperty = "Name", JiraItemFieldId = "summary",
                 JiraItemFieldName = "Summary", FieldSyncDirection = JiraFieldSyncDirection.Bidirectional });
+            var statuses = new JiraDictionaryMapping { JiraDictionaryType = JiraDictionaryType.Default };
+            statuses.JiraDictionaryElementMappings.Add(new JiraDictionaryElementMapping { AquaFieldValueId = New, AquaFieldValueName = "New", JiraFieldValueId = "1", JiraFieldValueName = "Open" });
+            statuses.JiraDictionaryElementMappings.Add(new JiraDictionaryElementMapping { AquaFieldValueId = InProgress, AquaFieldValueName = "In progress", JiraFieldValueId = "3", JiraFieldValueName = "In Progress" });
+            statuses.JiraDictionaryElementMappings.Add(new JiraDictionaryElementMapping { AquaFieldValueId = Done, AquaFieldValueName = "Done", JiraFieldValueId = "5", JiraFieldValueName = "Resolved" });
+            jira.JiraIssueTypeSyncConfiguration.FieldMappings.Add(new JiraFieldMapping { AquaItemFieldProperty = "Status", JiraItemFieldId = "status",
+                JiraItemFieldName = "Status", FieldSyncDirection = JiraFieldSyncDirection.Bidirectional, DictionaryItemMappings = statuses });
             string name = "Jira " + _jiraKey + " " + Guid.NewGuid().ToString("N");
             SyncModuleType type = ((ISyncConfigurationManager)_syncs).GetAvaliableModuleTypes().Single(t => t.Name == "Jira Rest");
             Assert.Null(_syncs.SaveSync(new SyncModuleConfiguration { Name = name, SyncModuleType = type, ProjectId = _projectId, FolderId = _folderId, SyncInterval = 1, Active = true,
