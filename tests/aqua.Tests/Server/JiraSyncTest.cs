@@ -83,6 +83,14 @@ namespace aqua.Tests.Server
             string issueKey = (string)Jira("POST", "rest/api/2/issue", new JObject { ["fields"] = new JObject {
                 ["project"] = new JObject { ["key"] = "SYN" }, ["issuetype"] = new JObject { ["id"] = "3" }, ["summary"] = "Made in Jira" } })["key"];
             Jira("POST", "rest/api/2/issue/" + issueKey + "/comment", new JObject { ["body"] = "Comment in Jira" });
+            using (var client = new WebClient())
+            {
+                client.Headers["Authorization"] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("admin:admin"));
+                client.Headers["X-Atlassian-Token"] = "nocheck";
+                client.Headers["Content-Type"] = "multipart/form-data; boundary=part";
+                client.UploadData(_JiraUrl + "rest/api/2/issue/" + issueKey + "/attachments",
+                    Encoding.UTF8.GetBytes("--part\r\nContent-Disposition: form-data; name=\"file\"; filename=\"log.txt\"\r\n\r\nlog of Jira\r\n--part--\r\n"));
+            }
             int first = requirements.SaveRequirement(new Requirement { Name = "Made in aqua 1", Status = InProgress, ProjectId = projectId, ProjectFolderId = folderId }, true);
             int second = requirements.SaveRequirement(new Requirement { Name = "Made in aqua 2", Status = New, ProjectId = projectId, ProjectFolderId = folderId }, true);
             discussions.SavePostBaseObject(first, new Post { Content = "Post in aqua", ContentPlainText = "Post in aqua" });
@@ -90,7 +98,8 @@ namespace aqua.Tests.Server
             SyncModuleConfiguration sync = SaveSync(syncs, projectId, folderId, "SYN", "admin");
 
             // The first run: both aqua items become Jira tasks (the one in progress moved along the
-            // workflow), the Jira task an aqua item, each with its comments and posts.
+            // workflow), the Jira task an aqua item, each with its comments and posts (and the
+            // Jira attachment).
             Until(() => Jira("GET", "rest/api/2/search?jql=project%3DSYN")["total"].Value<int>() == 3
                 && syncs.GetSyncItems(sync.Id, new[] { 0 }, 10).Count == 3);
             JArray issues = (JArray)Jira("GET", "rest/api/2/search?jql=project%3DSYN&fields=summary,comment,status")["issues"];
@@ -103,6 +112,7 @@ namespace aqua.Tests.Server
             Assert.Equal("Made in Jira", pulled.Name);
             Assert.Equal(New, pulled.Status);
             Assert.Contains(discussions.GetPostsByBaseObjectId(pulledId), p => p.ContentPlainText.Contains("Comment in Jira"));
+            Assert.Equal("log.txt", pulled.AttachedFiles.Single().FileName);
 
             // A change on either side reaches the other on a next pass: names, statuses, posts.
             Requirement edited = requirements.GetRequirementByIdStartEditMode(second);
