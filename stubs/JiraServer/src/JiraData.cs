@@ -129,6 +129,7 @@ namespace JiraServer
             new Field { Id = "labels", Name = "Labels", Type = "array", Items = "string", System = "labels" },
             new Field { Id = "components", Name = "Component/s", Type = "array", Items = "component", System = "components" },
             new Field { Id = "fixVersions", Name = "Fix Version/s", Type = "array", Items = "version", System = "fixVersions" },
+            new Field { Id = "versions", Name = "Affects Version/s", Type = "array", Items = "version", System = "versions" },
             new Field { Id = "comment", Name = "Comment", Type = "comments-page", System = "comment" },
             new Field { Id = "attachment", Name = "Attachment", Type = "array", Items = "attachment", System = "attachment" },
             new Field { Id = "parent", Name = "Parent", Type = "issuelink", System = "parent" },
