@@ -33,7 +33,7 @@ namespace aqua.Fields
         /// </summary>
         public const string DoPropertyTestedVersion = "TestedVersion";
 
-        private const string CUSTOM_PROPERTY_PREFIX = "CustomText";
+        internal const string CUSTOM_PROPERTY_PREFIX = "CustomText";
         private const string TIME_UNIT_SUFFIX = "TimeUnit";
 
         #endregion

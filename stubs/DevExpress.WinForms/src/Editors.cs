@@ -98,7 +98,9 @@ namespace DevExpress.XtraEditors
         public virtual object EditValue
         {
             get { return _editValue; }
-            set { ChangeEditValue(value, false); }
+            // Mono's Binding shows a null source value as DBNull and hands that back to the
+            // source, which a property of a class type refuses: the editors keep null for it.
+            set { ChangeEditValue(value == DBNull.Value ? null : value, false); }
         }
 
         public event EventHandler EditValueChanged

@@ -7,9 +7,19 @@ using aqua.Dto.DataSynchronization;
 using aqua.Dto.Sync;
 using aqua.Dto.Tree;
 using aqua.Interfaces;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
 using System.Threading;
+using aqua.Dto;
+using aquaSyncConfiguration.Controls.Wizard.Jira;
+using DevExpress.XtraTreeList;
+using DevExpress.XtraTreeList.Nodes;
+using JiraServer;
+using Newtonsoft.Json.Linq;
 using aqua.Exceptions;
+using aqua.SyncJira.Configuration;
 using aquaSyncConfiguration;
 using aquaSyncConfiguration.Connectivity.Remote;
 using aquaSyncConfiguration.Forms.Exceptions;
@@ -80,14 +90,124 @@ namespace aqua.Tests.Server
             return Enumerable.Range(0, Grid(_form).RowCount).Select(row => Cell(_form, row, "Name")).ToList();
         }
 
-        /// <summary>Clicks the sync's row, then the browser's button.</summary>
+        /// <summary>Clicks the sync's row (if one is named), then the browser's button.</summary>
         private static void ClickOnSync(FormSyncBrowser _browser, string _name, string _button)
         {
             DataGridView grid = Grid(_browser);
-            grid.CurrentCell = grid.Rows[Rows(_browser).IndexOf(_name)].Cells[0];
+            if (_name != null)
+            {
+                grid.CurrentCell = grid.Rows[Rows(_browser).IndexOf(_name)].Cells[0];
+            }
             var button = ClientUi.Field<WindowsUIButton>(_browser, _button);
             ClientUi.All<Button>(_browser).First(b => b.Tag == button).PerformClick();
         }
+
+        /// <summary>The Jira stand-in with one project of the given key.</summary>
+        private static JiraStandIn StartJira(string _projectKey)
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            var jira = new JiraStandIn(port);
+            jira.Start();
+            using (var client = new WebClient())
+            {
+                client.Headers["Authorization"] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("admin:admin"));
+                client.Headers["Content-Type"] = "application/json";
+                client.UploadString(jira.BaseUrl + "rest/api/2/project", "POST", new JObject { ["key"] = _projectKey, ["name"] = "Project " + _projectKey }.ToString());
+            }
+            return jira;
+        }
+
+        /// <summary>Types into an editor and leaves it, which writes the value into its binding.</summary>
+        private static void Enter(BaseEdit _edit, object _value)
+        {
+            _edit.EditValue = _value;
+            _edit.DoValidate();
+        }
+
+        /// <summary>Picks the entry of a drop-down whose text starts with the given text.</summary>
+        private static void Choose(ImageComboBoxEdit _edit, string _text)
+        {
+            _edit.SelectedIndex = _edit.Properties.Items.Cast<DevExpress.XtraEditors.Controls.ImageComboBoxItem>().ToList().FindIndex(i => i.Description.StartsWith(_text));
+        }
+
+        /// <summary>Waits until the wizard lets the user on, then goes on.</summary>
+        private static void Next(Form _wizard)
+        {
+            Button next = ClientUi.Button(_wizard, "Next >");
+            ClientUi.WaitFor(() => next.Enabled);
+            next.PerformClick();
+        }
+
+        private static T Page<T>(Form _wizard) where T : Control => ClientUi.All<T>(_wizard).Single();
+
+        [Fact]
+        public void NewSyncWizardSavesAJiraSyncThroughEveryPage()
+        {
+            Assert.True(_Server.Login());
+            string taken = CreateSyncs(false)[0];
+            var projects = _Server.Service<ProjectManager>("ProjectManager.soap");
+            string projectName = "Wizard " + Guid.NewGuid();
+            int projectId = projects.CreateProject(projectName, 0, false, false).ProjectId;
+            int folderId = projects.CreateProjectFolder(new ProjectFolder { ProjectId = projectId, Name = "Synced" });
+            string name = "Wizard sync " + Guid.NewGuid();
+            var shown = new List<string>();
+            using (JiraStandIn jira = StartJira("WIZ"))
+            {
+                ClientUi.Run(() =>
+                {
+                    using (FormSyncBrowser browser = OpenBrowser(taken))
+                    {
+                        ClientUi.WhenShown(f => f is NewSyncWizardForm, wizard =>
+                        {
+                            Next(wizard);
+                            var credentials = Page<WizardJiraPage1Credentials>(wizard);
+                            Enter(ClientUi.Field<TextEdit>(credentials, "_TextEditServerUri"), jira.BaseUrl);
+                            Enter(ClientUi.Field<TextEdit>(credentials, "_TextEditUser"), "admin");
+                            Enter(ClientUi.Field<TextEdit>(credentials, "_TextEditPassword"), "admin");
+                            Next(wizard);
+                            Next(wizard);
+                            var project = Page<WizardJiraPage3Project>(wizard);
+                            Choose(ClientUi.Field<ImageComboBoxEdit>(project, "_ComboBoxEditJiraProject"), "Project WIZ");
+                            Choose(ClientUi.Field<ImageComboBoxEdit>(project, "_ComboBoxJiraIssueType"), "Task");
+                            Choose(ClientUi.Field<ImageComboBoxEdit>(project, "_ComboBoxItemType"), "Requirement");
+                            Choose(ClientUi.Field<ImageComboBoxEdit>(project, "_ComboBoxAquaProject"), projectName);
+                            TreeList folders = ClientUi.Field<TreeList>(ClientUi.Field<Control>(project, "_ProjectTreePopup"), "_TreeListProjects");
+                            ClientUi.Field<PopupContainerEdit>(project, "_PopupContainerTree").ShowPopup();
+                            folders.FocusedNode = All(folders.Nodes).First(n => (string)n["Name"] == "Synced");
+                            ClientUi.AnswerMessageBox("OK", shown);
+                            Choose(ClientUi.Field<ImageComboBoxEdit>(project, "_ComboBoxAquaUser"), ServerFixture.UserName);
+                            // Jira project, field and value mappings as the wizard suggests them.
+                            for (int page = 4; page <= 8; page++)
+                            {
+                                Next(wizard);
+                            }
+                            var completion = Page<WizardJiraPage9Completion>(wizard);
+                            Button finish = ClientUi.Button(wizard, "Finish");
+                            Enter(ClientUi.Field<TextEdit>(completion, "_TextEditSyncName"), taken);
+                            ClientUi.WaitFor(() => !finish.Enabled);
+                            Enter(ClientUi.Field<TextEdit>(completion, "_TextEditSyncName"), name);
+                            ClientUi.WaitFor(() => finish.Enabled);
+                            finish.PerformClick();
+                        });
+                        ClickOnSync(browser, null, "_WindowsUIButtonNewSync");
+                        Assert.Contains(name, Rows(browser));
+                    }
+                });
+            }
+            Assert.Single(shown);
+            SyncModuleConfiguration saved = Sync(name);
+            Assert.Equal(new[] { projectId, folderId }, new[] { saved.ProjectId.Value, saved.FolderId });
+            JiraSyncConfiguration configuration = JiraSyncConfiguration.FromXml(saved.ConfigurationXml);
+            Assert.Equal("WIZ", configuration.JiraProjectKey);
+            Assert.Equal(ServerFixture.UserName, configuration.AquaUserLogin);
+            Assert.Equal(ObjectType.Requirement, configuration.JiraIssueTypeSyncConfiguration.aquaObjectType);
+            Assert.Contains(configuration.JiraIssueTypeSyncConfiguration.FieldMappings, m => m.JiraItemFieldId == "summary" && m.AquaItemFieldProperty == "Name");
+        }
+
+        private static IEnumerable<TreeListNode> All(IEnumerable<TreeListNode> _nodes) => _nodes.SelectMany(n => new[] { n }.Concat(All(n.Nodes)));
 
         [Fact]
         public void LoginFormRefusesAWrongPasswordAndLogsInWithTheRightOne()

@@ -58,7 +58,7 @@ namespace aqua.Tests.Server
                 });
                 if (!done.Wait(TimeSpan.FromMinutes(2)))
                 {
-                    throw new TimeoutException("The client's UI did not finish (a dialog left open?)");
+                    throw new TimeoutException("The client's UI did not finish (a dialog left open?) " + string.Join(Environment.NewLine, _Errors));
                 }
             }
             if (error != null)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using aqua.Dto.ConfigCache;
+using aqua.Fields;
 using aqua.SubTemplates;
 
 namespace aqua.Dto.Customization
@@ -115,11 +116,14 @@ namespace aqua.Dto.Customization
         }
 
         /// <summary>
-        /// The title of a field as <see cref="FieldTitle"/>; null if the field has none.
+        /// The title of a field as <see cref="FieldTitle"/>: the one set for it, else its default
+        /// title as the reference field set gives it; null for a custom property without its
+        /// custom field.
         /// </summary>
         public virtual FieldTitle GetFieldTitleByPropertyName(string _propertyName)
         {
-            string title = FieldPropertyNameToTitle(_propertyName);
+            string title = FieldPropertyNameToTitle(_propertyName)
+                ?? (_propertyName.StartsWith(ReferenceFieldSet.CUSTOM_PROPERTY_PREFIX, StringComparison.Ordinal) ? null : FixedTitleMode.SplitWords(_propertyName));
             return title == null ? null : new FieldTitle { PropertyName = _propertyName, Title = title };
         }
 

@@ -15,7 +15,7 @@ namespace aqua.Dto.Tree
         ProjectUsers = 4,
         ProjectTemplate = 8,
         CompleteProjectTemplate = 16,
-        Classes = 32,
+        Classes = ProjectTree | ProjectSubTemplates | ProjectTemplate,
         Folders = 64,
         ProjectContainer_None = None,
     }

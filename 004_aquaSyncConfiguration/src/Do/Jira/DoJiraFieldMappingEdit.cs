@@ -26,6 +26,8 @@ namespace aquaSyncConfiguration.Do.Jira
             JiraFieldName = _jiraField.Name;
             FieldCategory = JiraConfigurationHelper.MapJiraTypeToFieldCategory(_jiraField, out isReadOnly, out mandatory, out isCustomString, out isSprint, _isSoap);
             JiraFieldReadOnly = isReadOnly;
+            // A field Jira does not let write can only be taken over to aqua.
+            FieldSyncDirection = isReadOnly ? JiraFieldSyncDirection.ToAquaOnly : JiraFieldSyncDirection.Bidirectional;
             JiraFieldMandatory = mandatory;
             JiraFieldCustomString = isCustomString;
             JiraFieldIsSprint = isSprint;
