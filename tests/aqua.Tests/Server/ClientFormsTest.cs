@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using aqua.BusinessLogic;
@@ -16,7 +18,6 @@ using aqua.Dto;
 using aquaSyncConfiguration.Controls.Wizard.Jira;
 using DevExpress.XtraTreeList;
 using DevExpress.XtraTreeList.Nodes;
-using JiraServer;
 using Newtonsoft.Json.Linq;
 using aqua.Exceptions;
 using aqua.SyncJira.Configuration;
@@ -102,22 +103,42 @@ namespace aqua.Tests.Server
             ClientUi.All<Button>(_browser).First(b => b.Tag == button).PerformClick();
         }
 
-        /// <summary>The Jira stand-in with one project of the given key.</summary>
-        private static JiraStandIn StartJira(string _projectKey)
+        /// <summary>
+        /// The Jira stand-in (stubs/JiraServer), a process of its own on a free port, with one
+        /// project of the given key; disposing stops it.
+        /// </summary>
+        private sealed class Jira : IDisposable
         {
-            var free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-            var jira = new JiraStandIn(port);
-            jira.Start();
-            using (var client = new WebClient())
+            private readonly Process _Process;
+
+            public Jira(string _projectKey)
             {
-                client.Headers["Authorization"] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("admin:admin"));
-                client.Headers["Content-Type"] = "application/json";
-                client.UploadString(jira.BaseUrl + "rest/api/2/project", "POST", new JObject { ["key"] = _projectKey, ["name"] = "Project " + _projectKey }.ToString());
+                var free = new TcpListener(IPAddress.Loopback, 0);
+                free.Start();
+                int port = ((IPEndPoint)free.LocalEndpoint).Port;
+                free.Stop();
+                Url = "http://127.0.0.1:" + port + "/";
+                _Process = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "JiraServer.exe") + "\" " + port)
+                    { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
+                _Process.StandardOutput.ReadLine();
+                using (var client = new WebClient())
+                {
+                    client.Headers["Authorization"] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("admin:admin"));
+                    client.Headers["Content-Type"] = "application/json";
+                    client.UploadString(Url + "rest/api/2/project", "POST", new JObject { ["key"] = _projectKey, ["name"] = "Project " + _projectKey }.ToString());
+                }
             }
-            return jira;
+
+            public string Url { get; }
+
+            public void Dispose()
+            {
+                _Process.StandardInput.WriteLine();
+                if (!_Process.WaitForExit(10000))
+                {
+                    _Process.Kill();
+                }
+            }
         }
 
         /// <summary>Types into an editor and leaves it, which writes the value into its binding.</summary>
@@ -154,7 +175,7 @@ namespace aqua.Tests.Server
             int folderId = projects.CreateProjectFolder(new ProjectFolder { ProjectId = projectId, Name = "Synced" });
             string name = "Wizard sync " + Guid.NewGuid();
             var shown = new List<string>();
-            using (JiraStandIn jira = StartJira("WIZ"))
+            using (var jira = new Jira("WIZ"))
             {
                 ClientUi.Run(() =>
                 {
@@ -164,7 +185,7 @@ namespace aqua.Tests.Server
                         {
                             Next(wizard);
                             var credentials = Page<WizardJiraPage1Credentials>(wizard);
-                            Enter(ClientUi.Field<TextEdit>(credentials, "_TextEditServerUri"), jira.BaseUrl);
+                            Enter(ClientUi.Field<TextEdit>(credentials, "_TextEditServerUri"), jira.Url);
                             Enter(ClientUi.Field<TextEdit>(credentials, "_TextEditUser"), "admin");
                             Enter(ClientUi.Field<TextEdit>(credentials, "_TextEditPassword"), "admin");
                             Next(wizard);
