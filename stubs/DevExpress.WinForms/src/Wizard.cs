@@ -318,6 +318,13 @@ namespace DevExpress.XtraWizard
             foreach (BaseWizardPage page in Pages)
             {
                 page.Wizard = this;
+                // The pages are the wizard's controls from the start, as in DevExpress: their
+                // contents bind to their data while the wizard is built, not when first shown.
+                if (page.Parent != _pageHost)
+                {
+                    page.Visible = false;
+                    _pageHost.Controls.Add(page);
+                }
             }
             if (_selectedPage == null || Pages.IndexOf(_selectedPage) < 0)
             {

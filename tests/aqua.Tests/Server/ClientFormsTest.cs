@@ -52,6 +52,11 @@ namespace aqua.Tests.Server
         /// <summary>Syncs of the Jira module type made through the services, each in a project of its own.</summary>
         private string[] CreateSyncs(params bool[] _active)
         {
+            return CreateSyncs(null, _active);
+        }
+
+        private string[] CreateSyncs(string _configurationXml, params bool[] _active)
+        {
             var projects = _Server.Service<ProjectManager>("ProjectManager.soap");
             SyncModuleType jira = Syncs.GetAvaliableModuleTypes().Single(t => t.Name == "Jira Rest");
             return _active.Select(active =>
@@ -59,7 +64,7 @@ namespace aqua.Tests.Server
                 string name = "Sync " + Guid.NewGuid();
                 int projectId = projects.CreateProject(name, 0, false, false).ProjectId;
                 int folderId = projects.CreateProjectFolder(new ProjectFolder { ProjectId = projectId, Name = "Synced" });
-                Syncs.SaveSync(new SyncModuleConfiguration { Name = name, SyncModuleType = jira, ProjectId = projectId, FolderId = folderId, Active = active, SyncInterval = 60 });
+                Syncs.SaveSync(new SyncModuleConfiguration { Name = name, SyncModuleType = jira, ProjectId = projectId, FolderId = folderId, Active = active, SyncInterval = 60, ConfigurationXml = _configurationXml });
                 return name;
             }).ToArray();
         }
@@ -226,6 +231,56 @@ namespace aqua.Tests.Server
             Assert.Equal(ServerFixture.UserName, configuration.AquaUserLogin);
             Assert.Equal(ObjectType.Requirement, configuration.JiraIssueTypeSyncConfiguration.aquaObjectType);
             Assert.Contains(configuration.JiraIssueTypeSyncConfiguration.FieldMappings, m => m.JiraItemFieldId == "summary" && m.AquaItemFieldProperty == "Name");
+        }
+
+        [Fact]
+        public void EditedJiraSyncComesBackReadableAndKeepsItsProjects()
+        {
+            Assert.True(_Server.Login());
+            using (var jira = new Jira("EDT"))
+            {
+                var configuration = new JiraSyncConfiguration { AquaUserLogin = ServerFixture.UserName, JiraServer = jira.Url, JiraProjectKey = "EDT", JiraProjectName = "Project EDT",
+                    JiraLogin = "admin", JiraPassword = "admin" };
+                configuration.JiraIssueTypeSyncConfiguration.aquaObjectType = ObjectType.Requirement;
+                configuration.JiraIssueTypeSyncConfiguration.JiraIssueTypeId = 3;
+                configuration.JiraIssueTypeSyncConfiguration.JiraIssueTypeName = "Task";
+                configuration.JiraIssueTypeSyncConfiguration.FieldMappings.Add(new JiraFieldMapping { AquaItemFieldProperty = "Name", JiraItemFieldId = "summary",
+                    JiraItemFieldName = "Summary", FieldSyncDirection = JiraFieldSyncDirection.Bidirectional });
+                string name = CreateSyncs(configuration.ToXml(), false)[0];
+                int projectId = Sync(name).ProjectId.Value;
+                int folderId = Sync(name).FolderId;
+                ClientUi.Run(() =>
+                {
+                    using (FormSyncBrowser browser = OpenBrowser(name))
+                    {
+                        ClientUi.WhenShown(f => f is NewSyncWizardForm, wizard =>
+                        {
+                            Assert.Equal(jira.Url, ClientUi.Field<TextEdit>(Page<WizardJiraPage1Credentials>(wizard), "_TextEditServerUri").Text);
+                            Next(wizard);
+                            Next(wizard);
+                            var project = Page<WizardJiraPage3Project>(wizard);
+                            foreach (string combo in new[] { "_ComboBoxEditJiraProject", "_ComboBoxAquaProject" })
+                            {
+                                Assert.True(ClientUi.Field<ImageComboBoxEdit>(project, combo).Properties.ReadOnly);
+                            }
+                            Assert.StartsWith("Project EDT", ClientUi.Field<ImageComboBoxEdit>(project, "_ComboBoxEditJiraProject").Text);
+                            Assert.Equal(name, ClientUi.Field<ImageComboBoxEdit>(project, "_ComboBoxAquaProject").Text);
+                            for (int page = 4; page <= 8; page++)
+                            {
+                                Next(wizard);
+                            }
+                            Enter(ClientUi.Field<SpinEdit>(Page<WizardJiraPage9Completion>(wizard), "_SpinEditInterval"), 120);
+                            ClientUi.Button(wizard, "Finish").PerformClick();
+                        });
+                        ClickOnSync(browser, name, "_WindowsUIButtonEditSync");
+                    }
+                });
+                SyncModuleConfiguration saved = Sync(name);
+                Assert.Equal(new[] { 120, projectId, folderId }, new[] { saved.SyncInterval, saved.ProjectId.Value, saved.FolderId });
+                JiraSyncConfiguration savedConfiguration = JiraSyncConfiguration.FromXml(saved.ConfigurationXml);
+                Assert.Equal(new[] { "EDT", ServerFixture.UserName }, new[] { savedConfiguration.JiraProjectKey, savedConfiguration.AquaUserLogin });
+                Assert.Contains(savedConfiguration.JiraIssueTypeSyncConfiguration.FieldMappings, m => m.JiraItemFieldId == "summary" && m.AquaItemFieldProperty == "Name");
+            }
         }
 
         private static IEnumerable<TreeListNode> All(IEnumerable<TreeListNode> _nodes) => _nodes.SelectMany(n => new[] { n }.Concat(All(n.Nodes)));

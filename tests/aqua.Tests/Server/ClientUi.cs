@@ -58,7 +58,8 @@ namespace aqua.Tests.Server
                 });
                 if (!done.Wait(TimeSpan.FromMinutes(2)))
                 {
-                    throw new TimeoutException("The client's UI did not finish (a dialog left open?) " + string.Join(Environment.NewLine, _Errors));
+                    throw new TimeoutException("The client's UI did not finish (a dialog left open?) " + string.Join(Environment.NewLine, _Errors)
+                        + string.Join(", ", Application.OpenForms.Cast<Form>().ToList().Select(f => f.GetType().Name + " '" + f.Text + "'")));
                 }
             }
             if (error != null)
