@@ -430,9 +430,8 @@ namespace aquaSyncConfiguration
                 }
 
                 _WindowsUIButtonEditSync.Enabled = true;
-                // Copy is enabled only when the module type name equals this exact string; the
-                // comparison is ordinal and case-sensitive.
-                _WindowsUIButtonCopySync.Enabled = do_sync.SyncModuleType.Name == "Jira Soap";
+                // Copy is enabled for the Jira types, which the copy dialog configures.
+                _WindowsUIButtonCopySync.Enabled = do_sync.SyncModuleType.Name == "Jira Soap" || do_sync.SyncModuleType.Name == "Jira Rest";
             }
             else
             {

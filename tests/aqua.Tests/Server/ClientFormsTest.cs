@@ -233,20 +233,73 @@ namespace aqua.Tests.Server
             Assert.Contains(configuration.JiraIssueTypeSyncConfiguration.FieldMappings, m => m.JiraItemFieldId == "summary" && m.AquaItemFieldProperty == "Name");
         }
 
+        /// <summary>
+        /// A paused sync of the Jira project's tasks with requirements of a project of its own,
+        /// names with summaries, made through the services.
+        /// </summary>
+        private string CreateJiraSync(Jira _jira, string _projectKey)
+        {
+            var configuration = new JiraSyncConfiguration { AquaUserLogin = ServerFixture.UserName, JiraServer = _jira.Url, JiraProjectKey = _projectKey,
+                JiraProjectName = "Project " + _projectKey, JiraLogin = "admin", JiraPassword = "admin" };
+            configuration.JiraIssueTypeSyncConfiguration.aquaObjectType = ObjectType.Requirement;
+            configuration.JiraIssueTypeSyncConfiguration.JiraIssueTypeId = 3;
+            configuration.JiraIssueTypeSyncConfiguration.JiraIssueTypeName = "Task";
+            configuration.JiraIssueTypeSyncConfiguration.FieldMappings.Add(new JiraFieldMapping { AquaItemFieldProperty = "Name", JiraItemFieldId = "summary",
+                JiraItemFieldName = "Summary", FieldSyncDirection = JiraFieldSyncDirection.Bidirectional });
+            return CreateSyncs(configuration.ToXml(), false)[0];
+        }
+
+        [Fact]
+        public void CopiedJiraSyncGoesToAnotherProjectOnceRenamed()
+        {
+            Assert.True(_Server.Login());
+            using (var jira = new Jira("CPY"))
+            {
+                string name = CreateJiraSync(jira, "CPY");
+                string target = CreateSyncs(false)[0];
+                int targetProjectId = Sync(target).ProjectId.Value;
+                string copy = "Copy " + Guid.NewGuid();
+                bool refused = false;
+                ClientUi.Run(() =>
+                {
+                    using (FormSyncBrowser browser = OpenBrowser(name))
+                    {
+                        ClientUi.WhenShown(f => f is FormCopySyncConfiguration, dialog =>
+                        {
+                            var content = ClientUi.Field<Control>(dialog, "_CopyDialogContent");
+                            Button save = ClientUi.Field<SimpleButton>(dialog, "_SimpleButtonSave");
+                            Choose(ClientUi.Field<ImageComboBoxEdit>(content, "_ComboBoxAquaProject"), target);
+                            TreeList folders = ClientUi.Field<TreeList>(ClientUi.Field<Control>(content, "_ProjectTreePopup"), "_TreeListProjects");
+                            ClientUi.Field<PopupContainerEdit>(content, "_PopupContainerTree").ShowPopup();
+                            folders.FocusedNode = All(folders.Nodes).First(n => (string)n["Name"] == "Synced");
+                            Choose(ClientUi.Field<ImageComboBoxEdit>(content, "_ComboBoxAquaUser"), ServerFixture.UserName);
+                            // The copy still has the name of its original.
+                            refused = !save.Enabled;
+                            Enter(ClientUi.Field<TextEdit>(content, "_TextEditSyncName"), copy);
+                            ClientUi.WaitFor(() => save.Enabled);
+                            save.PerformClick();
+                        });
+                        ClickOnSync(browser, name, "_WindowsUIButtonCopySync");
+                        Assert.Contains(copy, Rows(browser));
+                    }
+                });
+                Assert.True(refused);
+                SyncModuleConfiguration saved = Sync(copy);
+                Assert.Equal(new[] { targetProjectId, Sync(target).FolderId }, new[] { saved.ProjectId.Value, saved.FolderId });
+                Assert.False(saved.Active);
+                JiraSyncConfiguration configuration = JiraSyncConfiguration.FromXml(saved.ConfigurationXml);
+                Assert.Equal(new[] { "CPY", ServerFixture.UserName }, new[] { configuration.JiraProjectKey, configuration.AquaUserLogin });
+                Assert.NotNull(Sync(name));
+            }
+        }
+
         [Fact]
         public void EditedJiraSyncComesBackReadableAndKeepsItsProjects()
         {
             Assert.True(_Server.Login());
             using (var jira = new Jira("EDT"))
             {
-                var configuration = new JiraSyncConfiguration { AquaUserLogin = ServerFixture.UserName, JiraServer = jira.Url, JiraProjectKey = "EDT", JiraProjectName = "Project EDT",
-                    JiraLogin = "admin", JiraPassword = "admin" };
-                configuration.JiraIssueTypeSyncConfiguration.aquaObjectType = ObjectType.Requirement;
-                configuration.JiraIssueTypeSyncConfiguration.JiraIssueTypeId = 3;
-                configuration.JiraIssueTypeSyncConfiguration.JiraIssueTypeName = "Task";
-                configuration.JiraIssueTypeSyncConfiguration.FieldMappings.Add(new JiraFieldMapping { AquaItemFieldProperty = "Name", JiraItemFieldId = "summary",
-                    JiraItemFieldName = "Summary", FieldSyncDirection = JiraFieldSyncDirection.Bidirectional });
-                string name = CreateSyncs(configuration.ToXml(), false)[0];
+                string name = CreateJiraSync(jira, "EDT");
                 int projectId = Sync(name).ProjectId.Value;
                 int folderId = Sync(name).FolderId;
                 ClientUi.Run(() =>
