@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using aqua.BusinessLogic;
@@ -7,9 +9,18 @@ using aqua.Dto.DataSynchronization;
 using aqua.Dto.Sync;
 using aqua.Dto.Tree;
 using aqua.Interfaces;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
 using System.Threading;
+using aqua.Dto;
+using aquaSyncConfiguration.Controls.Wizard.Jira;
+using DevExpress.XtraTreeList;
+using DevExpress.XtraTreeList.Nodes;
+using Newtonsoft.Json.Linq;
 using aqua.Exceptions;
+using aqua.SyncJira.Configuration;
 using aquaSyncConfiguration;
 using aquaSyncConfiguration.Connectivity.Remote;
 using aquaSyncConfiguration.Forms.Exceptions;
@@ -41,6 +52,11 @@ namespace aqua.Tests.Server
         /// <summary>Syncs of the Jira module type made through the services, each in a project of its own.</summary>
         private string[] CreateSyncs(params bool[] _active)
         {
+            return CreateSyncs(null, _active);
+        }
+
+        private string[] CreateSyncs(string _configurationXml, params bool[] _active)
+        {
             var projects = _Server.Service<ProjectManager>("ProjectManager.soap");
             SyncModuleType jira = Syncs.GetAvaliableModuleTypes().Single(t => t.Name == "Jira Rest");
             return _active.Select(active =>
@@ -48,7 +64,7 @@ namespace aqua.Tests.Server
                 string name = "Sync " + Guid.NewGuid();
                 int projectId = projects.CreateProject(name, 0, false, false).ProjectId;
                 int folderId = projects.CreateProjectFolder(new ProjectFolder { ProjectId = projectId, Name = "Synced" });
-                Syncs.SaveSync(new SyncModuleConfiguration { Name = name, SyncModuleType = jira, ProjectId = projectId, FolderId = folderId, Active = active, SyncInterval = 60 });
+                Syncs.SaveSync(new SyncModuleConfiguration { Name = name, SyncModuleType = jira, ProjectId = projectId, FolderId = folderId, Active = active, SyncInterval = 60, ConfigurationXml = _configurationXml });
                 return name;
             }).ToArray();
         }
@@ -80,14 +96,247 @@ namespace aqua.Tests.Server
             return Enumerable.Range(0, Grid(_form).RowCount).Select(row => Cell(_form, row, "Name")).ToList();
         }
 
-        /// <summary>Clicks the sync's row, then the browser's button.</summary>
+        /// <summary>Clicks the sync's row (if one is named), then the browser's button.</summary>
         private static void ClickOnSync(FormSyncBrowser _browser, string _name, string _button)
         {
             DataGridView grid = Grid(_browser);
-            grid.CurrentCell = grid.Rows[Rows(_browser).IndexOf(_name)].Cells[0];
+            if (_name != null)
+            {
+                grid.CurrentCell = grid.Rows[Rows(_browser).IndexOf(_name)].Cells[0];
+            }
             var button = ClientUi.Field<WindowsUIButton>(_browser, _button);
             ClientUi.All<Button>(_browser).First(b => b.Tag == button).PerformClick();
         }
+
+        /// <summary>
+        /// The Jira stand-in (stubs/JiraServer), a process of its own on a free port, with one
+        /// project of the given key; disposing stops it.
+        /// </summary>
+        private sealed class Jira : IDisposable
+        {
+            private readonly Process _Process;
+
+            public Jira(string _projectKey)
+            {
+                var free = new TcpListener(IPAddress.Loopback, 0);
+                free.Start();
+                int port = ((IPEndPoint)free.LocalEndpoint).Port;
+                free.Stop();
+                Url = "http://127.0.0.1:" + port + "/";
+                _Process = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "JiraServer.exe") + "\" " + port)
+                    { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
+                _Process.StandardOutput.ReadLine();
+                using (var client = new WebClient())
+                {
+                    client.Headers["Authorization"] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("admin:admin"));
+                    client.Headers["Content-Type"] = "application/json";
+                    client.UploadString(Url + "rest/api/2/project", "POST", new JObject { ["key"] = _projectKey, ["name"] = "Project " + _projectKey }.ToString());
+                }
+            }
+
+            public string Url { get; }
+
+            public void Dispose()
+            {
+                _Process.StandardInput.WriteLine();
+                if (!_Process.WaitForExit(10000))
+                {
+                    _Process.Kill();
+                }
+            }
+        }
+
+        /// <summary>Types into an editor and leaves it, which writes the value into its binding.</summary>
+        private static void Enter(BaseEdit _edit, object _value)
+        {
+            _edit.EditValue = _value;
+            _edit.DoValidate();
+        }
+
+        /// <summary>Picks the entry of a drop-down whose text starts with the given text.</summary>
+        private static void Choose(ImageComboBoxEdit _edit, string _text)
+        {
+            _edit.SelectedIndex = _edit.Properties.Items.Cast<DevExpress.XtraEditors.Controls.ImageComboBoxItem>().ToList().FindIndex(i => i.Description.StartsWith(_text));
+        }
+
+        /// <summary>Waits until the wizard lets the user on, then goes on.</summary>
+        private static void Next(Form _wizard)
+        {
+            Button next = ClientUi.Button(_wizard, "Next >");
+            ClientUi.WaitFor(() => next.Enabled);
+            next.PerformClick();
+        }
+
+        private static T Page<T>(Form _wizard) where T : Control => ClientUi.All<T>(_wizard).Single();
+
+        [Fact]
+        public void NewSyncWizardSavesAJiraSyncThroughEveryPage()
+        {
+            Assert.True(_Server.Login());
+            string taken = CreateSyncs(false)[0];
+            var projects = _Server.Service<ProjectManager>("ProjectManager.soap");
+            string projectName = "Wizard " + Guid.NewGuid();
+            int projectId = projects.CreateProject(projectName, 0, false, false).ProjectId;
+            int folderId = projects.CreateProjectFolder(new ProjectFolder { ProjectId = projectId, Name = "Synced" });
+            string name = "Wizard sync " + Guid.NewGuid();
+            var shown = new List<string>();
+            using (var jira = new Jira("WIZ"))
+            {
+                ClientUi.Run(() =>
+                {
+                    using (FormSyncBrowser browser = OpenBrowser(taken))
+                    {
+                        ClientUi.WhenShown(f => f is NewSyncWizardForm, wizard =>
+                        {
+                            Next(wizard);
+                            var credentials = Page<WizardJiraPage1Credentials>(wizard);
+                            Enter(ClientUi.Field<TextEdit>(credentials, "_TextEditServerUri"), jira.Url);
+                            Enter(ClientUi.Field<TextEdit>(credentials, "_TextEditUser"), "admin");
+                            Enter(ClientUi.Field<TextEdit>(credentials, "_TextEditPassword"), "admin");
+                            Next(wizard);
+                            Next(wizard);
+                            var project = Page<WizardJiraPage3Project>(wizard);
+                            Choose(ClientUi.Field<ImageComboBoxEdit>(project, "_ComboBoxEditJiraProject"), "Project WIZ");
+                            Choose(ClientUi.Field<ImageComboBoxEdit>(project, "_ComboBoxJiraIssueType"), "Task");
+                            Choose(ClientUi.Field<ImageComboBoxEdit>(project, "_ComboBoxItemType"), "Requirement");
+                            Choose(ClientUi.Field<ImageComboBoxEdit>(project, "_ComboBoxAquaProject"), projectName);
+                            TreeList folders = ClientUi.Field<TreeList>(ClientUi.Field<Control>(project, "_ProjectTreePopup"), "_TreeListProjects");
+                            ClientUi.Field<PopupContainerEdit>(project, "_PopupContainerTree").ShowPopup();
+                            folders.FocusedNode = All(folders.Nodes).First(n => (string)n["Name"] == "Synced");
+                            ClientUi.AnswerMessageBox("OK", shown);
+                            Choose(ClientUi.Field<ImageComboBoxEdit>(project, "_ComboBoxAquaUser"), ServerFixture.UserName);
+                            // Jira project, field and value mappings as the wizard suggests them.
+                            for (int page = 4; page <= 8; page++)
+                            {
+                                Next(wizard);
+                            }
+                            var completion = Page<WizardJiraPage9Completion>(wizard);
+                            Button finish = ClientUi.Button(wizard, "Finish");
+                            Enter(ClientUi.Field<TextEdit>(completion, "_TextEditSyncName"), taken);
+                            ClientUi.WaitFor(() => !finish.Enabled);
+                            Enter(ClientUi.Field<TextEdit>(completion, "_TextEditSyncName"), name);
+                            ClientUi.WaitFor(() => finish.Enabled);
+                            finish.PerformClick();
+                        });
+                        ClickOnSync(browser, null, "_WindowsUIButtonNewSync");
+                        Assert.Contains(name, Rows(browser));
+                    }
+                });
+            }
+            Assert.Single(shown);
+            SyncModuleConfiguration saved = Sync(name);
+            Assert.Equal(new[] { projectId, folderId }, new[] { saved.ProjectId.Value, saved.FolderId });
+            JiraSyncConfiguration configuration = JiraSyncConfiguration.FromXml(saved.ConfigurationXml);
+            Assert.Equal("WIZ", configuration.JiraProjectKey);
+            Assert.Equal(ServerFixture.UserName, configuration.AquaUserLogin);
+            Assert.Equal(ObjectType.Requirement, configuration.JiraIssueTypeSyncConfiguration.aquaObjectType);
+            Assert.Contains(configuration.JiraIssueTypeSyncConfiguration.FieldMappings, m => m.JiraItemFieldId == "summary" && m.AquaItemFieldProperty == "Name");
+        }
+
+        /// <summary>
+        /// A paused sync of the Jira project's tasks with requirements of a project of its own,
+        /// names with summaries, made through the services.
+        /// </summary>
+        private string CreateJiraSync(Jira _jira, string _projectKey)
+        {
+            var configuration = new JiraSyncConfiguration { AquaUserLogin = ServerFixture.UserName, JiraServer = _jira.Url, JiraProjectKey = _projectKey,
+                JiraProjectName = "Project " + _projectKey, JiraLogin = "admin", JiraPassword = "admin" };
+            configuration.JiraIssueTypeSyncConfiguration.aquaObjectType = ObjectType.Requirement;
+            configuration.JiraIssueTypeSyncConfiguration.JiraIssueTypeId = 3;
+            configuration.JiraIssueTypeSyncConfiguration.JiraIssueTypeName = "Task";
+            configuration.JiraIssueTypeSyncConfiguration.FieldMappings.Add(new JiraFieldMapping { AquaItemFieldProperty = "Name", JiraItemFieldId = "summary",
+                JiraItemFieldName = "Summary", FieldSyncDirection = JiraFieldSyncDirection.Bidirectional });
+            return CreateSyncs(configuration.ToXml(), false)[0];
+        }
+
+        [Fact]
+        public void CopiedJiraSyncGoesToAnotherProjectOnceRenamed()
+        {
+            Assert.True(_Server.Login());
+            using (var jira = new Jira("CPY"))
+            {
+                string name = CreateJiraSync(jira, "CPY");
+                string target = CreateSyncs(false)[0];
+                int targetProjectId = Sync(target).ProjectId.Value;
+                string copy = "Copy " + Guid.NewGuid();
+                bool refused = false;
+                ClientUi.Run(() =>
+                {
+                    using (FormSyncBrowser browser = OpenBrowser(name))
+                    {
+                        ClientUi.WhenShown(f => f is FormCopySyncConfiguration, dialog =>
+                        {
+                            var content = ClientUi.Field<Control>(dialog, "_CopyDialogContent");
+                            Button save = ClientUi.Field<SimpleButton>(dialog, "_SimpleButtonSave");
+                            Choose(ClientUi.Field<ImageComboBoxEdit>(content, "_ComboBoxAquaProject"), target);
+                            TreeList folders = ClientUi.Field<TreeList>(ClientUi.Field<Control>(content, "_ProjectTreePopup"), "_TreeListProjects");
+                            ClientUi.Field<PopupContainerEdit>(content, "_PopupContainerTree").ShowPopup();
+                            folders.FocusedNode = All(folders.Nodes).First(n => (string)n["Name"] == "Synced");
+                            Choose(ClientUi.Field<ImageComboBoxEdit>(content, "_ComboBoxAquaUser"), ServerFixture.UserName);
+                            // The copy still has the name of its original.
+                            refused = !save.Enabled;
+                            Enter(ClientUi.Field<TextEdit>(content, "_TextEditSyncName"), copy);
+                            ClientUi.WaitFor(() => save.Enabled);
+                            save.PerformClick();
+                        });
+                        ClickOnSync(browser, name, "_WindowsUIButtonCopySync");
+                        Assert.Contains(copy, Rows(browser));
+                    }
+                });
+                Assert.True(refused);
+                SyncModuleConfiguration saved = Sync(copy);
+                Assert.Equal(new[] { targetProjectId, Sync(target).FolderId }, new[] { saved.ProjectId.Value, saved.FolderId });
+                Assert.False(saved.Active);
+                JiraSyncConfiguration configuration = JiraSyncConfiguration.FromXml(saved.ConfigurationXml);
+                Assert.Equal(new[] { "CPY", ServerFixture.UserName }, new[] { configuration.JiraProjectKey, configuration.AquaUserLogin });
+                Assert.NotNull(Sync(name));
+            }
+        }
+
+        [Fact]
+        public void EditedJiraSyncComesBackReadableAndKeepsItsProjects()
+        {
+            Assert.True(_Server.Login());
+            using (var jira = new Jira("EDT"))
+            {
+                string name = CreateJiraSync(jira, "EDT");
+                int projectId = Sync(name).ProjectId.Value;
+                int folderId = Sync(name).FolderId;
+                ClientUi.Run(() =>
+                {
+                    using (FormSyncBrowser browser = OpenBrowser(name))
+                    {
+                        ClientUi.WhenShown(f => f is NewSyncWizardForm, wizard =>
+                        {
+                            Assert.Equal(jira.Url, ClientUi.Field<TextEdit>(Page<WizardJiraPage1Credentials>(wizard), "_TextEditServerUri").Text);
+                            Next(wizard);
+                            Next(wizard);
+                            var project = Page<WizardJiraPage3Project>(wizard);
+                            foreach (string combo in new[] { "_ComboBoxEditJiraProject", "_ComboBoxAquaProject" })
+                            {
+                                Assert.True(ClientUi.Field<ImageComboBoxEdit>(project, combo).Properties.ReadOnly);
+                            }
+                            Assert.StartsWith("Project EDT", ClientUi.Field<ImageComboBoxEdit>(project, "_ComboBoxEditJiraProject").Text);
+                            Assert.Equal(name, ClientUi.Field<ImageComboBoxEdit>(project, "_ComboBoxAquaProject").Text);
+                            for (int page = 4; page <= 8; page++)
+                            {
+                                Next(wizard);
+                            }
+                            Enter(ClientUi.Field<SpinEdit>(Page<WizardJiraPage9Completion>(wizard), "_SpinEditInterval"), 120);
+                            ClientUi.Button(wizard, "Finish").PerformClick();
+                        });
+                        ClickOnSync(browser, name, "_WindowsUIButtonEditSync");
+                    }
+                });
+                SyncModuleConfiguration saved = Sync(name);
+                Assert.Equal(new[] { 120, projectId, folderId }, new[] { saved.SyncInterval, saved.ProjectId.Value, saved.FolderId });
+                JiraSyncConfiguration savedConfiguration = JiraSyncConfiguration.FromXml(saved.ConfigurationXml);
+                Assert.Equal(new[] { "EDT", ServerFixture.UserName }, new[] { savedConfiguration.JiraProjectKey, savedConfiguration.AquaUserLogin });
+                Assert.Contains(savedConfiguration.JiraIssueTypeSyncConfiguration.FieldMappings, m => m.JiraItemFieldId == "summary" && m.AquaItemFieldProperty == "Name");
+            }
+        }
+
+        private static IEnumerable<TreeListNode> All(IEnumerable<TreeListNode> _nodes) => _nodes.SelectMany(n => new[] { n }.Concat(All(n.Nodes)));
 
         [Fact]
         public void LoginFormRefusesAWrongPasswordAndLogsInWithTheRightOne()
