@@ -49,10 +49,10 @@ namespace aqua.Tests.Server
 
         private ISyncConfigurationManager Syncs => _Server.Service<ISyncConfigurationManager>("SyncConfigurationManager.soap");
 
-        /// <summary>Syncs of the Jira module type made through the services, each in a project of its own.</summary>
+        /// <summary>Syncs of the Jira module type made through the services, each in a project of its own, with a Jira project as every Jira sync has.</summary>
         private string[] CreateSyncs(params bool[] _active)
         {
-            return CreateSyncs(null, _active);
+            return CreateSyncs(new JiraSyncConfiguration { JiraProjectKey = "OTH" }.ToXml(), _active);
         }
 
         private string[] CreateSyncs(string _configurationXml, params bool[] _active)
