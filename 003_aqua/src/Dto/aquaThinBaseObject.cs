@@ -127,6 +127,7 @@ namespace aqua.Dto
         public virtual Guid Guid { get; set; }
 
         [Property(PropertyType = AquaElementPropertyType.Sprint)]
+        [History(PropertyType = HistoryPropertyType.Sprint, IncludeDiff = true)]
         public virtual Sprint Sprint { get; set; }
 
         /// <summary>

@@ -9,6 +9,8 @@ using System.Text;
 using System.Threading;
 using aqua.BusinessLogic;
 using aqua.Dto;
+using aqua.Dto.Agile;
+using aqua.Dto.Attachments;
 using aqua.Dto.Customization;
 using aqua.Dto.Discussions;
 using aqua.Dto.Interfaces;
@@ -211,6 +213,49 @@ namespace aqua.Tests.Server
             Assert.Equal(0, Jira("GET", "rest/api/2/search?jql=project%3DOTH")["total"].Value<int>());
         }
 
+        [Fact]
+        public void DefectsSyncWithBugsTheirSprintsAndFiles()
+        {
+            Assert.True(_Server.Login());
+            var defects = _Server.Service<DefectManager>("DefectManager.soap");
+            var projects = _Server.Service<ProjectManager>("ProjectManager.soap");
+            var syncs = _Server.Service<SyncConfigurationManager>("SyncConfigurationManager.soap");
+            int folderId;
+            int projectId = NewProjects("BUG", out folderId);
+            int aquaSprint = projects.SaveSprint(new Sprint { Name = "Sprint in aqua", ProjectId = projectId, Active = true });
+            string board = (string)Jira("GET", "rest/agile/1.0/board?projectKeyOrId=BUG")["values"][0]["id"];
+            string jiraSprint = (string)Jira("POST", "rest/agile/1.0/sprint", new JObject { ["name"] = "Sprint in Jira", ["originBoardId"] = board })["id"];
+            Func<string, string, string> issue = (type, summary) => (string)Jira("POST", "rest/api/2/issue", new JObject { ["fields"] = new JObject {
+                ["project"] = new JObject { ["key"] = "BUG" }, ["issuetype"] = new JObject { ["id"] = type }, ["summary"] = summary } })["key"];
+            string bugKey = issue("1", "Bug in Jira");
+            issue("3", "Task in Jira");
+            int defectId = defects.SaveDefect(new Defect { Name = "Defect in aqua", ProjectId = projectId, ProjectFolderId = folderId, Sprint = new Sprint { Id = aquaSprint },
+                AttachedFiles = { new HostedFile { FileName = "trace.txt", Data = Encoding.UTF8.GetBytes("trace of aqua"), FileSize = 13, FileDate = DateTime.Now } } }, true);
+            var sprints = new JiraDictionaryMapping { JiraSprint = true };
+            sprints.JiraDictionaryElementMappings.Add(new JiraDictionaryElementMapping { AquaFieldValueId = -1, JiraFieldValueId = "-1" });
+            sprints.JiraDictionaryElementMappings.Add(new JiraDictionaryElementMapping { AquaFieldValueId = aquaSprint, AquaFieldValueName = "Sprint in aqua", JiraFieldValueId = jiraSprint, JiraFieldValueName = "Sprint in Jira" });
+
+            SyncModuleConfiguration sync = SaveSync(syncs, projectId, folderId, "BUG", "admin", new JiraFieldMapping { AquaItemFieldProperty = "Sprint", JiraItemFieldId = "customfield_10000",
+                JiraItemFieldName = "Sprint", FieldSyncDirection = JiraFieldSyncDirection.Bidirectional, DictionaryItemMappings = sprints });
+
+            // The aqua defect becomes a bug in the mapped sprint with its file, the bug a defect; the
+            // Jira task stays out of a sync of bugs.
+            Until(() => syncs.GetSyncItems(sync.Id, new[] { 0 }, 10).Count == 2 && Jira("GET", "rest/api/2/search?jql=project%3DBUG%20and%20type%3D1")["total"].Value<int>() == 2);
+            JToken pushed = ((JArray)Jira("GET", "rest/api/2/search?jql=project%3DBUG&fields=summary,attachment,customfield_10000")["issues"])
+                .Single(i => (string)i["fields"]["summary"] == "Defect in aqua");
+            Assert.Equal("trace.txt", (string)pushed["fields"]["attachment"].Single()["filename"]);
+            Assert.Equal(jiraSprint, (string)Jira("GET", "rest/agile/1.0/issue/" + pushed["key"])["fields"]["sprint"]["id"]);
+            int pulledId = int.Parse(syncs.GetSyncItems(sync.Id, new[] { 0 }, 10).Single(s => s.RemoteKey == bugKey).LocalId);
+            Assert.Equal("Bug in Jira", defects.GetDefectById(pulledId).Name);
+
+            // Sprints moved on either side move on the other: the bug into the sprint, the defect out.
+            Jira("POST", "rest/agile/1.0/sprint/" + jiraSprint + "/issue", new JObject { ["issues"] = new JArray(bugKey) });
+            Defect edited = defects.GetDefectByIdStartEditMode(defectId);
+            edited.Sprint = null;
+            defects.SaveDefect(edited, true);
+            Until(() => defects.GetDefectById(pulledId).Sprint?.Id == aquaSprint && Jira("GET", "rest/agile/1.0/issue/" + pushed["key"])["fields"]["sprint"] == null);
+        }
+
         /// <summary>
         /// A Jira project and an aqua project with a folder and requirement statuses; the sync
         /// user, made at the first call, a member of it.
@@ -238,23 +283,24 @@ namespace aqua.Tests.Server
         }
 
         /// <summary>
-        /// An active sync of the aqua folder's requirements with the Jira project's tasks, as the
-        /// sync user, names with summaries and statuses mapped, every second.
+        /// An active sync of the aqua folder's requirements with the Jira project's tasks (or, given
+        /// a sprint mapping, of its defects with the bugs), as the sync user, names with summaries
+        /// and statuses (or sprints) mapped, every second.
         /// </summary>
-        private SyncModuleConfiguration SaveSync(SyncConfigurationManager _syncs, int _projectId, int _folderId, string _jiraKey, string _jiraPassword)
+        private SyncModuleConfiguration SaveSync(SyncConfigurationManager _syncs, int _projectId, int _folderId, string _jiraKey, string _jiraPassword, JiraFieldMapping _sprints = null)
         {
             var jira = new JiraSyncConfiguration { AquaUserLogin = _SyncUser, JiraServer = _JiraUrl, JiraProjectKey = _jiraKey, JiraProjectName = "Project " + _jiraKey,
                 JiraLogin = "admin", JiraPassword = _jiraPassword };
-            jira.JiraIssueTypeSyncConfiguration.aquaObjectType = ObjectType.Requirement;
-            jira.JiraIssueTypeSyncConfiguration.JiraIssueTypeId = 3;
-            jira.JiraIssueTypeSyncConfiguration.JiraIssueTypeName = "Task";
+            jira.JiraIssueTypeSyncConfiguration.aquaObjectType = _sprints == null ? ObjectType.Requirement : ObjectType.Defect;
+            jira.JiraIssueTypeSyncConfiguration.JiraIssueTypeId = _sprints == null ? 3 : 1;
+            jira.JiraIssueTypeSyncConfiguration.JiraIssueTypeName = _sprints == null ? "Task" : "Bug";
             jira.JiraIssueTypeSyncConfiguration.FieldMappings.Add(new JiraFieldMapping { AquaItemFieldProperty = "Name", JiraItemFieldId = "summary",
                 JiraItemFieldName = "Summary", FieldSyncDirection = JiraFieldSyncDirection.Bidirectional });
             var statuses = new JiraDictionaryMapping { JiraDictionaryType = JiraDictionaryType.Default };
             statuses.JiraDictionaryElementMappings.Add(new JiraDictionaryElementMapping { AquaFieldValueId = New, AquaFieldValueName = "New", JiraFieldValueId = "1", JiraFieldValueName = "Open" });
             statuses.JiraDictionaryElementMappings.Add(new JiraDictionaryElementMapping { AquaFieldValueId = InProgress, AquaFieldValueName = "In progress", JiraFieldValueId = "3", JiraFieldValueName = "In Progress" });
             statuses.JiraDictionaryElementMappings.Add(new JiraDictionaryElementMapping { AquaFieldValueId = Done, AquaFieldValueName = "Done", JiraFieldValueId = "5", JiraFieldValueName = "Resolved" });
-            jira.JiraIssueTypeSyncConfiguration.FieldMappings.Add(new JiraFieldMapping { AquaItemFieldProperty = "Status", JiraItemFieldId = "status",
+            jira.JiraIssueTypeSyncConfiguration.FieldMappings.Add(_sprints ?? new JiraFieldMapping { AquaItemFieldProperty = "Status", JiraItemFieldId = "status",
                 JiraItemFieldName = "Status", FieldSyncDirection = JiraFieldSyncDirection.Bidirectional, DictionaryItemMappings = statuses });
             string name = "Jira " + _jiraKey + " " + Guid.NewGuid().ToString("N");
             SyncModuleType type = ((ISyncConfigurationManager)_syncs).GetAvaliableModuleTypes().Single(t => t.Name == "Jira Rest");
