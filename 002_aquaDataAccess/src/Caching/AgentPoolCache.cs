@@ -53,7 +53,10 @@ namespace aqua.DataAccess.Caching
                 // The pools are fetched while the lock is held, so readers wait for the load to
                 // finish rather than seeing an empty list.
                 var pools = ServiceLocator.ServiceProvider.GetRequiredService<IProcessEngineDataManager>().GetAgentPools();
-                foreach (var pool in pools) NHibernateUtil.Initialize(pool.AgentList);
+                foreach (var pool in pools)
+                {
+                    NHibernateUtil.Initialize(pool.AgentList);
+                }
                 this._Pools.Clear();
                 this._Pools.AddRange(pools);
                 _Log.Debug("Reinitialized agent pool cache");

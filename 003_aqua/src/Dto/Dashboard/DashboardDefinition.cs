@@ -26,7 +26,10 @@ namespace aqua.Dto.Dashboard
                 if (_charts == null && _storedCharts != null)
                 {
                     _charts = new DashboardChartDefinition[ChartsColumns, ChartsRows];
-                    foreach (DashboardChartDefinition chart in _storedCharts) _charts[chart.ChartColumn, chart.ChartRow] = chart;
+                    foreach (DashboardChartDefinition chart in _storedCharts)
+                    {
+                        _charts[chart.ChartColumn, chart.ChartRow] = chart;
+                    }
                 }
                 return _charts;
             }
@@ -42,14 +45,21 @@ namespace aqua.Dto.Dashboard
                 {
                     var charts = new List<DashboardChartDefinition>();
                     for (int column = 0; column < _charts.GetLength(0); column++)
-                    for (int row = 0; row < _charts.GetLength(1); row++)
-                    if (_charts[column, row] != null)
                     {
-                        _charts[column, row].ChartColumn = column;
-                        _charts[column, row].ChartRow = row;
-                        charts.Add(_charts[column, row]);
+                        for (int row = 0; row < _charts.GetLength(1); row++)
+                        {
+                            if (_charts[column, row] != null)
+                            {
+                                _charts[column, row].ChartColumn = column;
+                                _charts[column, row].ChartRow = row;
+                                charts.Add(_charts[column, row]);
+                            }
+                        }
                     }
-                    if (_storedCharts == null || !_storedCharts.SequenceEqual(charts)) _storedCharts = charts;
+                    if (_storedCharts == null || !_storedCharts.SequenceEqual(charts))
+                    {
+                        _storedCharts = charts;
+                    }
                 }
                 return _storedCharts;
             }
