@@ -31,9 +31,9 @@ namespace JiraServer
     public class IssueType : Named { public string Description; public bool Subtask; }
     public class Transition : Named { public string To; public string[] From; public int? ScreenId; }
     public class Screen { public int Id, TabId; public string Name; public string[] Fields; }
-    public class Project { public string Id, Key, Name, Lead; public int IssueCount; public List<Named> Components = new List<Named>(), Versions = new List<Named>(); }
+    public class Project { public string Id, Key, Name; public int IssueCount; public List<Named> Components = new List<Named>(), Versions = new List<Named>(); }
     public class Board : Named { public string Type, ProjectKey; }
-    public class Sprint : Named { public string State, BoardId; public DateTime? CompleteDate; }
+    public class Sprint : Named { public string State, BoardId; }
     public class Comment { public string Id, Body, Author, UpdateAuthor; public DateTime Created, Updated; }
     public class Attachment { public string Id, IssueId, Filename, Author; public DateTime Created; public byte[] Data; }
 
@@ -218,11 +218,6 @@ namespace JiraServer
             return fields;
         }
 
-        public IList<Named> SprintsOfProject(Project _project)
-        {
-            return Sprints.Where(s => Boards.Any(b => b.Id == s.BoardId && b.ProjectKey == _project.Key)).Cast<Named>().ToList();
-        }
-
         #region JSON
 
         public static JObject UserJson(Account _user, string _base)
@@ -296,13 +291,8 @@ namespace JiraServer
 
         public static JObject SprintJson(Sprint _sprint, string _base)
         {
-            var json = new JObject { ["id"] = int.Parse(_sprint.Id), ["self"] = _base + "rest/agile/1.0/sprint/" + _sprint.Id, ["state"] = _sprint.State, ["name"] = _sprint.Name,
+            return new JObject { ["id"] = int.Parse(_sprint.Id), ["self"] = _base + "rest/agile/1.0/sprint/" + _sprint.Id, ["state"] = _sprint.State, ["name"] = _sprint.Name,
                 ["originBoardId"] = int.Parse(_sprint.BoardId) };
-            if (_sprint.CompleteDate != null)
-            {
-                json["completeDate"] = Date(_sprint.CompleteDate.Value);
-            }
-            return json;
         }
 
         /// <summary>What a caller may put into a field: {required, schema, name, fieldId, operations, allowedValues}.</summary>
@@ -395,7 +385,7 @@ namespace JiraServer
             Field field = FieldById(_fieldId);
             switch (field.Type == "array" ? field.Items : field.Type)
             {
-                case "user": return field.Type == "array" ? (JToken)new JArray(value.Select(u => UserJson(User((string)u), _base))) : UserJson(User((string)value), _base);
+                case "user": return UserJson(User((string)value), _base);
                 case "priority": return NamedJson(Priorities.First(p => p.Id == (string)value), _base + "rest/api/2/priority/");
                 case "resolution": return NamedJson(Resolutions.First(r => r.Id == (string)value), _base + "rest/api/2/resolution/");
                 case "component": return new JArray(value.Select(id => NamedJson(project.Components.First(c => c.Id == (string)id), _base + "rest/api/2/component/")));
@@ -463,20 +453,15 @@ namespace JiraServer
                     stored = new JValue((double)_value);
                     break;
                 case "date":
-                case "datetime":
                     DateTime date;
-                    if (_value.Type == JTokenType.Date)
-                    {
-                        date = (DateTime)_value;
-                    }
-                    else if (!DateTime.TryParse((string)_value, CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
+                    if (!DateTime.TryParse((string)_value, CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
                     {
                         throw new JiraError(400, "Error parsing date string: " + _value, _field.Id);
                     }
-                    stored = _field.Type == "date" ? date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) : Date(date);
+                    stored = date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
                     break;
                 case "user":
-                    stored = _field.Type == "array" ? (JToken)new JArray(_value.Select(u => FindUser(u, _field))) : FindUser(_value, _field);
+                    stored = FindUser(_value, _field);
                     break;
                 case "priority": stored = Find(Priorities, _value, _field).Id; break;
                 case "resolution": stored = Find(Resolutions, _value, _field).Id; break;

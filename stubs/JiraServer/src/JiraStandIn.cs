@@ -130,7 +130,7 @@ namespace JiraServer
                 string path = Regex.Replace(request.Url.AbsolutePath.TrimStart('/'), "^rest/api/latest/", "rest/api/2/");
                 lock (Data.Lock)
                 {
-                    reply = Authenticate(call, path) ?? Dispatch(request.HttpMethod, path, call);
+                    reply = Authenticate(call) ?? Dispatch(request.HttpMethod, path, call);
                 }
             }
             catch (JiraError e)
@@ -171,7 +171,7 @@ namespace JiraServer
         /// Basic authentication or the session cookie; null when the caller is signed in, else the
         /// refusal. The dashboard signs in with Basic (after a 401 challenge) and opens a session.
         /// </summary>
-        private Reply Authenticate(Call _call, string _path)
+        private Reply Authenticate(Call _call)
         {
             string header = _call.Request.Headers["Authorization"];
             if (header != null && header.StartsWith("Basic ", StringComparison.OrdinalIgnoreCase))
@@ -250,7 +250,6 @@ namespace JiraServer
             On("GET", "rest/api/2/myself", c => JiraData.UserJson(c.User, c.Base));
             On("GET", "rest/api/2/user/search", c => new JArray(Data.Users.Where(u => new[] { u.Name, u.Email, u.DisplayName }.Any(
                 s => s != null && s.IndexOf(c.Query["username"] ?? "", StringComparison.OrdinalIgnoreCase) >= 0)).Select(u => JiraData.UserJson(u, c.Base))));
-            On("POST", "rest/api/2/user", CreateUser);
             On("GET", "rest/api/2/mypermissions", c => new JObject { ["permissions"] = new JObject((c.Query["permissions"] ?? "ADMINISTER").Split(',').Select(p =>
                 new JProperty(p, new JObject { ["id"] = p == "ADMINISTER" ? 0 : 10, ["key"] = p, ["name"] = p, ["type"] = p == "ADMINISTER" ? "GLOBAL" : "PROJECT",
                     ["havePermission"] = p != "ADMINISTER" || c.User.Admin }))) });
@@ -292,12 +291,6 @@ namespace JiraServer
             On("POST", "rest/api/2/issue", CreateIssue);
             On("GET", "rest/api/2/issue/*", c => IssueJson(Data.IssueByIdOrKey(c.Args[0]), c.Query, c.Base));
             On("PUT", "rest/api/2/issue/*", UpdateIssue);
-            On("DELETE", "rest/api/2/issue/*", c =>
-            {
-                Issue issue = Data.IssueByIdOrKey(c.Args[0]);
-                Data.Issues.RemoveAll(i => i == issue || i.ParentId == issue.Id);
-                return null;
-            });
             On("GET", "rest/api/2/issue/*/transitions", c =>
             {
                 Issue issue = Data.IssueByIdOrKey(c.Args[0]);
@@ -330,7 +323,6 @@ namespace JiraServer
                 return null;
             });
             On("POST", "rest/api/2/issue/*/attachments", AddAttachments);
-            On("GET", "rest/api/2/attachment/*", c => Data.AttachmentJson(AttachmentById(c.Args[0]), c.Base));
             On("DELETE", "rest/api/2/attachment/*", c =>
             {
                 Attachment attachment = AttachmentById(c.Args[0]);
@@ -348,7 +340,6 @@ namespace JiraServer
                 .Select(b => new JObject { ["id"] = int.Parse(b.Id), ["self"] = c.Base + "rest/agile/1.0/board/" + b.Id, ["name"] = b.Name, ["type"] = b.Type })));
             On("GET", "rest/agile/1.0/board/*/sprint", c => Page(c.Query, Data.Sprints.Where(s => s.BoardId == c.Args[0]).Select(s => JiraData.SprintJson(s, c.Base))));
             On("POST", "rest/agile/1.0/sprint", CreateSprint);
-            On("POST", "rest/agile/1.0/sprint/*", UpdateSprint);
             On("GET", "rest/agile/1.0/issue/*", c =>
             {
                 Issue issue = Data.IssueByIdOrKey(c.Args[0]);
@@ -386,20 +377,6 @@ namespace JiraServer
             return screens;
         }
 
-        private object CreateUser(Call _call)
-        {
-            RequireAdmin(_call);
-            JObject json = _call.Json;
-            string name = (string)json["name"];
-            if (string.IsNullOrWhiteSpace(name) || Data.User(name) != null)
-            {
-                throw new JiraError(400, "A user with that username already exists or the name is empty.", "username");
-            }
-            var user = new Account { Name = name, Password = (string)json["password"] ?? name, Email = (string)json["emailAddress"], DisplayName = (string)json["displayName"] ?? name };
-            Data.Users.Add(user);
-            return Reply.Json(201, JiraData.UserJson(user, _call.Base));
-        }
-
         /// <summary>A project (key of capital letters, unique key and name) with a scrum board.</summary>
         private object CreateProject(Call _call)
         {
@@ -415,7 +392,7 @@ namespace JiraServer
             {
                 throw new JiraError(400, "A project with that name or key already exists.", "projectName");
             }
-            var project = new Project { Id = Data.NextId(), Key = key, Name = name, Lead = (string)json["lead"] ?? _call.User.Name };
+            var project = new Project { Id = Data.NextId(), Key = key, Name = name };
             Data.Projects.Add(project);
             Data.Boards.Add(new Board { Id = Data.NextId(), Name = key + " board", Type = "scrum", ProjectKey = key });
             return Reply.Json(201, new JObject { ["self"] = _call.Base + "rest/api/2/project/" + project.Id, ["id"] = long.Parse(project.Id), ["key"] = key });
@@ -426,7 +403,6 @@ namespace JiraServer
             Project project = Data.ProjectByIdOrKey(_call.Args[0]);
             JObject json = JiraData.ProjectJson(project, _call.Base);
             json["description"] = "";
-            json["lead"] = JiraData.UserJson(Data.User(project.Lead), _call.Base);
             json["components"] = new JArray(project.Components.Select(c => JiraData.NamedJson(c, _call.Base + "rest/api/2/component/")));
             json["versions"] = new JArray(project.Versions.Select(v => JiraData.NamedJson(v, _call.Base + "rest/api/2/version/")));
             json["issueTypes"] = new JArray(Data.IssueTypes.Select(t => JiraData.IssueTypeJson(t, _call.Base)));
@@ -464,15 +440,15 @@ namespace JiraServer
         #region Issues
 
         /// <summary>
-        /// An issue with the asked fields (fields=a,b; *all; -x leaves x out; none asked = all) and
-        /// the asked expansions: schema, names, transitions (transitions.fields), editmeta.
+        /// An issue with the asked fields (fields=a,b; -x leaves x out; none asked = all) and
+        /// the asked expansions: schema, transitions (transitions.fields), editmeta.
         /// </summary>
         private JObject IssueJson(Issue _issue, NameValueCollection _query, string _base)
         {
             string[] asked = (_query["fields"] ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(f => f.Trim()).ToArray();
             string[] expand = (_query["expand"] ?? "").Split(',');
             List<string> positive = asked.Where(f => !f.StartsWith("-")).ToList();
-            IEnumerable<string> selected = positive.Count == 0 && !asked.Contains("-all") || positive.Contains("*all") || positive.Contains("*navigable")
+            IEnumerable<string> selected = positive.Count == 0 && !asked.Contains("-all")
                 ? Data.IssueFieldIds(_issue) : positive.Where(f => Data.FieldById(f) != null && Data.IssueFieldIds(_issue).Contains(f));
             selected = selected.Except(asked.Where(f => f.StartsWith("-")).Select(f => f.Substring(1))).ToList();
 
@@ -483,10 +459,6 @@ namespace JiraServer
             if (expand.Contains("schema"))
             {
                 json["schema"] = new JObject(selected.Select(f => new JProperty(f, JiraData.SchemaJson(Data.FieldById(f)))));
-            }
-            if (expand.Contains("names"))
-            {
-                json["names"] = new JObject(selected.Select(f => new JProperty(f, Data.FieldById(f).Name)));
             }
             if (expand.Contains("transitions"))
             {
@@ -691,26 +663,6 @@ namespace JiraServer
             var sprint = new Sprint { Id = Data.NextId(), Name = (string)json["name"], BoardId = boardId, State = "future" };
             Data.Sprints.Add(sprint);
             return Reply.Json(201, JiraData.SprintJson(sprint, _call.Base));
-        }
-
-        /// <summary>Renames a sprint or moves its state on: future, active, closed.</summary>
-        private object UpdateSprint(Call _call)
-        {
-            Sprint sprint = Data.Sprints.FirstOrDefault(s => s.Id == _call.Args[0]) ?? throw new JiraError(404, "Sprint does not exist");
-            JObject json = _call.Json;
-            string state = (string)json["state"];
-            if (state != null)
-            {
-                string[] states = { "future", "active", "closed" };
-                if (Array.IndexOf(states, state) < Array.IndexOf(states, sprint.State))
-                {
-                    throw new JiraError(400, "A sprint cannot go back from " + sprint.State + " to " + state + ".", "state");
-                }
-                sprint.State = state;
-                sprint.CompleteDate = state == "closed" ? DateTime.Now : (DateTime?)null;
-            }
-            sprint.Name = (string)json["name"] ?? sprint.Name;
-            return JiraData.SprintJson(sprint, _call.Base);
         }
 
         private object MoveToSprint(Call _call, Sprint _sprint)
