@@ -47,7 +47,7 @@ namespace aqua.Tests.Server
         }
 
         [Fact]
-        public void PostsAreWrittenReadAndDeletedPerItem()
+        public void PostsAreWrittenReadEditedAndDeletedPerItem()
         {
             Assert.True(_Server.Login());
             int[] ids = TestItems.Requirements(_Server, "Discussions", 2);
@@ -56,12 +56,29 @@ namespace aqua.Tests.Server
             int postId = discussions.SavePostBaseObject(ids[0], new Post { Content = "First", ContentPlainText = "First" }).Id;
             discussions.SaveNewPostsBaseObject(ids[1], new List<Post> { new Post { Content = "One", ContentPlainText = "One" }, new Post { Content = "Two", ContentPlainText = "Two" } });
 
-            Assert.Equal("First", discussions.GetPostsByBaseObjectId(ids[0]).Single().Content);
+            Post first = discussions.GetPostsByBaseObjectId(ids[0]).Single();
+            Assert.Equal("First", first.Content);
+            Assert.Empty(first.ScreenShots);
+            first.Content = first.ContentPlainText = "First, edited";
+            discussions.SavePostBaseObject(ids[0], first);
+            Assert.Equal("First, edited", discussions.GetPostsByBaseObjectIdWithPagination(ids[0], 0, 10, true).Posts.Single().Content);
             Assert.Equal(new[] { "One", "Two" }, discussions.GetPostsByBaseObjectId(ids[1]).Select(p => p.Content).OrderBy(c => c));
 
             Assert.Throws<System.ArgumentException>(() => discussions.DeletePost(ids[1], postId));
             discussions.DeletePost(ids[0], postId);
             Assert.True(discussions.GetPostsByBaseObjectId(ids[0]).Single().Deleted);
+        }
+
+        [Fact]
+        public void MentionsInPostsAreListedForTheMentionedUser()
+        {
+            Assert.True(_Server.Login());
+            int itemId = TestItems.Requirements(_Server, "Mentions", 1)[0];
+            int userId = _Server.Service<UserManager>("UserManager.soap").GetCurrentUserId();
+            var discussions = _Server.Service<DiscussionManager>("DiscussionManager.soap");
+
+            int postId = discussions.SavePostBaseObject(itemId, new Post { Content = "Hi", ContentPlainText = "Hi", Mentions = new List<PostMention> { new PostMention { User = new User { Id = userId } } } }).Id;
+            Assert.Contains(discussions.GetPostMentionsForUser(userId, true), m => m.Post.Id == postId);
         }
 
         [Fact]
