@@ -1123,7 +1123,6 @@ create table ScreenShot (
     FileExtension text,
     CheckSum text,
     IsCompressed boolean,
-    aquaBaseObject_Id int4,
     InfoCenterItem_Id int4,
     ItemDescription_Id int4,
     Post_Id int4,
@@ -1131,6 +1130,11 @@ create table ScreenShot (
     TestStep_Id int4,
     BlobId uuid,
     primary key (Id)
+    );
+
+create table BaseObjectScreenShot (
+    aquaBaseObject_Id int4 not null,
+    ScreenShot_Id int4 not null
     );
 
 create table Sprint (

@@ -75,19 +75,20 @@ namespace aqua.Tests.Server
         {
             Assert.True(_Server.Login());
             var images = new[] { Guid.NewGuid().ToByteArray(), Guid.NewGuid().ToByteArray() };
-            int[] ids = TestItems.Requirements(_Server, "Screenshots", 2, (i, requirement) =>
+            // The third item shows the first item's image again: the one stored image is listed for both.
+            int[] ids = TestItems.Requirements(_Server, "Screenshots", 3, (i, requirement) =>
             {
                 requirement.Description = @"{\rtf1 Shown {\*\aqualocalscreenshot 0}}";
-                requirement.ScreenShots.Add(new ScreenShot { Image = images[i], CheckSum = HashUtil.GetCorrectMD5Hash(images[i]), FileName = "shot" + i, FileExtension = ".png" });
+                requirement.ScreenShots.Add(new ScreenShot { Image = images[i % 2], CheckSum = HashUtil.GetCorrectMD5Hash(images[i % 2]), FileName = "shot" + i, FileExtension = ".png" });
             });
             var attachments = _Server.Service<AttachmentManager>("AttachmentManager.soap");
 
             IList<ScreenShotInfo> shots = attachments.GetScreenShotInfos(ids.ToList());
             Assert.Equal(2, shots.Count);
-            for (int i = 0; i < 2; i++)
+            for (int i = 0; i < 3; i++)
             {
                 ScreenShotInfo shot = shots.Single(s => s.BaseObjects.Contains(ids[i]));
-                Assert.Equal(images[i], attachments.GetScreenShotImage(shot.Id, shot.CheckSum));
+                Assert.Equal(images[i % 2], attachments.GetScreenShotImage(shot.Id, shot.CheckSum));
             }
             Assert.Throws<ObjectNotFoundException>(() => attachments.GetScreenShotImage(shots[0].Id, shots[1].CheckSum));
         }
