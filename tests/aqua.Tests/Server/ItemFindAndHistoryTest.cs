@@ -85,6 +85,7 @@ namespace aqua.Tests.Server
             IList<DocumentRepositoryItem> items = attachments.GetAvailableDocumentRepositoryItems(projectIds);
             Assert.Equal(projectIds, items.Select(i => i.ProjectId.Value).OrderBy(id => id));
             Assert.All(items, i => Assert.Equal(BitConverter.GetBytes(i.ProjectId.Value), attachments.GetFileData(i.HostedFile.Id)));
+            Assert.All(items, i => Assert.Equal(("Plan " + i.ProjectId + ".txt", 4L), (i.HostedFile.FileName, i.HostedFile.FileSize)));
             Assert.Throws<ObjectNotFoundException>(() => attachments.GetFileData(-1));
         }
 
