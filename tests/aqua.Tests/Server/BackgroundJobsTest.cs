@@ -150,7 +150,8 @@ namespace aqua.Tests.Server
 
         /// <summary>
         /// TestScenarioSchedulingJob (every 5 s, over the minutes since its last run): a schedule due this minute runs
-        /// its scenario if its agent keeps alive; the schedule on an agent that never did is left out.
+        /// its scenario if its agent, or an agent of its pool, keeps alive; the schedule on an agent that never did is
+        /// left out.
         /// </summary>
         [Fact]
         public void ScheduledScenarioRunsOnItsOnlineAgent()
@@ -161,12 +162,14 @@ namespace aqua.Tests.Server
             var scenarios = _Server.Service<TestScenarioManager>("TestScenarioManager.soap");
             var engine = _Server.Service<ProcessEngineManager>("ProcessEngineManager.soap");
             engine.SaveAgentServers(new List<AgentServerBase> { new SingleAgentServer { Name = "Online", ProjectId = folder.Item1 }, new SingleAgentServer { Name = "Offline", ProjectId = folder.Item1 } }, new List<AgentServerBase>());
-            string code = engine.GetAgentServerList(new[] { folder.Item1 }).Single(a => a.Name == "Online").Code;
+            var online = (SingleAgentServer)engine.GetAgentServerList(new[] { folder.Item1 }).Single(a => a.Name == "Online");
+            engine.SaveAgentServers(new List<AgentServerBase> { new AgentServerPool { Name = "Pool", ProjectId = folder.Item1, AgentList = { online } } }, new List<AgentServerBase>());
+            string code = online.Code;
             var scenario = new TestScenario { Name = "Nightly", ProjectId = folder.Item1, ProjectFolderId = folder.Item2 };
             scenario.TestJobs.Add(new TestJob(testCases.GetTestCaseById(testCases.SaveTestCase(new TestCase { Name = "Login", ProjectId = folder.Item1, ProjectFolderId = folder.Item2 }, true), false)));
             int scenarioId = scenarios.SaveTestScenario(scenario, true);
             DateTime due = DateTime.Now.AddMinutes(1);
-            foreach (string agent in new[] { "Online", "Offline" })
+            foreach (string agent in new[] { "Online", "Offline", "Pool" })
             {
                 scenarios.SaveTestScenarioSchedule(new TestScenarioSchedule { Name = "On " + agent, AgentName = agent, StartTime = due }, scenarioId);
             }
@@ -181,7 +184,7 @@ namespace aqua.Tests.Server
             }
             Thread.Sleep(TimeSpan.FromSeconds(6));
 
-            Assert.Equal(new[] { "On Online" }, scenarios.GetTestScenarioExecutionsByTestScenario(scenarioId).Select(e => e.ScheduleName));
+            Assert.Equal(new[] { "On Online", "On Pool" }, scenarios.GetTestScenarioExecutionsByTestScenario(scenarioId).Select(e => e.ScheduleName).OrderBy(n => n));
         }
     }
 }

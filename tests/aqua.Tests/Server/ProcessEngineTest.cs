@@ -7,6 +7,9 @@ using aqua.BusinessLogic.ProcessEngine;
 using aqua.Dto;
 using aqua.Dto.ProcessEngine;
 using aqua.Dto.ProcessEngine.AgentServer;
+using aqua.Dto.ProcessEngine.DataBase;
+using aqua.Dto.ProcessEngine.JMeter;
+using aqua.Dto.ProcessEngine.LoadTest;
 using aqua.Dto.ProcessEngine.Shell;
 using aqua.Dto.TestCases;
 using aqua.Dto.TestScenarios;
@@ -17,8 +20,8 @@ namespace aqua.Tests.Server
 {
     /// <summary>
     /// Agents of a project, as an administrator sets them up, then as the agents use them: login and
-    /// first keep-alive (behind the agent licence), polling their queue through their pool, the
-    /// administrator asking what an agent runs.
+    /// first keep-alive (behind the agent licence; an agent executing shows busy), polling their queue
+    /// through their pool, the administrator asking what an agent runs.
     /// </summary>
     [Collection("Server")]
     public class ProcessEngineTest
@@ -41,11 +44,12 @@ namespace aqua.Tests.Server
             engine.SaveAgentServers(new List<AgentServerBase> { new AgentServerPool { Name = "Pool", ProjectId = projectId, AgentList = agents } }, new List<AgentServerBase>());
 
             var capabilities = new[] { AquaAgentJobTypes.UnixShell, AquaAgentJobTypes.PowerShell };
+            var statuses = new[] { AgentServerExecutionStatus.OK, AgentServerExecutionStatus.Executing };
             for (int i = 0; i < agents.Count; i++)
             {
                 string code = agents[i].Code;
                 engine.LoginAsAgent(code);
-                engine.SendKeepAlive(code, new KeepAlive { AgentCode = code, Capability = capabilities[i] });
+                engine.SendKeepAlive(code, new KeepAlive { AgentCode = code, Capability = capabilities[i], Status = statuses[i] });
                 Assert.Null(engine.GetAndDeleteMessagForAgent(code, typeof(ProcessElementExecution)));
             }
             Assert.Throws<PermissionException>(() => engine.LoginAsAgent("not an agent"));
@@ -53,13 +57,15 @@ namespace aqua.Tests.Server
             engine = _Server.Service<ProcessEngineManager>("ProcessEngineManager.soap");
             var saved = engine.GetAgentServerList(new[] { projectId }).OfType<SingleAgentServer>().OrderBy(a => a.Name).ToList();
             Assert.Equal(capabilities.ToList(), saved.Select(a => a.SupportedType).ToList());
+            Assert.Equal(new List<AgentServerSimpleStatus> { AgentServerSimpleStatus.Idle, AgentServerSimpleStatus.Busy }, saved.Select(a => a.SimpleStatus).ToList());
             Assert.All(saved, a => Assert.Null(engine.GetCurrentlyExecutedTaskForAgent(a.Id)));
         }
 
         /// <summary>
         /// An automated run of a scenario whose test case has two shell steps, handed to the agent that the run
         /// names: the agent polls for each step and reports its result, which AgentMessageQueueJob (every second)
-        /// takes in and moves the run on with; a result sent under another agent's name is refused.
+        /// takes in and moves the run on with; a result sent under another agent's name is refused. While the agent
+        /// reports the first step running, the administrator is told that step as the agent's current task.
         /// </summary>
         [Fact]
         public void AgentRunsAnAutomatedScenarioAndReportsItsResults()
@@ -70,7 +76,8 @@ namespace aqua.Tests.Server
             var scenarios = _Server.Service<TestScenarioManager>("TestScenarioManager.soap");
             var engine = _Server.Service<ProcessEngineManager>("ProcessEngineManager.soap");
             engine.SaveAgentServers(new List<AgentServerBase> { new SingleAgentServer { Name = "Shell", ProjectId = folder.Item1 } }, new List<AgentServerBase>());
-            string code = engine.GetAgentServerList(new[] { folder.Item1 }).Single().Code;
+            AgentServerBase agent = engine.GetAgentServerList(new[] { folder.Item1 }).Single();
+            string code = agent.Code;
             string[] scripts = { "make", "make install" };
             var testCase = new TestCase
             {
@@ -95,6 +102,18 @@ namespace aqua.Tests.Server
                     Thread.Sleep(500);
                 }
                 Assert.Equal(scripts[i], ((UnixShellProcessElement)step.ProcessingElement).ScriptContent);
+                if (i == 0)
+                {
+                    engine.EnqueuePEStatusUpdateMessageToServerNoResponse(code, new ProcessElementStatusUpdate { ProcessElementExecutionId = step.Id, Agent = code, ExecutionStatus = ProcessElementExecutionStatus.Executing });
+                    var admin = _Server.Service<ProcessEngineManager>("ProcessEngineManager.soap");
+                    ExecutedStepInfo task = null;
+                    while ((task = admin.GetCurrentlyExecutedTaskForAgent(agent.Id)) == null && watch.Elapsed < TimeSpan.FromSeconds(30))
+                    {
+                        Thread.Sleep(500);
+                    }
+                    Assert.Equal(new[] { scenarioId, step.TestStepExecution.Id }, new[] { task.TestScenarioId, task.TestStepExecutionId });
+                    engine.LoginAsAgent(code);
+                }
                 var update = new ProcessElementStatusUpdate { ProcessElementExecutionId = step.Id, Agent = code, ExecutionStatus = results[i] };
                 Assert.Throws<PermissionException>(() => engine.EnqueuePEStatusUpdateMessageToServerNoResponse("another agent", update));
                 engine.EnqueuePEStatusUpdateMessageToServerNoResponse(code, update);
@@ -108,6 +127,43 @@ namespace aqua.Tests.Server
             }
             var done = scenarios.GetTestJobExecutionsByTestScenarioExecutionId(scenarioId, executionId).Single();
             Assert.Equal(new List<TestStepExecutionStatus> { TestStepExecutionStatus.Passed, TestStepExecutionStatus.Failed }, scenarios.GetTestJobExecution(done.Id, true, false).ExecutedTestSteps.Select(s => s.Status).ToList());
+        }
+
+        /// <summary>
+        /// A load test run on a pool: its JMeter step waits in the pool's queue until JMeterAgentPoolJob (every
+        /// second) hands it to the pool's agent that runs JMeter.
+        /// </summary>
+        [Fact]
+        public void LoadTestReachesTheAgentOfItsPool()
+        {
+            Assert.True(_Server.Login());
+            var folder = ItemsTest.NewFolder(_Server);
+            var testCases = _Server.Service<TestCaseManager>("TestCaseManager.soap");
+            var scenarios = _Server.Service<TestScenarioManager>("TestScenarioManager.soap");
+            var engine = _Server.Service<ProcessEngineManager>("ProcessEngineManager.soap");
+            engine.SaveAgentServers(new List<AgentServerBase> { new SingleAgentServer { Name = "JMeter", ProjectId = folder.Item1 } }, new List<AgentServerBase>());
+            var agent = (SingleAgentServer)engine.GetAgentServerList(new[] { folder.Item1 }).Single();
+            engine.SaveAgentServers(new List<AgentServerBase> { new AgentServerPool { Name = "Load", ProjectId = folder.Item1, AgentList = { agent } } }, new List<AgentServerBase>());
+            var testCase = new TestCase
+            {
+                Name = "Load", ProjectId = folder.Item1, ProjectFolderId = folder.Item2,
+                TestSteps = new List<TestStep> { new TestStep { Name = "Load", StepType = StepType.Step, ProcessBuildingBlock = new SimpleProcessBuildingBlock { ProcessElement = new JMeterProcessElement { JMXFile = new JMeterDataFile { Name = "plan.jmx", Data = new byte[] { 1 } } } } } }
+            };
+            var scenario = new TestScenario { Name = "Load test", ProjectId = folder.Item1, ProjectFolderId = folder.Item2 };
+            scenario.TestJobs.Add(new TestJob(testCases.GetTestCaseById(testCases.SaveTestCase(testCase, true), false)));
+            int scenarioId = scenarios.SaveTestScenario(scenario, true);
+            engine.LoginAsAgent(agent.Code);
+            engine.SendKeepAlive(agent.Code, new KeepAlive { AgentCode = agent.Code, Capability = AquaAgentJobTypes.JMeter });
+
+            _Server.Service<TestScenarioManager>("TestScenarioManager.soap").ExecuteTestScenarioById(scenarioId, "Load", true);
+            engine.LoginAsAgent(agent.Code);
+            LoadTestProcessElementExecution load = null;
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while ((load = (LoadTestProcessElementExecution)engine.GetAndDeleteMessagForAgent(agent.Code, typeof(LoadTestProcessElementExecution))) == null && watch.Elapsed < TimeSpan.FromSeconds(30))
+            {
+                Thread.Sleep(500);
+            }
+            Assert.Equal("plan.jmx", ((JMeterProcessElement)load.ProcessingElement).JMXFileName);
         }
     }
 }

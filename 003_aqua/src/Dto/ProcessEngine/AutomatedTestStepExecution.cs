@@ -10,7 +10,7 @@ namespace aqua.Dto.ProcessEngine
         /// <summary>The block the step runs; null for a lazy step, which reads it from the test step when it runs.</summary>
         public virtual ProcessBuildingBlock BuildingBlock { get; set; }
         public virtual bool LazyExecution { get; set; }
-        /// <summary>Codes of the agents that ran the step.</summary>
+        /// <summary>Name of the agent that reported the step's status last.</summary>
         public virtual string AgentsUsed { get; set; }
 
         /// <summary>A pending step with something to run.</summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using NHibernate;
 using aqua.Dto.ProcessEngine.AgentServer;
 using aqua.Dto.TestScenarios;
@@ -34,11 +35,16 @@ namespace aqua.Dto.ProcessEngine
             return Array.IndexOf(FinishedStatuses, Status) >= 0;
         }
 
-        /// <summary>Takes over the status and log messages an agent reported.</summary>
+        /// <summary>Takes over the status and log messages an agent reported; the step execution names the reporting agent.</summary>
         public virtual void AddStatusUpdate(ProcessElementStatusUpdate _statusUpdate)
         {
             Status = _statusUpdate.ExecutionStatus;
             LastStatusUpdate = DateTime.Now;
+            var agent = AgentsUsed.FirstOrDefault(a => a.AgentCode == _statusUpdate.Agent);
+            if (agent != null && TestStepExecution is AutomatedTestStepExecution)
+            {
+                ((AutomatedTestStepExecution)TestStepExecution).AgentsUsed = agent.AgentUsed;
+            }
             if (_statusUpdate.ExecutionLogMessages != null)
             {
                 foreach (var message in _statusUpdate.ExecutionLogMessages)

@@ -8,5 +8,7 @@ namespace aqua.Dto.ProcessEngine.AgentServer
         OK,
         Error,
         UnableToConnect,
+        /// <summary>The agent runs an execution (its keep-alives say so).</summary>
+        Executing,
     }
 }

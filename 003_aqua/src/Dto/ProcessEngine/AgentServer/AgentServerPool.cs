@@ -9,6 +9,12 @@ namespace aqua.Dto.ProcessEngine.AgentServer
     {
         public virtual IList<SingleAgentServer> AgentList { get; set; } = new List<SingleAgentServer>();
 
+        /// <summary>Idle when any of its agents is idle, else Busy when any is busy, else NotSet.</summary>
+        public override AgentServerSimpleStatus SimpleStatus
+        {
+            get { return AgentList.Any(a => a.SimpleStatus == AgentServerSimpleStatus.Idle) ? AgentServerSimpleStatus.Idle : AgentList.Any(a => a.SimpleStatus == AgentServerSimpleStatus.Busy) ? AgentServerSimpleStatus.Busy : AgentServerSimpleStatus.NotSet; }
+        }
+
         public override IList<AquaAgentJobTypes> GetSupportedTypes()
         {
             return AgentList == null ? new List<AquaAgentJobTypes>() : AgentList.SelectMany(a => a.GetSupportedTypes()).Distinct().ToList();

@@ -11,10 +11,10 @@ namespace aqua.Dto.ProcessEngine.AgentServer
         /// <summary>Current status from the keep-alives (not stored).</summary>
         public virtual AgentServerStatus Status { get; set; }
 
-        /// <summary>Idle while the agent's keep-alives come (its status is filled from them), else NotSet.</summary>
+        /// <summary>While the agent's keep-alives come (its status is filled from them): Busy when they say it is executing, else Idle; else NotSet.</summary>
         public override AgentServerSimpleStatus SimpleStatus
         {
-            get { return Status == null || Status.Status == AgentServerExecutionStatus.UnableToConnect ? AgentServerSimpleStatus.NotSet : AgentServerSimpleStatus.Idle; }
+            get { return Status == null || Status.Status == AgentServerExecutionStatus.UnableToConnect ? AgentServerSimpleStatus.NotSet : Status.Status == AgentServerExecutionStatus.Executing ? AgentServerSimpleStatus.Busy : AgentServerSimpleStatus.Idle; }
         }
 
         public override IList<AquaAgentJobTypes> GetSupportedTypes()

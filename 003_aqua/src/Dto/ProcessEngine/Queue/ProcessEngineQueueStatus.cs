@@ -7,6 +7,7 @@ namespace aqua.Dto.ProcessEngine.Queue
     {
         Waiting,
         Processing,
-        Queued,
+        /// <summary>A message waiting in a pool's queue for the pool job to hand it out: the same state as Waiting.</summary>
+        Queued = Waiting,
     }
 }
