@@ -1556,6 +1556,7 @@ namespace aqua.SyncJira
 
                     JiraIssue createdJiraIssue = this._RestClient.CreateIssue(jiraIssue);
                     _syncItem.RemoteId = createdJiraIssue.id;
+                    _syncItem.RemoteKey = createdJiraIssue.key;
 
                     // The sync item is saved with the new remote id straight away. A failure in
                     // the later steps then leaves an item that points to the issue that was

@@ -100,8 +100,8 @@ namespace aqua.Tests.Server
             SyncModuleConfiguration sync = SaveSync(syncs, projectId, folderId, "SYN", "admin");
 
             // The first run: both aqua items become Jira tasks (the one in progress moved along the
-            // workflow), the Jira task an aqua item, each with its comments and posts (and the
-            // Jira attachment).
+            // workflow, each sync item with its Jira key), the Jira task an aqua item, each with its
+            // comments and posts (and the Jira attachment).
             Until(() => Jira("GET", "rest/api/2/search?jql=project%3DSYN")["total"].Value<int>() == 3
                 && syncs.GetSyncItems(sync.Id, new[] { 0 }, 10).Count == 3);
             JArray issues = (JArray)Jira("GET", "rest/api/2/search?jql=project%3DSYN&fields=summary,comment,status")["issues"];
@@ -109,6 +109,7 @@ namespace aqua.Tests.Server
             Assert.Equal("In Progress", (string)pushed["fields"]["status"]["name"]);
             Assert.Contains("Post in aqua", (string)pushed["fields"]["comment"]["comments"][0]["body"]);
             string secondKey = (string)issues.Single(i => (string)i["fields"]["summary"] == "Made in aqua 2")["key"];
+            Assert.Equal(secondKey, syncs.GetSyncItems(sync.Id, new[] { 0 }, 10).Single(s => s.LocalId == second.ToString()).RemoteKey);
             int pulledId = int.Parse(syncs.GetSyncItems(sync.Id, new[] { 0 }, 10).Single(s => s.RemoteKey == issueKey).LocalId);
             Requirement pulled = requirements.GetRequirementById(pulledId);
             Assert.Equal("Made in Jira", pulled.Name);
