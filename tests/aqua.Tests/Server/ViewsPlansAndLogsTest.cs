@@ -81,14 +81,17 @@ namespace aqua.Tests.Server
             Assert.True(_Server.Login());
             var dashboards = _Server.Service<DashboardNGManager>("DashboardNGManager.soap");
             int dashboardId = dashboards.SaveDashboard(new aqua.Dto.DashboardNG.DashboardNG { Title = "Team", Widgets = new List<DashboardNGWidget>(), ProjectShares = new List<DashboardNGShareProject>() }).Dashboard.Id;
-            foreach (int position in new[] { 0, 1 })
-            {
-                dashboards.AddWidgetInDashboard(new DashboardNGWidget { DashboardNGId = dashboardId, Type = "HtmlContent", Position = position, Model = "{}" });
-            }
+            int[] widgetIds = new[] { 0, 1, 2 }.Select(position => dashboards.AddWidgetInDashboard(new DashboardNGWidget { DashboardNGId = dashboardId, Type = "HtmlContent", Position = position, Model = "{}" }).Id).ToArray();
 
-            Assert.Equal(new[] { 0, 1 }, dashboards.GetDashboard(dashboardId, true, false, false).Dashboard.Widgets.Select(w => w.Position).OrderBy(p => p));
+            Assert.Equal(new[] { 0, 1, 2 }, dashboards.GetDashboard(dashboardId, true, false, false).Dashboard.Widgets.Select(w => w.Position).OrderBy(p => p));
             Assert.Contains(dashboards.GetDashboardsForUser(), d => d.Dashboard.Title == "Team");
             Assert.Throws<ArgumentConsistencyException>(() => dashboards.SaveDashboard(new aqua.Dto.DashboardNG.DashboardNG { Widgets = new List<DashboardNGWidget>(), ProjectShares = new List<DashboardNGShareProject>() }));
+
+            dashboards.DeleteWidget(widgetIds[1]);
+            dashboards.ReorderWidgets(dashboardId, new[] { new DashboardNGReorderWidget { WidgetId = widgetIds[2], NewPosition = 0 }, new DashboardNGReorderWidget { WidgetId = widgetIds[0], NewPosition = 1 } });
+            Assert.Equal(new[] { widgetIds[2], widgetIds[0] }, dashboards.GetDashboard(dashboardId, true, false, false).Dashboard.Widgets.OrderBy(w => w.Position).Select(w => w.Id));
+            dashboards.DeleteDashboard(dashboardId);
+            Assert.StartsWith("Widget", Assert.Throws<ObjectNotFoundException>(() => dashboards.DeleteWidget(widgetIds[0])).Message);
         }
 
         [Fact]
