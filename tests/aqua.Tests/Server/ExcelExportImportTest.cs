@@ -170,9 +170,10 @@ namespace aqua.Tests.Server
             };
             Assert.False(exportImport.ImportFromFile(settings).ErrorReport.NoErrorInReport);
             settings.ImportFieldsRequirement = new[] { new DisplayNameHolder { Name = "Id", DisplayName = "Id" }, new DisplayNameHolder { Name = "Name", DisplayName = "Name" } };
-            ImportReturnObject imported = exportImport.ImportFromFile(settings);
+            int saved = exportImport.SaveImportSetting(settings);
+            ImportReturnObject imported = exportImport.ImportFromFile(exportImport.GetImportSettings(created.Item1).Single(s => s.Id == saved));
 
-            // The import adds every row as a new item.
+            // The import, with the settings as saved, adds every row as a new item.
             Assert.Equal(3, imported.ImportedRequirementIds.Count);
             Assert.Equal(new[] { "Sheet A", "Sheet A, changed", "Sheet B", "Sheet B", "Sheet C" }, RequirementNames(created.Item1, created.Item2));
         }
