@@ -135,11 +135,6 @@ namespace aqua.BusinessLogic.ServerSide
 				//Split the full name into two parts, the UserArchiveID and the ArchiveFileName (includes "/")
 				string UserArchiveId = archive.FullName.Substring(6, indexOfSeperator - 6);
 
-				//Only include Files that exist inside of a Folder. (DragnDropZip/ObjectId/File.Ext), 
-				//Strips out any files that exist at the root level of the Zip (DragnDropZip/File.Ext) 
-				if (archive.FullName.IndexOfAny(_ZipSeperators, indexOfSeperator + 1) < 0)
-					continue;
-
 				List<ZipArchiveEntry> archiveEntries;
 				// The first entry for an id creates its list, and entries keep their order from
 				// the archive.

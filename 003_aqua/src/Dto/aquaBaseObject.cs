@@ -185,12 +185,13 @@ namespace aqua.Dto
 
         /// <summary>
         /// Attaches the files an import archive holds for this item (the entries listed under the
-        /// item's key, its formatted id in the import sheet). Entries whose name starts with the
+        /// item's formatted id, from its key in the import sheet). Entries whose name starts with the
         /// key are the exported rich texts of the item and are not attached.
         /// </summary>
         public virtual void AddAttachmentsFromArchive(Dictionary<string, List<ZipArchiveEntry>> _archivesByFormattedId, string _key)
         {
             List<ZipArchiveEntry> entries;
+            _key = aqua.Dto.Utils.ImportExportExtensions.GetArchiveKey(_key, ObjectType);
             if (_archivesByFormattedId == null || string.IsNullOrEmpty(_key) || !_archivesByFormattedId.TryGetValue(_key, out entries))
             {
                 return;

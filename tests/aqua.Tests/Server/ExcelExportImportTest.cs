@@ -109,6 +109,32 @@ namespace aqua.Tests.Server
         }
 
         [Fact]
+        public void ExportArchiveImportsBackWithItsRichText()
+        {
+            Assert.True(_Server.Login());
+            var created = CreateProjectWithRequirements();
+            var requirements = _Server.Service<RequirementManager>("RequirementManager.soap");
+            requirements.SaveRequirement(new Requirement { Name = "Rich", Description = "<p>req <b>descr</b></p>", PlainTextDescription = "req descr", ProjectId = created.Item1, ProjectFolderId = created.Item2 }, true);
+            var exportImport = _Server.Service<ExportImportManager>("ExportImportManager.soap");
+            var options = new ImportExportOptions { ProjectId = created.Item1, FolderId = created.Item2, CultureName = "en", IncludeRtfFiles = true };
+            options.ImportExportObjectTypeOptions.Add(new ImportExportObjectTypeOptions
+            {
+                ObjectType = ObjectType.Requirement,
+                GetItemsByFolder = true,
+                Fields = { new ImportExportFieldHolder { Name = "Id", DisplayName = "Id", Index = 0 }, new ImportExportFieldHolder { Name = "Name", DisplayName = "Name", Index = 1 }, new ImportExportFieldHolder { Name = "Description", DisplayName = "Description", Index = 2 } }
+            });
+            var export = (ExportLongRunningTaskInfo)WaitFor(exportImport.CreateExportToFileTask(options));
+            byte[] zip = _Server.Service<AttachmentManager>("AttachmentManager.soap").GetFileFromRepository(export.FileUrl).Item2;
+
+            int importFolderId = _Server.Service<ProjectManager>("ProjectManager.soap").CreateProjectFolder(new ProjectFolder { ProjectId = created.Item1, Name = "Imported" });
+            Assert.Equal(LongRunningTaskStatus.Finished, WaitFor(exportImport.CreateImportFromFileTask(zip, "export.zip", created.Item1, importFolderId, false)).Status);
+
+            var report = new ReportOptions { ProjectId = created.Item1, FolderId = importFolderId, RequirementOptions = new RequirementReportOptions() };
+            int imported = _Server.Service<ReportManager>("ReportManager.soap").GetReport(report).RequirementReport.Requirements.Single().Requirement.Id;
+            Assert.Contains("<b>descr</b>", requirements.GetRequirementById(imported).Description);
+        }
+
+        [Fact]
         public void ExportOptionsReadBackWithTheirFieldLists()
         {
             Assert.True(_Server.Login());

@@ -22,7 +22,7 @@ namespace aqua.Dto.Utils
         /// </summary>
         public static string ReadRtfFromZip(Dictionary<string, List<ZipArchiveEntry>> _archivesByFormattedId, ObjectType _objectType, string _importKey, string _fieldName)
         {
-            return ReadEntry(_archivesByFormattedId, _importKey, "." + _fieldName);
+            return ReadEntry(_archivesByFormattedId, GetArchiveKey(_importKey, _objectType), "." + _fieldName);
         }
 
         /// <summary>
@@ -31,7 +31,17 @@ namespace aqua.Dto.Utils
         /// </summary>
         public static string ReadRtfFromZip(Dictionary<string, List<ZipArchiveEntry>> _archivesByFormattedId, ObjectType _objectType, string _importKey, string _subItemType, int _subItemIndex, string _fieldName)
         {
-            return ReadEntry(_archivesByFormattedId, _importKey, string.Format(".{0}.{1:d3}.{2}", _subItemType, _subItemIndex + 1, _fieldName));
+            return ReadEntry(_archivesByFormattedId, GetArchiveKey(_importKey, _objectType), string.Format(".{0}.{1:d3}.{2}", _subItemType, _subItemIndex + 1, _fieldName));
+        }
+
+        /// <summary>
+        /// The key of an item's entries in an export archive, its formatted id: an import key that
+        /// is the plain id of the Id column (1) gives the formatted id (RQ000001).
+        /// </summary>
+        public static string GetArchiveKey(string _importKey, ObjectType _objectType)
+        {
+            int id;
+            return int.TryParse(_importKey, out id) ? aquaThinBaseObject.FormatId(id, _objectType) : _importKey;
         }
 
         /// <summary>
