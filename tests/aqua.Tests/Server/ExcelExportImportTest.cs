@@ -135,6 +135,26 @@ namespace aqua.Tests.Server
         }
 
         [Fact]
+        public void WorkbookWithItsHeaderBlockImports()
+        {
+            Assert.True(_Server.Login());
+            var created = CreateProjectWithRequirements("Block A", "Block B", "Block C");
+            var exportImport = _Server.Service<ExportImportManager>("ExportImportManager.soap");
+            var options = new ExportOptions
+            {
+                ProjectId = created.Item1, FolderId = created.Item2, CultureName = "en", IncludeHeader = true, ShowDate = true, ShowProjectName = true, ShowUserName = true, IncludeFieldName = true,
+                DefaultExportFileFormat = ExportImportFileFormat.Xls, ExportRequirement = true,
+                RequirementExportFields = new ExportField[] { new ExportPropField { Name = "Id", DisplayName = "Id" }, new ExportPropField { Name = "Name", DisplayName = "Name" } }
+            };
+            byte[] workbook = exportImport.ExportToFile(options).Single().FileData;
+            Assert.Equal("Id", new HSSFWorkbook(new MemoryStream(workbook)).GetSheetAt(0).GetRow(3).GetCell(0).StringCellValue);
+
+            int importFolderId = _Server.Service<ProjectManager>("ProjectManager.soap").CreateProjectFolder(new ProjectFolder { ProjectId = created.Item1, Name = "Imported" });
+            Assert.Equal(LongRunningTaskStatus.Finished, WaitFor(exportImport.CreateImportFromFileTask(workbook, "legacy.xls", created.Item1, importFolderId, false)).Status);
+            Assert.Equal(new[] { "Block A", "Block B", "Block C" }, RequirementNames(created.Item1, importFolderId));
+        }
+
+        [Fact]
         public void ExportOptionsReadBackWithTheirFieldLists()
         {
             Assert.True(_Server.Login());

@@ -139,14 +139,15 @@ namespace aqua.Dto.Utils
 
         /// <summary>
         /// Reads the active sheet of the file into _values (row number -> cell values, from the header
-        /// row on; empty cells as "") and returns the text of the id column header; null if no row has an id column.
-        /// Rows and columns are 1-based.
+        /// row on, which is row 1 there also when rows stand above it; empty cells as "") and returns
+        /// the text of the id column header; null if no row has an id column. Rows and columns are 1-based.
         /// </summary>
         public static string ReadCellValuesFindKeyColumn(XlsFile _xlsFile, Dictionary<int, List<object>> _values)
         {
             int rowCount = _xlsFile.RowCount;
             int colCount = _xlsFile.ColCount;
             string keyColumn = null;
+            int rowsAboveHeader = 0;
             for (int row = 1; row <= rowCount; row++)
             {
                 var cells = new List<object>();
@@ -162,8 +163,9 @@ namespace aqua.Dto.Utils
                         continue;
                     }
                     keyColumn = header.ToString().Trim();
+                    rowsAboveHeader = row - 1;
                 }
-                _values[row] = cells;
+                _values[row - rowsAboveHeader] = cells;
             }
             return keyColumn;
         }
