@@ -257,6 +257,7 @@ create table ChartDefinition (
     FilterExpression text,
     FilterDisplay text,
     UserViewId int4,
+    AdditionalOptions bytea,
     primary key (Id)
     );
 

@@ -75,6 +75,7 @@ namespace aqua.DataAccess.NHibernateSupport
             register("dateonly", new SQLFunctionTemplate(NHibernateUtil.Date, "dateadd(dd, 0, datediff(dd, 0, ?1))"));
             register("datalength", new StandardSQLFunction("datalength", NHibernateUtil.Int32));
             register("week", new SQLFunctionTemplate(NHibernateUtil.Int32, "datepart(isowk, ?1)"));
+            register("monthonly", new SQLFunctionTemplate(NHibernateUtil.Date, "dateadd(mm, datediff(mm, 0, ?1), 0)"));
             register("fts_match", new SQLFunctionTemplate(NHibernateUtil.Int32, "(case when contains(?1, ?2) then 1 else 0 end)"));
         }
 

@@ -15,7 +15,7 @@ namespace aqua.DataAccess.NHibernateSupport
     /// <summary>
     /// PostgreSQL dialect of the server ("aqua.DataAccess.NHibernateSupport.PostgresExtendedDialect,
     /// aquaDataAccess" in hibernate.cfg-postgres.xml). It registers the query functions the filter
-    /// and data fetch HQL uses (dateonly, datalength, year, month, day, week, str, fts_match),
+    /// and data fetch HQL uses (dateonly, datalength, year, month, day, week, monthonly, str, fts_match),
     /// builds the row locking query, like matching with escaping and the full text search
     /// (to_tsvector / to_tsquery with the 'simple' configuration and prefix matching).
     /// </summary>
@@ -31,6 +31,8 @@ namespace aqua.DataAccess.NHibernateSupport
             RegisterFunction("day", new SQLFunctionTemplate(NHibernateUtil.Int32, "cast(extract(day from ?1) as integer)"));
             // ISO weeks: Monday first, week 1 holds the first Thursday (the numbering the filter code uses).
             RegisterFunction("week", new SQLFunctionTemplate(NHibernateUtil.Int32, "cast(extract(week from ?1) as integer)"));
+            // The month of a date as its first day (the month scale of the charts).
+            RegisterFunction("monthonly", new SQLFunctionTemplate(NHibernateUtil.Date, "cast(date_trunc('month', ?1) as date)"));
             RegisterFunction("str", new SQLFunctionTemplate(NHibernateUtil.String, "cast(?1 as varchar)"));
             RegisterFunction("fts_match", new SQLFunctionTemplate(NHibernateUtil.Int32,
                 "(case when to_tsvector('simple', coalesce(cast(?1 as text), '')) @@ to_tsquery('simple', ?2) then 1 else 0 end)"));

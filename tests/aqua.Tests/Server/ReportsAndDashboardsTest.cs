@@ -9,6 +9,7 @@ using aqua.Dto.Reports.Plugins;
 using aqua.Dto.Reports.Store;
 using aqua.Dto.Requirements;
 using aqua.Dto.Tree;
+using aqua.Dto.UserView;
 using aqua.Exceptions;
 using Xunit;
 
@@ -115,6 +116,23 @@ namespace aqua.Tests.Server
 
             dashboard.ProjectId = 0;
             Assert.ThrowsAny<Exception>(() => dashboards.SaveDashboardDefinition(dashboard));
+        }
+
+        [Fact]
+        public void GalleryChartByMonthKeepsItsScale()
+        {
+            Assert.True(_Server.Login());
+            var created = CreateProjectWithRequirements("Month chart " + Guid.NewGuid(), "Created A", "Created B");
+            var dashboards = _Server.Service<DashboardManager>("DashboardManager.soap");
+            var chart = new GalleryChartDefinition { ProjectId = created.Item1, OwnerId = _Server.Service<UserManager>("UserManager.soap").GetCurrentUserId(), ObjectType = ObjectType.Requirement, GroupByProperty = "DateCreatedDateTime" };
+            chart.AdditionalOptions[ChartSwitch.GroupByScale.ToString()] = ChartScaleDateTime.Month.ToString();
+            dashboards.SaveChartInGallery(chart);
+
+            GalleryChartDefinition read = dashboards.GetGalleryChartsForProject(created.Item1).Single();
+            Assert.Equal("Month", read.GetAdditionalOptionValue(ChartSwitch.GroupByScale.ToString()));
+            OneDimensionalDataElement month = ((OneDimensionalChartData)dashboards.GetChartData(read, created.Item1, created.Item2, RecursiveOperation.Recursively)).Data.Single();
+            Assert.Equal(new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1), month.Value);
+            Assert.Equal(2, month.Count);
         }
     }
 }
