@@ -257,6 +257,7 @@ create table ChartDefinition (
     FilterExpression text,
     FilterDisplay text,
     UserViewId int4,
+    AdditionalOptions bytea,
     primary key (Id)
     );
 
@@ -565,15 +566,19 @@ create table ImportSettings (
     IgnoreIncorrectRow boolean,
     ImportRequirement boolean,
     RequirementWorkSheet bytea,
+    ImportFieldsRequirement bytea,
     RequirementImportKey text,
     ImportDefect boolean,
     DefectWorkSheet bytea,
+    ImportFieldsDefect bytea,
     DefectImportKey text,
     ImportTestCase boolean,
     TestCaseWorkSheet bytea,
+    ImportFieldsTestCase bytea,
     TestCaseImportKey text,
     ImportTestScenario boolean,
     TestScenarioWorkSheet bytea,
+    ImportFieldsTestScenario bytea,
     TestScenarioImportKey text,
     primary key (Id)
     );

@@ -109,6 +109,52 @@ namespace aqua.Tests.Server
         }
 
         [Fact]
+        public void ExportArchiveImportsBackWithItsRichText()
+        {
+            Assert.True(_Server.Login());
+            var created = CreateProjectWithRequirements();
+            var requirements = _Server.Service<RequirementManager>("RequirementManager.soap");
+            requirements.SaveRequirement(new Requirement { Name = "Rich", Description = "<p>req <b>descr</b></p>", PlainTextDescription = "req descr", ProjectId = created.Item1, ProjectFolderId = created.Item2 }, true);
+            var exportImport = _Server.Service<ExportImportManager>("ExportImportManager.soap");
+            var options = new ImportExportOptions { ProjectId = created.Item1, FolderId = created.Item2, CultureName = "en", IncludeRtfFiles = true };
+            options.ImportExportObjectTypeOptions.Add(new ImportExportObjectTypeOptions
+            {
+                ObjectType = ObjectType.Requirement,
+                GetItemsByFolder = true,
+                Fields = { new ImportExportFieldHolder { Name = "Id", DisplayName = "Id", Index = 0 }, new ImportExportFieldHolder { Name = "Name", DisplayName = "Name", Index = 1 }, new ImportExportFieldHolder { Name = "Description", DisplayName = "Description", Index = 2 } }
+            });
+            var export = (ExportLongRunningTaskInfo)WaitFor(exportImport.CreateExportToFileTask(options));
+            byte[] zip = _Server.Service<AttachmentManager>("AttachmentManager.soap").GetFileFromRepository(export.FileUrl).Item2;
+
+            int importFolderId = _Server.Service<ProjectManager>("ProjectManager.soap").CreateProjectFolder(new ProjectFolder { ProjectId = created.Item1, Name = "Imported" });
+            Assert.Equal(LongRunningTaskStatus.Finished, WaitFor(exportImport.CreateImportFromFileTask(zip, "export.zip", created.Item1, importFolderId, false)).Status);
+
+            var report = new ReportOptions { ProjectId = created.Item1, FolderId = importFolderId, RequirementOptions = new RequirementReportOptions() };
+            int imported = _Server.Service<ReportManager>("ReportManager.soap").GetReport(report).RequirementReport.Requirements.Single().Requirement.Id;
+            Assert.Contains("<b>descr</b>", requirements.GetRequirementById(imported).Description);
+        }
+
+        [Fact]
+        public void WorkbookWithItsHeaderBlockImports()
+        {
+            Assert.True(_Server.Login());
+            var created = CreateProjectWithRequirements("Block A", "Block B", "Block C");
+            var exportImport = _Server.Service<ExportImportManager>("ExportImportManager.soap");
+            var options = new ExportOptions
+            {
+                ProjectId = created.Item1, FolderId = created.Item2, CultureName = "en", IncludeHeader = true, ShowDate = true, ShowProjectName = true, ShowUserName = true, IncludeFieldName = true,
+                DefaultExportFileFormat = ExportImportFileFormat.Xls, ExportRequirement = true,
+                RequirementExportFields = new ExportField[] { new ExportPropField { Name = "Id", DisplayName = "Id" }, new ExportPropField { Name = "Name", DisplayName = "Name" } }
+            };
+            byte[] workbook = exportImport.ExportToFile(options).Single().FileData;
+            Assert.Equal("Id", new HSSFWorkbook(new MemoryStream(workbook)).GetSheetAt(0).GetRow(3).GetCell(0).StringCellValue);
+
+            int importFolderId = _Server.Service<ProjectManager>("ProjectManager.soap").CreateProjectFolder(new ProjectFolder { ProjectId = created.Item1, Name = "Imported" });
+            Assert.Equal(LongRunningTaskStatus.Finished, WaitFor(exportImport.CreateImportFromFileTask(workbook, "legacy.xls", created.Item1, importFolderId, false)).Status);
+            Assert.Equal(new[] { "Block A", "Block B", "Block C" }, RequirementNames(created.Item1, importFolderId));
+        }
+
+        [Fact]
         public void ExportOptionsReadBackWithTheirFieldLists()
         {
             Assert.True(_Server.Login());
@@ -170,9 +216,10 @@ namespace aqua.Tests.Server
             };
             Assert.False(exportImport.ImportFromFile(settings).ErrorReport.NoErrorInReport);
             settings.ImportFieldsRequirement = new[] { new DisplayNameHolder { Name = "Id", DisplayName = "Id" }, new DisplayNameHolder { Name = "Name", DisplayName = "Name" } };
-            ImportReturnObject imported = exportImport.ImportFromFile(settings);
+            int saved = exportImport.SaveImportSetting(settings);
+            ImportReturnObject imported = exportImport.ImportFromFile(exportImport.GetImportSettings(created.Item1).Single(s => s.Id == saved));
 
-            // The import adds every row as a new item.
+            // The import, with the settings as saved, adds every row as a new item.
             Assert.Equal(3, imported.ImportedRequirementIds.Count);
             Assert.Equal(new[] { "Sheet A", "Sheet A, changed", "Sheet B", "Sheet B", "Sheet C" }, RequirementNames(created.Item1, created.Item2));
         }
