@@ -4,6 +4,7 @@ using System.Linq;
 using aqua.BusinessLogic;
 using aqua.Dto;
 using aqua.Dto.ProcessEngine;
+using aqua.Dto.ProcessEngine.Shell;
 using aqua.Dto.Requirements;
 using aqua.Dto.TestCases;
 using aqua.Dto.Tree;
@@ -77,6 +78,22 @@ namespace aqua.Tests.Server
             scripts.DeleteScript(scriptIds[0], false);
             Assert.Throws<ObjectNotFoundException>(() => defects.GetDefectById(defectIds[1]));
             Assert.Throws<ObjectNotFoundException>(() => scripts.GetScriptById(scriptIds[0]));
+        }
+
+        [Fact]
+        public void ScriptsKeepTheirContent()
+        {
+            Assert.True(_Server.Login());
+            var folder = NewFolder(_Server);
+            var scripts = _Server.Service<ScriptManager>("ScriptManager.soap");
+            Func<string, SimpleProcessBuildingBlock> block = content => new SimpleProcessBuildingBlock { ProcessElement = new UnixShellProcessElement { ScriptContent = content } };
+            int[] ids = { scripts.SaveScript(new Script { Name = "Shell", ProjectId = folder.Item1, ProjectFolderId = folder.Item2, ProcessBuildingBlock = block("echo one") }, null, null, null, true),
+                scripts.SaveScript(new Script { Name = "Empty", ProjectId = folder.Item1, ProjectFolderId = folder.Item2 }, null, null, null, true) };
+
+            Script empty = scripts.GetScriptByIdStartEditMode(ids[1]);
+            empty.ProcessBuildingBlock = block("echo two");
+            scripts.SaveScript(empty, null, null, null, true);
+            Assert.Equal(new[] { "echo one", "echo two" }, ids.Select(id => ((UnixShellProcessElement)scripts.GetScriptById(id).ProcessBuildingBlock.ProcessElement).ScriptContent));
         }
 
         [Fact]
