@@ -102,7 +102,6 @@ create table Script (
 
 create table TestCase (
     Id int4 not null,
-    TestDataSetVersion bytea,
     ExecutionDefaults_Id int4,
     HasVariables boolean,
     HasMindMap boolean,

@@ -71,6 +71,22 @@ namespace aqua.Tests.Server
         }
 
         [Fact]
+        public void StaleCopiesAreNotSaved()
+        {
+            Assert.True(_Server.Login());
+            var requirements = _Server.Service<RequirementManager>("RequirementManager.soap");
+            int id = NewRequirements(ItemsTest.NewFolder(_Server), "Shared")[0];
+            Requirement stale = requirements.GetRequirementById(id);
+            Requirement fresh = requirements.GetRequirementByIdStartEditMode(id);
+
+            fresh.Name = "Saved first";
+            requirements.SaveRequirement(fresh, true);
+            stale.Name = "Saved stale";
+            Assert.Throws<ObjectModifiedInBetweenException>(() => requirements.SaveRequirement(stale, true));
+            Assert.Equal("Saved first", requirements.GetRequirementById(id).Name);
+        }
+
+        [Fact]
         public void ItemsAreUpdatedCopiedAndDeleted()
         {
             Assert.True(_Server.Login());
