@@ -54,7 +54,7 @@ create table BaseObject (
     LastModified timestamp,
     DateCreated timestamp,
     CustomOrder int8,
-    Guid uuid,
+    Guid text,
     Sprint_Id int4,
     Status int4,
     ItemVersion int4,

@@ -113,7 +113,7 @@ namespace aqua.Dto
             Version = 0;
             OperationNumber = 0;
             SubOperationNumber = 0;
-            Guid = Guid.NewGuid();
+            Guid = System.Guid.NewGuid().ToString();
             InRecycleBin = false;
             HasNotification = false;
             HasDependency = false;

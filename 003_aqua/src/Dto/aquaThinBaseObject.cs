@@ -124,7 +124,7 @@ namespace aqua.Dto
 
         public virtual long CustomOrder { get; set; }
 
-        public virtual Guid Guid { get; set; }
+        public virtual string Guid { get; set; } = System.Guid.NewGuid().ToString();
 
         [Property(PropertyType = AquaElementPropertyType.Sprint)]
         [History(PropertyType = HistoryPropertyType.Sprint, IncludeDiff = true)]

@@ -52,6 +52,19 @@ namespace aqua.Tests.Server
         }
 
         [Fact]
+        public void ItemsAreFoundByTheirGuid()
+        {
+            Assert.True(_Server.Login());
+            int[] ids = TestItems.Requirements(_Server, "Guids", 2);
+            var requirements = _Server.Service<RequirementManager>("RequirementManager.soap");
+            string[] guids = ids.Select(id => requirements.GetRequirementById(id).Guid).ToArray();
+
+            Assert.Equal(ids, guids.Select(guid => _Server.Service<BaseObjectManager>("BaseObjectManager.soap").GetIdForBaseObjectGUID(guid)));
+            Dependency dependency = _Server.Service<DependencyManager>("DependencyManager.soap").CreateDependencyByGUID(guids[0], guids[1], DependencyType.Duplication);
+            Assert.Equal(new[] { ids[0], ids[1] }, new[] { dependency.ItemA.Id, dependency.ItemB.Id });
+        }
+
+        [Fact]
         public void RelationsToExternalItemsAreMadeReadAndDeleted()
         {
             Assert.True(_Server.Login());

@@ -5,6 +5,7 @@ using System.Threading;
 using aqua.BusinessLogic;
 using aqua.Dto;
 using aqua.Dto.BaseObject;
+using aqua.Dto.Customization;
 using aqua.Dto.Requirements;
 using aqua.Dto.TestCases;
 using aqua.Dto.TestScenarios;
@@ -84,6 +85,23 @@ namespace aqua.Tests.Server
             stale.Name = "Saved stale";
             Assert.Throws<ObjectModifiedInBetweenException>(() => requirements.SaveRequirement(stale, true));
             Assert.Equal("Saved first", requirements.GetRequirementById(id).Name);
+        }
+
+        [Fact]
+        public void NewVersionsAreFoundByTheirItemVersion()
+        {
+            Assert.True(_Server.Login());
+            var folder = ItemsTest.NewFolder(_Server);
+            var projects = _Server.Service<ProjectManager>("ProjectManager.soap");
+            var items = _Server.Service<BaseObjectManager>("BaseObjectManager.soap");
+            ProjectTemplate template = projects.GetTemplateForEdit(folder.Item1, 0, 0, out _);
+            template.ItemVersionFieldValueSet = new FieldValueSet { PropertyName = "ItemVersion", FieldValues = { new FieldValue { Id = 9201, Name = "1.0" }, new FieldValue { Id = 9202, Name = "2.0", Position = 1 } } };
+            projects.SaveProjectTemplateNoWorkflowChanges(template);
+            int[] ids = NewRequirements(folder, "First", "Second");
+
+            items.CreateNewVersionsOfObjects(folder.Item1, new List<int> { ids[0] }, 9202, null);
+            int newVersion = projects.GetProjectFolderContent(folder.Item1, folder.Item2, false, false).Single(item => item.Id != ids[0] && item.Name == "First").Id;
+            Assert.Equal(new Dictionary<int, int> { { ids[0], newVersion } }, items.GetBaseObjectsWithParticularNewVersion(folder.Item1, ids, 9202));
         }
 
         [Fact]
