@@ -54,7 +54,7 @@ create table BaseObject (
     LastModified timestamp,
     DateCreated timestamp,
     CustomOrder int8,
-    Guid uuid,
+    Guid text,
     Sprint_Id int4,
     Status int4,
     ItemVersion int4,
@@ -102,7 +102,6 @@ create table Script (
 
 create table TestCase (
     Id int4 not null,
-    TestDataSetVersion bytea,
     ExecutionDefaults_Id int4,
     HasVariables boolean,
     HasMindMap boolean,
