@@ -24,10 +24,13 @@ select setval(pg_get_serial_sequence('role', 'id'), 3);
 
 -- The default project template (IsDefault), which a new project gets a copy of: one item type
 -- template each for requirements, test cases, test scenarios, defects and scripts (ObjectTypeId
--- as in ObjectType), with no value sets or custom fields and an empty web layout, and the test
--- job execution template (as TestJobExecutionTemplateMigrator names the one it adds).
+-- as in ObjectType), with an empty status value set (read by the status-filtered item lists), no
+-- other value sets or custom fields and an empty web layout, and the test job execution template
+-- (as TestJobExecutionTemplateMigrator names the one it adds). The status set is a new
+-- FieldValueSet as the mapping's Serializable type stores it (BinaryFormatter).
 insert into BaseObjectTemplate (Id, ObjectTypeId, LayoutWebJSON) values
     (1, 3, '[]'), (2, 1, '[]'), (3, 4, '[]'), (4, 2, '[]'), (5, 5, '[]');
+update BaseObjectTemplate set StatusFieldValueSet = decode('0001000000ffffffff01000000000000000c020000003b617175612c2056657273696f6e3d302e302e302e302c2043756c747572653d6e65757472616c2c205075626c69634b6579546f6b656e3d6e756c6c050100000024617175612e44746f2e437573746f6d697a6174696f6e2e4669656c6456616c756553657405000000133c49643e6b5f5f4261636b696e674669656c64193c556e6971756549643e6b5f5f4261636b696e674669656c64153c4e616d653e6b5f5f4261636b696e674669656c641d3c50726f70657274794e616d653e6b5f5f4261636b696e674669656c641c3c4669656c6456616c7565733e6b5f5f4261636b696e674669656c64000101010308830153797374656d2e436f6c6c656374696f6e732e47656e657269632e4c69737460315b5b617175612e44746f2e437573746f6d697a6174696f6e2e4669656c6456616c75652c20617175612c2056657273696f6e3d302e302e302e302c2043756c747572653d6e65757472616c2c205075626c69634b6579546f6b656e3d6e756c6c5d5d02000000000000000a0a0a09030000000403000000830153797374656d2e436f6c6c656374696f6e732e47656e657269632e4c69737460315b5b617175612e44746f2e437573746f6d697a6174696f6e2e4669656c6456616c75652c20617175612c2056657273696f6e3d302e302e302e302c2043756c747572653d6e65757472616c2c205075626c69634b6579546f6b656e3d6e756c6c5d5d03000000065f6974656d73055f73697a65085f76657273696f6e04000023617175612e44746f2e437573746f6d697a6174696f6e2e4669656c6456616c75655b5d0200000008080904000000000000000000000007040000000001000000000000000421617175612e44746f2e437573746f6d697a6174696f6e2e4669656c6456616c7565020000000b', 'hex');
 select setval(pg_get_serial_sequence('baseobjecttemplate', 'id'), 5);
 insert into TestJobExecutionTemplate (Id, Name) values (1, 'TestJobExecution');
 select setval(pg_get_serial_sequence('testjobexecutiontemplate', 'id'), 1);

@@ -115,6 +115,16 @@ namespace aqua.Tests.Server
             Assert.Equal(2, _Projects.GetProjectFolderContent(projectId, a, false, true).Count);
             FolderContentResponse content = _Projects.GetProjectFolderContent(ObjectType.Requirement, new FolderContentRequest { ProjectId = projectId, FolderId = a, Recursive = true });
             Assert.Equal(new[] { "One", "Two" }, content.Items.Select(i => i.Item.Name).OrderBy(n => n));
+
+            // moved to another project, the folder leaves its source behind empty and is deleted there
+            int otherId = _Projects.CreateProject(Unique("Folders"), 0, false, false).ProjectId;
+            var polling = _Server.Service<PollingManager>("PollingManager.soap");
+            string move = _Projects.MoveProjectFolderBetweenProjects(projectId, a, otherId, 0).Guid;
+            WaitFor(() => polling.GetLongRunningTaskStatus(move) != LongRunningTaskStatus.Running);
+            Assert.Equal(LongRunningTaskStatus.Succeeded, polling.GetLongRunningTaskStatus(move));
+            Assert.Empty(_Projects.GetProjectFolderNamesByParent(0, projectId));
+            Assert.Equal(new[] { "A2" }, _Projects.GetProjectFolderNamesByParent(0, otherId));
+            Assert.Equal(2, Requirements(otherId, 0));
         }
 
         [Fact]
@@ -189,6 +199,8 @@ namespace aqua.Tests.Server
             BaseObjectDataFetchResult page = _Projects.GetItemsInProject(request);
             Assert.Equal(2, page.TotalCount);
             Assert.Equal(new[] { "Two" }, page.Items.Select(i => i.Name));
+            // the new project's (seeded) template hides no status
+            Assert.Equal(2, _Projects.GetItemsInProjectStatusFiltered(request).TotalCount);
             // the status-filtered form leaves out the items of the statuses hidden in the backlog
             ProjectTemplate template = _Projects.GetTemplateForEdit(first, 0, 0, out _);
             template.RequirementTemplate.StatusFieldValueSet = template.TestCaseTemplate.StatusFieldValueSet = template.DefectTemplate.StatusFieldValueSet =

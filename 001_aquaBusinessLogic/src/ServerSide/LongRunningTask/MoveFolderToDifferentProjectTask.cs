@@ -19,7 +19,7 @@ namespace aqua.BusinessLogic.ServerSide.LongRunningTask
     /// <summary>
     /// Moves a folder subtree into another project. It copies the folder structure under the
     /// destination folder, moves each folder's objects into its copy, then deletes the source
-    /// folder. Both source and destination folders stay blocked while the task runs.
+    /// folder. Both source and destination folders stay blocked until the source folder is deleted.
     /// </summary>
     public class MoveFolderToDifferentProjectTask : LongRunningTask
     {
@@ -189,6 +189,9 @@ namespace aqua.BusinessLogic.ServerSide.LongRunningTask
                         OperationLog.PrepareLogAdminProjectFolderMove(new ServerOperationLogManager.StaticOperationLogUserResolver(_InitiatorUserId),
                             dstSrcProject.CustomerId, dstSrcProject.Id, dstProject.Id, dstName, srcName));
 
+                    // The task releases its own registration before deleting the source folder,
+                    // which refuses any blocked folder.
+                    LongRunningTaskDeleteFolderBlocker.Instance.RemoveFolder(Guid);
                     // False when the source folder still holds items. The task then ends as
                     // CompletedWithIssues rather than Failed.
                     isSrcFolderDeleted = ServerProjectManager.DeleteProjectFolder(_SrcFolderId, srcSrcProject.CustomerId, null, true);
@@ -208,10 +211,6 @@ namespace aqua.BusinessLogic.ServerSide.LongRunningTask
                     GetTaskInfo().SetFinalStatus(LongRunningTaskStatus.CompletedWithIssues, tasksCompleted, tasksTotal, _TasksFailed: default(int), LongRunningTaskMessageId.Warning__SourceFolderStillHasElements_T);
                     _Log.DebugFormat("{0}: Successfully moved folder {1} from project {2} into folder {3} in project {4} but the source folder still contains items and has not been deleted", Guid, _SrcFolderId, _SrcProjectId, _DstFolderId, _DstProjectId);
                 }
-
-                // The registration is released on every exit path: here on success, in the loop on
-                // abort, and in the catch on failure.
-                LongRunningTaskDeleteFolderBlocker.Instance.RemoveFolder(Guid);
             }
             catch (Exception ex)
             {
