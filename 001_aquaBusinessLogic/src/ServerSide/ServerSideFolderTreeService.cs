@@ -15,8 +15,8 @@ namespace aqua.BusinessLogic.ServerSide
     public class ServerSideFolderTreeService : IFolderTreeService
     {
         /// <summary>
-        /// The folder's parents from the nearest up to the top level; empty for a top-level folder
-        /// or the project root (0).
+        /// The folder's parents from the nearest up to the top level, then the project root (0);
+        /// empty for the project root itself.
         /// </summary>
         public IList<int> GetParentFolderIds(int _projectId, int _folderId)
         {
@@ -25,7 +25,7 @@ namespace aqua.BusinessLogic.ServerSide
                 return new List<int>();
             }
             CachedProjectTree tree = ProjectTreeCache.Instance.GetCachedProjectTree(_projectId);
-            return tree != null ? tree.GetParentFolders(_folderId) : new List<int>();
+            return tree != null ? tree.GetParentFolders(_folderId).Concat(new[] { 0 }).ToList() : new List<int>();
         }
 
         /// <summary>

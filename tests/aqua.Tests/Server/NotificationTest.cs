@@ -7,6 +7,7 @@ using System.Linq;
 using System.Threading;
 using aqua.BusinessLogic;
 using aqua.Dto;
+using aqua.Dto.Notification;
 using aqua.Dto.Requirements;
 using aqua.Dto.RightsManagement;
 using aqua.Dto.Tree;
@@ -19,8 +20,9 @@ namespace aqua.Tests.Server
 {
     /// <summary>
     /// E-mail notifications as the server's jobs send them (NotificationRoutingJob, NotificationSendingJob) to the
-    /// SMTP server that App.config names, served here by netDumbster: a custom e-mail, and the change of an item's
-    /// CC list, mailed with the default template to the users it adds.
+    /// SMTP server that App.config names, served here by netDumbster: a custom e-mail, the change of an item's CC
+    /// list, mailed with the default template to the users it adds, and later changes to its CC list and by a folder
+    /// rule to the users of the whole project.
     /// </summary>
     [Collection("Server")]
     public class NotificationTest
@@ -58,15 +60,16 @@ namespace aqua.Tests.Server
             return _Projects.CreateProject("Notifications " + Guid.NewGuid().ToString("N"), 0, false, false).ProjectId;
         }
 
-        /// <summary>Waits for the sending job to deliver the number of mails (it runs every 3 s).</summary>
-        private static IList<SmtpMessage> Received(SimpleSmtpServer _smtp, int _count)
+        /// <summary>Waits for the sending job to deliver the number of mails whose subject holds the text (it runs every 3 s).</summary>
+        private static IList<SmtpMessage> Received(SimpleSmtpServer _smtp, int _count, string _subject = "")
         {
+            Func<IList<SmtpMessage>> mails = () => _smtp.ReceivedEmail.Where(m => m.Subject.Contains(_subject)).ToList();
             var watch = Stopwatch.StartNew();
-            while (_smtp.ReceivedEmailCount < _count && watch.Elapsed < TimeSpan.FromSeconds(30))
+            while (mails().Count < _count && watch.Elapsed < TimeSpan.FromSeconds(30))
             {
                 Thread.Sleep(200);
             }
-            return _smtp.ReceivedEmail.ToList();
+            return mails();
         }
 
         /// <summary>A setting of the tests' config file (System.Web, once used in this AppDomain, hides it from ConfigurationManager.AppSettings under Mono).</summary>
@@ -113,9 +116,33 @@ namespace aqua.Tests.Server
                 Assert.Equal(users.Select(u => u.Id).OrderBy(id => id), _Notifications.GetBaseObjectNotificationRules(new[] { requirementId }).Select(r => r.OwnerUserId).OrderBy(id => id));
                 Assert.ThrowsAny<Exception>(() => _Notifications.ModifyCCListForBaseObjects(new[] { -1 }, users.Select(u => u.Id).ToList(), null));
 
-                IList<SmtpMessage> mails = Received(smtp, 2).Where(m => m.Subject.Contains(name)).ToList();
+                IList<SmtpMessage> mails = Received(smtp, 2, "changed: " + name);
                 Assert.Equal(users.Select(u => u.Email).OrderBy(e => e), mails.Select(m => m.ToAddresses.Single().Address).OrderBy(e => e));
-                Assert.All(mails, m => Assert.Contains("changed", m.Subject));
+
+                // a later change of the item reaches its CC list
+                var requirements = _Server.Service<RequirementManager>("RequirementManager.soap");
+                Requirement edited = requirements.GetRequirementByIdStartEditMode(requirementId);
+                edited.Name = name + " renamed";
+                requirements.SaveRequirement(edited, true);
+                mails = Received(smtp, 2, "changed: " + edited.Name);
+                Assert.Equal(users.Select(u => u.Email).OrderBy(e => e), mails.Select(m => m.ToAddresses.Single().Address).OrderBy(e => e));
+            }
+        }
+
+        [Fact]
+        public void UsersOfTheWholeProjectAreMailedByItsFolderRule()
+        {
+            int projectId = CreateProject();
+            IList<User> users = CreateUsers(_Server, projectId);
+            _Notifications.SaveDefaultFolderNotificationRules(projectId, new[] { new FolderNotificationRule { ProjectId = projectId, Scope = FolderNotificationScope.Requirement, FilterType = NotificationFilterType.Always, Recursive = true } });
+            int folderId = _Projects.CreateProjectFolder(new ProjectFolder { ProjectId = projectId, Name = "Folder" });
+            string name = "Created " + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+            using (SimpleSmtpServer smtp = StartSmtp())
+            {
+                _Server.Service<RequirementManager>("RequirementManager.soap").SaveRequirement(new Requirement { Name = name, ProjectId = projectId, ProjectFolderId = folderId }, true);
+                IList<SmtpMessage> mails = Received(smtp, 2, "created: " + name);
+                Assert.Equal(users.Select(u => u.Email).OrderBy(e => e), mails.Select(m => m.ToAddresses.Single().Address).OrderBy(e => e));
             }
         }
     }
