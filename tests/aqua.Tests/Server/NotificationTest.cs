@@ -134,7 +134,7 @@ namespace aqua.Tests.Server
         {
             int projectId = CreateProject();
             IList<User> users = CreateUsers(_Server, projectId);
-            _Notifications.SaveDefaultFolderNotificationRules(projectId, new[] { new FolderNotificationRule { ProjectId = projectId, Scope = FolderNotificationScope.Requirement, FilterType = NotificationFilterType.Always, Recursive = true } });
+            _Notifications.SaveDefaultFolderNotificationRules(projectId, new[] { new FolderNotificationRule { ProjectId = projectId, Scope = FolderNotificationScope.Requirement, FilterType = NotificationFilterType.Always, Recursive = true, IgnoreIfOwnerAction = true } });
             int folderId = _Projects.CreateProjectFolder(new ProjectFolder { ProjectId = projectId, Name = "Folder" });
             string name = "Created " + Guid.NewGuid().ToString("N").Substring(0, 8);
 
