@@ -342,7 +342,7 @@ namespace DevExpress.XtraEditors
 
         public SpinEdit()
         {
-            _numeric = new NumericUpDown { Minimum = decimal.MinValue, Maximum = decimal.MaxValue };
+            _numeric = new SpinBox { Minimum = decimal.MinValue, Maximum = decimal.MaxValue };
             _numeric.ValueChanged += (s, e) =>
             {
                 if (!UpdatingDisplay)
@@ -382,6 +382,35 @@ namespace DevExpress.XtraEditors
         {
             decimal value = Value;
             _numeric.Value = Math.Min(_numeric.Maximum, Math.Max(_numeric.Minimum, value));
+        }
+
+        /// <summary>
+        /// The typed text is the edit value once the editor validates, before its bindings read it
+        /// (the inner control would take it only after the focus has left).
+        /// </summary>
+        protected override void OnValidating(CancelEventArgs e)
+        {
+            ChangeEditValue(_numeric.Value, true);
+            base.OnValidating(e);
+        }
+
+        /// <summary>
+        /// Its spin buttons take the focus when clicked, as the editor's do, so the editor
+        /// validates when the focus leaves it.
+        /// </summary>
+        private class SpinBox : NumericUpDown
+        {
+            public override void UpButton()
+            {
+                Focus();
+                base.UpButton();
+            }
+
+            public override void DownButton()
+            {
+                Focus();
+                base.DownButton();
+            }
         }
 
         protected override void ApplyProperties()

@@ -322,8 +322,13 @@ namespace aqua.Tests.Server
                             {
                                 Next(wizard);
                             }
-                            Enter(ClientUi.Field<SpinEdit>(Page<WizardJiraPage9Completion>(wizard), "_SpinEditInterval"), 120);
-                            ClientUi.Button(wizard, "Finish").PerformClick();
+                            // The interval nudged by its spin button, then typed over and left by Tab.
+                            var interval = ClientUi.Field<SpinEdit>(Page<WizardJiraPage9Completion>(wizard), "_SpinEditInterval");
+                            ClientUi.Click(interval, new System.Drawing.Point(interval.Width - 5, 4));
+                            ClientUi.Key(wizard, Keys.End);
+                            ClientUi.Type(wizard, "\b\b120");
+                            ClientUi.Key(wizard, Keys.Tab);
+                            ClientUi.Click(ClientUi.Button(wizard, "Finish"));
                         });
                         ClickOnSync(browser, name, "_WindowsUIButtonEditSync");
                     }

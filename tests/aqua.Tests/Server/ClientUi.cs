@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
@@ -135,6 +136,63 @@ namespace aqua.Tests.Server
                 _shown.Add(f.Text);
                 Button(f, _button).PerformClick();
             });
+        }
+
+        /// <summary>
+        /// Clicks with the mouse on a control (at a point of it, its middle by default), where it
+        /// is seen inside its window: the press and release go to the control under the pointer,
+        /// which takes the focus first (its window is not activated under Xvfb, with no window
+        /// manager) and then acts as on a real click.
+        /// </summary>
+        public static void Click(Control _control, Point? _at = null)
+        {
+            Form form = _control.FindForm();
+            Point screen = _control.PointToScreen(_at ?? new Point(_control.Width / 2, _control.Height / 2));
+            Control target = form.ClientRectangle.Contains(form.PointToClient(screen)) ? form : null;
+            for (Control child = target; child != null; child = child.GetChildAtPoint(child.PointToClient(screen), GetChildAtPointSkip.Invisible))
+            {
+                target = child;
+            }
+            if (target == null || (target != _control && !_control.Contains(target)))
+            {
+                throw new InvalidOperationException("'" + _control.Text + "' is not seen inside its window there");
+            }
+            if (target.CanSelect)
+            {
+                target.Focus();
+            }
+            Point point = target.PointToClient(screen);
+            IntPtr at = (IntPtr)((point.Y << 16) | (point.X & 0xFFFF));
+            Send(target, 0x201, (IntPtr)1, at);
+            Send(target, 0x202, IntPtr.Zero, at);
+        }
+
+        /// <summary>Presses a key in the control of the form that has the focus (Tab moves it on).</summary>
+        public static void Key(Control _form, Keys _key)
+        {
+            Send(Focused(_form), 0x100, (IntPtr)_key, IntPtr.Zero);
+        }
+
+        /// <summary>Types the text into the control of the form that has the focus.</summary>
+        public static void Type(Control _form, string _text)
+        {
+            foreach (char c in _text)
+            {
+                Send(Focused(_form), 0x102, (IntPtr)c, IntPtr.Zero);
+            }
+        }
+
+        private static Control Focused(Control _form) => All<Control>(_form).Last(c => c.Focused);
+
+        /// <summary>A window message as the message loop hands it on: keys first through the pre-processing (dialog keys).</summary>
+        private static void Send(Control _target, int _msg, IntPtr _wParam, IntPtr _lParam)
+        {
+            Message message = Message.Create(_target.Handle, _msg, _wParam, _lParam);
+            if (_msg < 0x200 && _target.PreProcessControlMessage(ref message) == PreProcessControlState.MessageProcessed)
+            {
+                return;
+            }
+            typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(_target, new object[] { message });
         }
 
         /// <summary>The button (or panel button) of a form with the given text.</summary>
