@@ -80,10 +80,10 @@ namespace aquaSyncConfiguration.Forms
             //
             // _PanelButtons
             //
+            this._PanelButtons.Size = new Size(700, 42);
             this._PanelButtons.Controls.Add(this._SimpleButtonSave);
             this._PanelButtons.Controls.Add(this._SimpleButtonCancel);
             this._PanelButtons.Dock = DockStyle.Bottom;
-            this._PanelButtons.Height = 42;
             //
             // FormCopySyncConfiguration
             //

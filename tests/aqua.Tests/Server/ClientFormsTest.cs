@@ -275,9 +275,12 @@ namespace aqua.Tests.Server
                             Choose(ClientUi.Field<ImageComboBoxEdit>(content, "_ComboBoxAquaUser"), ServerFixture.UserName);
                             // The copy still has the name of its original.
                             refused = !save.Enabled;
-                            Enter(ClientUi.Field<TextEdit>(content, "_TextEditSyncName"), copy);
+                            ClientUi.Click(ClientUi.Field<TextEdit>(content, "_TextEditSyncName"));
+                            ClientUi.Key(dialog, Keys.End);
+                            ClientUi.Type(dialog, new string('\b', name.Length) + copy);
+                            ClientUi.Key(dialog, Keys.Tab);
                             ClientUi.WaitFor(() => save.Enabled);
-                            save.PerformClick();
+                            ClientUi.Click(save);
                         });
                         ClickOnSync(browser, name, "_WindowsUIButtonCopySync");
                         Assert.Contains(copy, Rows(browser));
