@@ -1020,6 +1020,9 @@ namespace DevExpress.XtraGrid.Views.Grid
             {
                 _editingCombo = combo;
                 _editingRepository = repository;
+                // Mono's combo cell looks for the shown text among the entries, which are items: the
+                // editor starts on the row's entry, so leaving it without a choice keeps that value.
+                combo.SelectedItem = repository.Items.GetItem(GetRecordValue(_rows[Grid.CurrentCell.RowIndex], column));
                 _editingComboIndex = combo.SelectedIndex;
                 combo.DrawMode = DrawMode.OwnerDrawFixed;
                 combo.DrawItem += EditingComboDrawItem;

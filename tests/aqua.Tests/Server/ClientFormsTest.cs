@@ -206,10 +206,14 @@ namespace aqua.Tests.Server
                             ClientUi.AnswerMessageBox("OK", shown);
                             Choose(ClientUi.Field<ImageComboBoxEdit>(project, "_ComboBoxAquaUser"), ServerFixture.UserName);
                             // Jira project, field and value mappings as the wizard suggests them.
-                            for (int page = 4; page <= 8; page++)
+                            for (int page = 4; page <= 7; page++)
                             {
                                 Next(wizard);
                             }
+                            // A value's drop-down opened and left without a choice keeps the value it had.
+                            DataGridView values = Grid(ClientUi.Field<Control>(Page<WizardJiraPage7Dictionaries>(wizard), "_GridControlDictionaryMapping"));
+                            ClientUi.Click(values, values.GetCellDisplayRectangle(1, 0, false).Location + new System.Drawing.Size(20, 8));
+                            ClientUi.Click(ClientUi.Button(wizard, "Next >"));
                             var completion = Page<WizardJiraPage9Completion>(wizard);
                             Button finish = ClientUi.Button(wizard, "Finish");
                             Enter(ClientUi.Field<TextEdit>(completion, "_TextEditSyncName"), taken);
