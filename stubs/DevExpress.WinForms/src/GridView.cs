@@ -448,7 +448,8 @@ namespace DevExpress.XtraGrid.Views.Grid
         private object GetRecordValue(int record, GridColumn column)
         {
             object row = _list[record];
-            if (column.UnboundType != UnboundColumnType.Bound)
+            // An unbound column named as a field of the rows shows that field, as the grid does.
+            if (column.UnboundType != UnboundColumnType.Bound && TypeDescriptor.GetProperties(row)[column.FieldName ?? string.Empty] == null)
             {
                 CustomColumnDataEventArgs e = new CustomColumnDataEventArgs(column, record, row, null, true);
                 CustomUnboundColumnData?.Invoke(this, e);

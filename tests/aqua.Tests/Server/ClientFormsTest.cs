@@ -325,10 +325,15 @@ namespace aqua.Tests.Server
                             }
                             Assert.StartsWith("Project EDT", ClientUi.Field<ImageComboBoxEdit>(project, "_ComboBoxEditJiraProject").Text);
                             Assert.Equal(name, ClientUi.Field<ImageComboBoxEdit>(project, "_ComboBoxAquaProject").Text);
-                            for (int page = 4; page <= 8; page++)
+                            for (int page = 4; page <= 6; page++)
                             {
                                 Next(wizard);
                             }
+                            // Each row of the field mappings names its Jira field.
+                            var mappings = Page<WizardJiraPage6FieldMappings>(wizard);
+                            Assert.Contains("Assignee (assignee)", Enumerable.Range(0, Grid(mappings).RowCount).Select(row => Cell(mappings, row, "Jira Field")));
+                            Next(wizard);
+                            Next(wizard);
                             // The interval nudged by its spin button, then typed over and left by Tab.
                             var interval = ClientUi.Field<SpinEdit>(Page<WizardJiraPage9Completion>(wizard), "_SpinEditInterval");
                             ClientUi.Click(interval, new System.Drawing.Point(interval.Width - 5, 4));

@@ -43,6 +43,14 @@ namespace aquaSyncConfiguration.Do.Jira
 
         public string JiraFieldName { get; private set; }
 
+        /// <summary>
+        /// What the field mapping page's "Jira Field" column shows: the field's name and id.
+        /// </summary>
+        public string JiraFieldNameId
+        {
+            get { return JiraFieldName + " (" + JiraFieldId + ")"; }
+        }
+
         public JiraFieldCategory FieldCategory { get; set; }
 
         public bool JiraFieldReadOnly { get; set; }
