@@ -448,7 +448,8 @@ namespace DevExpress.XtraGrid.Views.Grid
         private object GetRecordValue(int record, GridColumn column)
         {
             object row = _list[record];
-            if (column.UnboundType != UnboundColumnType.Bound)
+            // An unbound column named as a field of the rows shows that field, as the grid does.
+            if (column.UnboundType != UnboundColumnType.Bound && TypeDescriptor.GetProperties(row)[column.FieldName ?? string.Empty] == null)
             {
                 CustomColumnDataEventArgs e = new CustomColumnDataEventArgs(column, record, row, null, true);
                 CustomUnboundColumnData?.Invoke(this, e);
@@ -1020,6 +1021,9 @@ namespace DevExpress.XtraGrid.Views.Grid
             {
                 _editingCombo = combo;
                 _editingRepository = repository;
+                // Mono's combo cell looks for the shown text among the entries, which are items: the
+                // editor starts on the row's entry, so leaving it without a choice keeps that value.
+                combo.SelectedItem = repository.Items.GetItem(GetRecordValue(_rows[Grid.CurrentCell.RowIndex], column));
                 _editingComboIndex = combo.SelectedIndex;
                 combo.DrawMode = DrawMode.OwnerDrawFixed;
                 combo.DrawItem += EditingComboDrawItem;

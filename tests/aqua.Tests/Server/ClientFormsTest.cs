@@ -206,10 +206,14 @@ namespace aqua.Tests.Server
                             ClientUi.AnswerMessageBox("OK", shown);
                             Choose(ClientUi.Field<ImageComboBoxEdit>(project, "_ComboBoxAquaUser"), ServerFixture.UserName);
                             // Jira project, field and value mappings as the wizard suggests them.
-                            for (int page = 4; page <= 8; page++)
+                            for (int page = 4; page <= 7; page++)
                             {
                                 Next(wizard);
                             }
+                            // A value's drop-down opened and left without a choice keeps the value it had.
+                            DataGridView values = Grid(ClientUi.Field<Control>(Page<WizardJiraPage7Dictionaries>(wizard), "_GridControlDictionaryMapping"));
+                            ClientUi.Click(values, values.GetCellDisplayRectangle(1, 0, false).Location + new System.Drawing.Size(20, 8));
+                            ClientUi.Click(ClientUi.Button(wizard, "Next >"));
                             var completion = Page<WizardJiraPage9Completion>(wizard);
                             Button finish = ClientUi.Button(wizard, "Finish");
                             Enter(ClientUi.Field<TextEdit>(completion, "_TextEditSyncName"), taken);
@@ -275,9 +279,12 @@ namespace aqua.Tests.Server
                             Choose(ClientUi.Field<ImageComboBoxEdit>(content, "_ComboBoxAquaUser"), ServerFixture.UserName);
                             // The copy still has the name of its original.
                             refused = !save.Enabled;
-                            Enter(ClientUi.Field<TextEdit>(content, "_TextEditSyncName"), copy);
+                            ClientUi.Click(ClientUi.Field<TextEdit>(content, "_TextEditSyncName"));
+                            ClientUi.Key(dialog, Keys.End);
+                            ClientUi.Type(dialog, new string('\b', name.Length) + copy);
+                            ClientUi.Key(dialog, Keys.Tab);
                             ClientUi.WaitFor(() => save.Enabled);
-                            save.PerformClick();
+                            ClientUi.Click(save);
                         });
                         ClickOnSync(browser, name, "_WindowsUIButtonCopySync");
                         Assert.Contains(copy, Rows(browser));
@@ -318,12 +325,22 @@ namespace aqua.Tests.Server
                             }
                             Assert.StartsWith("Project EDT", ClientUi.Field<ImageComboBoxEdit>(project, "_ComboBoxEditJiraProject").Text);
                             Assert.Equal(name, ClientUi.Field<ImageComboBoxEdit>(project, "_ComboBoxAquaProject").Text);
-                            for (int page = 4; page <= 8; page++)
+                            for (int page = 4; page <= 6; page++)
                             {
                                 Next(wizard);
                             }
-                            Enter(ClientUi.Field<SpinEdit>(Page<WizardJiraPage9Completion>(wizard), "_SpinEditInterval"), 120);
-                            ClientUi.Button(wizard, "Finish").PerformClick();
+                            // Each row of the field mappings names its Jira field.
+                            var mappings = Page<WizardJiraPage6FieldMappings>(wizard);
+                            Assert.Contains("Assignee (assignee)", Enumerable.Range(0, Grid(mappings).RowCount).Select(row => Cell(mappings, row, "Jira Field")));
+                            Next(wizard);
+                            Next(wizard);
+                            // The interval nudged by its spin button, then typed over and left by Tab.
+                            var interval = ClientUi.Field<SpinEdit>(Page<WizardJiraPage9Completion>(wizard), "_SpinEditInterval");
+                            ClientUi.Click(interval, new System.Drawing.Point(interval.Width - 5, 4));
+                            ClientUi.Key(wizard, Keys.End);
+                            ClientUi.Type(wizard, "\b\b120");
+                            ClientUi.Key(wizard, Keys.Tab);
+                            ClientUi.Click(ClientUi.Button(wizard, "Finish"));
                         });
                         ClickOnSync(browser, name, "_WindowsUIButtonEditSync");
                     }
