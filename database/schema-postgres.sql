@@ -1127,17 +1127,37 @@ create table ScreenShot (
     FileExtension text,
     CheckSum text,
     IsCompressed boolean,
-    InfoCenterItem_Id int4,
-    ItemDescription_Id int4,
-    Post_Id int4,
-    TestJobExecution_Id int4,
-    TestStep_Id int4,
     BlobId uuid,
     primary key (Id)
     );
 
 create table BaseObjectScreenShot (
     aquaBaseObject_Id int4 not null,
+    ScreenShot_Id int4 not null
+    );
+
+create table InfoCenterItemScreenShot (
+    InfoCenterItem_Id int4 not null,
+    ScreenShot_Id int4 not null
+    );
+
+create table ItemDescriptionScreenShot (
+    ItemDescription_Id int4 not null,
+    ScreenShot_Id int4 not null
+    );
+
+create table PostScreenShot (
+    Post_Id int4 not null,
+    ScreenShot_Id int4 not null
+    );
+
+create table TestJobExecutionScreenShot (
+    TestJobExecution_Id int4 not null,
+    ScreenShot_Id int4 not null
+    );
+
+create table TestStepScreenShot (
+    TestStep_Id int4 not null,
     ScreenShot_Id int4 not null
     );
 

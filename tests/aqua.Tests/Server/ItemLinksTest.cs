@@ -4,6 +4,7 @@ using System.Linq;
 using aqua.BusinessLogic;
 using aqua.Dto;
 using aqua.Dto.Attachments;
+using aqua.Dto.Discussions;
 using aqua.Dto.Relations;
 using aqua.Dto.Requirements;
 using aqua.Dto.Tree;
@@ -104,6 +105,19 @@ namespace aqua.Tests.Server
                 Assert.Equal(images[i % 2], attachments.GetScreenShotImage(shot.Id, shot.CheckSum));
             }
             Assert.Throws<ObjectNotFoundException>(() => attachments.GetScreenShotImage(shots[0].Id, shots[1].CheckSum));
+        }
+
+        [Fact]
+        public void ScreenShotInPostsOfTwoItemsIsListedForBoth()
+        {
+            Assert.True(_Server.Login());
+            byte[] image = Guid.NewGuid().ToByteArray();
+            int[] ids = TestItems.Requirements(_Server, "Post screenshots", 2);
+            var discussions = _Server.Service<DiscussionManager>("DiscussionManager.soap");
+
+            foreach (int id in ids)
+                discussions.SavePostBaseObject(id, new Post { Content = @"{\rtf1 See {\*\aqualocalscreenshot 0}}", ContentPlainText = "See", ScreenShots = new List<ScreenShotInfo> { new ScreenShot { Image = image, CheckSum = HashUtil.GetCorrectMD5Hash(image), FileName = "shot", FileExtension = ".png" } } });
+            Assert.All(ids, id => Assert.Equal(HashUtil.GetCorrectMD5Hash(image), discussions.GetPostsByBaseObjectId(id).Single().ScreenShots.Single().CheckSum));
         }
     }
 
