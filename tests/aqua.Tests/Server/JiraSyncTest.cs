@@ -136,6 +136,30 @@ namespace aqua.Tests.Server
         }
 
         [Fact]
+        public void PulledIssueBringsBothItsComments()
+        {
+            Assert.True(_Server.Login());
+            var discussions = _Server.Service<DiscussionManager>("DiscussionManager.soap");
+            var syncs = _Server.Service<SyncConfigurationManager>("SyncConfigurationManager.soap");
+            int folderId;
+            int projectId = NewProjects("COM", out folderId);
+            string issueKey = (string)Jira("POST", "rest/api/2/issue", new JObject { ["fields"] = new JObject {
+                ["project"] = new JObject { ["key"] = "COM" }, ["issuetype"] = new JObject { ["id"] = "3" }, ["summary"] = "Two comments" } })["key"];
+            string commentId = (string)Jira("POST", "rest/api/2/issue/" + issueKey + "/comment", new JObject { ["body"] = "First comment" })["id"];
+            SyncModuleConfiguration sync = SaveSync(syncs, projectId, folderId, "COM", "admin");
+            Until(() => syncs.GetSyncItems(sync.Id, new[] { 0 }, 10).Count == 1);
+            int pulledId = int.Parse(syncs.GetSyncItems(sync.Id, new[] { 0 }, 10).Single().LocalId);
+
+            // A next pass pulls the edited comment onto the post it made (read, and given the
+            // comment's mentions anew) and the new comment as a second post.
+            Jira("PUT", "rest/api/2/issue/" + issueKey + "/comment/" + commentId, new JObject { ["body"] = "First comment, edited" });
+            Jira("POST", "rest/api/2/issue/" + issueKey + "/comment", new JObject { ["body"] = "Second comment" });
+            Until(() => discussions.GetPostsByBaseObjectId(pulledId).Count == 2 || syncs.GetLatestSyncHistoryEntries(sync.Id, 5).Any());
+            Assert.Empty(syncs.GetLatestSyncHistoryEntries(sync.Id, 5));
+            Assert.Equal(new[] { "First comment, edited", "Second comment" }, discussions.GetPostsByBaseObjectId(pulledId).Select(p => p.ContentPlainText.Trim()).OrderBy(c => c));
+        }
+
+        [Fact]
         public void PausedSyncRestsActivatedResumesDeletedStops()
         {
             Assert.True(_Server.Login());
