@@ -6,6 +6,8 @@ using aqua.BusinessLogic;
 using aqua.Dto;
 using aqua.Dto.BaseObject;
 using aqua.Dto.Customization;
+using aqua.Dto.ProcessEngine;
+using aqua.Dto.ProcessEngine.Shell;
 using aqua.Dto.Requirements;
 using aqua.Dto.TestCases;
 using aqua.Dto.TestScenarios;
@@ -138,6 +140,42 @@ namespace aqua.Tests.Server
             Assert.Equal(new[] { "One", "Two" }, testCases.GetTestCaseById(testCaseId, true).TestSteps.Select(s => s.Name));
             Assert.Equal(new[] { copies["Steps"] }, scenarios.GetTestScenarioById(copies["Suite"]).TestJobs.Select(j => j.TestCaseId));
             Assert.Equal(new[] { testCaseId }, scenarios.GetTestScenarioById(scenarioId).TestJobs.Select(j => j.TestCaseId));
+        }
+
+        [Fact]
+        public void CopiedScriptsAreEditedWithoutTheirOriginals()
+        {
+            Assert.True(_Server.Login());
+            var folder = ItemsTest.NewFolder(_Server);
+            var scripts = _Server.Service<ScriptManager>("ScriptManager.soap");
+            int target = _Server.Service<ProjectManager>("ProjectManager.soap").CreateProjectFolder(new ProjectFolder { ProjectId = folder.Item1, Name = "Copies" });
+            int id = scripts.SaveScript(new Script { Name = "Shell", ProjectId = folder.Item1, ProjectFolderId = folder.Item2, ProcessBuildingBlock = new SimpleProcessBuildingBlock { ProcessElement = new UnixShellProcessElement { ScriptContent = "echo one" } } }, null, null, null, true);
+
+            _Server.Service<BaseObjectManager>("BaseObjectManager.soap").CopyObjects(new List<int> { id }, folder.Item1, target, folder.Item1, null, null);
+            Script copy = scripts.GetScriptByIdStartEditMode(_Server.Service<ProjectManager>("ProjectManager.soap").GetProjectFolderContent(folder.Item1, target, false, false).Single().Id);
+            ((UnixShellProcessElement)copy.ProcessBuildingBlock.ProcessElement).ScriptContent = "echo copy";
+            scripts.SaveScript(copy, null, null, null, true);
+            Assert.Equal(new[] { "echo one", "echo copy" }, new[] { id, copy.Id }.Select(i => ((UnixShellProcessElement)scripts.GetScriptById(i).ProcessBuildingBlock.ProcessElement).ScriptContent));
+        }
+
+        [Fact]
+        public void CopiedTestCasesAreEditedWithoutTheirOriginals()
+        {
+            Assert.True(_Server.Login());
+            var folder = ItemsTest.NewFolder(_Server);
+            var testCases = _Server.Service<TestCaseManager>("TestCaseManager.soap");
+            int target = _Server.Service<ProjectManager>("ProjectManager.soap").CreateProjectFolder(new ProjectFolder { ProjectId = folder.Item1, Name = "Copies" });
+            int id = testCases.SaveTestCase(new TestCase
+            {
+                Name = "Steps", ProjectId = folder.Item1, ProjectFolderId = folder.Item2,
+                TestSteps = new List<TestStep> { new TestStep { Name = "Shell", ProcessBuildingBlock = new SimpleProcessBuildingBlock { ProcessElement = new UnixShellProcessElement { ScriptContent = "echo step" } } } }
+            }, true);
+
+            _Server.Service<BaseObjectManager>("BaseObjectManager.soap").CopyObjects(new List<int> { id }, folder.Item1, target, folder.Item1, null, null);
+            TestCase copy = testCases.GetTestCaseByIdStartEditMode(_Server.Service<ProjectManager>("ProjectManager.soap").GetProjectFolderContent(folder.Item1, target, false, false).Single().Id, true);
+            ((UnixShellProcessElement)copy.TestSteps[0].ProcessBuildingBlock.ProcessElement).ScriptContent = "echo step copy";
+            testCases.SaveTestCase(copy, true);
+            Assert.Equal(new[] { "echo step", "echo step copy" }, new[] { id, copy.Id }.Select(i => ((UnixShellProcessElement)testCases.GetTestCaseById(i, true).TestSteps[0].ProcessBuildingBlock.ProcessElement).ScriptContent));
         }
 
         [Fact]

@@ -52,6 +52,14 @@ namespace aqua.Dto.ProcessEngine
             RevisionGuid = System.Guid.NewGuid().ToString();
         }
 
+        /// <summary>An unsaved copy of this block for a copy or new version of its script or test step.</summary>
+        public virtual object CreateTransientCopy()
+        {
+            var copy = (ProcessBuildingBlock)MemberwiseClone();
+            copy.Id = 0;
+            return copy;
+        }
+
         /// <summary>A frozen, unsaved copy of this block for executions and history.</summary>
         public virtual object CreateHistorizedCopy(ISession _session)
         {

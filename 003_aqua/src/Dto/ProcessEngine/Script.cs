@@ -16,5 +16,12 @@ namespace aqua.Dto.ProcessEngine
         /// <summary>The agent job type of the script's element.</summary>
         public virtual AquaAgentJobTypes Technology { get; set; }
         public virtual bool HasMindMap { get; set; }
+
+        /// <summary>A copy gets a block of its own, so the block stays with this script.</summary>
+        public override void OnCreatingCopy(User _user)
+        {
+            base.OnCreatingCopy(_user);
+            ProcessBuildingBlock = (SimpleProcessBuildingBlock)ProcessBuildingBlock?.CreateTransientCopy();
+        }
     }
 }

@@ -61,6 +61,18 @@ namespace aqua.Dto.ProcessEngine
             }
         }
 
+        /// <summary>The copy holds an unsaved copy of the element.</summary>
+        public override object CreateTransientCopy()
+        {
+            var copy = (SimpleProcessBuildingBlock)base.CreateTransientCopy();
+            if (ProcessElement != null)
+            {
+                copy.ProcessElement = (ProcessElement)ProcessElement.CreateTransientCopy();
+                copy.ProcessElement.ParentBuildingBlock = copy;
+            }
+            return copy;
+        }
+
         /// <summary>The copy holds a historized copy of the element.</summary>
         public override object CreateHistorizedCopy(ISession _session)
         {

@@ -57,12 +57,16 @@ namespace aqua.Dto.TestCases
 
         /// <summary>
         /// An unsaved step with the same content, for a copy of its test case; the pictures stay
-        /// with this step.
+        /// with this step. A block of its own (not a script's) is copied as well.
         /// </summary>
         public virtual TestStep GetTransientCopy()
         {
             TestStep copy = (TestStep)MemberwiseClone();
             copy.Id = 0;
+            if (ScriptId == 0)
+            {
+                copy.ProcessBuildingBlock = (SimpleProcessBuildingBlock)ProcessBuildingBlock?.CreateTransientCopy();
+            }
             copy.ScreenShots = new List<ScreenShotInfo>();
             return copy;
         }

@@ -8,5 +8,13 @@ namespace aqua.Dto.ProcessEngine.JMeter
         public virtual int Id { get; set; }
         public virtual string Name { get; set; }
         public virtual byte[] Data { get; set; }
+
+        /// <summary>An unsaved copy of this file, for a copy of its element.</summary>
+        public virtual JMeterDataFile GetTransientCopy()
+        {
+            var copy = (JMeterDataFile)MemberwiseClone();
+            copy.Id = 0;
+            return copy;
+        }
     }
 }

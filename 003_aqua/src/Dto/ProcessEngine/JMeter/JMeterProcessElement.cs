@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using NHibernate;
 
 namespace aqua.Dto.ProcessEngine.JMeter
@@ -32,6 +33,15 @@ namespace aqua.Dto.ProcessEngine.JMeter
         {
             NHibernateUtil.Initialize(JMXFile);
             NHibernateUtil.Initialize(DataFiles);
+        }
+
+        /// <summary>The copy holds unsaved copies of the files.</summary>
+        public override object CreateTransientCopy()
+        {
+            var copy = (JMeterProcessElement)base.CreateTransientCopy();
+            copy.JMXFile = JMXFile?.GetTransientCopy();
+            copy.DataFiles = DataFiles?.Select(file => file.GetTransientCopy()).ToList();
+            return copy;
         }
     }
 }

@@ -21,6 +21,14 @@ namespace aqua.Dto.ProcessEngine.Ranorex
             NHibernateUtil.Initialize(Scripts);
         }
 
+        /// <summary>The copy holds unsaved copies of the files.</summary>
+        public override object CreateTransientCopy()
+        {
+            var copy = (RanorexProcessElement)base.CreateTransientCopy();
+            copy.Scripts = Scripts?.Select(file => file.GetTransientCopy()).ToList();
+            return copy;
+        }
+
         /// <summary>Consecutive Ranorex steps run as one Ranorex task on one agent.</summary>
         public override bool SupportsGrouppedExecution
         {

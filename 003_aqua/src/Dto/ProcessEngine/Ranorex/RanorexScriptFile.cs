@@ -41,5 +41,13 @@ namespace aqua.Dto.ProcessEngine.Ranorex
         {
             return FileName?.Replace('\\', Path.DirectorySeparatorChar).Replace('/', Path.DirectorySeparatorChar);
         }
+
+        /// <summary>An unsaved copy of this file, for a copy of its element.</summary>
+        public virtual RanorexScriptFile GetTransientCopy()
+        {
+            var copy = (RanorexScriptFile)MemberwiseClone();
+            copy.Id = 0;
+            return copy;
+        }
     }
 }

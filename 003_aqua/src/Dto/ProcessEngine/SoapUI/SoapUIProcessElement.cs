@@ -30,5 +30,13 @@ namespace aqua.Dto.ProcessEngine.SoapUI
         {
             NHibernateUtil.Initialize(Files);
         }
+
+        /// <summary>The copy holds unsaved copies of the files.</summary>
+        public override object CreateTransientCopy()
+        {
+            var copy = (SoapUIProcessElement)base.CreateTransientCopy();
+            copy.Files = Files?.Select(file => file.GetTransientCopy()).ToList();
+            return copy;
+        }
     }
 }
