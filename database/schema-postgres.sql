@@ -744,15 +744,10 @@ create table PostMention (
     primary key (Id)
     );
 
-create table ProcessBuildingBlock (
+create table ProcessElement (
     Id serial,
     Historized boolean,
     RevisionGuid text,
-    primary key (Id)
-    );
-
-create table ProcessElement (
-    Id int4 not null,
     Description text,
     ParentBuildingBlock_Id int4,
     primary key (Id)
@@ -762,6 +757,11 @@ create table DatabaseProcessElement (
     Id int4 not null,
     Query text,
     Connection_Id int4,
+    primary key (Id)
+    );
+
+create table ProcessBuildingBlock (
+    Id int4 not null,
     primary key (Id)
     );
 
@@ -862,6 +862,15 @@ create table ProcessElementExecution (
     TestJobExecution_Id int4,
     TestStepExecutionId int4,
     LastStatusUpdate timestamp,
+    primary key (Id)
+    );
+
+create table ExecutionAgentUsed (
+    Id serial,
+    AgentId int4,
+    AgentCode text,
+    AgentUsed text,
+    ProcessElementExecution_Id int4,
     primary key (Id)
     );
 

@@ -7,6 +7,7 @@ using aqua.BusinessLogic.ProcessEngine;
 using aqua.Dto;
 using aqua.Dto.ProcessEngine;
 using aqua.Dto.ProcessEngine.AgentServer;
+using aqua.Dto.ProcessEngine.Database;
 using aqua.Dto.ProcessEngine.DataBase;
 using aqua.Dto.ProcessEngine.JMeter;
 using aqua.Dto.ProcessEngine.LoadTest;
@@ -127,6 +128,56 @@ namespace aqua.Tests.Server
             }
             var done = scenarios.GetTestJobExecutionsByTestScenarioExecutionId(scenarioId, executionId).Single();
             Assert.Equal(new List<TestStepExecutionStatus> { TestStepExecutionStatus.Passed, TestStepExecutionStatus.Failed }, scenarios.GetTestJobExecution(done.Id, true, false).ExecutedTestSteps.Select(s => s.Status).ToList());
+        }
+
+        /// <summary>
+        /// A run aborted by the user while its agent executes the first step: the agent's next poll brings the
+        /// Abort request for that step, and the run is no longer Running.
+        /// </summary>
+        [Fact]
+        public void AbortedRunSendsItsAgentTheAbortRequest()
+        {
+            Assert.True(_Server.Login());
+            var folder = ItemsTest.NewFolder(_Server);
+            var testCases = _Server.Service<TestCaseManager>("TestCaseManager.soap");
+            var scenarios = _Server.Service<TestScenarioManager>("TestScenarioManager.soap");
+            var engine = _Server.Service<ProcessEngineManager>("ProcessEngineManager.soap");
+            engine.SaveAgentServers(new List<AgentServerBase> { new SingleAgentServer { Name = "Agent A", ProjectId = folder.Item1 } }, new List<AgentServerBase>());
+            AgentServerBase agent = engine.GetAgentServerList(new[] { folder.Item1 }).Single();
+            string code = agent.Code;
+            var testCase = new TestCase
+            {
+                Name = "Build", ProjectId = folder.Item1, ProjectFolderId = folder.Item2,
+                TestSteps = new[] { "make", "make install" }.Select(script => new TestStep { Name = script, StepType = StepType.Step, ProcessBuildingBlock = new SimpleProcessBuildingBlock { ProcessElement = new UnixShellProcessElement { ScriptContent = script } } }).ToList()
+            };
+            var scenario = new TestScenario { Name = "Nightly build", ProjectId = folder.Item1, ProjectFolderId = folder.Item2 };
+            scenario.TestJobs.Add(new TestJob(testCases.GetTestCaseById(testCases.SaveTestCase(testCase, true), false)));
+            int scenarioId = scenarios.SaveTestScenario(scenario, true);
+            engine.LoginAsAgent(code);
+            engine.SendKeepAlive(code, new KeepAlive { AgentCode = code, Capability = AquaAgentJobTypes.UnixShell });
+
+            int executionId = _Server.Service<TestScenarioManager>("TestScenarioManager.soap").ExecuteTestScenarioById(scenarioId, "Agent A", true);
+            engine.LoginAsAgent(code);
+            ProcessElementExecution step = null;
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while ((step = (ProcessElementExecution)engine.GetAndDeleteMessagForAgent(code, typeof(UnixShellProcessElementExecution))) == null && watch.Elapsed < TimeSpan.FromSeconds(30))
+            {
+                Thread.Sleep(500);
+            }
+            engine.EnqueuePEStatusUpdateMessageToServerNoResponse(code, new ProcessElementStatusUpdate { ProcessElementExecutionId = step.Id, Agent = code, ExecutionStatus = ProcessElementExecutionStatus.Executing });
+            var admin = _Server.Service<ProcessEngineManager>("ProcessEngineManager.soap");
+            while (admin.GetCurrentlyExecutedTaskForAgent(agent.Id) == null && watch.Elapsed < TimeSpan.FromSeconds(30))
+            {
+                Thread.Sleep(500);
+            }
+
+            scenarios = _Server.Service<TestScenarioManager>("TestScenarioManager.soap");
+            int runId = scenarios.GetTestJobExecutionsByTestScenarioExecutionId(scenarioId, executionId).Single().Id;
+            scenarios.AbortTestCaseExecution(runId);
+            engine.LoginAsAgent(code);
+            var request = (ExecutionRequest)engine.GetAndDeleteMessagForAgent(code, typeof(ExecutionRequest));
+            Assert.Equal(new object[] { step.Id, ExecutionRequestType.Abort }, new object[] { request?.ProcessElementExecutionId, request?.Type });
+            Assert.NotEqual(TestJobExecutionStatus.Running, _Server.Service<TestScenarioManager>("TestScenarioManager.soap").GetTestJobExecution(runId, true, false).Status);
         }
 
         /// <summary>

@@ -5,7 +5,7 @@ using NHibernate;
 namespace aqua.Dto.ProcessEngine
 {
     [Serializable]
-    public class SimpleProcessBuildingBlock : ProcessElement
+    public class SimpleProcessBuildingBlock : ProcessBuildingBlock
     {
         /// <summary>Wraps the one element a test step or script runs.</summary>
         public virtual ProcessElement ProcessElement { get; set; }
