@@ -116,7 +116,9 @@ namespace aqua.Tests.Server
             var discussions = _Server.Service<DiscussionManager>("DiscussionManager.soap");
 
             foreach (int id in ids)
+            {
                 discussions.SavePostBaseObject(id, new Post { Content = @"{\rtf1 See {\*\aqualocalscreenshot 0}}", ContentPlainText = "See", ScreenShots = new List<ScreenShotInfo> { new ScreenShot { Image = image, CheckSum = HashUtil.GetCorrectMD5Hash(image), FileName = "shot", FileExtension = ".png" } } });
+            }
             Assert.All(ids, id => Assert.Equal(HashUtil.GetCorrectMD5Hash(image), discussions.GetPostsByBaseObjectId(id).Single().ScreenShots.Single().CheckSum));
         }
     }
