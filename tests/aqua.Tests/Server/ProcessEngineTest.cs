@@ -71,37 +71,18 @@ namespace aqua.Tests.Server
         [Fact]
         public void AgentRunsAnAutomatedScenarioAndReportsItsResults()
         {
-            Assert.True(_Server.Login());
-            var folder = ItemsTest.NewFolder(_Server);
-            var testCases = _Server.Service<TestCaseManager>("TestCaseManager.soap");
-            var scenarios = _Server.Service<TestScenarioManager>("TestScenarioManager.soap");
-            var engine = _Server.Service<ProcessEngineManager>("ProcessEngineManager.soap");
-            engine.SaveAgentServers(new List<AgentServerBase> { new SingleAgentServer { Name = "Shell", ProjectId = folder.Item1 } }, new List<AgentServerBase>());
-            AgentServerBase agent = engine.GetAgentServerList(new[] { folder.Item1 }).Single();
-            string code = agent.Code;
             string[] scripts = { "make", "make install" };
-            var testCase = new TestCase
-            {
-                Name = "Build", ProjectId = folder.Item1, ProjectFolderId = folder.Item2,
-                TestSteps = scripts.Select(script => new TestStep { Name = script, StepType = StepType.Step, ProcessBuildingBlock = new SimpleProcessBuildingBlock { ProcessElement = new UnixShellProcessElement { ScriptContent = script } } }).ToList()
-            };
-            var scenario = new TestScenario { Name = "Nightly build", ProjectId = folder.Item1, ProjectFolderId = folder.Item2 };
-            scenario.TestJobs.Add(new TestJob(testCases.GetTestCaseById(testCases.SaveTestCase(testCase, true), false)));
-            int scenarioId = scenarios.SaveTestScenario(scenario, true);
-            engine.LoginAsAgent(code);
-            engine.SendKeepAlive(code, new KeepAlive { AgentCode = code, Capability = AquaAgentJobTypes.UnixShell });
-
-            int executionId = _Server.Service<TestScenarioManager>("TestScenarioManager.soap").ExecuteTestScenarioById(scenarioId, "Shell", true);
+            AgentServerBase agent;
+            int scenarioId;
+            int executionId = RunOnNewShellAgent(scripts, out agent, out scenarioId);
+            string code = agent.Code;
+            var engine = _Server.Service<ProcessEngineManager>("ProcessEngineManager.soap");
             engine.LoginAsAgent(code);
             var results = new[] { ProcessElementExecutionStatus.Success, ProcessElementExecutionStatus.Failed };
             for (int i = 0; i < scripts.Length; i++)
             {
-                ProcessElementExecution step = null;
                 var watch = System.Diagnostics.Stopwatch.StartNew();
-                while ((step = (ProcessElementExecution)engine.GetAndDeleteMessagForAgent(code, typeof(UnixShellProcessElementExecution))) == null && watch.Elapsed < TimeSpan.FromSeconds(30))
-                {
-                    Thread.Sleep(500);
-                }
+                ProcessElementExecution step = NextShellStep(engine, code);
                 Assert.Equal(scripts[i], ((UnixShellProcessElement)step.ProcessingElement).ScriptContent);
                 if (i == 0)
                 {
@@ -120,7 +101,7 @@ namespace aqua.Tests.Server
                 engine.EnqueuePEStatusUpdateMessageToServerNoResponse(code, update);
             }
 
-            scenarios = _Server.Service<TestScenarioManager>("TestScenarioManager.soap");
+            var scenarios = _Server.Service<TestScenarioManager>("TestScenarioManager.soap");
             var run = System.Diagnostics.Stopwatch.StartNew();
             while (scenarios.GetStatusOfTestScenarioExecution(executionId) != TestJobExecutionStatus.Failed && run.Elapsed < TimeSpan.FromSeconds(30))
             {
@@ -137,33 +118,14 @@ namespace aqua.Tests.Server
         [Fact]
         public void AbortedRunSendsItsAgentTheAbortRequest()
         {
-            Assert.True(_Server.Login());
-            var folder = ItemsTest.NewFolder(_Server);
-            var testCases = _Server.Service<TestCaseManager>("TestCaseManager.soap");
-            var scenarios = _Server.Service<TestScenarioManager>("TestScenarioManager.soap");
-            var engine = _Server.Service<ProcessEngineManager>("ProcessEngineManager.soap");
-            engine.SaveAgentServers(new List<AgentServerBase> { new SingleAgentServer { Name = "Agent A", ProjectId = folder.Item1 } }, new List<AgentServerBase>());
-            AgentServerBase agent = engine.GetAgentServerList(new[] { folder.Item1 }).Single();
+            AgentServerBase agent;
+            int scenarioId;
+            int executionId = RunOnNewShellAgent(new[] { "make", "make install" }, out agent, out scenarioId);
             string code = agent.Code;
-            var testCase = new TestCase
-            {
-                Name = "Build", ProjectId = folder.Item1, ProjectFolderId = folder.Item2,
-                TestSteps = new[] { "make", "make install" }.Select(script => new TestStep { Name = script, StepType = StepType.Step, ProcessBuildingBlock = new SimpleProcessBuildingBlock { ProcessElement = new UnixShellProcessElement { ScriptContent = script } } }).ToList()
-            };
-            var scenario = new TestScenario { Name = "Nightly build", ProjectId = folder.Item1, ProjectFolderId = folder.Item2 };
-            scenario.TestJobs.Add(new TestJob(testCases.GetTestCaseById(testCases.SaveTestCase(testCase, true), false)));
-            int scenarioId = scenarios.SaveTestScenario(scenario, true);
+            var engine = _Server.Service<ProcessEngineManager>("ProcessEngineManager.soap");
             engine.LoginAsAgent(code);
-            engine.SendKeepAlive(code, new KeepAlive { AgentCode = code, Capability = AquaAgentJobTypes.UnixShell });
-
-            int executionId = _Server.Service<TestScenarioManager>("TestScenarioManager.soap").ExecuteTestScenarioById(scenarioId, "Agent A", true);
-            engine.LoginAsAgent(code);
-            ProcessElementExecution step = null;
             var watch = System.Diagnostics.Stopwatch.StartNew();
-            while ((step = (ProcessElementExecution)engine.GetAndDeleteMessagForAgent(code, typeof(UnixShellProcessElementExecution))) == null && watch.Elapsed < TimeSpan.FromSeconds(30))
-            {
-                Thread.Sleep(500);
-            }
+            ProcessElementExecution step = NextShellStep(engine, code);
             engine.EnqueuePEStatusUpdateMessageToServerNoResponse(code, new ProcessElementStatusUpdate { ProcessElementExecutionId = step.Id, Agent = code, ExecutionStatus = ProcessElementExecutionStatus.Executing });
             var admin = _Server.Service<ProcessEngineManager>("ProcessEngineManager.soap");
             while (admin.GetCurrentlyExecutedTaskForAgent(agent.Id) == null && watch.Elapsed < TimeSpan.FromSeconds(30))
@@ -171,7 +133,7 @@ namespace aqua.Tests.Server
                 Thread.Sleep(500);
             }
 
-            scenarios = _Server.Service<TestScenarioManager>("TestScenarioManager.soap");
+            var scenarios = _Server.Service<TestScenarioManager>("TestScenarioManager.soap");
             int runId = scenarios.GetTestJobExecutionsByTestScenarioExecutionId(scenarioId, executionId).Single().Id;
             scenarios.AbortTestCaseExecution(runId);
             engine.LoginAsAgent(code);
@@ -215,6 +177,45 @@ namespace aqua.Tests.Server
                 Thread.Sleep(500);
             }
             Assert.Equal("plan.jmx", ((JMeterProcessElement)load.ProcessingElement).JMXFileName);
+        }
+
+        /// <summary>
+        /// Logs in and runs a new scenario, whose test case has one shell step per script, on a new agent of a
+        /// new project that has logged in and offered shell: the scenario execution's id.
+        /// </summary>
+        private int RunOnNewShellAgent(string[] _scripts, out AgentServerBase _agent, out int _scenarioId)
+        {
+            Assert.True(_Server.Login());
+            var folder = ItemsTest.NewFolder(_Server);
+            var testCases = _Server.Service<TestCaseManager>("TestCaseManager.soap");
+            var scenarios = _Server.Service<TestScenarioManager>("TestScenarioManager.soap");
+            var engine = _Server.Service<ProcessEngineManager>("ProcessEngineManager.soap");
+            engine.SaveAgentServers(new List<AgentServerBase> { new SingleAgentServer { Name = "Shell", ProjectId = folder.Item1 } }, new List<AgentServerBase>());
+            _agent = engine.GetAgentServerList(new[] { folder.Item1 }).Single();
+            string code = _agent.Code;
+            var testCase = new TestCase
+            {
+                Name = "Build", ProjectId = folder.Item1, ProjectFolderId = folder.Item2,
+                TestSteps = _scripts.Select(script => new TestStep { Name = script, StepType = StepType.Step, ProcessBuildingBlock = new SimpleProcessBuildingBlock { ProcessElement = new UnixShellProcessElement { ScriptContent = script } } }).ToList()
+            };
+            var scenario = new TestScenario { Name = "Nightly build", ProjectId = folder.Item1, ProjectFolderId = folder.Item2 };
+            scenario.TestJobs.Add(new TestJob(testCases.GetTestCaseById(testCases.SaveTestCase(testCase, true), false)));
+            _scenarioId = scenarios.SaveTestScenario(scenario, true);
+            engine.LoginAsAgent(code);
+            engine.SendKeepAlive(code, new KeepAlive { AgentCode = code, Capability = AquaAgentJobTypes.UnixShell });
+            return _Server.Service<TestScenarioManager>("TestScenarioManager.soap").ExecuteTestScenarioById(_scenarioId, "Shell", true);
+        }
+
+        /// <summary>The next shell step that the agent polls, within 30 seconds.</summary>
+        private static ProcessElementExecution NextShellStep(ProcessEngineManager _engine, string _code)
+        {
+            ProcessElementExecution step = null;
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while ((step = (ProcessElementExecution)_engine.GetAndDeleteMessagForAgent(_code, typeof(UnixShellProcessElementExecution))) == null && watch.Elapsed < TimeSpan.FromSeconds(30))
+            {
+                Thread.Sleep(500);
+            }
+            return step;
         }
     }
 }
