@@ -15,6 +15,7 @@ using aqua.Dto.ProcessEngine.Shell;
 using aqua.Dto.TestCases;
 using aqua.Dto.TestScenarios;
 using aqua.Exceptions;
+using Npgsql;
 using Xunit;
 
 namespace aqua.Tests.Server
@@ -149,6 +150,45 @@ namespace aqua.Tests.Server
         [Fact]
         public void LoadTestReachesTheAgentOfItsPool()
         {
+            int testCaseId;
+            LoadTestProcessElementExecution load = RunLoadTestOnPool(out testCaseId);
+            Assert.Equal("plan.jmx", ((JMeterProcessElement)load.ProcessingElement).JMXFileName);
+        }
+
+        /// <summary>
+        /// A test case edited while its load test runs: the save pins the run's step execution to a frozen copy
+        /// of the step's block, whose JMeter files are rows of its own.
+        /// </summary>
+        [Fact]
+        public void LoadTestEditedWhileItRunsIsSavedAndTheRunKeepsAFrozenBlock()
+        {
+            int testCaseId;
+            RunLoadTestOnPool(out testCaseId);
+            var testCases = _Server.Service<TestCaseManager>("TestCaseManager.soap");
+            TestCase edited = testCases.GetTestCaseByIdStartEditMode(testCaseId, true);
+            edited.TestSteps.Single().Name = "Peak load";
+            testCases.SaveTestCase(edited, true);
+
+            Assert.Equal("Peak load", testCases.GetTestCaseById(testCaseId, true).TestSteps.Single().Name);
+            using (var connection = new NpgsqlConnection(NotificationTest.Setting("Database")))
+            {
+                connection.Open();
+                var select = new NpgsqlCommand("select a.ProcessBuildingBlock_Id is not null, a.LazyExecution from AutomatedTestStepExecution a join TestStepExecution e on e.Id = a.Id where e.TestStep_Id = @step", connection);
+                select.Parameters.AddWithValue("step", edited.TestSteps.Single().Id);
+                using (var reader = select.ExecuteReader())
+                {
+                    Assert.True(reader.Read());
+                    Assert.Equal(new object[] { true, false }, new object[] { reader.GetBoolean(0), reader.GetBoolean(1) });
+                }
+            }
+        }
+
+        /// <summary>
+        /// Logs in and runs a new scenario, whose test case 'Load' has one JMeter step, on a new pool whose JMeter
+        /// agent has logged in: the step execution that the agent gets, within 30 seconds.
+        /// </summary>
+        private LoadTestProcessElementExecution RunLoadTestOnPool(out int _testCaseId)
+        {
             Assert.True(_Server.Login());
             var folder = ItemsTest.NewFolder(_Server);
             var testCases = _Server.Service<TestCaseManager>("TestCaseManager.soap");
@@ -162,8 +202,9 @@ namespace aqua.Tests.Server
                 Name = "Load", ProjectId = folder.Item1, ProjectFolderId = folder.Item2,
                 TestSteps = new List<TestStep> { new TestStep { Name = "Load", StepType = StepType.Step, ProcessBuildingBlock = new SimpleProcessBuildingBlock { ProcessElement = new JMeterProcessElement { JMXFile = new JMeterDataFile { Name = "plan.jmx", Data = new byte[] { 1 } } } } } }
             };
+            _testCaseId = testCases.SaveTestCase(testCase, true);
             var scenario = new TestScenario { Name = "Load test", ProjectId = folder.Item1, ProjectFolderId = folder.Item2 };
-            scenario.TestJobs.Add(new TestJob(testCases.GetTestCaseById(testCases.SaveTestCase(testCase, true), false)));
+            scenario.TestJobs.Add(new TestJob(testCases.GetTestCaseById(_testCaseId, false)));
             int scenarioId = scenarios.SaveTestScenario(scenario, true);
             engine.LoginAsAgent(agent.Code);
             engine.SendKeepAlive(agent.Code, new KeepAlive { AgentCode = agent.Code, Capability = AquaAgentJobTypes.JMeter });
@@ -176,7 +217,7 @@ namespace aqua.Tests.Server
             {
                 Thread.Sleep(500);
             }
-            Assert.Equal("plan.jmx", ((JMeterProcessElement)load.ProcessingElement).JMXFileName);
+            return load;
         }
 
         /// <summary>

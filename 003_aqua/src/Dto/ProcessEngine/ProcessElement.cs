@@ -82,12 +82,11 @@ namespace aqua.Dto.ProcessEngine
             return copy;
         }
 
-        /// <summary>A frozen, unsaved copy of this block for executions and history.</summary>
+        /// <summary>A frozen, unsaved copy of this block for executions and history, with file rows of its own.</summary>
         public virtual object CreateHistorizedCopy(ISession _session)
         {
             InitializeForExecution();
-            var copy = (ProcessElement)MemberwiseClone();
-            copy.Id = 0;
+            var copy = (ProcessElement)CreateTransientCopy();
             copy.Historized = true;
             return copy;
         }
