@@ -83,7 +83,7 @@ namespace aqua.Tests.Server
             for (int i = 0; i < scripts.Length; i++)
             {
                 var watch = System.Diagnostics.Stopwatch.StartNew();
-                ProcessElementExecution step = NextShellStep(engine, code);
+                ProcessElementExecution step = NextStep(engine, code, typeof(UnixShellProcessElementExecution));
                 Assert.Equal(scripts[i], ((UnixShellProcessElement)step.ProcessingElement).ScriptContent);
                 if (i == 0)
                 {
@@ -126,7 +126,7 @@ namespace aqua.Tests.Server
             var engine = _Server.Service<ProcessEngineManager>("ProcessEngineManager.soap");
             engine.LoginAsAgent(code);
             var watch = System.Diagnostics.Stopwatch.StartNew();
-            ProcessElementExecution step = NextShellStep(engine, code);
+            ProcessElementExecution step = NextStep(engine, code, typeof(UnixShellProcessElementExecution));
             engine.EnqueuePEStatusUpdateMessageToServerNoResponse(code, new ProcessElementStatusUpdate { ProcessElementExecutionId = step.Id, Agent = code, ExecutionStatus = ProcessElementExecutionStatus.Executing });
             var admin = _Server.Service<ProcessEngineManager>("ProcessEngineManager.soap");
             while (admin.GetCurrentlyExecutedTaskForAgent(agent.Id) == null && watch.Elapsed < TimeSpan.FromSeconds(30))
@@ -211,13 +211,7 @@ namespace aqua.Tests.Server
 
             _Server.Service<TestScenarioManager>("TestScenarioManager.soap").ExecuteTestScenarioById(scenarioId, "Load", true);
             engine.LoginAsAgent(agent.Code);
-            LoadTestProcessElementExecution load = null;
-            var watch = System.Diagnostics.Stopwatch.StartNew();
-            while ((load = (LoadTestProcessElementExecution)engine.GetAndDeleteMessagForAgent(agent.Code, typeof(LoadTestProcessElementExecution))) == null && watch.Elapsed < TimeSpan.FromSeconds(30))
-            {
-                Thread.Sleep(500);
-            }
-            return load;
+            return (LoadTestProcessElementExecution)NextStep(engine, agent.Code, typeof(LoadTestProcessElementExecution));
         }
 
         /// <summary>
@@ -247,12 +241,12 @@ namespace aqua.Tests.Server
             return _Server.Service<TestScenarioManager>("TestScenarioManager.soap").ExecuteTestScenarioById(_scenarioId, "Shell", true);
         }
 
-        /// <summary>The next shell step that the agent polls, within 30 seconds.</summary>
-        private static ProcessElementExecution NextShellStep(ProcessEngineManager _engine, string _code)
+        /// <summary>The next step of the given execution type that the agent polls, within 30 seconds.</summary>
+        private static ProcessElementExecution NextStep(ProcessEngineManager _engine, string _code, Type _executionType)
         {
             ProcessElementExecution step = null;
             var watch = System.Diagnostics.Stopwatch.StartNew();
-            while ((step = (ProcessElementExecution)_engine.GetAndDeleteMessagForAgent(_code, typeof(UnixShellProcessElementExecution))) == null && watch.Elapsed < TimeSpan.FromSeconds(30))
+            while ((step = (ProcessElementExecution)_engine.GetAndDeleteMessagForAgent(_code, _executionType)) == null && watch.Elapsed < TimeSpan.FromSeconds(30))
             {
                 Thread.Sleep(500);
             }
