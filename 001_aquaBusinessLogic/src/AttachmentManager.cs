@@ -158,6 +158,23 @@ namespace aqua.BusinessLogic
 
             using (ReadWriteSessionScope scope = new ReadWriteSessionScope())
             {
+                List<int> existingIds = new List<int>();
+                foreach (DocumentRepositoryItem item in _items)
+                {
+                    if (item.Id > 0)
+                        existingIds.Add(item.Id);
+                }
+                foreach (DocumentRepositoryItem stored in _attachmentDataManager.GetDocumentRepositoryItemsByIds(existingIds))
+                {
+                    if (!stored.ProjectId.HasValue &&
+                        rights.AllowConfigureCustomerRoles() != PermissionCheckResult.Allowed &&
+                        rights.AllowConfigureAnyProject() != PermissionCheckResult.Allowed)
+                        // only customer or system admin can configure customer-wide document repo items
+                        throw new PermissionException(PermissionCheckResult.Denied);
+                    if (stored.ProjectId.HasValue && rights.AllowConfigureProject(stored.CustomerId, stored.ProjectId.Value) != PermissionCheckResult.Allowed)
+                        throw new PermissionException(PermissionCheckResult.Denied);
+                }
+
                 foreach (DocumentRepositoryItem item in _items)
                 {
                     if (item.HostedFile is HostedFile)
