@@ -579,12 +579,21 @@ namespace aqua.BusinessLogic
 		{
 			var projectRights = _serverRightsManager.GetUserRightsInProject(_projectId);
 
-			foreach (var item in _items)
+			using (new DataAccess.NHibernateSupport.ReadOnlySessionScope())
 			{
-				var checkResult = projectRights.AllowViewContent(item.ObjectType, item.ProjectFolderId);
-				if (checkResult != PermissionCheckResult.Allowed)
+				var storedObjects = DataAccess.BaseObjectDataManager.GetThinBaseObjects(_items.Select(item => item.Id).Distinct().ToList());
+				foreach (var item in storedObjects)
 				{
-					throw new PermissionException(checkResult);
+					if (item.ProjectId != _projectId)
+					{
+						throw new PermissionException(PermissionCheckResult.DeniedPermissions);
+					}
+
+					var checkResult = projectRights.AllowViewContent(item.ObjectType, item.ProjectFolderId);
+					if (checkResult != PermissionCheckResult.Allowed)
+					{
+						throw new PermissionException(checkResult);
+					}
 				}
 			}
 
