@@ -293,6 +293,15 @@ namespace aqua.BusinessLogic
                     }
                 }
 
+                if (singleConfigDataInfo.UserId == null)
+                {
+                    PermissionCheckResult pr = singleConfigDataInfo.ProjectId != null ? rights.AllowConfigureProject(singleConfigDataInfo.ProjectId.Value) : rights.AllowConfigureCustomerRoles();
+                    if (pr != PermissionCheckResult.Allowed)
+                    {
+                        throw new PermissionException("Access denied.");
+                    }
+                }
+
                 ConfigData cd = ConfigCacheDataManager.SaveOrUpdateSingleConfigData(rights.CustomerId, rights.UserId, singleConfigDataInfo);
                 s.Commit();
                 return cd;
@@ -322,6 +331,15 @@ namespace aqua.BusinessLogic
                         if (rights.UserId != singleConfigDataInfo.UserId.Value)
                         {
                             throw new PermissionException("User not allowed.");
+                        }
+                    }
+
+                    if (singleConfigDataInfo.UserId == null)
+                    {
+                        PermissionCheckResult pr = singleConfigDataInfo.ProjectId != null ? rights.AllowConfigureProject(singleConfigDataInfo.ProjectId.Value) : rights.AllowConfigureCustomerRoles();
+                        if (pr != PermissionCheckResult.Allowed)
+                        {
+                            throw new PermissionException("Access denied.");
                         }
                     }
 
@@ -377,7 +395,7 @@ namespace aqua.BusinessLogic
                     }
                 }
 
-                if (_projectId != null)
+                if (_projectId != null || _userId != null)
                 {
                     if (ConfigCacheDataManager.GetConfigData(rights.CustomerId, default(int?), default(int?), _dataPath + "$").Any(cd => cd.Locked))
                     {
