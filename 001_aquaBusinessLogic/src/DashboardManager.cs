@@ -195,6 +195,9 @@ namespace aqua.BusinessLogic {
 				if (_chartDefinition.IsPublic && _chartDefinition.UserViewId.HasValue) {
 					var filter = UserViewDataManager.GetUserViewById(_chartDefinition.UserViewId.Value);
 					if (filter != null && !filter.IsPublic) {
+						if (filter.OwnerId != ServerRightsManager.GetCurrentUserID()) {
+							throw new PermissionException("Not allowed to use user view " + _chartDefinition.UserViewId.Value.ToString(), PermissionExceptionType.PermissionError);
+						}
 						var filterData = UserViewFilterData.FromXml(filter.FilterXml);
 
 						_chartDefinition.UserViewId = null;
