@@ -34,6 +34,7 @@ namespace aqua.BusinessLogic.DataSynchronization
             // A new thread is created on each call. Calling Start twice without Stop leaves the
             // first thread running with no handle kept.
             _Thread = new Thread( Run );
+            _ContinueRunning = true;
 			_Thread.Start();
 		}
 
@@ -68,9 +69,11 @@ namespace aqua.BusinessLogic.DataSynchronization
                 _State = new SynchronizationModuleState();
                 _State.SynchronizationModuleName = _Configuration.Name;
             }
-            // Set only here on the worker thread, so Active reads false until the thread actually
-            // begins running.
-            _ContinueRunning = true;
+            // Start sets the flag before the worker thread begins; a direct call sets it here.
+            if( Thread.CurrentThread != _Thread )
+            {
+                _ContinueRunning = true;
+            }
 
             while( _ContinueRunning )
             {
@@ -384,11 +387,28 @@ namespace aqua.BusinessLogic.DataSynchronization
                             _Module.AcquireItemLock( Int32.Parse( _Item.ObjectId ) );
                             _scope.Commit();
                         }
-                        using( ReadWriteSessionScope _scope = new ReadWriteSessionScope() )
+                        try
                         {
-                            _Module.PushLocalItem( Int32.Parse( _Item.ObjectId ), _Item.SynchronizationMarker );
-							_scope.Session.Delete( _Item );
-							_scope.Commit();
+                            using( ReadWriteSessionScope _scope = new ReadWriteSessionScope() )
+                            {
+                                _Module.PushLocalItem( Int32.Parse( _Item.ObjectId ), _Item.SynchronizationMarker );
+                                _scope.Session.Delete( _Item );
+                                _scope.Commit();
+                            }
+                        }
+                        finally
+                        {
+                            try
+                            {
+                                using( ReadWriteSessionScope _scope = new ReadWriteSessionScope() )
+                                {
+                                    _Module.ReleaseItemLock( Int32.Parse( _Item.ObjectId ) );
+                                    _scope.Commit();
+                                }
+                            }
+                            catch( Exception )
+                            {
+                            }
                         }
                     }
 				}
