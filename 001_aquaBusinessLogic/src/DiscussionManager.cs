@@ -54,10 +54,12 @@ namespace aqua.BusinessLogic
                     _post.Creator = user;
                     _post.DateCreated = DateTime.MinValue;
                 } else {
-                    if (_post.Creator.Id != user.Id) {
+                    var storedPost = scope.Session.Get<Post>(_post.Id);
+                    if (storedPost == null || storedPost.Creator.Id != user.Id) {
                         throw new PermissionException($"User is not allowed to modify the given post (id={_post.Id}). " +
                                                       "Only the creator can modify the post.");
                     }
+                    scope.Session.Evict(storedPost);
                 }
                 _post = _serverDiscussionManager.SavePostBaseObject(_baseObjectId, operationRights.ProjectId, operationRights.ObjectType,_post, user);
                 scope.RegisterAfterCommitCommand(new GenericAfterCommitCommand(() => ServiceLocator.ServiceProvider.GetRequiredService<ISignalRService>().PublishDiscussionChangedSignalREvent(
@@ -168,6 +170,9 @@ namespace aqua.BusinessLogic
         public IList<PostMention> GetPostMentionsForUser(int _userId, bool _onlyNew)
         {
             using (new ReadOnlySessionScope()) {
+                if (_userId != ServerRightsManager.GetCurrentUserID()) {
+                    throw new PermissionException($"User is not allowed to read the mentions of another user (id={_userId}).");
+                }
                 return DiscussionDataManager.GetPostMentionsForUser(_userId, _onlyNew);
             }
         }
