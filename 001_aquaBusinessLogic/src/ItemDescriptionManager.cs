@@ -65,7 +65,7 @@ namespace aqua.BusinessLogic
             //Checking current user's rights
             UserRightsInCustomer userRights = ServerRightsManager.GetUserRightsInCustomer();
             PermissionCheckResult userRight = userRights.AllowConfigureProject(userRights.CustomerId, _itemDescription.ProjectId.Value);
-            if (userRight == PermissionCheckResult.GrantTransparent)
+            if (userRight == PermissionCheckResult.Success)
             {
                 using (var scope = new ReadWriteSessionScope())
                 {
