@@ -91,7 +91,7 @@ namespace aqua.BusinessLogic.Jobs
                             $"There is already a running execution (Id:{existingExecution.Value}) of test scenario (Id:{schedule.TestScenario.Id}) related to this schedule ({schedule.Name}), we won't execute it now.");
                         continue;//not needed but explicit
                     }
-                    else if (!IsAtLeastOneAgentOnline(agentsPerProject[projectId], requiredAgents))
+                    else if (requiredAgents.Count > 0 && !IsAtLeastOneAgentOnline(agentsPerProject[projectId], requiredAgents))
                     {
                         _Log.Info(
                             $"All of the agents required for schedule '{schedule.Name}' (agents: {String.Join(",", requiredAgents.ToArray())}) are currently offline, won't execute it now");
