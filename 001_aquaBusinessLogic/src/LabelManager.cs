@@ -145,12 +145,26 @@ namespace aqua.BusinessLogic
 
         public LabelInfo UpdateLabel(Label label)
         {
+            Label storedLabel;
+            using (new ReadOnlySessionScope())
+            {
+                storedLabel = ServerLabelManager.GetLabelById(label.Id);
+            }
+
+            if (storedLabel != null && storedLabel.ProjectId != label.ProjectId)
+            {
+                throw new PermissionException(PermissionCheckResult.NoGrant);
+            }
+
             var operationRights = ServerRightsManager.GetUserRightsInProject(label.ProjectId);
             var projectObjectTypes = label.TypeMask.ObjectTypeMaskToObjectTypes();
+            var checkedObjectTypes = storedLabel == null
+                ? projectObjectTypes.ToArray()
+                : projectObjectTypes.Concat(storedLabel.TypeMask.ObjectTypeMaskToObjectTypes()).ToArray();
             PermissionCheckResult totalRights = UserRightsContainer.And(
-                    projectObjectTypes
+                    checkedObjectTypes
                         .Select(ot => operationRights.AllowCreateItem(ot, 0)).Concat(
-                            projectObjectTypes.Select(ot => operationRights.AllowViewContent(ot, 0))).ToArray()
+                            checkedObjectTypes.Select(ot => operationRights.AllowViewContent(ot, 0))).ToArray()
                );
             if (totalRights == PermissionCheckResult.GrantTransparent)
             {
