@@ -642,7 +642,7 @@ namespace aqua.BusinessLogic.ProcessEngine
 
 		public void SaveConnectionsInProject(int _projectId, IList<DatabaseConnection> _connections)
 		{
-			PermissionCheckResult perm = ServerRightsManager.GetUserRightsInCustomer().AllowViewAgentServer(_projectId);
+			PermissionCheckResult perm = ServerRightsManager.GetUserRightsInCustomer().AllowEditAgentServer(_projectId);
 			if (perm == PermissionCheckResult.Allowed)
 			{
 				using (ReadWriteSessionScope scope = new ReadWriteSessionScope())
