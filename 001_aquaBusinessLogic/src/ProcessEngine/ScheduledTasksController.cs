@@ -176,6 +176,8 @@ namespace aqua.BusinessLogic.ProcessEngine
 
         private bool IsAtLeastOneAgentOnline( IList<AgentServerBase> _availableAgents, List<string> _requiredAgentNames )
         {
+            if( _requiredAgentNames.Count == 0 )
+                return true;
             foreach( AgentServerBase availableAgent in _availableAgents )
             {
                 if( _requiredAgentNames.Contains( availableAgent.Name ) )
