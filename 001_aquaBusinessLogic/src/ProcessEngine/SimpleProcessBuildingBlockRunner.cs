@@ -35,6 +35,7 @@ namespace aqua.BusinessLogic.ProcessEngine
         {
             ISession session = aqua.DataAccess.NHibernateHelper.GetCurrentSession();
             List<ProcessElement> nestedPes = new List<ProcessElement>();
+            List<int> nestedStepIndexes = new List<int>();
             List<ProcessElementExecution> executedProcessElements = new List<ProcessElementExecution>();
 
             // _stepIndexes is parallel to _BuildingBlocks: entry i is the executed step index for
@@ -68,6 +69,7 @@ namespace aqua.BusinessLogic.ProcessEngine
                 if (spbb.IsFilled())
                 {
                     nestedPes.Add(spbb.ProcessElement);
+                    nestedStepIndexes.Add(_stepIndexes[i]);
                 }
                 else
                 {
@@ -77,7 +79,7 @@ namespace aqua.BusinessLogic.ProcessEngine
                 executedProcessElements.Add(pee);
             }
 
-            List<ProcessElementExecution> nestedProcessElements = new ProcessElementRunnerFactory().CreateRunner(nestedPes).Run(_variables, _tje, _stepIndexes);
+            List<ProcessElementExecution> nestedProcessElements = new ProcessElementRunnerFactory().CreateRunner(nestedPes).Run(_variables, _tje, nestedStepIndexes);
 
             foreach (ProcessElementExecution pee in nestedProcessElements)
             {
