@@ -2690,7 +2690,7 @@ namespace aqua.BusinessLogic
                 }
             }
             
-            List<SearchedAquaBaseObject> items = totalSearchedObjects.Skip(searchRequest.StartAt).Take(searchRequest.MaxResults).OrderBy(x => x.Name).ToList();
+            List<SearchedAquaBaseObject> items = totalSearchedObjects.OrderBy(x => x.Name).Skip(searchRequest.StartAt).Take(searchRequest.MaxResults).ToList();
             BaseObjectSearchDataFetchResult result = new BaseObjectSearchDataFetchResult()
             {
                 StartAt = searchRequest.StartAt,
