@@ -317,10 +317,25 @@ namespace aqua.BusinessLogic
                     throw new DataAccessException(
                         $"Ihe id {loadedRelationInScope.SourceId} could not be parsed");
 
-                var baseObject = _baseObjectDataManager.GetThinBaseObject(sourceId);
-                baseObject.HasDependency = dependencyHelper.CalculateHasDependencyForObject(baseObject);
+                if (loadedRelationInScope.RelationType == RelationType.DefectInTestJobExecution)
+                {
+                    bool hasOtherDefects = false;
+                    foreach (Relation otherRelation in RelationDataManager.GetRelations(
+                        RelationType.DefectInTestJobExecution, RelationItemType.TestJobExecution, loadedRelationInScope.SourceId))
+                    {
+                        if (otherRelation.Id != relationId)
+                            hasOtherDefects = true;
+                    }
 
-                _baseObjectDataManager.IncreaseBaseObjectOperationNumber(sourceId);
+                    TestScenarioDataManager.SetTestJobExecutionHasDefect(sourceId, hasDefect: hasOtherDefects);
+                }
+                else
+                {
+                    var baseObject = _baseObjectDataManager.GetThinBaseObject(sourceId);
+                    baseObject.HasDependency = dependencyHelper.CalculateHasDependencyForObject(baseObject);
+
+                    _baseObjectDataManager.IncreaseBaseObjectOperationNumber(sourceId);
+                }
 
                 _relationDataManager.OnRelationRemoved(loadedRelationInScope);
 
