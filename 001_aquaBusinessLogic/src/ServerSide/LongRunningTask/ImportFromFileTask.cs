@@ -175,7 +175,7 @@ namespace aqua.BusinessLogic.ServerSide.LongRunningTask
                                             // The lowest key is the header row. With the header on
                                             // row 1 and one entry, only the header exists and the
                                             // sheet counts as empty.
-                                            if (workSheet.WorkSheetValues.Count() <= workSheet.WorkSheetValues.Keys.Min())
+                                            if (workSheet.WorkSheetValues.Count() <= 1)
                                             {
                                                 workspace.ImportReturnObject.ErrorReport.AddNewErrorToReport(ImportErrorType.WorksheetIsEmpty, 0, 0, file.SheetName, null, null, null);
                                             }
@@ -248,23 +248,23 @@ namespace aqua.BusinessLogic.ServerSide.LongRunningTask
                             {
                                 // Data rows exclude the header. For example, header row 1 and 10
                                 // row entries give 9 rows.
-                                numberOfDefects = _Settings.DefectWorkSheet.WorkSheetValues.Count() - _Settings.DefectWorkSheet.WorkSheetValues.Keys.Min();
+                                numberOfDefects = _Settings.DefectWorkSheet.WorkSheetValues.Count() - 1;
                                 reason.Add(ImportLongRunningTaskPhase.ImportDefects);
                             }
                             if (_Settings.ImportRequirement)
                             {
-                                numberOfRequirements = _Settings.RequirementWorkSheet.WorkSheetValues.Count() - _Settings.RequirementWorkSheet.WorkSheetValues.Keys.Min();
+                                numberOfRequirements = _Settings.RequirementWorkSheet.WorkSheetValues.Count() - 1;
                                 reason.Add(ImportLongRunningTaskPhase.ImportRequirements);
                                 reason.Add(ImportLongRunningTaskPhase.CreateHierarchyRelations);
                             }
                             if (_Settings.ImportTestCase)
                             {
-                                numberOfTestCases = _Settings.TestCaseWorkSheet.WorkSheetValues.Count() - _Settings.TestCaseWorkSheet.WorkSheetValues.Keys.Min();
+                                numberOfTestCases = _Settings.TestCaseWorkSheet.WorkSheetValues.Count() - 1;
                                 reason.Add(ImportLongRunningTaskPhase.ImportTestCases);
                             }
                             if (_Settings.ImportTestScenario)
                             {
-                                numberOfTestScenarios = _Settings.TestScenarioWorkSheet.WorkSheetValues.Count() - _Settings.TestScenarioWorkSheet.WorkSheetValues.Keys.Min();
+                                numberOfTestScenarios = _Settings.TestScenarioWorkSheet.WorkSheetValues.Count() - 1;
                                 reason.Add(ImportLongRunningTaskPhase.ImportTestScenarios);
                                 reason.Add(ImportLongRunningTaskPhase.CreateTestJobs);
                             }
