@@ -33,6 +33,8 @@ namespace aqua.BusinessLogic.ServerSide.LongRunningTask
     {
         private static readonly ILog _Log = LogManager.GetLogger(typeof(LongRunningTaskDeleteFolderBlocker));
 
+        private readonly object _CacheLock = new object();
+
         private List<Tuple<ProjectFolder, String>> _Cache = new List<Tuple<ProjectFolder, string>>(); 
 
         private LongRunningTaskDeleteFolderBlocker()
@@ -70,8 +72,13 @@ namespace aqua.BusinessLogic.ServerSide.LongRunningTask
             var subfolders = projectCachedTree.GetSubFoldersDeep(projectFolder.Id);
             subfolders.Add(projectFolder);
             
+            List<Tuple<ProjectFolder, String>> cacheSnapshot;
+            lock (_CacheLock)
+            {
+                cacheSnapshot = _Cache.ToList();
+            }
             var blockedProjectFolders =
-                _Cache.Where(c => 
+                cacheSnapshot.Where(c => 
                 c.Item1.ProjectId == projectFolder.ProjectId)
                     .Select(c => c.Item1);
 
@@ -86,7 +93,7 @@ namespace aqua.BusinessLogic.ServerSide.LongRunningTask
 
             // If several tasks hold the same folder, the guid of the first registration is
             // reported.
-            longRunningTaskGuid = _Cache
+            longRunningTaskGuid = cacheSnapshot
                 .Where(c => 
                     (c.Item1.Id == blockedFolder.Id) && (c.Item1.ProjectId == blockedFolder.ProjectId))
                 .Select(c => c.Item2)
@@ -137,7 +144,10 @@ namespace aqua.BusinessLogic.ServerSide.LongRunningTask
                 return;
             }
 
-            _Cache.Add(new Tuple<ProjectFolder, string>(projectFolder, longRunningTaskGuid));
+            lock (_CacheLock)
+            {
+                _Cache.Add(new Tuple<ProjectFolder, string>(projectFolder, longRunningTaskGuid));
+            }
             try
             {
                 ValidateFolderExist(projectFolder);
@@ -166,7 +176,10 @@ namespace aqua.BusinessLogic.ServerSide.LongRunningTask
             {
                 throw new ObjectNotFoundException("Folder does not exist.");
             }
-            _Cache.Add(new Tuple<ProjectFolder, string>(folder, longRunningTaskGuid));
+            lock (_CacheLock)
+            {
+                _Cache.Add(new Tuple<ProjectFolder, string>(folder, longRunningTaskGuid));
+            }
             try
             {
                 ValidateFolderExist(folder);
@@ -184,12 +197,15 @@ namespace aqua.BusinessLogic.ServerSide.LongRunningTask
         /// </summary>
         public void RemoveFolder(string longRunningTaskGuid)
         {
-            var foldersToRemove = _Cache.Where(c => c.Item2 == longRunningTaskGuid).ToList();
-            if (!foldersToRemove.IsNullOrEmpty())
+            lock (_CacheLock)
             {
-                foreach (var f in foldersToRemove)
+                var foldersToRemove = _Cache.Where(c => c.Item2 == longRunningTaskGuid).ToList();
+                if (!foldersToRemove.IsNullOrEmpty())
                 {
-                    _Cache.Remove(f);
+                    foreach (var f in foldersToRemove)
+                    {
+                        _Cache.Remove(f);
+                    }
                 }
             }
         }
