@@ -37,6 +37,7 @@ namespace aqua.BusinessLogic.ServerSide.LongRunningTask
             _Log.InfoFormat("{0}: Starting RecalculateTestCaseTestScenariosTask for list of {1} test cases", Guid, _TestCaseIds.Count);
 
             int loopIndex = 0;
+            bool anyFailed = false;
             foreach (var testCaseId in _TestCaseIds)
             {
                 // Incremented before the work, so progress is 1-based. For example, after the
@@ -56,13 +57,15 @@ namespace aqua.BusinessLogic.ServerSide.LongRunningTask
                 {
                     // Counts here are fixed at 1 of 1, not per id.
                     GetTaskInfo().SetFinalStatus(LongRunningTaskStatus.Failed, 1, 1, 1, LongRunningTaskMessageId.Failure__Executed_F_of_T, ex);
+                    anyFailed = true;
                     string message =
                         string.Format("{0}: Exception when executing RecalculateTestCaseTestScenariosTask for TC.Id={1}. Task was created at: \n{2}",
                         Guid, testCaseId, CreatedAt.ToString().PrependLines(">>>>> "));
                     _Log.Error(message, ex);
                 }
             }
-            GetTaskInfo().SetFinalStatus(LongRunningTaskStatus.Succeeded, 1, 1, 0);
+            if (!anyFailed)
+                GetTaskInfo().SetFinalStatus(LongRunningTaskStatus.Succeeded, 1, 1, 0);
             _Log.InfoFormat("{0}: finishing RecalculateTestCaseTestScenariosTask for list of {1} test cases. Took {2} ms", Guid, _TestCaseIds.Count, watch.ElapsedMilliseconds);
         }
 
