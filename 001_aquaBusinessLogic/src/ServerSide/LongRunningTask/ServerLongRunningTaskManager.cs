@@ -44,12 +44,9 @@ namespace aqua.BusinessLogic.ServerSide.LongRunningTask
                     if (longRunningTask.PreventsFromStarting(_task))
                         throw new LongRunningTaskStartFailureException(LongRunningTaskStartFailureType.PreventedByAnotherLongRunningTask);
                 }
-            }
 
-            result = _task.GetTaskInfo();
+                result = _task.GetTaskInfo();
 
-            lock (_Tasks)
-            {
                 // Registered before its thread starts, so GetLongRunningTaskInfo finds it by Guid
                 // at once; Add throws on a duplicate Guid.
                 _Tasks.Add(_task.Guid, _task);
@@ -159,13 +156,20 @@ namespace aqua.BusinessLogic.ServerSide.LongRunningTask
                 // that point.
                 if (_Task is ICustomerAwareLongRunningTask)
                 {
-                    ICustomerAwareLongRunningTask task = _Task as ICustomerAwareLongRunningTask;
-                    var taskInfo = _Task.GetTaskInfo();
-                    ServiceLocator.ServiceProvider
-                        .GetRequiredService<Services.DistributedCache.ISignalRService>()
-                        .PublishLongRunningTaskFinishedSignalREvent(
-                        new LongRunningTaskFinishedSignalREvent(task.CustomerId, _Task.Guid, taskInfo.Status)
-                        );
+                    try
+                    {
+                        ICustomerAwareLongRunningTask task = _Task as ICustomerAwareLongRunningTask;
+                        var taskInfo = _Task.GetTaskInfo();
+                        ServiceLocator.ServiceProvider
+                            .GetRequiredService<Services.DistributedCache.ISignalRService>()
+                            .PublishLongRunningTaskFinishedSignalREvent(
+                            new LongRunningTaskFinishedSignalREvent(task.CustomerId, _Task.Guid, taskInfo.Status)
+                            );
+                    }
+                    catch (System.Exception e)
+                    {
+                        _Log.Error(string.Format("Failed to publish finished event of LongRunningTask {0} of type {1}", _Task.Guid, _Task.TaskType), e);
+                    }
                 }
             }
         }
