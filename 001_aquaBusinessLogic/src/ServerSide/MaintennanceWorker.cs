@@ -174,9 +174,11 @@ namespace aqua.BusinessLogic.ServerSide {
             aqua.Utils.DisposeUtil.SafeDispose(_NotificationTimer);
             aqua.Utils.DisposeUtil.SafeDispose(_CopyWorkerTimer);
             aqua.Utils.DisposeUtil.SafeDispose(_SyncManagerWorkerTimer);
+            aqua.Utils.DisposeUtil.SafeDispose(_InteractiveJobsCopyWorkerTimer);
+            aqua.Utils.DisposeUtil.SafeDispose(_DBCleanupWorkerTimer);
 			// Disposing a Timer does not wait for callbacks already running, so this loop is what
 			// holds shutdown until they finish.
-			while (_StillWorking || _NotificationStillWorking || _CopyWorkerStillWorking || _SyncManagerWorkerStillWorking) {
+			while (_StillWorking || _NotificationStillWorking || _CopyWorkerStillWorking || _SyncManagerWorkerStillWorking || _InteractiveJobsCopyWorkerStillWorking || _DBCleanupWorkerStillWorking) {
 				Thread.Sleep(100);
 			}
 
@@ -291,14 +293,13 @@ namespace aqua.BusinessLogic.ServerSide {
 		}
 
 		/// <summary>
-		/// The busy flag is cleared inside the per-database delegate, so after the first database
-		/// finishes it is already false while later databases are still processed.
+		/// The busy flag is cleared only after the pass over all customer databases has ended.
 		/// </summary>
 		private static void SyncManagerWorker(object obj) {
 			if (!_SyncManagerWorkerStillWorking) {
 				_SyncManagerWorkerStillWorking = true;
-				MultiCustomerDatabaseIterator.ExecuteForAllCustomerDatabases(false, delegate {
-					try {
+				try {
+					MultiCustomerDatabaseIterator.ExecuteForAllCustomerDatabases(false, delegate {
 						try {
 							ServerSyncManager.Instance.MaintainSyncModules();
 						}
@@ -306,23 +307,27 @@ namespace aqua.BusinessLogic.ServerSide {
 							log.Error("Exception during Sync Management!");
 							log.Error(ex.Message, ex);
 						}
-					}
-					finally {
-						_SyncManagerWorkerStillWorking = false;
-					}
-				});
+					});
+				}
+				catch (Exception ex) {
+					log.Error("Exception during Sync Management!");
+					log.Error(ex.Message, ex);
+				}
+				finally {
+					_SyncManagerWorkerStillWorking = false;
+				}
 			}
 		}
 
 		/// <summary>
-		/// As in SyncManagerWorker, the flag is reset after the first customer database, not after
-		/// the whole pass.
+		/// As in SyncManagerWorker, the flag is reset after the whole pass over all customer
+		/// databases.
 		/// </summary>
 		private static void DBCleanupWorker(object obj) {
 			if (!_DBCleanupWorkerStillWorking) {
 				_DBCleanupWorkerStillWorking = true;
-				MultiCustomerDatabaseIterator.ExecuteForAllCustomerDatabases(false, delegate {
-					try {
+				try {
+					MultiCustomerDatabaseIterator.ExecuteForAllCustomerDatabases(false, delegate {
 						try {
 							ServerDatabaseCleanupManager.PerformDatabaseCleanup();
 						}
@@ -330,11 +335,11 @@ namespace aqua.BusinessLogic.ServerSide {
 							log.Error("Exception during Database cleanup!");
 							log.Error(ex.Message, ex);
 						}
-					}
-					finally {
-						_DBCleanupWorkerStillWorking = false;
-					}
-				});
+					});
+				}
+				finally {
+					_DBCleanupWorkerStillWorking = false;
+				}
 			}
 		}
 
