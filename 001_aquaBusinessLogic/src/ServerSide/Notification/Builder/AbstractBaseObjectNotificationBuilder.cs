@@ -84,7 +84,7 @@ namespace aqua.BusinessLogic.ServerSide.Notification.Builder
             
             ReplaceTextEncodeHTML(_body, "&lt;path&gt;", _Path);
 
-            ReplaceTextEncodeHTML(_body, "&lt;link&gt;", CreateLink(_BaseObject.FormatId(), objectName));
+            ReplaceTextAsIs(_body, "&lt;link&gt;", CreateLink(_BaseObject.FormatId(), HttpUtility.HtmlEncode(objectName)));
             ReplaceTextAsIs(_body, "&lt;description&gt;", CreateDescriptionHTML(_culture));
         }
 
