@@ -8,6 +8,7 @@ namespace aqua.BusinessLogic.ServerSide.Objects
     /// <summary>
     /// Edit lock on a single object, identified by ObjectId.
     /// </summary>
+    [Serializable]
     public class ObjectLock : AbstractLock
     {
         private Int32 _ObjectId;
