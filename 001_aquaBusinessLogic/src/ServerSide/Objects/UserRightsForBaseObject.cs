@@ -80,7 +80,7 @@ namespace aqua.BusinessLogic.ServerSide.Objects
 
         public PermissionCheckResult AllowEditItem()
         {
-            if (ProjectId == _ObjectProjectId)
+            if (RightsProjectId == _ObjectProjectId)
             {
                 return this._AllowSaveItem(_Permissions, _ObjectType, _OwnerId, _AssignedId);
             }
@@ -89,7 +89,7 @@ namespace aqua.BusinessLogic.ServerSide.Objects
 
         public PermissionCheckResult AllowBatchEditItem()
         {
-            if (ProjectId == _ObjectProjectId)
+            if (RightsProjectId == _ObjectProjectId)
             {
                 return this._AllowBatchEditItem(_Permissions, _ObjectType);
             }
@@ -98,7 +98,7 @@ namespace aqua.BusinessLogic.ServerSide.Objects
 
         public PermissionCheckResult AllowDeleteItem()
         {
-            if (ProjectId == _ObjectProjectId)
+            if (RightsProjectId == _ObjectProjectId)
             {
                 return this._AllowDeleteItem(_Permissions, _ObjectType, _OwnerId, _AssignedId);
             }
