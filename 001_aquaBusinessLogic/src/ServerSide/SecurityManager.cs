@@ -167,7 +167,13 @@ namespace aqua.BusinessLogic.ServerSide
             }
 
             var SessionId = LCLC.SessionId;
-            if (!SessionTokens.TryGetValue(SessionId, out var _sInf))
+            SessionInfo _sInf;
+            bool _found;
+            lock (SessionTokens)
+            {
+                _found = SessionTokens.TryGetValue(SessionId, out _sInf);
+            }
+            if (!_found)
             {
                 throw new PermissionException("User is unauthenticated.", PermissionExceptionType.NOT_AUTHORIZED);
             }
