@@ -571,6 +571,10 @@ namespace aqua.BusinessLogic.ServerSide
                 {
                     throw new BatchOperationException("Some objects cannot be versioned", openedObjects, notAllowed, rbOnes, null);
                 }
+                if (olderVersionThanNewVersion.Count > 0)
+                {
+                    throw new ArgumentException("Cannot create items with ItemVersion not newer than their current ItemVersion. newVersionFV.Id: " + newItemVersion.Id);
+                }
             }
 
             // only proceed with successful objects
