@@ -256,6 +256,7 @@ namespace aqua.BusinessLogic.ServerSide
                     throw new ArgumentException("Found project shares not belonging to current dashboard");
 
                 dashboard.ProjectShares.Where(ps => ps.Id == 0).ToList().ForEach(ps => session.Save(ps));
+                dashboard.ProjectShares = dashboard.ProjectShares.Select(ps => ps.Id == 0 ? ps : session.Merge(ps)).ToList();
             }
 
             // Only Title and Size are copied. Owner and DateCreated always come from the stored
