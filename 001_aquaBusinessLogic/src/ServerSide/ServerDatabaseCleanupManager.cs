@@ -148,10 +148,10 @@ namespace aqua.BusinessLogic.ServerSide
       // element.
       List<Type> _typesToProcess = _technologies.Select(t => ConvertJobTypeToProcessElementType(t)).ToList();
 
-      // Each pass deletes at most one block and its inner element, so one call removes at most 50
-      // pairs. A fresh read-only session per pass means each query sees the previous pass's
+      // Each pass deletes at most one block and its inner element, so one call removes at most
+      // _numberOfElements pairs. A fresh read-only session per pass means each query sees the previous pass's
       // committed delete.
-      for (int i = 0; i < 50; i++)
+      for (int i = 0; i < _numberOfElements; i++)
       {
         object[] queryResult;
         using (var dbSession = new ReadOnlySessionScope())
