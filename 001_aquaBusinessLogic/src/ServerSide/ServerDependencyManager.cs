@@ -377,7 +377,7 @@ namespace aqua.BusinessLogic.ServerSide
             // are recalculated.
             currSession.Flush();
 
-            foreach (var nestedId in _currentNestedTestCaseIds.Where(nestedTCId => !validExistingDependenciesNestedTCById.ContainsKey(nestedTCId)))
+            foreach (var nestedId in _currentNestedTestCaseIds.Distinct().Where(nestedTCId => !validExistingDependenciesNestedTCById.ContainsKey(nestedTCId)))
             {
                 var dep = new Dependency();
                 dep.ItemA = tc;
