@@ -894,6 +894,7 @@ namespace aqua.BusinessLogic.ServerSide
                                     }
                                     else
                                     {
+                                        _attachmentList.Add(_hostFile.FileName);
                                         _stringBuilder.Append(_hostFile.FileName);
                                         if (_cnt != _hostedFileInfoListHelper.Count - 1)
                                         {
