@@ -122,9 +122,9 @@ namespace aqua.BusinessLogic.ServerSide
                             var scenarios = scReport.TestScenarios.Where(a => a.TestScenario.ProjectId == _options.ProjectId).ToList();
                             items = scenarios;
                             workSpace.AddScreenShotInfos(scReport.Pictures);
-                            // First throws if the options hold no TestCase entry, so exporting
-                            // scenarios requires one.
-                            _options.ImportExportObjectTypeOptions.First(a => a.ObjectType == ObjectType.TestCase).AddItemIds(scenarios.SelectMany(ts => ts.TestJobs.Select(tj => tj.TestCaseId)).ToArray());
+                            // The jobs' test case ids are added only when the options hold a
+                            // TestCase entry.
+                            _options.ImportExportObjectTypeOptions.FirstOrDefault(a => a.ObjectType == ObjectType.TestCase)?.AddItemIds(scenarios.SelectMany(ts => ts.TestJobs.Select(tj => tj.TestCaseId)).ToArray());
                             break;
 
                         default:
@@ -181,7 +181,10 @@ namespace aqua.BusinessLogic.ServerSide
                 }
                 // A new workbook starts with one sheet and the exported sheets were appended after
                 // it, so index 0 is that initial sheet.
-                workbook.Worksheets.RemoveAt(0);
+                if (workbook.Worksheets.Count > 1)
+                {
+                    workbook.Worksheets.RemoveAt(0);
+                }
                 workbook.Worksheets.ActiveWorksheet = workbook.Worksheets[0];
                 workbook.EndUpdate();
 
