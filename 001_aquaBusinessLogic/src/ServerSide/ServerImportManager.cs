@@ -932,9 +932,14 @@ namespace aqua.BusinessLogic.ServerSide
         /// </summary>
         private static void FillHierarchyList(Dictionary<string, Requirement> _dict, Requirement _parent, IList<Requirement> _list)
         {
-            for (int i = 0; i < _dict.Count; i++)
+            foreach (string key in _dict.Keys.ToList())
             {
-                Requirement req = _dict.ElementAt(i).Value;
+                if (!_dict.ContainsKey(key))
+                {
+                    continue;
+                }
+
+                Requirement req = _dict[key];
 
                 if (req.Parent == _parent)
                 {
@@ -942,7 +947,7 @@ namespace aqua.BusinessLogic.ServerSide
 
                     if (req.HierarchyStatus == HierarchyStatus.MiddleNodeAlreadyLoaded)
                     {
-                        _dict.Remove(_dict.ElementAt(i).Key);
+                        _dict.Remove(key);
                         FillHierarchyList(_dict, req, _list);
                     }
                 }
@@ -1498,6 +1503,7 @@ namespace aqua.BusinessLogic.ServerSide
                     // never clear or set a property.
                     if (_valueList[j].ToString().Replace(" ", "") != "")
                     {
+                        object _cellValue = _valueList[j];
 
                         if (_holder.Name == "Owner" || _holder.Name == "AssignedTo")
                         {
@@ -1506,15 +1512,15 @@ namespace aqua.BusinessLogic.ServerSide
                             User _user = GetUserByUserName(_valueList[j].ToString(), _projectId, _errorReport, _rowNumber, j + 1, _workSheetName, _holder.Name, colValue);
                             if (_user != null)
                             {
-                                // The cell is replaced by the User object, or by null if no single
+                                // The value is replaced by the User object, or by null if no single
                                 // match exists. Later mapping then sets that value or null on the
                                 // property.
-                                _valueList[j] = _user; //set correct property value
+                                _cellValue = _user; //set correct property value
                             }
                             else
                             {
 
-                                _valueList[j] = null;
+                                _cellValue = null;
                             }
                         }
 
@@ -1575,7 +1581,7 @@ namespace aqua.BusinessLogic.ServerSide
                         }
                         else if (!(_holder is ImportSpecialFieldNameHolder) && _holder.Name != "Id" && _holder.Name != "UmlDiagrams") //add ordinary value row
                         {
-                            _valueDict.Add(new KeyValuePair<string, ImportCellValueHolder>(_holder.Name, new ImportCellValueHolder(j + 1, _rowNumber, _valueList[j], _workSheetName)));
+                            _valueDict.Add(new KeyValuePair<string, ImportCellValueHolder>(_holder.Name, new ImportCellValueHolder(j + 1, _rowNumber, _cellValue, _workSheetName)));
                         }
                     }
                 }
