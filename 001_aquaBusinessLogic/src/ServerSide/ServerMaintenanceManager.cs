@@ -126,7 +126,7 @@ namespace aqua.BusinessLogic.ServerSide {
 							// Success archives the package as <timestamp>.<name>.pup and deletes
 							// the original and its lock; anything else, including a
 							// non-ProjectConfigElementFile package or an exception, renames it to
-							// .fup and leaves the lock file behind.
+							// .fup and deletes its lock file.
 							if (retVal && configFile != null) {
 								int dotFilenameIndex = package.LastIndexOf('.');
 								int slashIndex = package.LastIndexOf(Path.DirectorySeparatorChar) + 1;
@@ -150,6 +150,7 @@ namespace aqua.BusinessLogic.ServerSide {
 								String failPackage = package.Substring(0, package.LastIndexOf('.')) + ".fup";
 								_Log.Error("Failed update from file" + package);
 								File.Move(package, failPackage);
+								File.Delete(package + ".lock");
 							}
 						}
 					}
