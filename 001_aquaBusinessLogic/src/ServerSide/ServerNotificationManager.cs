@@ -854,7 +854,7 @@ namespace aqua.BusinessLogic.ServerSide {
                 int maxLength = 4000;
                 var value = ConfigurationManager.AppSettings["NotificationSubjectMaxLength"];
                 if (value != null) {
-                    Int32.TryParse(value, out maxLength);
+                    if (!Int32.TryParse(value, out maxLength)) { maxLength = 4000; }
                 }
                 _SubjectMaxLength = maxLength;
             }
