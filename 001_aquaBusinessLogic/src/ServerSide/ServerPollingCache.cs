@@ -23,7 +23,7 @@ namespace aqua.BusinessLogic.ServerSide
     {
         private static readonly ILog _Log = LogManager.GetLogger(typeof(ServerDiscussionManager));
         private static DbSpecificSingleton<ServerPollingCache> _DbSpecificSingleton = new DbSpecificSingleton<ServerPollingCache>(() => new ServerPollingCache());
-        private static IDictionary<int, IDictionary<int, Post>> _PostsDict;
+        private IDictionary<int, IDictionary<int, Post>> _PostsDict;
 
         /// <summary>
         /// Polls asking for changes before this moment cannot be answered from the cache, because
