@@ -933,6 +933,7 @@ namespace aqua.BusinessLogic.ServerSide
             List<aquaThinBaseObject> cantUpdateObjects = new List<aquaThinBaseObject>();
             List<ObjectUserHolder> lockedObjects = new List<ObjectUserHolder>();
             List<aquaThinBaseObject> recycledObjects = new List<aquaThinBaseObject>();
+            HashSet<int> oldParentIds = new HashSet<int>();
 
             using (ReadWriteSessionScope sessionScope = new ReadWriteSessionScope())
             {
@@ -982,6 +983,11 @@ namespace aqua.BusinessLogic.ServerSide
                             {
                                 throw new ObjectNotFoundException(
                                     string.Format("The requirement with id {0} does not exist", newASubReqHierarchyInfo.Id));
+                            }
+
+                            if (actualParentId != 0)
+                            {
+                                oldParentIds.Add(actualParentId);
                             }
 
                             Requirement newParent = allReqs[newASubReqHierarchyInfo.ParentId];
@@ -1040,7 +1046,7 @@ namespace aqua.BusinessLogic.ServerSide
                     }
                 }
 
-                // Holds the moved items and their new parents, so each is recalculated once.
+                // Holds the moved items and their old and new parents, so each is recalculated once.
                 HashSet<int> oldAndNewParentsIds = new HashSet<int>();
 
                 foreach (Requirement req in updatedRequirements)
@@ -1051,6 +1057,7 @@ namespace aqua.BusinessLogic.ServerSide
                         oldAndNewParentsIds.Add(req.Parent.Id);
                     }
                 }
+                oldAndNewParentsIds.UnionWith(oldParentIds);
                 foreach (int parentId in oldAndNewParentsIds)
                 {
                     RequirementDataManager.RecalculateRequirementHierarchyStatus(parentId);
