@@ -426,7 +426,7 @@ namespace aqua.BusinessLogic
                         testCaseUserRights.UserId, testScenarioExecution);
 
                     writeScope.Commit();
-                    returnValue = tje.Id;
+                    returnValue = tje != null ? tje.Id : 0;
                 }
             }
             else

@@ -476,6 +476,8 @@ namespace aqua.BusinessLogic.ServerSide
             // Inside a scenario the TJE waits as Pending until the scenario is resumed. Otherwise
             // it starts running at once.
             var atj = CreateAutomatedTestJobExecution(testCase, testCaseExecution, testScenarioId, testJobId, userId, testScenarioExecution);
+            if (atj == null)
+                return atj;
 
             if (testScenarioExecution != null)
             {
@@ -1120,11 +1122,11 @@ namespace aqua.BusinessLogic.ServerSide
             // check whether there are TestJobExecutions newer (= last modified) than client's max last modified...
             int numNewer = TestScenarioDataManager.GetTestJobExecutionsCountByTestCaseAndLastModifiedDate(_testCaseId, _clientMaxDate);
             // ...and if that's not the case & the server only sends newer TOEs because the client's last modified is null, then just skip & return empty list
-            if (numNewer == 0 && _maxNumberOfNewTJE == 0 || _mostRecentOnly)
+            if ((numNewer == 0 || _mostRecentOnly) && _maxNumberOfNewTJE == 0)
             {
-                // && binds tighter than ||. Every _mostRecentOnly call returns here with an empty
-                // list. Other calls return here only when nothing is newer and no older ones were
-                // requested. Both cases still report the total count.
+                // A _mostRecentOnly call returns here with an empty list only when no executions
+                // were requested. Other calls return here only when nothing is newer and no older
+                // ones were requested. Both cases still report the total count.
                 return new GetExecutionsOfTestCaseResponse(resultList, totalNum);
             }
 
