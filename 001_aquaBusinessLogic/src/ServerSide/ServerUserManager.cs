@@ -709,7 +709,7 @@ namespace aqua.BusinessLogic.ServerSide
                 }
             }
 
-            var curSessionCountPerUser = new Dictionary<int, int>();
+            var curSessionCountPerUser = new Dictionary<Tuple<int, string>, int>();
             // OrderBy is a stable sort, so changes with equal times keep their insertion order. If
             // one session ends at the very moment another starts, the earlier session's -1 was
             // inserted first and runs first, so the two are not counted as overlapping.
@@ -730,10 +730,11 @@ namespace aqua.BusinessLogic.ServerSide
                     curCount[asFloatingOrNormal] = 0;
                 }
 
-                // This counter is keyed by user id alone, not by profile key.
-                if (!curSessionCountPerUser.ContainsKey(forUserId))
+                // This counter is keyed by user id together with the profile key.
+                var userKey = Tuple.Create(forUserId, asFloatingOrNormal);
+                if (!curSessionCountPerUser.ContainsKey(userKey))
                 {
-                    curSessionCountPerUser[forUserId] = 0;
+                    curSessionCountPerUser[userKey] = 0;
                 }
 
                 var asFloating = asFloatingOrNormal.StartsWith(floatingPrefix);
@@ -745,7 +746,7 @@ namespace aqua.BusinessLogic.ServerSide
                 // entries always count every session.
                 if (change_session_count == 1)
                 {
-                    var isFirstSessionOfUser = curSessionCountPerUser[forUserId] == 0;
+                    var isFirstSessionOfUser = curSessionCountPerUser[userKey] == 0;
                     var considerToCount = asFloating || _distinguishNamedSessionsFromSameUser || isFirstSessionOfUser;
                     if (considerToCount)
                     {
@@ -754,7 +755,7 @@ namespace aqua.BusinessLogic.ServerSide
                 }
                 else if (change_session_count == -1)
                 {
-                    var isLastSessionOfUser = curSessionCountPerUser[forUserId] == 1;
+                    var isLastSessionOfUser = curSessionCountPerUser[userKey] == 1;
                     var considerToCount = asFloating || _distinguishNamedSessionsFromSameUser || isLastSessionOfUser;
                     if (considerToCount)
                     {
@@ -763,7 +764,7 @@ namespace aqua.BusinessLogic.ServerSide
                 }
                 // The per-user session count changes on every event, even when curCount was not
                 // changed.
-                curSessionCountPerUser[forUserId] = curSessionCountPerUser[forUserId] + change_session_count;
+                curSessionCountPerUser[userKey] = curSessionCountPerUser[userKey] + change_session_count;
 
                 if (curCount[asFloatingOrNormal] > maxCount[asFloatingOrNormal])
                 {
