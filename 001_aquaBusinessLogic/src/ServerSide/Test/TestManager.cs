@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Configuration;
+using System.Reflection;
 
 using aqua.DataAccess.Caching;
 using aqua.DI;
@@ -34,7 +36,17 @@ namespace aqua.BusinessLogic.ServerSide.Test
 
     public void SetApplicationProperty(string property, string value)
     {
-      ConfigurationManager.AppSettings[property] = value;
+      NameValueCollection settings = ConfigurationManager.AppSettings;
+      PropertyInfo readOnly = typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.Instance | BindingFlags.NonPublic);
+      readOnly.SetValue(settings, false, null);
+      try
+      {
+        settings[property] = value;
+      }
+      finally
+      {
+        readOnly.SetValue(settings, true, null);
+      }
     }
 
     public string GetApplicationProperty(string property)
