@@ -47,7 +47,8 @@ namespace aqua.BusinessLogic.ServerSide.Util {
           CustomerDatabaseManager.CustomerIdInCallContext ??
           _DefaultCustomerId;
 
-        // Test, if a value for the instance has been created yet. If not, lock and re-test (everything must be executed thread-safe)
+        // Lock, then test, if a value for the instance has been created yet (everything must be executed thread-safe)
+        lock (_ValueDictionary) {
         if (!_ValueDictionary.ContainsKey(customerId)) {
           lock (_ValueDictionary) {
             // check, if another thread has already inserted the related customer id while waiting on the lock
@@ -59,9 +60,10 @@ namespace aqua.BusinessLogic.ServerSide.Util {
             }
           }
         }
-        // Reads happen without the lock, even while another thread may be adding an entry for a
+        // Reads happen under the lock, so they never overlap another thread adding an entry for a
         // different customer.
         return _ValueDictionary[customerId];
+        }
       }
     }
   }
