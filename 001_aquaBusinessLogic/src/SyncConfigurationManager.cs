@@ -121,6 +121,17 @@ namespace aqua.BusinessLogic
         // client-set customer id will not be saved to prevent customization of another customer.
         _sync.CustomerId = allOfMe.CustomerId;
       }
+      else
+      {
+        using (new ReadOnlySessionScope())
+        {
+          SyncModuleConfiguration storedSync = SynchronizationDataManager.GetSyncModuleConfigurationById(_sync.Id);
+          if (storedSync != null)
+          {
+            _sync.CustomerId = storedSync.CustomerId;
+          }
+        }
+      }
 
       PermissionCheckResult permission = allOfMe.AllowConfigureProject(_sync.CustomerId, _sync.ProjectId ?? 0);
       if (permission == PermissionCheckResult.Allowed)
@@ -154,12 +165,12 @@ namespace aqua.BusinessLogic
             errorList.Add("Target project of sync can not be changed!");
           }
 
-          Type syncType = Type.GetType(_sync.SyncModuleType.TypeDescriptor);
+          Type syncType = Type.GetType(origSync.SyncModuleType.TypeDescriptor);
           if (syncType == null)
           {
             string exceptionMessage =
                 String.Format(
-                    "Cannot find module '" + _sync.SyncModuleType.TypeDescriptor +
+                    "Cannot find module '" + origSync.SyncModuleType.TypeDescriptor +
                     "' for data synchronization '{0}'. Please ensure the DLL is provided.", _sync.Name);
             _Log.Error(exceptionMessage);
             throw new InvalidOperationException(exceptionMessage);
