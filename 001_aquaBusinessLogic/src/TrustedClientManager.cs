@@ -171,7 +171,9 @@ namespace aqua.BusinessLogic
             }
             using (IReadOnlySessionScope scope = new ReadOnlySessionScope())
             {
-                return ProjectDataManager.GetFieldRules(_fieldRulesIds);
+                HashSet<int> requestedIds = new HashSet<int>(_fieldRulesIds);
+                return ProjectDataManager.GetFieldRulesByProjectTemplateIds(ProjectDataManager.GetProjectTemplateIdsUsedInCustomer(session.CustomerId))
+                    .Where(fr => requestedIds.Contains(fr.Id)).ToList();
             }
         }
 
@@ -243,7 +245,9 @@ namespace aqua.BusinessLogic
             {
                 var result = new List<WorkflowDefinition>();
 
-                foreach (var id in _projectTemplateIds)
+                var customerTemplateIds = new HashSet<int>(ProjectDataManager.GetProjectsInCustomer(session.CustomerId).Select(p => p.ProjectTemplate.Id));
+
+                foreach (var id in _projectTemplateIds.Where(tid => customerTemplateIds.Contains(tid)))
                 {
                     result.AddRange(WorkflowDataManager.GetAllWorkflowsInProjectTemplate(id));
                 }
