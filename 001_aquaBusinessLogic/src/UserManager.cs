@@ -248,7 +248,7 @@ namespace aqua.BusinessLogic
         /// Compares dotted versions part by part as integers, so "1.10" counts as newer than "1.9"
         /// even though it sorts lower as text. Equal strings count as lesser, which only makes the
         /// caller assign the same value again. Every part must parse as an int. The loop runs over
-        /// the parts of currentVersion only, so "2.0" against "2.0.5" returns false, the same as
+        /// the parts both versions have, so "2.0" against "2.0.5" returns false, the same as
         /// for equal versions.
         /// </summary>
         private bool IsCurrentVersionLesser(string currentVersion, string previousVersion)
@@ -260,7 +260,7 @@ namespace aqua.BusinessLogic
             string[] currentVersionParts = currentVersion.Split('.');
             string[] previousVersionParts = previousVersion.Split('.');
 
-            for (int i = 0; i < currentVersionParts.Length; i++)
+            for (int i = 0; i < currentVersionParts.Length && i < previousVersionParts.Length; i++)
             {
                 int valueC = int.Parse(currentVersionParts[i]);
                 int valueP = int.Parse(previousVersionParts[i]);
@@ -649,10 +649,11 @@ namespace aqua.BusinessLogic
             try
             {
                 int result = (int)SingleSignOnContextCache.Instance.GetServerContextByKey(_ssoKey).AcceptToken(_clientToken, out _serverToken);
-                // Returns true only when the result is SecurityStatusContinueNeeded, meaning the
-                // SSPI exchange needs another round and the client must answer _serverToken with a
-                // further token. Every other status returned by AcceptToken yields false.
-                return result == SecurityStatusContinueNeeded;
+                // Returns true when the exchange completed (status 0) or when the result is
+                // SecurityStatusContinueNeeded, meaning the SSPI exchange needs another round and
+                // the client must answer _serverToken with a further token. Every other status
+                // returned by AcceptToken yields false.
+                return result == 0 || result == SecurityStatusContinueNeeded;
             }
             catch (Exception e)
             {
@@ -678,6 +679,11 @@ namespace aqua.BusinessLogic
             {
                 // The owner is always taken from the session and replaces any UserId the client
                 // sent. SaveOrUpdate then inserts or updates according to the config's Id.
+                if (writeTransactionScope.Session.Query<WelcomePageConfig>()
+                    .Any(c => c.Id == _welcomeConfig.Id && c.UserId != rightsInCustomer.UserId))
+                {
+                    throw new UnauthorizedAccessException("The welcome page configuration belongs to another user.");
+                }
                 _welcomeConfig.UserId = rightsInCustomer.UserId;
                 _Log.DebugFormat("Saving WelcomePageConfig, Id:{0} of user.Id:{1}", _welcomeConfig.Id, _welcomeConfig.UserId);
                 writeTransactionScope.Session.SaveOrUpdate(_welcomeConfig);
@@ -1128,7 +1134,7 @@ namespace aqua.BusinessLogic
                                 User = new User
                                 {
                                     Id = user.Id,
-                                    Deleted = true,
+                                    Deleted = user.Deleted,
                                     Email = user.Email ?? "",
                                     FirstName = user.FirstName ?? "",
                                     Surname = user.Surname ?? "",
