@@ -1022,6 +1022,11 @@ namespace aqua.DataAccess.Reports
                         var x = td.TestCase.TestSteps.Count;
                     }
 
+                    if (td.TestCase == null)
+                    {
+                        continue;
+                    }
+
                     Pair<int, int> pair = new Pair<int, int>(td.TestCase.ProjectId, td.TestCase.ProjectFolderId);
                     if (!projectsWithAccess.ContainsKey(pair))
                     {
