@@ -147,7 +147,7 @@ namespace aqua.Utils.DataSynchronization
                     foreach (FieldValue _fv in _valueDic.FieldValues)
                     {
                         //if emtpy entry is not already added
-                        if (!_isEntrySet.Contains(_fv.Id) && _fv.Name.Trim().Length == 0)
+                        if (!_isEntrySet.Contains(_fv.Id) && (_fv.Name == null || _fv.Name.Trim().Length == 0))
                         {
                             _dme.AddMapping(_fv.Id,null);
                         }
