@@ -500,6 +500,8 @@ namespace aqua.DataAccess
                 }
             }
 
+            customOrderEnum.Dispose();
+
             return result;
         }
 
