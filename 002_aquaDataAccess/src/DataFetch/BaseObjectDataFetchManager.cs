@@ -295,6 +295,10 @@ namespace aqua.DataAccess.DataFetch
 				foreach (var sort in groupedSortInfos)
 				{
 					AbstractField field = rfs.GetFieldForTitle(_ObjectType, sort.PropertyTitle);
+					if (field == null)
+					{
+						continue;
+					}
 					absFieldsAndProjects.Add(new ProjectFieldInfo(dataFetchProjectInfo.ProjectId, field, sort.Ascending));
 					if (field is FieldSprint || field is FieldUser)
 					{
