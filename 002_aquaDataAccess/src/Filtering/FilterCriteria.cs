@@ -100,9 +100,9 @@ namespace aqua.DataAccess.Filtering {
 
 				FilterTarget? target = GetFilterTargetForProperty(leftProperty.PropertyName);
 
-				// Throws if _IncludedObjectsToConsider is null and the property has a prefix, for
-				// example when the criteria were built with the single-argument constructor.
-				if (target.HasValue && _IncludedObjectsToConsider.Contains(target.Value)) {
+				// No target is considered if _IncludedObjectsToConsider is null, for example when
+				// the criteria were built with the single-argument constructor.
+				if (target.HasValue && _IncludedObjectsToConsider != null && _IncludedObjectsToConsider.Contains(target.Value)) {
 					string propertyToFind = GetPropertyNameWithoutFilterTarget(leftProperty.PropertyName);
 
 					// The name after the first dot is looked up as a public property, for example
@@ -127,7 +127,7 @@ namespace aqua.DataAccess.Filtering {
 
 				FilterTarget? target = GetFilterTargetForProperty(testExpression.PropertyName);
 
-				if (target.HasValue && _IncludedObjectsToConsider.Contains(target.Value)) {
+				if (target.HasValue && _IncludedObjectsToConsider != null && _IncludedObjectsToConsider.Contains(target.Value)) {
 					string propertyToFind = GetPropertyNameWithoutFilterTarget(testExpression.PropertyName);
 
 					PropertyInfo info = _obj.GetType().GetProperty(propertyToFind);
