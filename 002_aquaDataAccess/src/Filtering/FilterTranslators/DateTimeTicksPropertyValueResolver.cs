@@ -16,9 +16,9 @@ namespace aqua.DataAccess.Filtering.FilterTranslators
 
         public object GetValue (DateTime? _value)
         {
-            // A null value stands for "now" and is read at call time, so a filter reused after
-            // midnight compares against the current moment rather than its build time.
-            return _value.HasValue ? _value.Value.Ticks : DateTime.Now.Ticks;
+            // A null value stands for "today" and is read at call time, so a filter reused after
+            // midnight compares against the start of the current day rather than its build time.
+            return _value.HasValue ? _value.Value.Ticks : DateTime.Today.Ticks;
         }
     }
 }
