@@ -223,6 +223,10 @@ namespace aqua.DataAccess.Filtering.FilterTranslators
 
 		private AbstractField ConvertPropertyName(OperandProperty theOperand)
 		{
+			if (theOperand == null)
+			{
+				return null;
+			}
 			string propertyTitle = CompactedField.ConvertGridSafeFieldNameToTitle(theOperand.PropertyName);
 			AbstractField af = _RFSWrapper.GetFieldForTitle(propertyTitle);
 			if (af == null || af.BaseObjectFieldMapping == null || af.FilterableType == FilterableType.None)
