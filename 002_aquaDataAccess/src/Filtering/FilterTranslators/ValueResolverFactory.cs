@@ -64,7 +64,7 @@ namespace aqua.DataAccess.Filtering.FilterTranslators
 		/// <summary>
 		/// Takes values separated by "; ". Each value that resolves is mapped to its id and the ids
 		/// are joined again. For example, "A; B" becomes "12; 15". When a name matches several
-		/// values, the array's ToString is added and not the ids themselves.
+		/// values, each of their ids is added.
 		/// </summary>
 		private string GetFieldDictionaryMultiChoiceValue(object value, FieldDictionaryMultiChoice fieldDictionaryMultiChoice)
 		{
@@ -75,7 +75,13 @@ namespace aqua.DataAccess.Filtering.FilterTranslators
 				foreach (string val in stringValue.Split(new string[] { "; " }, StringSplitOptions.RemoveEmptyEntries))
 				{
 					object filterValue = DictionaryProperty.GetValue(fieldDictionaryMultiChoice, val);
-					if (filterValue != null && !String.IsNullOrEmpty(val) && filterValue.ToString() != "0")
+					if (filterValue is Array ids)
+					{
+						foreach (object id in ids)
+							if (id != null)
+								filterValues.Add(id.ToString());
+					}
+					else if (filterValue != null && !String.IsNullOrEmpty(val) && filterValue.ToString() != "0")
 					{
 						filterValues.Add(filterValue.ToString());
                     }
