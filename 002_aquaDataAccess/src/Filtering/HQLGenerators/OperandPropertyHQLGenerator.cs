@@ -43,6 +43,16 @@ namespace aqua.DataAccess.Filtering.HQLGenerators
             {
                 var typeToCheck = GetTypeToCheck(_Operator.PropertyName);
                 string propertyToCheck = GetPropertyNameWithoutFilterTarget(_Operator.PropertyName);
+                while (propertyToCheck.Contains("."))
+                {
+                    var segmentProperty = typeToCheck.GetProperty(propertyToCheck.Substring(0, propertyToCheck.IndexOf('.')));
+                    if (segmentProperty == null)
+                    {
+                        throw new FilterPropertyNotFoundException(propertyToCheck);
+                    }
+                    typeToCheck = segmentProperty.PropertyType;
+                    propertyToCheck = GetPropertyNameWithoutFilterTarget(propertyToCheck);
+                }
                 if (typeToCheck.GetProperty(propertyToCheck) == null)
                 {
                     throw new FilterPropertyNotFoundException(propertyToCheck);
