@@ -95,11 +95,18 @@ namespace aqua.DataAccess.NHibernateSupport.PerformanceLogging
 
         /// <summary>
         /// This hides the base Dispose, so disposing through a DbConnection or IDisposable
-        /// reference does not reach the wrapped connection through this method.
+        /// reference reaches the wrapped connection through Dispose(bool) instead.
         /// </summary>
         public void Dispose()
         {
             _WrappedDbConnection.Dispose();
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && _WrappedDbConnection != null)
+                _WrappedDbConnection.Dispose();
+            base.Dispose(disposing);
         }
     }
 }
