@@ -93,9 +93,10 @@ namespace NHibernateSupport.Types
             {
                 // add to cache
                 cached = base.IsDirty(old, current, session);
-                // The result is kept for one hour from insertion, for example 12:00 to 13:00,
+                // A dirty result is kept for one hour from insertion, for example 12:00 to 13:00,
                 // regardless of how often it is read.
-                _CachedChecks.Add(cacheKey, cached, DateTimeOffset.Now.AddHours(1));
+                if ((bool)cached)
+                    _CachedChecks.Add(cacheKey, cached, DateTimeOffset.Now.AddHours(1));
             }
 
             return (bool)cached;
