@@ -184,9 +184,9 @@ namespace aqua.DataAccess
                 //Agent pools are still using merge
                 if (server == null)
                 {
-                    // Pools are merged without touching the pool cache, unlike single agents and
-                    // deletions.
+                    // Pools are merged without the SupportedType handling used for single agents.
                     session.Merge(agentToSave);
+                    AgentPoolCache.Instance.ReinitializeAfterCommit();
                     return;
                 }
                 
