@@ -288,8 +288,8 @@ namespace aqua.DataAccess
                                 queryBuilder.Append(propToMap.Name);
 
                                 // Reference-typed custom fields select only the referenced Id. The
-                                // reading loop below wraps only User ids in a proxy; other values
-                                // are assigned as read from the row.
+                                // reading loop below wraps User, RequirementId and SprintId ids in a
+                                // proxy; other values are assigned as read from the row.
                                 if (customAttr.PropertyType == Dto.AquaElementPropertyType.User)
                                 {
                                     queryBuilder.Append(".Id");
@@ -439,8 +439,9 @@ namespace aqua.DataAccess
                     }
                 }
 
-                // Custom field and text columns are read after the base columns. Only User is
-                // turned into a proxy here; every other type is assigned as read from the row.
+                // Custom field and text columns are read after the base columns. User,
+                // RequirementId and SprintId are turned into proxies here; every other type is
+                // assigned as read from the row.
                 foreach (BaseObjectPropertyMapping propertyMapping in propertyMappingForCustomFields) //the base object properties needs to be loaded for sorting!
                 {
                     if (propertyMapping.PropertyType == Dto.AquaElementPropertyType.User) //map id to user object
@@ -451,6 +452,34 @@ namespace aqua.DataAccess
                             UserLazyLoadProxy user = new UserLazyLoadProxy();
                             user.Id = (int)foundId;
                             propertyMapping.PropertyInfo.SetValue(item, user, null);
+                        }
+                        else
+                        {
+                            propertyMapping.PropertyInfo.SetValue(item, null, null);
+                        }
+                    }
+                    else if (propertyMapping.PropertyType == Dto.AquaElementPropertyType.RequirementId) //map id to requirement object
+                    {
+                        int? foundId = (int?)singleResult[propertyMapping.Index];
+                        if (foundId != null)
+                        {
+                            RequirementLazyLoadProxy req = new RequirementLazyLoadProxy();
+                            req.Id = (int)foundId;
+                            propertyMapping.PropertyInfo.SetValue(item, req, null);
+                        }
+                        else
+                        {
+                            propertyMapping.PropertyInfo.SetValue(item, null, null);
+                        }
+                    }
+                    else if (propertyMapping.PropertyType == Dto.AquaElementPropertyType.SprintId) //map id to sprint object
+                    {
+                        int? foundId = (int?)singleResult[propertyMapping.Index];
+                        if (foundId != null)
+                        {
+                            SprintLazyLoadProxy sprint = new SprintLazyLoadProxy();
+                            sprint.Id = (int)foundId;
+                            propertyMapping.PropertyInfo.SetValue(item, sprint, null);
                         }
                         else
                         {
