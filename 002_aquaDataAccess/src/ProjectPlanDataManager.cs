@@ -100,9 +100,8 @@ namespace aqua.DataAccess
 
 
         /// <summary>
-        /// Counts with the same folder rules as GetProjectPlansInFolder. Unlike that method, the
-        /// recursive subquery here has no separate match for the folder itself, so plans placed
-        /// directly in it count only if FolderParentView lists it as its own descendant.
+        /// Counts with the same folder rules as GetProjectPlansInFolder. As in that method, plans
+        /// placed directly in the folder are matched separately from the recursive subquery.
         /// </summary>
         public static int GetProjectPlansCountInFolder(int _projectId, int _projectFolderId, bool _recursive)
         {
@@ -118,7 +117,7 @@ namespace aqua.DataAccess
             {
                 if (_projectFolderId != 0)
                 {
-                    query.AppendFormat(" AND projectPlan.ProjectFolderId in (select folderParentView.FolderId from FolderParentView folderParentView where folderParentView.ParentFolderId = :folderId) ");
+                    query.AppendFormat(" AND (projectPlan.ProjectFolderId in (select folderParentView.FolderId from FolderParentView folderParentView where folderParentView.ParentFolderId = :folderId) or projectPlan.ProjectFolderId = :folderId) ");
                 }
                 else
                 {
