@@ -237,6 +237,10 @@ namespace aqua.DataAccess
             IQuery query = NHibernateHelper.GetCurrentSession().GetNamedQuery("GetTestCaseIdTestScenarioIdByProcessElementExecution");
             query.SetInt32("id", _id);
             object[] result = query.UniqueResult<object[]>();
+            if (result == null)
+            {
+                throw new aqua.Exceptions.ObjectNotFoundException(string.Format("The process element execution {0} has not been found.", _id));
+            }
             _testCaseId = result[0] != null ? (int)result[0] : 0;
             _testScenarioId = result[1] != null ? (int)result[1] : 0;
         }
