@@ -33,7 +33,7 @@ namespace aqua.DataAccess
             // first.
             IList<ScheduledJob> results = session.CreateCriteria<ScheduledJob>()
                 .Add(Restrictions.Or(
-                    Restrictions.Ge("ValidFrom", DateTime.Now), Restrictions.IsNull("ValidFrom")))
+                    Restrictions.Le("ValidFrom", DateTime.Now), Restrictions.IsNull("ValidFrom")))
                 .SetMaxResults(1)
                 .List<ScheduledJob>();
             if (results.Count > 0)
