@@ -90,11 +90,11 @@ namespace aqua.DataAccess
 		/// <returns></returns>
 		public static bool IsAnyScriptUsingProcessBuildingBlock(ProcessBuildingBlock _pbb)
 		{
-			// The check is for a count of exactly 1, so it returns false both when no script uses
-			// the block and when two or more do.
+			// The check is for a count above zero, so it returns true when one or more scripts
+			// use the block.
 			return (int)(NHibernateHelper.GetCurrentSession().CreateCriteria(typeof(Script))
 				.Add(NHibernate.Criterion.Restrictions.Eq("ProcessBuildingBlock", _pbb))
-				.SetProjection(NHibernate.Criterion.Projections.Count("Id")).List()[0]) == 1;
+				.SetProjection(NHibernate.Criterion.Projections.Count("Id")).List()[0]) > 0;
 		}
 	}
 }
