@@ -809,8 +809,8 @@ namespace aqua.DataAccess
       var result = new Dictionary<int, TestDataSet>();
 
       // Every requested Id gets an empty set first, so callers can index the result for test cases
-      // with no data. A duplicate Id makes Add throw.
-      _testCasesIds.ToList().ForEach(id =>
+      // with no data. A duplicate Id gets a single entry.
+      _testCasesIds.Distinct().ToList().ForEach(id =>
       {
         result.Add(id,
           new TestDataSet
