@@ -84,11 +84,12 @@ namespace aqua.DataAccess.Util
 			// The previous customer ID is restored in finally, so nested calls and exceptions
 			// leave the context unchanged.
 			var originalCustomerId = _customerDatabaseManager.CustomerIdInCallContextNoCheck;
+			var originalUseDefaultDatabase = _callContextHelper.GetUseDefaultDatabase();
 
 			try
 			{
 				// The customer ID is cleared and the default database flag is set while func runs.
-				// Afterwards the flag is reset to false, not to its previous value.
+				// Afterwards the flag is restored to its previous value.
 				_customerDatabaseManager.CustomerIdInCallContextNoCheck = null;
 				_callContextHelper.SetUseDefaultDatabase(true);
 
@@ -96,7 +97,7 @@ namespace aqua.DataAccess.Util
 			}
 			finally
 			{
-				_callContextHelper.SetUseDefaultDatabase(false);
+				_callContextHelper.SetUseDefaultDatabase(originalUseDefaultDatabase);
 				_customerDatabaseManager.CustomerIdInCallContextNoCheck = originalCustomerId;
 			}
 		}
