@@ -272,14 +272,14 @@ namespace aqua.ProcessEngine.Ranorex {
         }
 
         /// <summary>
-        /// Returns true when the file on disk equals the saved template. FileShare.ReadWrite lets
+        /// Returns true when the file on disk differs from the saved template. FileShare.ReadWrite lets
         /// the read succeed while the studio still has the file open.
         /// </summary>
         public Boolean IsProjectFileChanged() {
             try {
                 using (FileStream fs = File.Open(_ProjectPath + System.IO.Path.DirectorySeparatorChar + FileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)) {
                     using (StreamReader sr = new StreamReader(fs)) {
-                        return (sr.ReadToEnd() == _SavedTemplate);
+                        return (sr.ReadToEnd() != _SavedTemplate);
                     }
                 }
             } catch (IOException) {
@@ -367,8 +367,8 @@ namespace aqua.ProcessEngine.Ranorex {
                 };
                 _process.Start();
                 _process.BeginOutputReadLine();
-                // WaitForExit takes milliseconds, so this value is applied as milliseconds.
-                _process.WaitForExit(_timeOutInSeconds);
+                // WaitForExit takes milliseconds, so the seconds value is converted.
+                _process.WaitForExit(_timeOutInSeconds * 1000);
                 if (_process.HasExited) {
                     if (_process.ExitCode == 0) { //compile succeeded
                         _result = true;
