@@ -86,7 +86,7 @@ namespace aqua.ProcessEngine.Ranorex {
                         _sb.AppendLine(PrepareVariablesBlock(_Task.VariableValues, _wrapper.StepName, _wrapper.StepIndex));
                         // Quotes are escaped so the step name stays inside a regular C# string
                         // literal.
-                        _sb.AppendLine($"             ReportVariables(\"{_wrapper.StepName.Replace("\"", "\\\"")}\");");
+                        _sb.AppendLine($"             ReportVariables(\"{_wrapper.StepName.Replace("\\", "\\\\").Replace("\"", "\\\"")}\");");
                     }
 
                     _sb.Append(_switchCase.Replace("{ProcessElementId}", _elem.Id.ToString()).Replace("{ScriptGuid}", _elem.ScriptGuid));
