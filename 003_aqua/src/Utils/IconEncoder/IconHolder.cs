@@ -36,7 +36,7 @@ namespace aqua.Utils.IconEncoder
 
         public void Save(string filename)
         {
-            Save((Stream)File.OpenWrite(filename));
+            Save((Stream)File.Create(filename));
         }
 
         public void Save(Stream stream)
@@ -91,7 +91,7 @@ namespace aqua.Utils.IconEncoder
 
         public void Save(string filename)
         {
-            using (var bw = new BinaryWriter(File.OpenWrite(filename)))
+            using (var bw = new BinaryWriter(File.Create(filename)))
             {
                 Save(bw);
             }
