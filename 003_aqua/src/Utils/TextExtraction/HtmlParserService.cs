@@ -249,7 +249,7 @@ namespace aqua.Utils.TextExtraction
                         imgNode.SetAttribute("title", mentionedUser.FullName);
                         imgNode.SetAttribute("class", MentionedUserSpanClass);
                         // The span content is replaced by "@" and the user name.
-                        imgNode.InnerHtml = "@" + mentionedUser.UserName;
+                        imgNode.TextContent = "@" + mentionedUser.UserName;
                     }
                 }
             }
