@@ -126,7 +126,7 @@ namespace aquaSyncConfiguration.Connectivity.Remote
 
             lock (_Lock)
             {
-                if (_Error != null)
+                if (_Error != null && !(_Error is ThreadAbortException))
                 {
                     // Rethrown on the caller thread, so the stack trace of the worker is replaced.
                     throw _Error;
