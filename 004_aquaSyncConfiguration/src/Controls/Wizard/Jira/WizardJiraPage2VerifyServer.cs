@@ -145,6 +145,8 @@ namespace aquaSyncConfiguration.Controls.Wizard.Jira
 					// initalize the available Jira fields list
 					_JiraWizardController.InitializeIssueFields();
 
+					currentLabel = _LabelAquaProjectsResult;
+
 					this.Invoke(new MethodInvoker(() =>
 					{
 						_LabelFieldsResult.Text = "Done";						
