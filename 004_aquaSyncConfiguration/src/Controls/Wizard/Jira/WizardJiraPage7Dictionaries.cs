@@ -176,7 +176,9 @@ namespace aquaSyncConfiguration.Controls.Wizard.Jira
                     }
                     else
                     {
-                        _LayoutItemCheckEditAutoNewCreation.Visibility = DevExpress.XtraLayout.Utils.LayoutVisibility.Always;
+                        _LayoutItemCheckEditAutoNewCreation.Visibility = _JiraWizardController.AllowSyncAquaTemplateEdit
+                            ? DevExpress.XtraLayout.Utils.LayoutVisibility.Always
+                            : DevExpress.XtraLayout.Utils.LayoutVisibility.Never;
                         _CheckEditCreateAquaValue.Checked = _doJiraDictionaryEdit.Autocreate;
                     }
                     _CheckEditAutomapNewValue.CheckedChanged += _CheckEditAutomapNewValue_CheckedChanged;
