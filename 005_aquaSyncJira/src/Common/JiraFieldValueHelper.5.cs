@@ -39,7 +39,7 @@ namespace aqua.SyncJira.Common
 						if (!fieldMapping.DictionaryItemMappings.JiraSprint)
 						{
 							JiraGenericDictionaryEntry dicEntry = JiraGenericDictionaryEntry.FromJson(jiraVal);
-							if (_RequiresNewEntry(fieldMapping, dicEntry))
+							if (dicEntry != null && _RequiresNewEntry(fieldMapping, dicEntry))
 							{
 								if (fieldValuesByAquaPropertyName == null)
 								{
@@ -141,9 +141,9 @@ namespace aqua.SyncJira.Common
 				}
 				IList<AquaDictionaryValue> currentDictionaryValues;
 
-				// ToDictionary throws if two element mappings share an AquaFieldValueId.
-				var elementMappingsByAquaId = _fieldMapping.DictionaryItemMappings.JiraDictionaryElementMappings.ToDictionary(
-					a => a.AquaFieldValueId, a => a);
+				// Element mappings sharing an AquaFieldValueId are grouped under one key.
+				var elementMappingsByAquaId = _fieldMapping.DictionaryItemMappings.JiraDictionaryElementMappings.GroupBy(a => a.AquaFieldValueId).ToDictionary(
+					g => g.Key, g => g.First());
 
 				if (_fieldMapping.AquaItemFieldProperty == ReferenceFieldSet.BaseObjectPropertySprint)
 				{
