@@ -191,7 +191,7 @@ namespace aqua.SyncJira.Common
                         foundComments.Add(jiraComment.id);
                         EnclosureLink enclosureLink = new EnclosureLink(aquaEnclosure.Id, aquaEnclosure.Date, jiraComment.id, jiraComment.updated);
                         _syncData.EnclosureLinks.Add(enclosureLink);
-                        string newAquaEnclosureText = _JiraRtfHelper.ConvertMarkupToRtfAndExtractImages(jiraComment.body, jiraAttachments, _baseObject.ScreenShots, _screenShotAttachmentLinks);
+                        string newAquaEnclosureText = _JiraRtfHelper.ConvertMarkupToRtfAndExtractImages(JiraRtfHelper.ExtractBodyFromJiraComment(jiraComment.body), jiraAttachments, _baseObject.ScreenShots, _screenShotAttachmentLinks);
                         aquaEnclosure.Text = newAquaEnclosureText;
                         aquaEnclosure.PlainText = _RtfHelper.ExtractPlainText(newAquaEnclosureText);
                         _Log.DebugFormat("Mapped Jira comment {0} with existing aqua enclosure {1}", jiraComment.id, aquaEnclosure.Id);
