@@ -175,6 +175,7 @@ namespace aqua.SyncJira.Common {
 					// The stamp is advanced even when the post is already deleted, so a deleted
 					// post still counts as seen.
 					newestKnownPost = DateTimeMax(newestKnownPost, aquaPost.DateModified);
+					foundPosts.Add(aquaPost.Id);
 
 					if (!aquaPost.Deleted)
 					{
