@@ -53,9 +53,9 @@ namespace aqua.SyncJira.Common
             dictOfAquaAttachments.TryGetValue(attachmentLink.AquaId, out var aquaAttachedFile);
 
             //find screenshots that may have been combined with this jira attachment
-            var screenShotAttachmentLink = _screenShotAttachmentLinks.SingleOrDefault(_1  => _1.JiraId == jiraAttachment?.id);
-            // When the link is missing locally, jiraAttachment is null and this lookup matches
-            // only a screenshot link whose JiraId is null.
+            var screenShotAttachmentLink = jiraAttachment == null ? null : _screenShotAttachmentLinks.SingleOrDefault(_1  => _1.JiraId == jiraAttachment.id);
+            // When the tracker file is gone, jiraAttachment is null and no screenshot link is
+            // matched.
             if(screenShotAttachmentLink != null)
             {
                foreach(var imageChecksum in screenShotAttachmentLink.AquaRawImageChecksums)
