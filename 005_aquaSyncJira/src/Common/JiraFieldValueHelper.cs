@@ -352,9 +352,9 @@ namespace aqua.SyncJira.Common
 					}
 
 					// Gathers every local id already taken, by configured or discovered mappings,
-					// so one local value is never matched to two remote values. ToDictionary and
-					// Add throw if two mappings share a local id.
-					Dictionary<int, JiraDictionaryElementMapping> elementMappingsByAquaId = _fieldMapping.DictionaryItemMappings.JiraDictionaryElementMappings.ToDictionary(a => a.AquaFieldValueId, a => a);
+					// so one local value is never matched to two remote values. Configured mappings
+					// that share a local id count once; Add throws if a discovered one repeats an id.
+					Dictionary<int, JiraDictionaryElementMapping> elementMappingsByAquaId = _fieldMapping.DictionaryItemMappings.JiraDictionaryElementMappings.GroupBy(a => a.AquaFieldValueId).ToDictionary(g => g.Key, g => g.First());
 					foreach (var elementMapping in newMappings)
 					{
 						elementMappingsByAquaId.Add(elementMapping.AquaFieldValueId, elementMapping);
