@@ -79,9 +79,9 @@ namespace aqua.SyncJira.Common
             {
                 var newTableNodes = new List<INode>();
                 bool firstRow = true;
-                // Only rows under tbody are taken, so thead and tfoot placed directly in the table
-                // are dropped; whichever row comes first becomes the header.
-                var rows = table.QuerySelectorAll("tbody tr,tbody  thead,tbody  tfoot");
+                // Rows under thead, tbody and tfoot are taken in document order; whichever row
+                // comes first becomes the header.
+                var rows = table.QuerySelectorAll("thead tr,tbody tr,tfoot tr");
                 foreach (var row in rows)
                 {
                     if (firstRow)
