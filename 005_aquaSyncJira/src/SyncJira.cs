@@ -401,7 +401,7 @@ namespace aqua.SyncJira
                                 {
                                     //stale results, re-init with smaller page count
                                     jqlResults.Clear();
-                                    pageSize = currentJqlResult.issues.Count;
+                                    pageSize = currentJqlResult.issues.Count > 0 ? currentJqlResult.issues.Count : pageSize;
                                     startAt = currentJqlResult.total;
                                     continue;
                                 }
@@ -1792,7 +1792,7 @@ namespace aqua.SyncJira
                     String fieldId = jiraFieldMetaPair.Key;
                     JiraFieldMeta fieldMeta = jiraFieldMetaPair.Value;
 
-                    if (fieldMeta.required || unmappedFields.Contains(fieldId))
+                    if ((fieldMeta.required || unmappedFields.Contains(fieldId)) && !fieldValues.ContainsKey(fieldId))
                     {
                         JiraFieldMapping mapping;
                         mapping = _mappings.FirstOrDefault(a => a.JiraItemFieldId == fieldId);
