@@ -30,8 +30,9 @@ namespace aqua.Utils.AgentUtils
 
         public static long DateTimeToTimestamp( DateTime dateTime )
         {
-            // Fractional seconds are truncated, and the input's kind is ignored.
-            return (long)dateTime.Subtract(UnixBase).TotalSeconds;
+            // Fractional seconds are truncated; local input is converted to UTC first.
+            DateTime utcDateTime = dateTime.Kind == DateTimeKind.Local ? dateTime.ToUniversalTime() : dateTime;
+            return (long)utcDateTime.Subtract(UnixBase).TotalSeconds;
         }
 
         public static int GetIntValue( string stringValue )
