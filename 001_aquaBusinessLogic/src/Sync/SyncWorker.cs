@@ -26,6 +26,7 @@ namespace aqua.BusinessLogic.Sync
             _Log.InfoFormat("Starting {0}(typeid={1}) synchronization module {2}(id={3})", _SyncModuleConfiguration.SyncModuleType.Name, _SyncModuleConfiguration.SyncModuleType.Id, _SyncModuleConfiguration.Name, _SyncModuleConfiguration.Id);
 
             _Thread = new Thread(new ThreadStart(Run));
+            _ContinueRunning = true;
             _Thread.Start();
         }
 
@@ -47,8 +48,6 @@ namespace aqua.BusinessLogic.Sync
 
         public void Run()
         {
-            _ContinueRunning = true;
-
             // Every pass, successful or failed, is followed by a sleep of SyncInterval seconds. A
             // value of 300 gives five minutes between passes.
             while (_ContinueRunning)
