@@ -337,6 +337,10 @@ namespace aqua.BusinessLogic.ServerSide {
 						}
 					});
 				}
+				catch (Exception ex) {
+					log.Error("Exception during Database cleanup!");
+					log.Error(ex.Message, ex);
+				}
 				finally {
 					_DBCleanupWorkerStillWorking = false;
 				}
