@@ -12,8 +12,10 @@ using aqua.Dto.ProcessEngine.DataBase;
 using aqua.Dto.ProcessEngine.JMeter;
 using aqua.Dto.ProcessEngine.LoadTest;
 using aqua.Dto.ProcessEngine.Shell;
+using aqua.Dto.RightsManagement;
 using aqua.Dto.TestCases;
 using aqua.Dto.TestScenarios;
+using aqua.Dto.UserView;
 using aqua.Exceptions;
 using Npgsql;
 using Xunit;
@@ -61,6 +63,44 @@ namespace aqua.Tests.Server
             Assert.Equal(capabilities.ToList(), saved.Select(a => a.SupportedType).ToList());
             Assert.Equal(new List<AgentServerSimpleStatus> { AgentServerSimpleStatus.Idle, AgentServerSimpleStatus.Busy }, saved.Select(a => a.SimpleStatus).ToList());
             Assert.All(saved, a => Assert.Null(engine.GetCurrentlyExecutedTaskForAgent(a.Id)));
+        }
+
+        /// <summary>
+        /// The database connections of a project are saved by who may edit its agents; a user whose role may only
+        /// view them is refused.
+        /// </summary>
+        [Fact]
+        public void ConnectionsAreNotSavedWithTheRightToViewAgentsOnly()
+        {
+            Assert.True(_Server.Login());
+            var projects = _Server.Service<ProjectManager>("ProjectManager.soap");
+            int projectId = projects.CreateProject(ProjectsAndFoldersTest.Unique("Connections"), 0, false, false).ProjectId;
+            string roleName = ProjectsAndFoldersTest.Unique("Agent viewer"), userName = ProjectsAndFoldersTest.Unique("viewer").Replace(" ", "");
+            var user = new UserWithProfile
+            {
+                User = new User { UserName = userName, Surname = userName, UserStatus = UserStatus.Active },
+                AssignedProfiles = new List<UserAssignedProfile> { new UserAssignedProfile { ProfileCode = HostedServer.ProfileCode, Status = UserStatus.Active } }
+            };
+            var role = new Role { Name = roleName, Permissions = new Permissions(new[] { Permission.ProjectAccess, Permission.ViewAgentServer }) };
+            projects.SaveUsersAndProjectAssignments(new[] { user }, null, new[] { role }, null, null, false);
+            User viewer = _Server.Service<UserManager>("UserManager.soap").GetUsers().Single(u => u.UserName == userName);
+            role = projects.GetProjectRoles().Single(r => r.Name == roleName);
+            projects.SaveUsersAndProjectAssignments(new List<UserWithProfile>(), new[] { new ProjectUserAssignment(projectId, 0, viewer, role) }, null, null, null, false);
+            projects.SetUserPassword(viewer.Id, "Viewer-Secret-2026");
+            var engine = _Server.Service<ProcessEngineManager>("ProcessEngineManager.soap");
+            engine.SaveConnectionsInProject(projectId, new[] { new DatabaseConnection { Name = "By the administrator" } });
+
+            Assert.True(_Server.Login(userName, "Viewer-Secret-2026"));
+            try
+            {
+                var viewersEngine = _Server.Service<ProcessEngineManager>("ProcessEngineManager.soap");
+                Assert.Throws<PermissionException>(() => viewersEngine.SaveConnectionsInProject(projectId, new[] { new DatabaseConnection { Name = "By the viewer" } }));
+            }
+            finally
+            {
+                Assert.True(_Server.Login());
+            }
+            Assert.Equal(new[] { "By the administrator" }, _Server.Service<ProcessEngineManager>("ProcessEngineManager.soap").GetConnectionsForProject(projectId).Select(c => c.Name));
         }
 
         /// <summary>
