@@ -54,8 +54,12 @@ namespace aqua.BusinessLogic.ServerSide
             // when null is returned below.
             CallContext.FreeNamedDataSlot("aquaSessionData");
             sessionId = LCLC.SessionId;
-            if (!SessionTokens.TryGetValue(sessionId, out var _sInf))
-                return null;
+            SessionInfo _sInf;
+            lock (SessionTokens)
+            {
+                if (!SessionTokens.TryGetValue(sessionId, out _sInf))
+                    return null;
+            }
 
             // On a user id mismatch nothing is removed from the session table.
             if (LCLC.UserId != _sInf.UserId)
