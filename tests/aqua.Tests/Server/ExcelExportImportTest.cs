@@ -109,6 +109,21 @@ namespace aqua.Tests.Server
         }
 
         [Fact]
+        public void ExportOfAnEmptyFolderFinishes()
+        {
+            Assert.True(_Server.Login());
+            var created = CreateProjectWithRequirements();
+            var options = new ImportExportOptions { ProjectId = created.Item1, FolderId = created.Item2, CultureName = "en" };
+            options.ImportExportObjectTypeOptions.Add(new ImportExportObjectTypeOptions
+            {
+                ObjectType = ObjectType.Requirement,
+                GetItemsByFolder = true,
+                Fields = { new ImportExportFieldHolder { Name = "Id", DisplayName = "Id", Index = 0 }, new ImportExportFieldHolder { Name = "Name", DisplayName = "Name", Index = 1 } }
+            });
+            Assert.Equal(LongRunningTaskStatus.Finished, WaitFor(_Server.Service<ExportImportManager>("ExportImportManager.soap").CreateExportToFileTask(options)).Status);
+        }
+
+        [Fact]
         public void ExportArchiveImportsBackWithItsRichText()
         {
             Assert.True(_Server.Login());
