@@ -107,6 +107,21 @@ namespace aqua.Tests.Server
         }
 
         [Fact]
+        public void NewVersionsAreRefusedForItemsAlreadyAtThatItemVersion()
+        {
+            Assert.True(_Server.Login());
+            var folder = ItemsTest.NewFolder(_Server);
+            var projects = _Server.Service<ProjectManager>("ProjectManager.soap");
+            ProjectTemplate template = projects.GetTemplateForEdit(folder.Item1, 0, 0, out _);
+            template.ItemVersionFieldValueSet = new FieldValueSet { PropertyName = "ItemVersion", FieldValues = { new FieldValue { Id = 9201, Name = "1.0" }, new FieldValue { Id = 9202, Name = "2.0", Position = 1 } } };
+            projects.SaveProjectTemplateNoWorkflowChanges(template);
+            int id = _Server.Service<RequirementManager>("RequirementManager.soap").SaveRequirement(new Requirement { Name = "Current", ItemVersion = 9202, ProjectId = folder.Item1, ProjectFolderId = folder.Item2 }, true);
+
+            Assert.Throws<ArgumentException>(() => _Server.Service<BaseObjectManager>("BaseObjectManager.soap").CreateNewVersionsOfObjects(folder.Item1, new List<int> { id }, 9202, null));
+            Assert.Equal(new[] { "Current" }, Names(folder, folder.Item2));
+        }
+
+        [Fact]
         public void ItemsAreUpdatedCopiedAndDeleted()
         {
             Assert.True(_Server.Login());
