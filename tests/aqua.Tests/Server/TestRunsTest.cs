@@ -153,5 +153,20 @@ namespace aqua.Tests.Server
             Assert.Equal(runIds.OrderBy(id => id), scenarios.GetTestJobExecutionsByTestScenarioExecutionId(scenario.Id, executionId).Select(e => e.Id).OrderBy(id => id));
             Assert.Equal(TestJobExecutionStatus.Passed, scenarios.GetStatusOfTestScenarioExecution(executionId));
         }
+
+        [Fact]
+        public void MostRecentRunsOfATestCaseAreListed()
+        {
+            Assert.True(_Server.Login());
+            var folder = ItemsTest.NewFolder(_Server);
+            var testCases = _Server.Service<TestCaseManager>("TestCaseManager.soap");
+            var scenarios = _Server.Service<TestScenarioManager>("TestScenarioManager.soap");
+            TestCase testCase = testCases.GetTestCaseById(testCases.SaveTestCase(NewTestCase(folder, "Export", "Export"), true), true);
+            var run = new ManualTestJobExecution { TestCase = testCase, Guid = Guid.NewGuid(), ExecutionDate = DateTime.Now, IsFinalized = true };
+            run.ExecutedTestSteps = testCase.TestSteps.Select(step => new TestStepExecution { TestStep = step, Name = step.Name, Status = TestStepExecutionStatus.Passed }).ToList();
+            int runId = scenarios.SaveTestJobExecution(run, true);
+
+            Assert.Equal(new[] { runId }, scenarios.GetExecutionsOfTestCase(testCase.Id, 5).Executions.Select(e => e.Id));
+        }
     }
 }
