@@ -168,5 +168,17 @@ namespace aqua.Tests.Server
 
             Assert.Equal(new[] { runId }, scenarios.GetExecutionsOfTestCase(testCase.Id, 5).Executions.Select(e => e.Id));
         }
+
+        [Fact]
+        public void RunningATestCaseWithoutStepsStartsNoRun()
+        {
+            Assert.True(_Server.Login());
+            var folder = ItemsTest.NewFolder(_Server);
+            var testCases = _Server.Service<TestCaseManager>("TestCaseManager.soap");
+            var scenarios = _Server.Service<TestScenarioManager>("TestScenarioManager.soap");
+            int testCaseId = testCases.SaveTestCase(NewTestCase(folder, "Empty"), true);
+
+            Assert.Equal(0, scenarios.ExecuteTestCaseByTestCaseId(testCaseId, null, "Agent", null, null, null, null));
+        }
     }
 }
