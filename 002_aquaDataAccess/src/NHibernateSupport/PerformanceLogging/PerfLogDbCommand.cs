@@ -113,12 +113,19 @@ namespace aqua.DataAccess.NHibernateSupport.PerformanceLogging
 
 
         /// <summary>
-        /// This hides the base Dispose instead of overriding it, so it runs only when called
-        /// through a PerfLogDbCommand reference.
+        /// This hides the base Dispose, so disposing through a DbCommand or IDisposable
+        /// reference reaches the wrapped command through Dispose(bool) instead.
         /// </summary>
         public void Dispose()
         {
             _DbCommand.Dispose();
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && _DbCommand != null)
+                _DbCommand.Dispose();
+            base.Dispose(disposing);
         }
     }
 }
