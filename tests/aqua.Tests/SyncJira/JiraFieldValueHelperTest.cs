@@ -133,6 +133,19 @@ namespace aqua.Tests.SyncJira
         }
 
         [Fact]
+        public void EmptyJiraValuesAreNotToBeCreatedInAquaWithoutANullMapping()
+        {
+            var status = Mapping("Status", "status", M(10, "1"));
+            status.DictionaryItemMappings.JiraDictionaryType = JiraDictionaryType.AutoMapAndCreateNewValues;
+            var issues = new[] { null, Jira("8", "Blocked"), null }
+                .Select(v => new JiraIssue { fields = new Dictionary<string, object> { ["status"] = v } }).ToList();
+
+            Assert.True(_helper.CheckForUnknownDictionaryEntries(issues, new List<JiraFieldMapping> { status }, out var created));
+            Assert.Equal(new[] { "8" }, created["Status"].Select(e => e.id));
+            Assert.False(_helper.CheckForUnknownDictionaryEntries(issues.Where(i => i.fields["status"] == null).ToList(), new List<JiraFieldMapping> { status }, out created));
+        }
+
+        [Fact]
         public void AquaDropDownValueMapsToTheConfiguredOrSameNamedJiraValue()
         {
             var meta = new JiraFieldMeta { schema = new JiraFieldSchema { type = "version" }, allowedValues = new List<object> { Jira("100", "1.0"), Jira("101", "2.0") } };
