@@ -83,6 +83,14 @@ namespace aqua.BusinessLogic
             using (var scope = new ReadWriteSessionScope()) {
                 var user = scope.Session.Load<User>(ServerRightsManager.GetCurrentUserID());
                 foreach (var post in _posts) {
+                    if (post.Id != 0) {
+                        var storedPost = scope.Session.Get<Post>(post.Id);
+                        if (storedPost == null || storedPost.Creator.Id != user.Id) {
+                            throw new PermissionException($"User is not allowed to modify the given post (id={post.Id}). " +
+                                                          "Only the creator can modify the post.");
+                        }
+                        scope.Session.Evict(storedPost);
+                    }
                     post.DateCreated = DateTime.MinValue;
                     post.Creator = user;
                 }
