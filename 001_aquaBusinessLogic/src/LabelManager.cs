@@ -35,6 +35,11 @@ namespace aqua.BusinessLogic
 
         public LabelInfo CreateLabel(Label label)
         {
+            if (label.Id != 0)
+            {
+                return UpdateLabel(label);
+            }
+
             var operationRights = ServerRightsManager.GetUserRightsInProject(label.ProjectId);
 
             var projectObjectTypes = label.TypeMask.ObjectTypeMaskToObjectTypes();
