@@ -7,6 +7,8 @@ using aqua.Dto.Discussions;
 using aqua.Dto.InfoCenter;
 using aqua.Dto.ItemDescription;
 using aqua.Dto.Label;
+using aqua.Dto.RightsManagement;
+using aqua.Dto.UserView;
 using aqua.Exceptions;
 using Xunit;
 
@@ -79,6 +81,18 @@ namespace aqua.Tests.Server
 
             int postId = discussions.SavePostBaseObject(itemId, new Post { Content = "Hi", ContentPlainText = "Hi", Mentions = new List<PostMention> { new PostMention { User = new User { Id = userId } } } }).Id;
             Assert.Contains(discussions.GetPostMentionsForUser(userId, true), m => m.Post.Id == postId);
+        }
+
+        [Fact]
+        public void MentionsOfAnotherUserAreNotListed()
+        {
+            Assert.True(_Server.Login());
+            string name = ProjectsAndFoldersTest.Unique("mentioned").Replace(" ", "");
+            var user = new User { UserName = name, FirstName = "New", Surname = name, Email = name + "@example.org", UserStatus = UserStatus.Active };
+            _Server.Service<ProjectManager>("ProjectManager.soap").SaveUsersAndProjectAssignments(new List<UserWithProfile> { new UserWithProfile { User = user, AssignedProfiles = new List<UserAssignedProfile> { new UserAssignedProfile { ProfileCode = HostedServer.ProfileCode, Status = UserStatus.Active } } } }, null, null, null, null, false);
+            int otherId = _Server.Service<UserManager>("UserManager.soap").GetUsers().Single(u => u.UserName == name).Id;
+
+            Assert.Throws<PermissionException>(() => _Server.Service<DiscussionManager>("DiscussionManager.soap").GetPostMentionsForUser(otherId, true));
         }
 
         [Fact]
