@@ -96,6 +96,27 @@ namespace aqua.Tests.Server
         }
 
         [Fact]
+        public void PostsOfAnotherUserAreNotOverwritten()
+        {
+            string name = ProjectsAndFoldersTest.Unique("poster").Replace(" ", "");
+            _Server.Server.AddUser(name, ServerFixture.Password, (int)aqua.Dto.Interfaces.CustomerRoleId.Administrator);
+            Assert.True(_Server.Login());
+            var project = TestItems.Project(_Server, "Posts of others");
+            int itemId = TestItems.Requirements(_Server, project, "Posts of others", 1)[0];
+            var users = _Server.Service<UserManager>("UserManager.soap");
+            int myId = users.GetCurrentUserId();
+            var projects = _Server.Service<ProjectManager>("ProjectManager.soap");
+            projects.SaveUsersAndProjectAssignments(new List<UserWithProfile>(), new List<ProjectUserAssignment> { new ProjectUserAssignment(project.ProjectId, 0, users.GetUsers().Single(u => u.UserName == name), projects.GetProjectRoles().First()) }, null, null, null, false);
+            Assert.True(_Server.Login(name, ServerFixture.Password));
+            int postId = _Server.Service<DiscussionManager>("DiscussionManager.soap").SavePostBaseObject(itemId, new Post { Content = "Theirs", ContentPlainText = "Theirs" }).Id;
+
+            Assert.True(_Server.Login());
+            var discussions = _Server.Service<DiscussionManager>("DiscussionManager.soap");
+            Assert.Throws<PermissionException>(() => discussions.SavePostBaseObject(itemId, new Post { Id = postId, Creator = new User { Id = myId }, Content = "Mine", ContentPlainText = "Mine", Mentions = new List<PostMention>() }));
+            Assert.Equal("Theirs", discussions.GetPostsByBaseObjectId(itemId).Single().Content);
+        }
+
+        [Fact]
         public void FolderDescriptionsAreSavedPerProject()
         {
             Assert.True(_Server.Login());
