@@ -7,6 +7,8 @@ using aqua.Dto.Discussions;
 using aqua.Dto.InfoCenter;
 using aqua.Dto.ItemDescription;
 using aqua.Dto.Label;
+using aqua.Dto.RightsManagement;
+using aqua.Dto.UserView;
 using aqua.Exceptions;
 using Xunit;
 
@@ -79,6 +81,39 @@ namespace aqua.Tests.Server
 
             int postId = discussions.SavePostBaseObject(itemId, new Post { Content = "Hi", ContentPlainText = "Hi", Mentions = new List<PostMention> { new PostMention { User = new User { Id = userId } } } }).Id;
             Assert.Contains(discussions.GetPostMentionsForUser(userId, true), m => m.Post.Id == postId);
+        }
+
+        [Fact]
+        public void MentionsOfAnotherUserAreNotListed()
+        {
+            Assert.True(_Server.Login());
+            string name = ProjectsAndFoldersTest.Unique("mentioned").Replace(" ", "");
+            var user = new User { UserName = name, FirstName = "New", Surname = name, Email = name + "@example.org", UserStatus = UserStatus.Active };
+            _Server.Service<ProjectManager>("ProjectManager.soap").SaveUsersAndProjectAssignments(new List<UserWithProfile> { new UserWithProfile { User = user, AssignedProfiles = new List<UserAssignedProfile> { new UserAssignedProfile { ProfileCode = HostedServer.ProfileCode, Status = UserStatus.Active } } } }, null, null, null, null, false);
+            int otherId = _Server.Service<UserManager>("UserManager.soap").GetUsers().Single(u => u.UserName == name).Id;
+
+            Assert.Throws<PermissionException>(() => _Server.Service<DiscussionManager>("DiscussionManager.soap").GetPostMentionsForUser(otherId, true));
+        }
+
+        [Fact]
+        public void PostsOfAnotherUserAreNotOverwritten()
+        {
+            string name = ProjectsAndFoldersTest.Unique("poster").Replace(" ", "");
+            _Server.Server.AddUser(name, ServerFixture.Password, (int)aqua.Dto.Interfaces.CustomerRoleId.Administrator);
+            Assert.True(_Server.Login());
+            var project = TestItems.Project(_Server, "Posts of others");
+            int itemId = TestItems.Requirements(_Server, project, "Posts of others", 1)[0];
+            var users = _Server.Service<UserManager>("UserManager.soap");
+            int myId = users.GetCurrentUserId();
+            var projects = _Server.Service<ProjectManager>("ProjectManager.soap");
+            projects.SaveUsersAndProjectAssignments(new List<UserWithProfile>(), new List<ProjectUserAssignment> { new ProjectUserAssignment(project.ProjectId, 0, users.GetUsers().Single(u => u.UserName == name), projects.GetProjectRoles().First()) }, null, null, null, false);
+            Assert.True(_Server.Login(name, ServerFixture.Password));
+            int postId = _Server.Service<DiscussionManager>("DiscussionManager.soap").SavePostBaseObject(itemId, new Post { Content = "Theirs", ContentPlainText = "Theirs" }).Id;
+
+            Assert.True(_Server.Login());
+            var discussions = _Server.Service<DiscussionManager>("DiscussionManager.soap");
+            Assert.Throws<PermissionException>(() => discussions.SavePostBaseObject(itemId, new Post { Id = postId, Creator = new User { Id = myId }, Content = "Mine", ContentPlainText = "Mine", Mentions = new List<PostMention>() }));
+            Assert.Equal("Theirs", discussions.GetPostsByBaseObjectId(itemId).Single().Content);
         }
 
         [Fact]
