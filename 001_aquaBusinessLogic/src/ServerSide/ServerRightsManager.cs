@@ -549,7 +549,7 @@ namespace aqua.BusinessLogic.ServerSide
                 {
                     // The plan is loaded only to find its project.
                     aqua.Dto.ProjectPlan.ProjectPlan plan = ProjectPlanDataManager.GetProjectPlan(_planId);
-                    //Fix of #18801: NH gave BagProxy exceptions when the second level cache is used with 2 queries.
+                    //NH gave BagProxy exceptions when the second level cache is used with 2 queries.
                     //this fixes this issue.
                     sessionScope.Session.Clear();
                     

@@ -121,7 +121,6 @@ namespace aqua.BusinessLogic.ServerSide
             _serverAttachmentManager.SaveHostedFiles(_script);
             _serverAttachmentManager.CleanupHostedFiles(_script);
 
-            //#1261
             _script.HasAttachment = (_script.AttachedFiles != null) && (_script.AttachedFiles.Count > 0);
             // Only the first mind map is inspected. It must hold objects and not be empty for the
             // flag to be set.

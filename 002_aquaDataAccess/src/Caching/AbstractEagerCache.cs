@@ -69,7 +69,7 @@ namespace aqua.DataAccess.Caching
                                 }
                                 else
                                 {
-                                    //hatched zone in RQ041146: it happens because wait for update of the cache takes longer for some element than our thread requested this element
+                                    //it happens because wait for update of the cache takes longer for some element than our thread requested this element
                                     var sleepTime = 500 + 2000 * i;
                                     _Log.WarnFormat($"{typeof(T).Name} with Id={id} was found in cache but the version was too old. Cached version: {element.Version}, latest version: {currentVersion}. We will try to get the item again after a short sleep ({sleepTime} ms)), in order to let the reload happen. See RQ041146 (hatched zone).");
                                     // The sleep runs while the read lock is held. The finally

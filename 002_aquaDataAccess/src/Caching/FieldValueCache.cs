@@ -111,7 +111,7 @@ namespace aqua.DataAccess.Caching
         // will populate the collection with proxies that bring only the ID with them. This proxy becomes part of the FieldValue and thus FieldValues stored in the cache may have
         // lazy proxies. This is bad, because if they are used outside NHibernate session context the program will crash.
         // (To fix it, configure the FieldValueItems access strategy to field - see aqua.FieldValue.hbm.xml).
-        // But this method this should have no effect as we will not use the FieldValue FromCache if a lazy proxy is found, which fixes product for DIA-514.
+        // But this method this should have no effect as we will not use the FieldValue FromCache if a lazy proxy is found.
         private FieldValue EnsureFieldValueNoProxy(ISession session, FieldValue fv)
         {
             if (fv is ILazyLoadProxy)

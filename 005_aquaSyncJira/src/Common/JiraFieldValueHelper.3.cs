@@ -729,7 +729,7 @@ namespace aqua.SyncJira.Common
             }
 
             /*
-             * A Sprint log entry is not an object id anymore but the name of the sprint <bugfix #16800>
+             * A Sprint log entry is not an object id anymore but the name of the sprint
              * That's why we need an extra check to insure backward compatibility
              */
             if (int.TryParse(_aquaStringValue, out int _sprintId) && _LocalSprintsById.TryGetValue(_sprintId, out var sprint)) 

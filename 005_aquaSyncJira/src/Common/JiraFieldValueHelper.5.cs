@@ -130,7 +130,7 @@ namespace aqua.SyncJira.Common
 			{
 				if (_jiraEntry.id != null)
 				{
-					//#232 check for existing element Mappings first...
+					//check for existing element Mappings first...
 					foreach (JiraDictionaryElementMapping elementMapping in _fieldMapping.DictionaryItemMappings.JiraDictionaryElementMappings)
 					{
 						if (elementMapping.JiraFieldValueId == _jiraEntry.id)

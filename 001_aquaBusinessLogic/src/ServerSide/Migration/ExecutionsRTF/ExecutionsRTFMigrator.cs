@@ -12,7 +12,7 @@ using NHibernate.Linq;
 namespace aqua.BusinessLogic.ServerSide.Migration.ExecutionsRTF
 {
     /// <summary>
-    /// (DF041182) This class handles RTF migration of technology independent RTF elements: screenshots, images and flowcharts.
+    /// This class handles RTF migration of technology independent RTF elements: screenshots, images and flowcharts.
     /// The class migrates RTFs in the following elements:
     /// - test step execution (description and expected results)
     /// </summary>
@@ -25,7 +25,7 @@ namespace aqua.BusinessLogic.ServerSide.Migration.ExecutionsRTF
         private static readonly ILog _Log = LogManager.GetLogger(typeof (ExecutionsRTFMigrator));
 
         /// <summary>
-        /// (DF041182) This methods migrates all RTF values in TestStepExecution that have ReqRTFPictMigr flag as True,
+        /// This methods migrates all RTF values in TestStepExecution that have ReqRTFPictMigr flag as True,
         /// i.e. the ones being imported from old Framework client.
         /// 
         /// The reason of migration:
