@@ -158,7 +158,7 @@ namespace aqua.BusinessLogic
         private static void AddStartUp(IServiceCollection services)
         {
             services.AddSingleton<IVariablesMigrator, VariablesMigrator>();
-            services.AddSingleton<IPersonalDataRQ033933Migrator, PersonalDataRQ033933Migrator>();
+            services.AddSingleton<IPersonalDataMigrator, PersonalDataMigrator>();
             services.AddSingleton<IRolesMigrator, RolesMigrator>();
             services.AddSingleton<IExecutionsRTFMigrator, ExecutionsRTFMigrator>();
             services.AddSingleton<IPlainTextStepsMigrator, PlainTextStepsMigrator>();

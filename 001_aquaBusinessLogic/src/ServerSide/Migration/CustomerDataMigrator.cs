@@ -22,7 +22,7 @@ namespace aqua.BusinessLogic.ServerSide.Migration
   {
     private readonly ILog _Log = LogManager.GetLogger(typeof(CustomerDataMigrator));
     private readonly IVariablesMigrator _variablesMigrator;
-    private readonly IPersonalDataRQ033933Migrator _personalDataRQ033933Migrator;
+    private readonly IPersonalDataMigrator _personalDataMigrator;
     private readonly IRolesMigrator _rolesMigrator;
     private readonly IExecutionsRTFMigrator _executionsRTFMigrator;
     private readonly IPlainTextStepsMigrator _plainTextStepsMigrator;
@@ -31,10 +31,10 @@ namespace aqua.BusinessLogic.ServerSide.Migration
     private readonly ITestJobExecutionTemplateMigrator _testJobExecutionTemplateMigrator;
 
 
-    public CustomerDataMigrator(IVariablesMigrator variablesMigrator, IPersonalDataRQ033933Migrator personalDataRQ033933Migrator, IRolesMigrator rolesMigrator, IExecutionsRTFMigrator executionsRTFMigrator, IPlainTextStepsMigrator plainTextStepsMigrator, IServerRightsManager serverRightsManager, IDatabaseConnectionDataMigrator databaseConnectionDataMigrator, ITestJobExecutionTemplateMigrator testJobExecutionTemplateMigrator)
+    public CustomerDataMigrator(IVariablesMigrator variablesMigrator, IPersonalDataMigrator personalDataMigrator, IRolesMigrator rolesMigrator, IExecutionsRTFMigrator executionsRTFMigrator, IPlainTextStepsMigrator plainTextStepsMigrator, IServerRightsManager serverRightsManager, IDatabaseConnectionDataMigrator databaseConnectionDataMigrator, ITestJobExecutionTemplateMigrator testJobExecutionTemplateMigrator)
     {
       _variablesMigrator = variablesMigrator;
-      _personalDataRQ033933Migrator = personalDataRQ033933Migrator;
+      _personalDataMigrator = personalDataMigrator;
       _rolesMigrator = rolesMigrator;
       _executionsRTFMigrator = executionsRTFMigrator;
       _plainTextStepsMigrator = plainTextStepsMigrator;
@@ -52,8 +52,8 @@ namespace aqua.BusinessLogic.ServerSide.Migration
 
         _variablesMigrator.MigrateVariablesInProjectInOwnTransactions();
         
-        _personalDataRQ033933Migrator.DoMigrationEnclosuresInOwnTransactions();
-        _personalDataRQ033933Migrator.DoMigrationHistoryInOwnTransactions();
+        _personalDataMigrator.DoMigrationEnclosuresInOwnTransactions();
+        _personalDataMigrator.DoMigrationHistoryInOwnTransactions();
 
         _rolesMigrator.MigrateRolesInOwnTransactions();
         

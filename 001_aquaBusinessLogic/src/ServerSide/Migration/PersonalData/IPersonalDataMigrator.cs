@@ -1,6 +1,6 @@
 namespace aqua.BusinessLogic.ServerSide.Migration.PersonalData
 {
-	public interface IPersonalDataRQ033933Migrator
+	public interface IPersonalDataMigrator
 	{
 		/// <summary>
 		/// History and enclosures are migrated by separate calls.

@@ -21,9 +21,9 @@ namespace aqua.BusinessLogic.ServerSide.Migration.PersonalData
     /// transaction that converts it. If a run stops, rows in uncommitted batches keep the flag and
     /// are picked up again on the next run.
     /// </summary>
-    public class PersonalDataRQ033933Migrator : IPersonalDataRQ033933Migrator
+    public class PersonalDataMigrator : IPersonalDataMigrator
     {
-        private static readonly ILog _Log = LogManager.GetLogger(typeof (PersonalDataRQ033933Migrator));
+        private static readonly ILog _Log = LogManager.GetLogger(typeof (PersonalDataMigrator));
 
         /// <summary>
         /// Migration of personal data associated to defects' enclosures.
