@@ -496,7 +496,7 @@ namespace aqua.SyncJira.Common
                  * because aquaBaseObject analysis has no possibility to distinguish None mapping from None user mapping otherwise.
                  */
                 if (_mapping.AquaFieldValueId == _aquaFieldValueId ||
-                    (_aquaFieldValueId == 0 && _mapping.AquaFieldValueId == -1))
+                    (_aquaFieldValueId == 0 && _mapping.AquaFieldValueId == JiraDictionaryElementMapping.AQUA_NULL_ID))
                 {
                     _jiraValueId = _GetNullAdjustedJiraFieldValueId(_mapping);
                     return true;
@@ -603,7 +603,7 @@ namespace aqua.SyncJira.Common
             /*
              * Null mapping is handled by Jira API by passing null as value
              */
-            if (_elementMapping.JiraFieldValueId == "-1")
+            if (_elementMapping.JiraFieldValueId == JiraDictionaryElementMapping.JIRA_NULL_ID)
             {
                 return null;
             }

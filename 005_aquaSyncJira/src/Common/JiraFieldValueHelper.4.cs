@@ -351,7 +351,7 @@ namespace aqua.SyncJira.Common
                 // Tracks the newest DateModified across all posts, deleted ones included, and
                 // saves it as NewestKnownPost.
                 if (post.DateModified > _newestKnownPost)
-                    _newestKnownPost = (DateTime)post.DateModified;
+                    _newestKnownPost = post.DateModified;
 
                 // Deleted posts never get a comment, and linked posts are skipped so no duplicates
                 // are created.

@@ -425,7 +425,7 @@ namespace aqua.SyncJira.Common
 
 		private static int _GetNullAdjustedAquaFieldValueId(JiraDictionaryElementMapping _elementMapping)
 		{
-			if (_elementMapping.AquaFieldValueId == -1)
+			if (_elementMapping.AquaFieldValueId == JiraDictionaryElementMapping.AQUA_NULL_ID)
 			{
 				return 0;
 			}

@@ -394,7 +394,7 @@ namespace aqua.SyncJira.Common
         public aqua.Dto.User ResolveAquaUserInCustomer(int _userId)
         {
             // -1 stands for an unknown user and never reaches the database.
-            if (_userId == -1) return aqua.Dto.User.UnknownUser;
+            if (_userId == aqua.Dto.User.UNKNOWN_USER_ID) return aqua.Dto.User.UnknownUser;
 
             if (_LocalUsersById.ContainsKey(_userId)) return _LocalUsersById[_userId];
 

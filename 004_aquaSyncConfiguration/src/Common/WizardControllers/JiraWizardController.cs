@@ -765,7 +765,7 @@ namespace aquaSyncConfiguration.Common.WizardControllers
                                 // Stored aqua ids -1 and 0 both mean an empty value. They map to
                                 // the -3 "(null)" entry, which is the reverse of the -3 to -1
                                 // conversion in _PrepareJiraDictionaryMappings.
-                                if (jiraDictionaryElementMapping.AquaFieldValueId == -1 || jiraDictionaryElementMapping.AquaFieldValueId == 0)
+                                if (jiraDictionaryElementMapping.AquaFieldValueId == JiraDictionaryElementMapping.AQUA_NULL_ID || jiraDictionaryElementMapping.AquaFieldValueId == 0)
                                 {
                                     if (!aquaDictionaryValuesById.ContainsKey(-3))
                                     {
@@ -1425,7 +1425,7 @@ namespace aquaSyncConfiguration.Common.WizardControllers
                                 // _InitDictionaryMappingsFromConfig looks for when it reloads the
                                 // mapping, so both sides must stay in step.
                                 jdemnull.AquaFieldValueName = "--null--";  // do not translate!!
-                                jdemnull.AquaFieldValueId = -1;
+                                jdemnull.AquaFieldValueId = JiraDictionaryElementMapping.AQUA_NULL_ID;
                                 // A real Jira item keeps its own name even when it is mapped to
                                 // aqua null. Only the synthetic id -1 item is written as
                                 // "--null--".
