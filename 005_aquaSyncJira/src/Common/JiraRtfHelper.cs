@@ -12,7 +12,7 @@ namespace aqua.SyncJira.Common
     /// attachments shown with !name!, mentioned users become @name / [~name], and comments written
     /// by the sync start with the header "From aqua by &lt;name&gt;: ".
     /// This part holds the markup parser, the comment header and the comparisons; the conversions
-    /// that need the attachment and user services are in JiraRtfHelper.2.cs.
+    /// that need the attachment and user services are in JiraRtfHelper.Conversions.cs.
     /// </summary>
     public partial class JiraRtfHelper
     {
