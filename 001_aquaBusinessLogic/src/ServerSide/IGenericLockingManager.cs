@@ -1,21 +1,15 @@
 using aqua.BusinessLogic.ServerSide.Objects;
-using NHibernate;
 
 namespace aqua.BusinessLogic.ServerSide
 {
-    /// <summary>
-    /// Edit-lock operations, keyed by object id, session key and an optional user id.
-    /// </summary>
-    public interface EditLockingBinding
-    {
-        void StartEditMode(int _id, string _sessionKey, int? _userId);
-
-        void FinishEditMode(int _id, string _sessionKey, int? _userId);
-
-        void CheckEditMode(int _id, string _sessionKey, int? _userId);
-    }
-
-    public interface IGenericLockingManager<in T> : EditLockingBinding
-    {
-    }
+	/// <summary>
+	/// Edit mode is tracked per object id and session. T needs a parameterless constructor.
+	/// </summary>
+	public interface IGenericLockingManager<T>
+		where T : AbstractLock, new()
+	{
+		void CheckEditMode(int _id, string _sessionKey, int? _userId);
+		void StartEditMode(int _id, string _sessionKey, int? _userId);
+		void FinishEditMode(int _id, string _sessionKey, int? _userId);
+	}
 }
