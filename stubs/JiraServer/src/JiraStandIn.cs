@@ -1,5 +1,5 @@
 // Small working stand-in for a Jira server, written from this project's Jira calls: HTTP, sign-in
-// and the REST, agile and admin web calls of the Jira sync (005) and the client's wizard (004).
+// and the REST, agile and admin web calls of the Jira sync (aquaSyncJira) and the client's wizard (aquaSyncConfiguration).
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
