@@ -88,8 +88,7 @@ namespace aqua.Tests.Server
         {
             Assert.True(_Server.Login());
             string name = ProjectsAndFoldersTest.Unique("mentioned").Replace(" ", "");
-            var user = new User { UserName = name, FirstName = "New", Surname = name, Email = name + "@example.org", UserStatus = UserStatus.Active };
-            _Server.Service<ProjectManager>("ProjectManager.soap").SaveUsersAndProjectAssignments(new List<UserWithProfile> { new UserWithProfile { User = user, AssignedProfiles = new List<UserAssignedProfile> { new UserAssignedProfile { ProfileCode = HostedServer.ProfileCode, Status = UserStatus.Active } } } }, null, null, null, null, false);
+            _Server.Service<ProjectManager>("ProjectManager.soap").SaveUsersAndProjectAssignments(new List<UserWithProfile> { UsersAndRolesTest.NewUser(name) }, null, null, null, null, false);
             int otherId = _Server.Service<UserManager>("UserManager.soap").GetUsers().Single(u => u.UserName == name).Id;
 
             Assert.Throws<PermissionException>(() => _Server.Service<DiscussionManager>("DiscussionManager.soap").GetPostMentionsForUser(otherId, true));
@@ -99,15 +98,17 @@ namespace aqua.Tests.Server
         public void PostsOfAnotherUserAreNotOverwritten()
         {
             string name = ProjectsAndFoldersTest.Unique("poster").Replace(" ", "");
-            _Server.Server.AddUser(name, ServerFixture.Password, (int)aqua.Dto.Interfaces.CustomerRoleId.Administrator);
             Assert.True(_Server.Login());
             var project = TestItems.Project(_Server, "Posts of others");
             int itemId = TestItems.Requirements(_Server, project, "Posts of others", 1)[0];
             var users = _Server.Service<UserManager>("UserManager.soap");
             int myId = users.GetCurrentUserId();
             var projects = _Server.Service<ProjectManager>("ProjectManager.soap");
-            projects.SaveUsersAndProjectAssignments(new List<UserWithProfile>(), new List<ProjectUserAssignment> { new ProjectUserAssignment(project.ProjectId, 0, users.GetUsers().Single(u => u.UserName == name), projects.GetProjectRoles().First()) }, null, null, null, false);
-            Assert.True(_Server.Login(name, ServerFixture.Password));
+            projects.SaveUsersAndProjectAssignments(new List<UserWithProfile> { UsersAndRolesTest.NewUser(name) }, null, null, null, null, false);
+            User poster = users.GetUsers().Single(u => u.UserName == name);
+            projects.SetUserPassword(poster.Id, "Poster-Secret-2026");
+            projects.SaveUsersAndProjectAssignments(new List<UserWithProfile>(), new List<ProjectUserAssignment> { new ProjectUserAssignment(project.ProjectId, 0, poster, projects.GetProjectRoles().First()) }, null, null, null, false);
+            Assert.True(_Server.Login(name, "Poster-Secret-2026"));
             int postId = _Server.Service<DiscussionManager>("DiscussionManager.soap").SavePostBaseObject(itemId, new Post { Content = "Theirs", ContentPlainText = "Theirs" }).Id;
 
             Assert.True(_Server.Login());

@@ -76,13 +76,8 @@ namespace aqua.Tests.Server
             var projects = _Server.Service<ProjectManager>("ProjectManager.soap");
             int projectId = projects.CreateProject(ProjectsAndFoldersTest.Unique("Connections"), 0, false, false).ProjectId;
             string roleName = ProjectsAndFoldersTest.Unique("Agent viewer"), userName = ProjectsAndFoldersTest.Unique("viewer").Replace(" ", "");
-            var user = new UserWithProfile
-            {
-                User = new User { UserName = userName, Surname = userName, UserStatus = UserStatus.Active },
-                AssignedProfiles = new List<UserAssignedProfile> { new UserAssignedProfile { ProfileCode = HostedServer.ProfileCode, Status = UserStatus.Active } }
-            };
             var role = new Role { Name = roleName, Permissions = new Permissions(new[] { Permission.ProjectAccess, Permission.ViewAgentServer }) };
-            projects.SaveUsersAndProjectAssignments(new[] { user }, null, new[] { role }, null, null, false);
+            projects.SaveUsersAndProjectAssignments(new[] { UsersAndRolesTest.NewUser(userName) }, null, new[] { role }, null, null, false);
             User viewer = _Server.Service<UserManager>("UserManager.soap").GetUsers().Single(u => u.UserName == userName);
             role = projects.GetProjectRoles().Single(r => r.Name == roleName);
             projects.SaveUsersAndProjectAssignments(new List<UserWithProfile>(), new[] { new ProjectUserAssignment(projectId, 0, viewer, role) }, null, null, null, false);

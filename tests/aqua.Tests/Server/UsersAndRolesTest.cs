@@ -30,7 +30,7 @@ namespace aqua.Tests.Server
             _Users = _Server.Service<UserManager>("UserManager.soap");
         }
 
-        private static UserWithProfile NewUser(string _userName)
+        internal static UserWithProfile NewUser(string _userName)
         {
             return new UserWithProfile
             {
