@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using aqua.Dto;
@@ -20,7 +21,7 @@ namespace aqua.DataAccess
         //Identification of the cache by customer-id
         private int _CustomerId;
 
-        private Dictionary<int, FieldValue> _FieldValueDictionary = new Dictionary<int, FieldValue>();
+        private ConcurrentDictionary<int, FieldValue> _FieldValueDictionary = new ConcurrentDictionary<int, FieldValue>();
 
         //Locking mechanism for multi-thread access
         private object _LockFieldValues = new object();

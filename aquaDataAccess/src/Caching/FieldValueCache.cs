@@ -4,6 +4,7 @@ using aqua.Dto.Customization;
 using log4net;
 using NHibernate;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using aqua.LazyLoadSupport;
 
@@ -37,7 +38,7 @@ namespace aqua.DataAccess.Caching
         /// Reads through TryGetValue happen without taking the lock. Writes are made only while
         /// holding _LockFieldValues.
         /// </summary>
-        private Dictionary<int, FieldValue> _FieldValueDictionary = new Dictionary<int, FieldValue>();
+        private ConcurrentDictionary<int, FieldValue> _FieldValueDictionary = new ConcurrentDictionary<int, FieldValue>();
         private object _LockFieldValues = new object();
 
         protected FieldValueCache()
