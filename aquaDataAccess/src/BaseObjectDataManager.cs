@@ -295,6 +295,7 @@ namespace aqua.DataAccess
              // LastModifiedDateTime, so that time is used as the deletion time.
              return session.QueryOver<aquaThinBaseObject>()
                 .Where(bo => bo.InRecycleBin)
+                .Where(bo => bo.ProjectId == _projectId)
                 .Where(bo => bo.ObjectType == _objectType)
                 .Where(bo => bo.LastModifiedDateTime >= _deletedSince)
                 .Select(bo => bo.Id)
