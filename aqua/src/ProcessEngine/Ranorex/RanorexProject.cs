@@ -321,9 +321,7 @@ namespace aqua.ProcessEngine.Ranorex {
                 }
                 //Ranorex stores the whole path of an included additional file in ranorex version 6 and up, currently not used, in future this can be used to build a folder structure that has nested folders
                 foreach (XmlNode node in doc.SelectNodes("/msbuild:Project/msbuild:ItemGroup/msbuild:EmbeddedResource", manager)) {
-                    // An empty project path here means a relative linked include is resolved
-                    // against the working directory, not the project folder.
-                    _scriptFile = ProcessNode(node, RanorexFileType.EmbeddedResource, ref _newFiles, "");
+                    _scriptFile = ProcessNode(node, RanorexFileType.EmbeddedResource, ref _newFiles, _ProjectPath);
                     if (_scriptFile != null) {
                         _list.Add(_scriptFile);
                     }

@@ -10,10 +10,9 @@ namespace aqua.ProcessEngine.Ranorex
         {
             Environment.CurrentDirectory = _assemblyBasePath;
             _AssemblyBasePath = _assemblyBasePath;
+            AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(CurrentDomain_AssemblyResolve);
             Assembly asm = Assembly.LoadFile(_assemblyPath);
             Type t = asm.GetType("aqua.ProjectExecutor");
-
-            AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(CurrentDomain_AssemblyResolve);
 
             var constructor = t.GetConstructor(Type.EmptyTypes);
             object obj_aqua = constructor.Invoke(null);
