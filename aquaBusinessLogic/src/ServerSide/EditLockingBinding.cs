@@ -15,7 +15,7 @@ namespace aqua.BusinessLogic.ServerSide
         void CheckEditMode(int _id, string _sessionKey, int? _userId);
     }
 
-    public interface IGenericLockingManager<in T> : EditLockingBinding
+    public partial interface IGenericLockingManager<T> : EditLockingBinding where T : AbstractLock, new()
     {
     }
 }

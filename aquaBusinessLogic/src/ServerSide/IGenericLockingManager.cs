@@ -5,7 +5,7 @@ namespace aqua.BusinessLogic.ServerSide
 	/// <summary>
 	/// Edit mode is tracked per object id and session. T needs a parameterless constructor.
 	/// </summary>
-	public interface IGenericLockingManager<T>
+	public partial interface IGenericLockingManager<T>
 		where T : AbstractLock, new()
 	{
 		void CheckEditMode(int _id, string _sessionKey, int? _userId);
