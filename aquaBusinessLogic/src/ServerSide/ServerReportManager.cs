@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography;
+using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography.X509Certificates;
 using aqua.BusinessLogic.ServerSide.Util;
 using aqua.DataAccess;
@@ -13,6 +14,7 @@ using aqua.Dto.Reports.Plugins;
 using aqua.Dto.Reports.Store;
 using aqua.Exceptions;
 using log4net;
+using Mono.Security.Authenticode;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace aqua.BusinessLogic.ServerSide
@@ -137,9 +139,17 @@ namespace aqua.BusinessLogic.ServerSide
                             try
                             {
                                 // CreateFromSignedFile throws CryptographicException for an
-                                // unsigned file. Only the certificate's public key is compared.
+                                // unsigned file; it checks neither the signature nor the file's
+                                // hash. SignedCms.CheckSignature throws CryptographicException when
+                                // the signature over the signed content is wrong; Authenticode
+                                // reason 2 means the file's hash differs from the signed one, and
+                                // reason 1 that the check stopped on an error (hiding a reason 2).
                                 var publicKeyString = X509Certificate.CreateFromSignedFile(fileInfo.FullName).GetPublicKeyString();
-                                if(publicKeyString == null || publicKeyString != "3082010A02820101009FD39CFD97C505FB32CC15AC2184A5F987C790E39A33C7E4DE8F1BCFDE851150AEA7EEEFED56B2D0A1F45EC83FFBCC8C7128EFA36961FC0C4E1675A59DEFCB4535B46F3DA02118FE6395E6C3E2680A950EA57E5BF038401CA813034B93EA3CCC83AE88991F9B0DD6A0C6E88F3255A3E1C09A9F7C1C988AB9967D406427CCDAE090F6CCCFB307016938A23A6B259E90AE8B3CF7F4B4CC723A739EFE299106973EFC165723793C02D611D31941EA503AA2F74E50D391F5BE462E3F952FBB4F7C2E46EC220CCC0F6032B135850CBE4AB1E4AE444B399E6999ABDEB97C41ED24DF77C558642E4B21B1D88BB1A2927E7D2E143B787118473D22AFAEBD8458EFEA49C70203010001")
+                                var authenticode = new AuthenticodeDeformatter(fileInfo.FullName);
+                                var signedCms = new SignedCms();
+                                signedCms.Decode(authenticode.Signature);
+                                signedCms.CheckSignature(true);
+                                if(publicKeyString == null || publicKeyString != "3082010A02820101009FD39CFD97C505FB32CC15AC2184A5F987C790E39A33C7E4DE8F1BCFDE851150AEA7EEEFED56B2D0A1F45EC83FFBCC8C7128EFA36961FC0C4E1675A59DEFCB4535B46F3DA02118FE6395E6C3E2680A950EA57E5BF038401CA813034B93EA3CCC83AE88991F9B0DD6A0C6E88F3255A3E1C09A9F7C1C988AB9967D406427CCDAE090F6CCCFB307016938A23A6B259E90AE8B3CF7F4B4CC723A739EFE299106973EFC165723793C02D611D31941EA503AA2F74E50D391F5BE462E3F952FBB4F7C2E46EC220CCC0F6032B135850CBE4AB1E4AE444B399E6999ABDEB97C41ED24DF77C558642E4B21B1D88BB1A2927E7D2E143B787118473D22AFAEBD8458EFEA49C70203010001" || authenticode.Reason is 1 or 2)
                                 {
                                     _Log.WarnFormat("Server-side report plugin assembly {0} is not signed or signed with invalid key.", name.FullName);
                                     continue; //refuses to load plugin - it is expected that only valid plugins will be deliverd with the aquaplanner client
