@@ -315,7 +315,7 @@ namespace aqua.BusinessLogic
           throw new PermissionException(permission);
         }
 
-        SynchronizationDataManager.ForceMergeOfFailedSynchronizationItems(_ids);
+        SynchronizationDataManager.ForceMergeOfFailedSynchronizationItems(sync.Name, _ids);
         scope.Commit();
       }
     }

@@ -415,7 +415,7 @@ namespace aqua.DataAccess
             }
         }
 
-        public static void ForceMergeOfFailedSynchronizationItems(IList<int> _ids)
+        public static void ForceMergeOfFailedSynchronizationItems(string _syncName, IList<int> _ids)
         {
             var session = NHibernateHelper.GetCurrentSession();
 
@@ -426,7 +426,8 @@ namespace aqua.DataAccess
                 var idsInClause = _ids.Take(maxItemsForInClause).ToList();
                 _ids = _ids.Skip(maxItemsForInClause).ToList();
 
-                session.CreateSQLQuery("UPDATE FailedSynchronizationItem set ForceMerge=1 where Id in (:ids)")
+                session.CreateSQLQuery("UPDATE FailedSynchronizationItem set ForceMerge=1 where SynchronizationModuleName=:name and Id in (:ids)")
+                .SetParameter<string>("name", _syncName)
                 .SetParameterList("ids", idsInClause)
                .ExecuteUpdate();
             } while (_ids.Count > 0);

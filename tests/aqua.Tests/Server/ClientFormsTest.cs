@@ -474,6 +474,22 @@ namespace aqua.Tests.Server
             IList<FailedSynchronizationItem> items = Syncs.GetFailedSynchronizationItems(name, 10);
             Assert.Equal(2, items.Count(i => i.ForceMerge));
         }
+
+        [Fact]
+        public void ForceMergeOfASyncLeavesTheFailedItemsOfAnotherSync()
+        {
+            Assert.True(_Server.Login());
+            string[] names = CreateSyncs(false, false);
+            _Server.Server.AddFailedItems(names[0], "1");
+            _Server.Server.AddFailedItems(names[1], "2");
+            int own = Syncs.GetFailedSynchronizationItems(names[0], 10).Single().Id;
+            int other = Syncs.GetFailedSynchronizationItems(names[1], 10).Single().Id;
+
+            Syncs.ForceMergeOfFailedSynchronizationItems(names[0], new List<int> { own, other });
+
+            Assert.True(Syncs.GetFailedSynchronizationItems(names[0], 10).Single().ForceMerge);
+            Assert.False(Syncs.GetFailedSynchronizationItems(names[1], 10).Single().ForceMerge);
+        }
     
         [Fact]
         public void ASlowServerCallShowsTheWaitDialogUntilItIsDone()
