@@ -332,7 +332,7 @@ namespace aqua.BusinessLogic
           throw new PermissionException(permission);
         }
 
-        SynchronizationDataManager.SetModuleSpecificStatusOfSyncItems(_status, _ids);
+        SynchronizationDataManager.SetModuleSpecificStatusOfSyncItems(sync.Id, _status, _ids);
         scope.Commit();
       }
     }

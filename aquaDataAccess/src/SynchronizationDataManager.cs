@@ -433,7 +433,7 @@ namespace aqua.DataAccess
             } while (_ids.Count > 0);
         }
 
-        public static void SetModuleSpecificStatusOfSyncItems(int _status, IList<int> _ids)
+        public static void SetModuleSpecificStatusOfSyncItems(int _syncId, int _status, IList<int> _ids)
         {
             var session = NHibernateHelper.GetCurrentSession();
 
@@ -444,8 +444,9 @@ namespace aqua.DataAccess
                 var idsInClause = _ids.Take(maxItemsForInClause).ToList();
                 _ids = _ids.Skip(maxItemsForInClause).ToList();
 
-                session.CreateSQLQuery("UPDATE SyncItem set ModuleSpecificStatus=:status where Id in (:ids)")
+                session.CreateSQLQuery("UPDATE SyncItem set ModuleSpecificStatus=:status where SyncModuleConfigurationId=:syncId and Id in (:ids)")
                 .SetParameter<int>("status", _status)
+                .SetParameter<int>("syncId", _syncId)
                 .SetParameterList("ids", idsInClause)
                .ExecuteUpdate();
             } while (_ids.Count > 0);

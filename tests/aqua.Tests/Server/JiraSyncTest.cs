@@ -20,6 +20,7 @@ using aqua.Dto.Sync;
 using aqua.Dto.Tree;
 using aqua.Dto.UserView;
 using aqua.Interfaces;
+using aqua.SyncJira.Common;
 using aqua.SyncJira.Configuration;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -157,6 +158,28 @@ namespace aqua.Tests.Server
             Until(() => discussions.GetPostsByBaseObjectId(pulledId).Count == 2 || syncs.GetLatestSyncHistoryEntries(sync.Id, 5).Any());
             Assert.Empty(syncs.GetLatestSyncHistoryEntries(sync.Id, 5));
             Assert.Equal(new[] { "First comment, edited", "Second comment" }, discussions.GetPostsByBaseObjectId(pulledId).Select(p => p.ContentPlainText.Trim()).OrderBy(c => c));
+        }
+
+        [Fact]
+        public void ModuleStatusIsSetOnlyOnTheItemsOfTheNamedSync()
+        {
+            Assert.True(_Server.Login());
+            var syncs = _Server.Service<SyncConfigurationManager>("SyncConfigurationManager.soap");
+            int folderId, otherFolderId;
+            int projectId = NewProjects("STA", out folderId);
+            int otherProjectId = NewProjects("ST2", out otherFolderId);
+            Jira("POST", "rest/api/2/issue", new JObject { ["fields"] = new JObject {
+                ["project"] = new JObject { ["key"] = "STA" }, ["issuetype"] = new JObject { ["id"] = "3" }, ["summary"] = "Pulled" } });
+            SyncModuleConfiguration sync = SaveSync(syncs, projectId, folderId, "STA", "admin");
+            Until(() => syncs.GetSyncItems(sync.Id, new[] { 0 }, 10).Count == 1);
+            string otherName = "Other " + Guid.NewGuid();
+            Assert.Null(syncs.SaveSync(new SyncModuleConfiguration { Name = otherName, SyncModuleType = sync.SyncModuleType, ProjectId = otherProjectId, FolderId = otherFolderId,
+                SyncInterval = 60, ConfigurationXml = new JiraSyncConfiguration { JiraProjectKey = "ST2" }.ToXml() }));
+            int otherId = ((ISyncConfigurationManager)syncs).GetVisibleSyncModuleConfigurations().Single(s => s.Name == otherName).Id;
+
+            syncs.SetModuleSpecificStatusOfSyncItems(otherId, (int)JiraSyncItemStatus.FailedPullNoRetry, new[] { syncs.GetSyncItems(sync.Id, new[] { 0 }, 10).Single().Id });
+
+            Assert.Single(syncs.GetSyncItems(sync.Id, new[] { 0 }, 10));
         }
 
         [Fact]
