@@ -415,7 +415,7 @@ namespace aqua.DataAccess
             }
         }
 
-        public static void ForceMergeOfFailedSynchronizationItems(IList<int> _ids)
+        public static void ForceMergeOfFailedSynchronizationItems(string _syncName, IList<int> _ids)
         {
             var session = NHibernateHelper.GetCurrentSession();
 
@@ -426,13 +426,14 @@ namespace aqua.DataAccess
                 var idsInClause = _ids.Take(maxItemsForInClause).ToList();
                 _ids = _ids.Skip(maxItemsForInClause).ToList();
 
-                session.CreateSQLQuery("UPDATE FailedSynchronizationItem set ForceMerge=1 where Id in (:ids)")
+                session.CreateSQLQuery("UPDATE FailedSynchronizationItem set ForceMerge=1 where SynchronizationModuleName=:name and Id in (:ids)")
+                .SetParameter<string>("name", _syncName)
                 .SetParameterList("ids", idsInClause)
                .ExecuteUpdate();
             } while (_ids.Count > 0);
         }
 
-        public static void SetModuleSpecificStatusOfSyncItems(int _status, IList<int> _ids)
+        public static void SetModuleSpecificStatusOfSyncItems(int _syncId, int _status, IList<int> _ids)
         {
             var session = NHibernateHelper.GetCurrentSession();
 
@@ -443,8 +444,9 @@ namespace aqua.DataAccess
                 var idsInClause = _ids.Take(maxItemsForInClause).ToList();
                 _ids = _ids.Skip(maxItemsForInClause).ToList();
 
-                session.CreateSQLQuery("UPDATE SyncItem set ModuleSpecificStatus=:status where Id in (:ids)")
+                session.CreateSQLQuery("UPDATE SyncItem set ModuleSpecificStatus=:status where SyncModuleConfigurationId=:syncId and Id in (:ids)")
                 .SetParameter<int>("status", _status)
+                .SetParameter<int>("syncId", _syncId)
                 .SetParameterList("ids", idsInClause)
                .ExecuteUpdate();
             } while (_ids.Count > 0);
