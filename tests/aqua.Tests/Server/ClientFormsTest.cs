@@ -15,7 +15,11 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using aqua.Dto;
+using aquaSyncConfiguration.Common.Jira;
 using aquaSyncConfiguration.Controls.Wizard.Jira;
+using aquaSyncConfiguration.Data;
+using aquaSyncConfiguration.Do.Jira;
+using JIRC.Domain;
 using DevExpress.XtraTreeList;
 using DevExpress.XtraTreeList.Nodes;
 using Newtonsoft.Json.Linq;
@@ -351,6 +355,20 @@ namespace aqua.Tests.Server
                 Assert.Equal(new[] { "EDT", ServerFixture.UserName }, new[] { savedConfiguration.JiraProjectKey, savedConfiguration.AquaUserLogin });
                 Assert.Contains(savedConfiguration.JiraIssueTypeSyncConfiguration.FieldMappings, m => m.JiraItemFieldId == "summary" && m.AquaItemFieldProperty == "Name");
             }
+        }
+
+        /// <summary>
+        /// A Jira field paired with an aqua field where one side is read-only syncs into the
+        /// writable side: Jira's creation date into aqua, an aqua field that cannot be written
+        /// into Jira's due date.
+        /// </summary>
+        [Fact]
+        public void FieldMappingWithAReadOnlySideSyncsIntoTheWritableSide()
+        {
+            var created = new DoJiraFieldMappingEdit(new Field("created", "Created", Field.Type.System, null), false);
+            var dueDate = new DoJiraFieldMappingEdit(new Field("duedate", "Due Date", Field.Type.System, null), false);
+            Assert.Equal(JiraFieldSyncDirection.ToAquaOnly, JiraConfigurationHelper.ValidMappingDirection(created, new MappingAquaFieldHolder { FieldCategory = JiraFieldCategory.DateTime }));
+            Assert.Equal(JiraFieldSyncDirection.ToJiraOnly, JiraConfigurationHelper.ValidMappingDirection(dueDate, new MappingAquaFieldHolder { FieldCategory = JiraFieldCategory.DateTime, ReadOnly = true }));
         }
 
         private static IEnumerable<TreeListNode> All(IEnumerable<TreeListNode> _nodes) => _nodes.SelectMany(n => new[] { n }.Concat(All(n.Nodes)));

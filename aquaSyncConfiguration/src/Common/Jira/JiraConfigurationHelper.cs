@@ -768,11 +768,11 @@ namespace aquaSyncConfiguration.Common.Jira
         {
             if (_jiraMapping.JiraFieldReadOnly && !_aquaField.ReadOnly)
             {
-                return JiraFieldSyncDirection.ToJiraOnly;
+                return JiraFieldSyncDirection.ToAquaOnly;
             }
             if (!_jiraMapping.JiraFieldReadOnly && _aquaField.ReadOnly)
             {
-                return JiraFieldSyncDirection.ToAquaOnly;
+                return JiraFieldSyncDirection.ToJiraOnly;
             }
             if (_jiraMapping.FieldCategory != _aquaField.FieldCategory)
             {
