@@ -245,7 +245,7 @@ namespace aqua.Tests.Server
         /// A paused sync of the Jira project's tasks with requirements of a project of its own,
         /// names with summaries, made through the services.
         /// </summary>
-        private string CreateJiraSync(Jira _jira, string _projectKey)
+        private string CreateJiraSync(Jira _jira, string _projectKey, params JiraFieldMapping[] _more)
         {
             var configuration = new JiraSyncConfiguration { AquaUserLogin = ServerFixture.UserName, JiraServer = _jira.Url, JiraProjectKey = _projectKey,
                 JiraProjectName = "Project " + _projectKey, JiraLogin = "admin", JiraPassword = "admin" };
@@ -254,6 +254,7 @@ namespace aqua.Tests.Server
             configuration.JiraIssueTypeSyncConfiguration.JiraIssueTypeName = "Task";
             configuration.JiraIssueTypeSyncConfiguration.FieldMappings.Add(new JiraFieldMapping { AquaItemFieldProperty = "Name", JiraItemFieldId = "summary",
                 JiraItemFieldName = "Summary", FieldSyncDirection = JiraFieldSyncDirection.Bidirectional });
+            configuration.JiraIssueTypeSyncConfiguration.FieldMappings.AddRange(_more);
             return CreateSyncs(configuration.ToXml(), false)[0];
         }
 
@@ -354,6 +355,40 @@ namespace aqua.Tests.Server
                 JiraSyncConfiguration savedConfiguration = JiraSyncConfiguration.FromXml(saved.ConfigurationXml);
                 Assert.Equal(new[] { "EDT", ServerFixture.UserName }, new[] { savedConfiguration.JiraProjectKey, savedConfiguration.AquaUserLogin });
                 Assert.Contains(savedConfiguration.JiraIssueTypeSyncConfiguration.FieldMappings, m => m.JiraItemFieldId == "summary" && m.AquaItemFieldProperty == "Name");
+            }
+        }
+
+        /// <summary>
+        /// A status mapping saved without value mappings (as the save writes one when it has none
+        /// to write) opens in the value mappings page, each Jira status not mapped.
+        /// </summary>
+        [Fact]
+        public void EditedJiraSyncOpensAStatusMappingSavedWithoutValues()
+        {
+            Assert.True(_Server.Login());
+            using (var jira = new Jira("NOV"))
+            {
+                string name = CreateJiraSync(jira, "NOV", new JiraFieldMapping { AquaItemFieldProperty = "Status", JiraItemFieldId = "status",
+                    JiraItemFieldName = "Status", FieldSyncDirection = JiraFieldSyncDirection.ToAquaOnly });
+                ClientUi.Run(() =>
+                {
+                    using (FormSyncBrowser browser = OpenBrowser(name))
+                    {
+                        ClientUi.WhenShown(f => f is NewSyncWizardForm, wizard =>
+                        {
+                            for (int page = 1; page <= 6; page++)
+                            {
+                                Next(wizard);
+                            }
+                            var values = ClientUi.Field<Control>(Page<WizardJiraPage7Dictionaries>(wizard), "_GridControlDictionaryMapping");
+                            Assert.Equal(new[] { "Open", "In Progress", "Resolved", "Closed" }, Enumerable.Range(0, Grid(values).RowCount).Select(row => Cell(values, row, "Jira Field Value")));
+                            Assert.All(Enumerable.Range(0, Grid(values).RowCount), row => Assert.Equal("(not mapped)", Cell(values, row, "aqua Field Value")));
+                            Next(wizard);
+                            ClientUi.Click(ClientUi.Button(wizard, "Finish"));
+                        });
+                        ClickOnSync(browser, name, "_WindowsUIButtonEditSync");
+                    }
+                });
             }
         }
 

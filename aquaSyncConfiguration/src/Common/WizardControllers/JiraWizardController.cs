@@ -740,12 +740,11 @@ namespace aquaSyncConfiguration.Common.WizardControllers
                         // Dictionary types AutomapColor and AutomapName both turn on Automap; only
                         // AutomapColor also turns on Autocreate. _PrepareJiraDictionaryMappings
                         // maps these flags back to the same two types.
-                        editDictionaryMapping.Automap = (jiraFieldMapping.DictionaryItemMappings.JiraDictionaryType == JiraDictionaryType.AutoMapAndCreateNewValues || jiraFieldMapping.DictionaryItemMappings.JiraDictionaryType == JiraDictionaryType.AutoMapNewValues);
-                        editDictionaryMapping.Autocreate = (jiraFieldMapping.DictionaryItemMappings.JiraDictionaryType == JiraDictionaryType.AutoMapAndCreateNewValues);
+                        editDictionaryMapping.Automap = (jiraFieldMapping.DictionaryItemMappings?.JiraDictionaryType == JiraDictionaryType.AutoMapAndCreateNewValues || jiraFieldMapping.DictionaryItemMappings?.JiraDictionaryType == JiraDictionaryType.AutoMapNewValues);
+                        editDictionaryMapping.Autocreate = (jiraFieldMapping.DictionaryItemMappings?.JiraDictionaryType == JiraDictionaryType.AutoMapAndCreateNewValues);
 
-                        // The Automap and Autocreate flags are read before this null check. A
-                        // mapping whose DictionaryItemMappings is null throws on the line above
-                        // and never reaches this test.
+                        // The Automap and Autocreate flags are read before this null check; a
+                        // mapping whose DictionaryItemMappings is null turns both off.
                         if (jiraFieldMapping.DictionaryItemMappings == null || jiraFieldMapping.DictionaryItemMappings.JiraDictionaryElementMappings == null || jiraFieldMapping.DictionaryItemMappings.JiraDictionaryElementMappings.Count == 0)
                         {
                             break;
