@@ -503,11 +503,12 @@ namespace aquaSyncConfiguration.Controls.Wizard.Jira
         {
           _mapping.CorrectJiraField = false;
         }
-        // Bidirectional needs both sides writable. JiraToAqua needs the aqua side writable.
-        // AquaToJira needs the Jira side writable.
-        if (_mapping.FieldSyncDirection == JiraFieldSyncDirection.Bidirectional && (_mapping.JiraFieldReadOnly || _mapping.AquaItemField.ReadOnly) ||
+        // On a mapped row, Bidirectional needs both sides writable. JiraToAqua needs the aqua
+        // side writable. AquaToJira needs the Jira side writable.
+        if (_mapping.AquaItemField.FieldCategory != JiraFieldCategory.Unmapped && (
+          _mapping.FieldSyncDirection == JiraFieldSyncDirection.Bidirectional && (_mapping.JiraFieldReadOnly || _mapping.AquaItemField.ReadOnly) ||
           _mapping.FieldSyncDirection == JiraFieldSyncDirection.ToAquaOnly && _mapping.AquaItemField.ReadOnly ||
-          _mapping.FieldSyncDirection == JiraFieldSyncDirection.ToJiraOnly && _mapping.JiraFieldReadOnly)
+          _mapping.FieldSyncDirection == JiraFieldSyncDirection.ToJiraOnly && _mapping.JiraFieldReadOnly))
         {
           _mapping.CorrectMappingDirection = false;
         }
