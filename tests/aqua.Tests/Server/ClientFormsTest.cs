@@ -15,7 +15,11 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using aqua.Dto;
+using aquaSyncConfiguration.Common.Jira;
 using aquaSyncConfiguration.Controls.Wizard.Jira;
+using aquaSyncConfiguration.Data;
+using aquaSyncConfiguration.Do.Jira;
+using JIRC.Domain;
 using DevExpress.XtraTreeList;
 using DevExpress.XtraTreeList.Nodes;
 using Newtonsoft.Json.Linq;
@@ -241,7 +245,7 @@ namespace aqua.Tests.Server
         /// A paused sync of the Jira project's tasks with requirements of a project of its own,
         /// names with summaries, made through the services.
         /// </summary>
-        private string CreateJiraSync(Jira _jira, string _projectKey)
+        private string CreateJiraSync(Jira _jira, string _projectKey, params JiraFieldMapping[] _more)
         {
             var configuration = new JiraSyncConfiguration { AquaUserLogin = ServerFixture.UserName, JiraServer = _jira.Url, JiraProjectKey = _projectKey,
                 JiraProjectName = "Project " + _projectKey, JiraLogin = "admin", JiraPassword = "admin" };
@@ -250,6 +254,7 @@ namespace aqua.Tests.Server
             configuration.JiraIssueTypeSyncConfiguration.JiraIssueTypeName = "Task";
             configuration.JiraIssueTypeSyncConfiguration.FieldMappings.Add(new JiraFieldMapping { AquaItemFieldProperty = "Name", JiraItemFieldId = "summary",
                 JiraItemFieldName = "Summary", FieldSyncDirection = JiraFieldSyncDirection.Bidirectional });
+            configuration.JiraIssueTypeSyncConfiguration.FieldMappings.AddRange(_more);
             return CreateSyncs(configuration.ToXml(), false)[0];
         }
 
@@ -351,6 +356,54 @@ namespace aqua.Tests.Server
                 Assert.Equal(new[] { "EDT", ServerFixture.UserName }, new[] { savedConfiguration.JiraProjectKey, savedConfiguration.AquaUserLogin });
                 Assert.Contains(savedConfiguration.JiraIssueTypeSyncConfiguration.FieldMappings, m => m.JiraItemFieldId == "summary" && m.AquaItemFieldProperty == "Name");
             }
+        }
+
+        /// <summary>
+        /// A status mapping saved without value mappings (as the save writes one when it has none
+        /// to write) opens in the value mappings page, each Jira status not mapped.
+        /// </summary>
+        [Fact]
+        public void EditedJiraSyncOpensAStatusMappingSavedWithoutValues()
+        {
+            Assert.True(_Server.Login());
+            using (var jira = new Jira("NOV"))
+            {
+                string name = CreateJiraSync(jira, "NOV", new JiraFieldMapping { AquaItemFieldProperty = "Status", JiraItemFieldId = "status",
+                    JiraItemFieldName = "Status", FieldSyncDirection = JiraFieldSyncDirection.ToAquaOnly });
+                ClientUi.Run(() =>
+                {
+                    using (FormSyncBrowser browser = OpenBrowser(name))
+                    {
+                        ClientUi.WhenShown(f => f is NewSyncWizardForm, wizard =>
+                        {
+                            for (int page = 1; page <= 6; page++)
+                            {
+                                Next(wizard);
+                            }
+                            var values = ClientUi.Field<Control>(Page<WizardJiraPage7Dictionaries>(wizard), "_GridControlDictionaryMapping");
+                            Assert.Equal(new[] { "Open", "In Progress", "Resolved", "Closed" }, Enumerable.Range(0, Grid(values).RowCount).Select(row => Cell(values, row, "Jira Field Value")));
+                            Assert.All(Enumerable.Range(0, Grid(values).RowCount), row => Assert.Equal("(not mapped)", Cell(values, row, "aqua Field Value")));
+                            Next(wizard);
+                            ClientUi.Click(ClientUi.Button(wizard, "Finish"));
+                        });
+                        ClickOnSync(browser, name, "_WindowsUIButtonEditSync");
+                    }
+                });
+            }
+        }
+
+        /// <summary>
+        /// A Jira field paired with an aqua field where one side is read-only syncs into the
+        /// writable side: Jira's creation date into aqua, an aqua field that cannot be written
+        /// into Jira's due date.
+        /// </summary>
+        [Fact]
+        public void FieldMappingWithAReadOnlySideSyncsIntoTheWritableSide()
+        {
+            var created = new DoJiraFieldMappingEdit(new Field("created", "Created", Field.Type.System, null), false);
+            var dueDate = new DoJiraFieldMappingEdit(new Field("duedate", "Due Date", Field.Type.System, null), false);
+            Assert.Equal(JiraFieldSyncDirection.ToAquaOnly, JiraConfigurationHelper.ValidMappingDirection(created, new MappingAquaFieldHolder { FieldCategory = JiraFieldCategory.DateTime }));
+            Assert.Equal(JiraFieldSyncDirection.ToJiraOnly, JiraConfigurationHelper.ValidMappingDirection(dueDate, new MappingAquaFieldHolder { FieldCategory = JiraFieldCategory.DateTime, ReadOnly = true }));
         }
 
         private static IEnumerable<TreeListNode> All(IEnumerable<TreeListNode> _nodes) => _nodes.SelectMany(n => new[] { n }.Concat(All(n.Nodes)));
